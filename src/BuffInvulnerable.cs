@@ -1,0 +1,5 @@
+/// <summary>
+/// Invulnerability.
+/// </summary>
+
+public class BuffInvulnerable : Buff {}

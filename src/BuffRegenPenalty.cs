@@ -1,0 +1,5 @@
+/// <summary>
+/// Ship can't regenerate.
+/// </summary>
+
+public class BuffRegenPenalty : Buff {}

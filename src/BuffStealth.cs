@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Buff applied to a unit when the player is hiding.
+/// </summary>
+
+public class BuffStealth : Buff {}

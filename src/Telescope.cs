@@ -1,0 +1,8 @@
+/// <summary>
+/// Module that marks the ship as viewing objects from further away.
+/// </summary>
+
+public class Telescope : Buff
+{
+	protected override string notificationText { get { return null; } }
+}
