@@ -49,7 +49,7 @@ public class Archers : MonoBehaviour
 				// Air ships are skipped unless this archer's own unit is an air ship.
 				if (unit is GameAirShip && !(mUnit is GameAirShip)) continue;
 
-				if (GameConfig.GetReaction(mUnit, unit) == Reaction.Enemy)
+				if (GameConfig.GetReaction(mUnit, unit) == GameConfig.Reaction.Hostile)
 				{
 					Vector3 dir = unit.position - mUnit.position;
 					dir.y = 0f;

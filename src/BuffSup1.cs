@@ -37,7 +37,7 @@ public class BuffSup1 : Buff
 
 	void ApplyBuff(GameUnit target, float strength)
 	{
-		if (target && target is GameShip && target.isActive && GameConfig.GetReaction(target, mUnit) != Reaction.Hostile)
+		if (target && target is GameShip && target.isActive && GameConfig.GetReaction(target, mUnit) != GameConfig.Reaction.Hostile)
 		{
 			var bd = target.GetBuff<BuffUtility>(true);
 			bd.Refresh(strength, 3f, sourceUnit);

@@ -56,7 +56,7 @@ public class Cannon
 	/// Calculate the velocity vector needed to hit the specified target by tweaking the pitch.
 	/// </summary>
 
-	static public Vector3 CalculateMortarVelocity (Vector3 muzzlePos, Vector3 targetPos, float time)
+	static public Vector3 CalculateMortarVelocity (Vector3 muzzlePos, Vector3 targetPos, float time = 2f)
 	{
 		Vector3 dir = targetPos - muzzlePos;
 		float dy = dir.y;

@@ -83,7 +83,7 @@ public class Curse : TNBehaviour
 		mDuration = duration;
 
 		mDamageType = (mSource != null ? mSource.damageType : PlayerItem.DamageType.Heat);
-		if (mDamageType == PlayerItem.DamageType.Generic) mDamageType = PlayerItem.DamageType.Heat;
+		if (mDamageType == PlayerItem.DamageType.Direct) mDamageType = PlayerItem.DamageType.Heat;
 
 		mEffect = DynamicRoot.Create("Prefabs/Curse - " + mDamageType, mUnit.position, Quaternion.identity);
 
@@ -138,7 +138,7 @@ public class Curse : TNBehaviour
 			{
 				var weap = mUnit.weaponsRangeList[i];
 
-				if (GameConfig.GetReaction(mUnit, weap) != Reaction.Hostile)
+				if (GameConfig.GetReaction(mUnit, weap) != GameConfig.Reaction.Hostile)
 				{
 					weap.AdjustHP(-0.01f - factor * 0.06f, 0f, mSource);
 				}
@@ -167,7 +167,7 @@ public class Curse : TNBehaviour
 					if (unit.HasBuff<BuffInvulnerable>()) continue;
 					if (unit.HasBuff<BuffFlawless>()) continue;
 
-					if (GameConfig.GetReaction(mUnit, unit) != Reaction.Hostile)
+					if (GameConfig.GetReaction(mUnit, unit) != GameConfig.Reaction.Hostile)
 					{
 						var spawn = false;
 						var dist = GameTools.GetFlatDistance(mUnit.position, unit.position);

@@ -31,7 +31,7 @@ public class DebuffBurning : Buff
 
 	void PeriodicDamage()
 	{
-		if (GameConfig.GetReaction(mUnit, sourceUnit) != Reaction.Hostile)
+		if (GameConfig.GetReaction(mUnit, sourceUnit) != GameConfig.Reaction.Hostile)
 			return;
 
 		bool isShip = (mUnit is GameShip);

@@ -40,7 +40,7 @@ public class DebuffDOT : Buff
 
 	void PeriodicDamage ()
 	{
-		if (GameConfig.GetReaction(mUnit, sourceUnit) != Reaction.Hostile)
+		if (GameConfig.GetReaction(mUnit, sourceUnit) != GameConfig.Reaction.Hostile)
 			return;
 
 		float damageNorm = GameTools.baseStatValue / GameTools.HealthToHull(mUnit.maxHealth);

@@ -53,7 +53,7 @@ public class GameBuilding : GameUnit
 		if (secondaryHealth < 1f)
 		{
 			// Only reparable by allies
-			if (GameConfig.GetReaction(this, unit) == GameConfig.ReactTo.Everything) return false;
+			if (GameConfig.GetReaction(this, unit) == GameConfig.Reaction.Hostile) return false;
 
 			// If health is dangerously low, repairs become more expensive
 			if (secondaryHealth < 0.35f)
@@ -67,7 +67,7 @@ public class GameBuilding : GameUnit
 		if (health < 1f || secondaryHealth < 1f)
 		{
 			// Only reparable by allies
-			if (GameConfig.GetReaction(this, unit) == GameConfig.ReactTo.Everything) return false;
+			if (GameConfig.GetReaction(this, unit) == GameConfig.Reaction.Hostile) return false;
 
 			// If health is dangerously low, repairs become more expensive
 			if (health < 0.5f)

@@ -176,7 +176,7 @@ public class GameConfig : TNBehaviour
         mAllowPlayerShips = (Steam.GetInt("Player Ships", 1) == 1);
         mChallenge = Steam.GetFloat("Challenge", 0.5f);
         mDamage = Steam.GetFloat("Damage", 0.5f);
-        mPirates = PlayerPrefs.GetFloat("Pirates", 0.5f);
+        mPirates = PlayerPrefs.GetFloat("Pirate Presence", 0.5f);
         mMaskLimit = int.MaxValue;
     }
 
@@ -227,7 +227,7 @@ public class GameConfig : TNBehaviour
         {
             if (canUseMods != value)
             {
-                Steam.SetInt("DM", value ? 1 : 0, true);
+                Steam.SetInt("DM", value ? 0 : 1, true);
                 if (!value) Application.Quit();
             }
         }
@@ -370,7 +370,7 @@ public class GameConfig : TNBehaviour
 		{
             if (mDmgApp != value && canChangeOptions)
 			{
-				Steam.SetFloat("DmgApp", (int)value, true);
+				Steam.SetInt("DmgApp", (int)value, true);
 				mDmgApp = value;
 				SyncOptions();
 			}
@@ -968,9 +968,9 @@ public class GameConfig : TNBehaviour
         mOptionsSet = true;
         mUpdateOptions = false;
 
-        mAllowPlayerShips   = opt.GetChild("ships", true);
-        mCap                = opt.GetChild("cap", false);
-        mWar                = opt.GetChild("war", false);
+        mAllowPlayerShips   = opt.GetChild<bool>("ships", true);
+        mCap                = opt.GetChild<bool>("cap", false);
+        mWar                = opt.GetChild<bool>("war", false);
         mChallenge          = opt.GetChild("challenge", mChallenge);
         mDamage             = opt.GetChild("damage", mDamage);
         mPirates            = opt.GetChild("pirates", mPirates);

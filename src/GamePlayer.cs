@@ -885,7 +885,7 @@ public class GamePlayer : TNBehaviour
 			if ((GameZone.regionType != GameZone.RegionType.Normal) && !MyPlayer.isObserver)
 			{
 				if (!TNServerInstance.isActive || TNServerInstance.playerCount > 1)
-					UIChat.Add(Localization.Get("Instance Help"), Color.yellow);
+					UIGameChat.AddCurrent(Localization.Get("Instance Help"), Color.yellow);
 			}
 
 			MyPlayer.CacheRep();

@@ -275,9 +275,9 @@ public class GameTarget : MonoBehaviour
 			{
 				// Friendly excludes units the player would attack, hostile keeps only those, and
 				// with neither flag every side passes.
-				if (GameConfig.GetReaction(player, u) == GameConfig.Reaction.Attack) continue;
+				if (GameConfig.GetReaction(player, u) == GameConfig.Reaction.Hostile) continue;
 			}
-			else if (hostile && GameConfig.GetReaction(player, u) != GameConfig.Reaction.Attack)
+			else if (hostile && GameConfig.GetReaction(player, u) != GameConfig.Reaction.Hostile)
 			{
 				continue;
 			}

@@ -223,7 +223,7 @@ public class GunnerCrew : TNBehaviour
 		RebuildListOfCannons();
 
 		// Gunners can be added to any object, so gunner crew is not mandatory
-		if (cannons.Count == 0)
+		if (cannons.size == 0)
 		{
 			Debug.LogError("No cannons available to work with!", this);
 			enabled = false;
@@ -243,7 +243,7 @@ public class GunnerCrew : TNBehaviour
 		// Turning off fire cooldown should reset all cannons
 		if (!canFire)
 		{
-			for (int i = 0, imax = cannons.Count; i < imax; ++i)
+			for (int i = 0, imax = cannons.size; i < imax; ++i)
 			{
 				Cannon c = cannons[i];
 				if (c.canFire) c.Reset();
@@ -257,7 +257,7 @@ public class GunnerCrew : TNBehaviour
 		float deviation = 0f;
 
 		// Next cannon to fire
-		for (int i = 0, imax = cannons.Count; i < imax; ++i)
+		for (int i = 0, imax = cannons.size; i < imax; ++i)
 		{
 			Cannon c = cannons[i];
 

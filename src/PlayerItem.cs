@@ -21,6 +21,20 @@ public class PlayerItem : IDataNodeSerializable, IBinarySerializable
 	}
 
 	/// <summary>
+	/// Item rarity, stored in 'quality' as an int (10 to 15, in the order GameConfig.GetRandomQuality rolls them).
+	/// </summary>
+
+	public enum Quality
+	{
+		Normal = 10,
+		Rare,
+		Mythic,
+		Epic,
+		Legendary,
+		Unique,
+	}
+
+	/// <summary>
 	/// Base item gold cost.
 	/// </summary>
 

@@ -25,7 +25,7 @@ public class QuestSubdue : Quest
 	{
 		get
 		{
-			if (stage < 1) return targetUnit;
+			if (subdueStage < 1) return targetUnit;
 			return mDefend;
 		}
 	}
@@ -62,7 +62,7 @@ public class QuestSubdue : Quest
 		if (MyPlayer.ownedShip == mUnit && mTargetUnit == null)
 		{
 			// A missing or hostile source town makes the quest impossible from the start.
-			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == Diplomacy.Hostile)
+			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == GameConfig.Reaction.Hostile)
 			{
 				Complete(false);
 				return;
@@ -161,7 +161,7 @@ public class QuestSubdue : Quest
 			}
 			
 			// If the town being defended is destroyed, this quest is lost.
-			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == Diplomacy.Hostile)
+			if (mDefend == null || GameConfig.GetReaction(mDefend, mUnit) == GameConfig.Reaction.Hostile)
 			{
 				Complete(false);
 				break;

@@ -11,7 +11,7 @@ public class SkillInferno : TargetableSkill
 
 	public override NamedInt[] baseResources { get { if (reqRes == null) reqRes = new NamedInt[] { new NamedInt("powder", 3) }; return reqRes; } }
 	public override string skillIcon { get { return "Skill - Inferno"; } }
-	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Assault : SkillType.Defense; } }
+	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Combat : SkillType.Combat; } }
 	public override bool groundTargetOnly { get { return true; } }
 	public override float cooldown { get { return (mUnit.player != null && mUnit.player.Get<int>("spec") == 1) ? Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2")) : base.cooldown; } }
 	public override float baseCooldown { get { return 20f; } }
@@ -85,7 +85,7 @@ public class SkillInferno : TargetableSkill
 				}
 			}
 			PlayerItem.DamageType type = damageType;
-			if (type == PlayerItem.DamageType.None) type = PlayerItem.DamageType.Heat;
+			if (type == PlayerItem.DamageType.Direct) type = PlayerItem.DamageType.Heat;
 			string prefab = "Prefabs/Barrel - " + type.ToString();
 			if (UnityTools.LoadResource(prefab, typeof(GameObject)) == null) prefab = "Prefabs/Barrel - Heat";
 			tno.Send("OnInferno", Target.All, prefab, start, vel, rot, UnityEngine.Random.Range(0.8f, 1.2f), strength, duration, cling);

@@ -11,7 +11,7 @@ public class SkillPoison : TargetableSkill
 
 	public override NamedInt[] baseResources { get { if (reqRes == null) reqRes = new NamedInt[] { new NamedInt("powder", 3) }; return reqRes; } }
 	public override string skillIcon { get { return "Skill - Poison"; } }
-	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Assault : SkillType.Defense; } }
+	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Combat : SkillType.Combat; } }
 	public override bool groundTargetOnly { get { return true; } }
 
 	public override float cooldown { get {

@@ -172,7 +172,7 @@ public class SkillRepair : GameSkill
 
 			GameObject go = Drararix.DynamicRoot.Create(mPrefab);
 			mTarget = NGUITools.AddMissingComponent<GameTarget>(go);
-			mTarget.snapping = GameTarget.Snapping.Both;
+			mTarget.snapping = GameTarget.Snapping.FriendlyUnit;
 			mTarget.onUpdate = UpdateTarget;
 			mTarget.layerMask = mRaycastMask;
 			mTarget.color = Color.red;
@@ -229,7 +229,7 @@ public class SkillRepair : GameSkill
 				mShip.ForceBrake();
 
 				if (mDesiredTarget == MyPlayer.ship)
-					UIProTip.Hide(UIProTip.Tip.Repair, true);
+					UIProTip.Hide(ProTip.Repair, true);
 
 				StartRepairs(mDesiredTarget.id);
 				return true;

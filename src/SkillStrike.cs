@@ -31,7 +31,7 @@ public class SkillStrike : TargetableSkill
 	}
 
 	public override string skillIcon { get { return "Skill - Strike"; } }
-	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Support : SkillType.Combat; } }
+	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Generic : SkillType.Combat; } }
 	public override float baseCooldown { get { return 8f; } }
 	public override bool isAffectedByFog { get { return false; } }
 	public override float targetRadius { get { return 3f; } }

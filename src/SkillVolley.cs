@@ -56,7 +56,7 @@ public abstract class SkillVolley : TargetableSkill
 		{
 			if (mTarget != null)
 			{
-				UIProTip.Show(UIProTip.Hint.VolleyMaxRange);
+				UIProTip.Show(ProTip.VolleyMaxRange);
 				mTarget.color = Color.yellow;
 			}
 			return "Target not in view";
@@ -91,9 +91,9 @@ public abstract class SkillVolley : TargetableSkill
 
 		if (mUnit == MyPlayer.ship)
 		{
-			UIProTip.Hide(UIProTip.Hint.Volley, true);
-			UIProTip.Hide(UIProTip.Hint.VolleyMaxRange, true);
-			UIProTip.Show(UIProTip.Hint.MortarRange);
+			UIProTip.Hide(ProTip.Volley, true);
+			UIProTip.Hide(ProTip.VolleyMaxRange, true);
+			UIProTip.Show(ProTip.MortarRange);
 		}
 
 		float damage = this.damage;

@@ -180,7 +180,7 @@ public class TeamManager : TNBehaviour
             GameTown town = GameTown.list[i];
 
             // Skip factions that we're hostile towards
-            if (GameConfig.GetReaction(town.factionID, factionID) == CharacterReaction.Hostile) continue;
+            if (GameConfig.GetReaction(town.factionID, factionID) == GameConfig.Reaction.Hostile) continue;
 
             // Can't respawn a town that can't create ships
             if (town.canCreateShips)

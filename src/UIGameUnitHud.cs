@@ -61,7 +61,7 @@ public class UIGameUnitHud : MonoBehaviour
         {
             GameShip ship = unit as GameShip;
 
-            if (ship != null && (ship.adversary != GameShip.Adversary.None || ship.bossTier > 2))
+            if (ship != null && (ship.adversary != 0 || ship.bossTier > 2))
             {
                 nameLabel.text = "*** " + unit.name + " ***";
                 return;
@@ -185,7 +185,7 @@ public class UIGameUnitHud : MonoBehaviour
         if (mLastFaction != unit.factionID)
         {
             mLastFaction = unit.factionID;
-            DataNode fac = GameConfig.GetFaction(unit.factionID);
+            TNet.DataNode fac = GameConfig.GetFaction(unit.factionID);
             if (fac != null)
             {
                 nameLabel.gradientTop = fac.GetChild<Color>("name0");

@@ -52,7 +52,7 @@ namespace Drararix
 			{
 				if (ShipCameraTarget.target != null)
 				{
-					Rigidbody rb = CameraTarget.target.rigidbody;
+					Rigidbody rb = ShipCameraTarget.target.rigidbody;
 
 					if (rb != null)
 					{
