@@ -1,0 +1,12 @@
+/// <summary>
+/// Well-known faction IDs.
+/// </summary>
+
+static public class GameFaction
+{
+	/// <summary>
+	/// Pirates.
+	/// </summary>
+
+	public const int Crew = 0;
+}
