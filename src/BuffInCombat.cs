@@ -12,7 +12,7 @@ public class BuffInCombat : Buff
 
 		if (MyPlayer.ownedShip == mUnit)
 		{
-			MyPlayer.CompleteBonus(Quest.Bonus.Stealthy);
+			MyPlayer.CompleteBonus(Quest.Bonus.Stealthy, false);
 		}
 	}
 

@@ -95,6 +95,7 @@ public class GameTown : GameUnit
 	public override Visibility mapVisibility { get { return Visibility.OnceVisited; } }
 	public override string mapIcon { get { return "Map Icon - Town"; } }
 	public override string unitType { get { return "Town"; } }
+	public override float sightRange { get { return 30f; } }
 
 	/// <summary>
 	/// Building models, placed on the building spots as the town grows.

@@ -15,35 +15,52 @@ public class PFObstacle : MonoBehaviour
 	public float radius = 2f;
 
 	[System.NonSerialized] bool mActive = true;
+	[System.NonSerialized] bool mSuspended = false;
+	[System.NonSerialized] bool mBlocking = true;
 	[System.NonSerialized] PFNode mCenter;
 	[System.NonSerialized] List<PFNode> mBlocked = new List<PFNode>();
 
 	/// <summary>
-	/// Whether the obstacle currently blocks its cells.
+	/// Whether the obstacle blocks its cells (a flying airship doesn't).
 	/// </summary>
 
-	public bool isActive { get { return mActive; } }
+	public bool isActive
+	{
+		get { return mActive; }
+		set { if (mActive != value) lock (Pathfinding.mLock) { mActive = value; UpdateBlocking(); } }
+	}
 
 	/// <summary>
-	/// Stop blocking the cells. Called under Pathfinding.mLock.
+	/// Stop blocking the cells while the owner's own path is found. Called under Pathfinding.mLock.
 	/// </summary>
 
 	public void Deactivate ()
 	{
-		if (!mActive) return;
-		mActive = false;
-		for (int i = 0; i < mBlocked.size; ++i) --mBlocked[i].blockers;
+		mSuspended = true;
+		UpdateBlocking();
 	}
 
 	/// <summary>
-	/// Block the cells again. Called under Pathfinding.mLock.
+	/// Block the cells again after the owner's path was found. Called under Pathfinding.mLock.
 	/// </summary>
 
 	public void Reactivate ()
 	{
-		if (mActive) return;
-		mActive = true;
-		for (int i = 0; i < mBlocked.size; ++i) ++mBlocked[i].blockers;
+		mSuspended = false;
+		UpdateBlocking();
+	}
+
+	/// <summary>
+	/// Raise or lower the blocked cells' counts to match the state.
+	/// </summary>
+
+	void UpdateBlocking ()
+	{
+		bool blocking = mActive && !mSuspended;
+		if (blocking == mBlocking) return;
+		mBlocking = blocking;
+		int delta = blocking ? 1 : -1;
+		for (int i = 0; i < mBlocked.size; ++i) mBlocked[i].blockers += delta;
 	}
 
 	/// <summary>
@@ -78,7 +95,7 @@ public class PFObstacle : MonoBehaviour
 					float dz = node.pos.z - pos.z;
 					if (dx * dx + dz * dz > sqr && node != center) continue;
 					mBlocked.Add(node);
-					if (mActive) ++node.blockers;
+					if (mBlocking) ++node.blockers;
 				}
 			}
 		}
@@ -90,7 +107,7 @@ public class PFObstacle : MonoBehaviour
 
 	void Clear ()
 	{
-		if (mActive) for (int i = 0; i < mBlocked.size; ++i) --mBlocked[i].blockers;
+		if (mBlocking) for (int i = 0; i < mBlocked.size; ++i) --mBlocked[i].blockers;
 		mBlocked.Clear();
 		mCenter = null;
 	}

@@ -17,7 +17,7 @@ using UnityEngine;
 public abstract class Quest : Attachable
 {
 	/// <summary>
-	/// Optional objectives offered with a quest ("<Bonus>" and "<Bonus> Info" are their texts).
+	/// Optional objectives offered with a quest (the localization keys are the bonus name and the name plus " Info").
 	/// </summary>
 
 	public enum Bonus
@@ -223,6 +223,11 @@ public abstract class Quest : Attachable
 
 		if (mine)
 		{
+			if (MyPlayer.target != null && MyPlayer.target == targetUnit) MyPlayer.target = null;
+
+			// The quest item leaves the cargo first, making room for the reward item
+			if (item != null) MyPlayer.RemoveItem(item);
+
 			if (success)
 			{
 				float mul = 1f + 0.5f * CountAchievedBonuses();
@@ -236,7 +241,7 @@ public abstract class Quest : Attachable
 				}
 
 				MyPlayer.AddResources(list);
-				if (rewardItem != null) MyPlayer.AddItem(rewardItem);
+				if (rewardItem != null) MyPlayer.AddItem(rewardItem, true, false, item == null);
 
 				GameTown town = string.IsNullOrEmpty(source) ? null : GameTown.Find(source);
 
@@ -250,13 +255,7 @@ public abstract class Quest : Attachable
 				NGUITools.PlaySound(GameAudio.instance.questComplete);
 			}
 
-			if (MyPlayer.target != null && MyPlayer.target == targetUnit) MyPlayer.target = null;
-
-			if (item != null)
-			{
-				MyPlayer.RemoveItem(item);
-				MyPlayer.Sync();
-			}
+			if (item != null) MyPlayer.Sync();
 		}
 
 		if (item == null) Destroy(this);
@@ -322,7 +321,7 @@ public abstract class Quest : Attachable
 	}
 
 	/// <summary>
-	/// Localized description: the info key's text (or "<key> Detail" without one) with {0} = source and {1} = target.
+	/// Localized description: the info key's text (or the key plus " Detail" without one) with {0} = source and {1} = target.
 	/// </summary>
 
 	static public string FormatDescription (string key, string src, string tgt, string infoKey)

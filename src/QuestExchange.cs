@@ -35,6 +35,9 @@ public class QuestExchange : Quest
 			UIDialogWindow.Show(item.name, FormatDescription(GetType().ToString(), source, target, null), rewards, null, null);
 			NGUITools.PlaySound(GameAudio.instance.questComplete);
 			Track();
+
+			MyPlayer.syncNeeded = true;
+			MyPlayer.saveNeeded = true;
 		}
 	}
 }

@@ -381,7 +381,7 @@ public class QuestZPL : Quest
 
 	void OnKill (GameUnit unit)
 	{
-		if (unit != null && mTargetUnit == unit && tno.isMine)
+		if (unit != null && targetUnit == unit && tno.isMine)
 		{
 			Complete(true);
 		}

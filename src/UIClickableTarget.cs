@@ -53,8 +53,8 @@ public class UIClickableTarget : MonoBehaviour
 
 	public void MakeNotInteractable ()
 	{
-		Collider col = icon.GetComponent<Collider>();
-		if (col != null) col.enabled = false;
+		Collider[] cols = GetComponentsInChildren<Collider>();
+		for (int i = 0; i < cols.Length; ++i) cols[i].enabled = false;
 		onClick = null;
 	}
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using TNet;
 
 /// <summary>
-/// Skill bar button: shows a skill's icon and its remaining cooldown; a click (or its key binding)
+/// Skill bar button: shows a skill's icon and the seconds of cooldown left; a click (or its key binding)
 /// activates the skill, or cancels it while it's being aimed.
 /// </summary>
 
@@ -13,10 +13,10 @@ public class UISkillIcon : MonoBehaviour
 	public UISprite icon;
 
 	/// <summary>
-	/// Filled sprite over the icon, covering the part of the cooldown that's left.
+	/// Seconds of cooldown left, empty when the skill is ready.
 	/// </summary>
 
-	public UISprite cooldown;
+	public UILabel cooldown;
 
 	/// <summary>
 	/// Optional sprite shown while the skill is active (being aimed).
@@ -58,9 +58,9 @@ public class UISkillIcon : MonoBehaviour
 	void Update ()
 	{
 		if (skill == null) return;
-		float cd = skill.cooldown;
-		cooldown.fillAmount = (cd > 0f) ? Mathf.Clamp01(skill.activeCooldown / cd) : 0f;
-		icon.alpha = skill.isUsable ? 1f : 0.5f;
+		float left = skill.activeCooldown;
+		cooldown.text = (left > 0f) ? Mathf.CeilToInt(left).ToString() : "";
+		icon.alpha = (skill.isUsable && left <= 0f) ? 1f : 0.5f;
 		if (highlight != null) highlight.enabled = (GameSkill.activeSkill == skill);
 	}
 

@@ -30,17 +30,22 @@ static public class UIWindow
 
 	static public void Show (UIPanel panel)
 	{
-		if (panel == null || (mCurrent == panel && panel.gameObject.activeSelf)) return;
+		if (panel == null) return;
 
-		if (mCurrent != null)
+		if (mCurrent != panel)
 		{
-			mCurrent.gameObject.SetActive(false);
-			mHistory.Remove(mCurrent);
-			mHistory.Add(mCurrent);
-		}
+			if (mCurrent != null)
+			{
+				mCurrent.gameObject.SetActive(false);
+				mHistory.Remove(mCurrent);
+				mHistory.Add(mCurrent);
+			}
 
-		mHistory.Remove(panel);
-		mCurrent = panel;
+			mHistory.Remove(panel);
+			mCurrent = panel;
+		}
+		else if (panel.gameObject.activeSelf) return;
+
 		panel.gameObject.SetActive(true);
 		NGUITools.PlaySound(showSound);
 	}

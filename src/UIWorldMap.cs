@@ -68,14 +68,10 @@ public class UIWorldMap : MonoBehaviour
 			for (int i = 0; i < mZones.size; ++i) NGUITools.Destroy(mZones[i].gameObject);
 			mZones.Clear();
 
-			float offset = (world.size - 1) * 0.5f;
-
 			for (int i = 0; i < world.zones.Length; ++i)
 			{
-				ZoneData zone = world.zones[i];
 				GameObject go = NGUITools.AddChild(gameObject, zonePrefab);
-				go.name = "Zone " + zone.id;
-				go.transform.localPosition = new Vector3((zone.x - offset) * cellSize, (zone.y - offset) * cellSize, 0f);
+				go.name = "Zone " + i;
 
 				UIZoneInfo zi = go.GetComponent<UIZoneInfo>();
 				zi.map = this;
@@ -88,10 +84,13 @@ public class UIWorldMap : MonoBehaviour
 			}
 		}
 
+		float offset = (world.size - 1) * 0.5f;
+
 		for (int i = 0; i < mZones.size; ++i)
 		{
 			UIZoneInfo zi = mZones[i];
 			zi.zone = world.zones[i];
+			zi.button.transform.localPosition = new Vector3((zi.zone.x - offset) * cellSize, (zi.zone.y - offset) * cellSize, 0f);
 			zi.button.GetComponent<UISprite>().color = zi.zone.isBlocked ? blockedColor : GameConfig.GetFactionColor(zi.zone.dominantFaction);
 		}
 

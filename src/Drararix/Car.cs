@@ -216,7 +216,6 @@ namespace Drararix
 		{
 			if (!isActive) return;
 
-			float mass = mRb.mass;
 			float speed = currentSpeed;
 			Vector3 dir = flatForward;
 
@@ -227,7 +226,7 @@ namespace Drararix
 			{
 				float rel = relativeTorque * Mathf.Sign(power);
 				float thrust = power * effectiveEngineTorque * (1f - Mathf.Clamp01(rel));
-				mRb.AddForce(dir * (thrust * mass));
+				mRb.AddForce(dir * thrust, ForceMode.Acceleration);
 			}
 
 			// Steering: the yaw rate follows the wheel, growing with speed up to 2 units per second
@@ -239,7 +238,7 @@ namespace Drararix
 
 			// Steering never holds back a turn made in the steered direction (turning in place may be faster)
 			if (steer == 0f || Mathf.Sign(yaw) != Mathf.Sign(steer) || Mathf.Abs(yaw) < Mathf.Abs(targetYaw))
-				mRb.AddRelativeTorque(0f, (targetYaw - yaw) * 4f * mass, 0f);
+				mRb.AddRelativeTorque(0f, (targetYaw - yaw) * 4f, 0f, ForceMode.Acceleration);
 
 			// Turning in place when slow
 			if (steer != 0f && Mathf.Abs(relativeSpeed) < 1f) TurnInPlace(steer);
@@ -254,7 +253,7 @@ namespace Drararix
 				if (mag > 0.001f)
 				{
 					float decel = Mathf.Min(effectiveBrakeTorque, mag / Time.deltaTime);
-					mRb.AddForce(vel * (-decel * mass / mag));
+					mRb.AddForce(vel * (-decel / mag), ForceMode.Acceleration);
 				}
 			}
 		}
@@ -267,7 +266,7 @@ namespace Drararix
 		{
 			float max = stationaryTurning;
 			float yaw = mRb.angularVelocity.y;
-			if (Mathf.Abs(yaw) < max) mRb.AddRelativeTorque(0f, turn * (1f - Mathf.Abs(relativeSpeed)) * max * 4f * mRb.mass, 0f);
+			if (Mathf.Abs(yaw) < max) mRb.AddRelativeTorque(0f, turn * (1f - Mathf.Abs(relativeSpeed)) * max * 4f, 0f, ForceMode.Acceleration);
 		}
 	}
 }

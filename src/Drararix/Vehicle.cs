@@ -7,6 +7,7 @@ namespace Drararix
 	/// A unit that moves with a rigidbody: it has movement axes, a brake, explodes when destroyed and syncs its motion.
 	/// </summary>
 
+	[RequireComponent(typeof(Rigidbody))]
 	public abstract class Vehicle : GameUnit
 	{
 		// How often the owner sends the vehicle's motion to others (picked value: no source).

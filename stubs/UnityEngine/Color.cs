@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Color: an RGBA float colour.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -93,7 +94,7 @@ namespace UnityEngine
 		public bool Equals (Color o) { return this == o; }
 		public override bool Equals (object o) { return o is Color c && this == c; }
 		public override int GetHashCode () { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
-		public override string ToString () { return "RGBA(" + r.ToString("F3") + ", " + g.ToString("F3") + ", " + b.ToString("F3") + ", " + a.ToString("F3") + ")"; }
+		public override string ToString () { return "RGBA(" + r.ToString("F3", CultureInfo.InvariantCulture) + ", " + g.ToString("F3", CultureInfo.InvariantCulture) + ", " + b.ToString("F3", CultureInfo.InvariantCulture) + ", " + a.ToString("F3", CultureInfo.InvariantCulture) + ")"; }
 	}
 
 	/// <summary>RGBA colour with byte components.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's geometry structs: Ray, Plane, Bounds and Rect.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -180,6 +181,6 @@ namespace UnityEngine
 		static public bool operator != (Rect a, Rect b) { return !(a == b); }
 		public override bool Equals (object o) { return o is Rect r && this == r; }
 		public override int GetHashCode () { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
-		public override string ToString () { return "(x:" + x.ToString("F2") + ", y:" + y.ToString("F2") + ", width:" + width.ToString("F2") + ", height:" + height.ToString("F2") + ")"; }
+		public override string ToString () { return "(x:" + x.ToString("F2", CultureInfo.InvariantCulture) + ", y:" + y.ToString("F2", CultureInfo.InvariantCulture) + ", width:" + width.ToString("F2", CultureInfo.InvariantCulture) + ", height:" + height.ToString("F2", CultureInfo.InvariantCulture) + ")"; }
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Vector2: a 2D vector with the engine's math.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -95,7 +96,7 @@ namespace UnityEngine
 		public bool Equals (Vector2 o) { return x.Equals(o.x) && y.Equals(o.y); }
 		public override bool Equals (object o) { return o is Vector2 v && Equals(v); }
 		public override int GetHashCode () { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
-		public override string ToString () { return "(" + x.ToString("F1") + ", " + y.ToString("F1") + ")"; }
-		public string ToString (string format) { return "(" + x.ToString(format) + ", " + y.ToString(format) + ")"; }
+		public override string ToString () { return "(" + x.ToString("F1", CultureInfo.InvariantCulture) + ", " + y.ToString("F1", CultureInfo.InvariantCulture) + ")"; }
+		public string ToString (string format) { return "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) + ")"; }
 	}
 }

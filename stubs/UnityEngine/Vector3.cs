@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Vector3: a 3D vector with the engine's math.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -173,7 +174,7 @@ namespace UnityEngine
 		public bool Equals (Vector3 o) { return x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z); }
 		public override bool Equals (object o) { return o is Vector3 v && Equals(v); }
 		public override int GetHashCode () { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
-		public override string ToString () { return "(" + x.ToString("F1") + ", " + y.ToString("F1") + ", " + z.ToString("F1") + ")"; }
-		public string ToString (string format) { return "(" + x.ToString(format) + ", " + y.ToString(format) + ", " + z.ToString(format) + ")"; }
+		public override string ToString () { return "(" + x.ToString("F1", CultureInfo.InvariantCulture) + ", " + y.ToString("F1", CultureInfo.InvariantCulture) + ", " + z.ToString("F1", CultureInfo.InvariantCulture) + ")"; }
+		public string ToString (string format) { return "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) + ", " + z.ToString(format, CultureInfo.InvariantCulture) + ")"; }
 	}
 }

@@ -227,7 +227,7 @@ static public class NGUITools
 	/// The object's component of the type, added when missing.
 	/// </summary>
 
-	static public T AddMissingComponent<T> (GameObject go) where T : Component
+	static public T AddMissingComponent<T> (this GameObject go) where T : Component
 	{
 		T comp = go.GetComponent<T>();
 		if (comp == null) comp = go.AddComponent<T>();
