@@ -124,6 +124,7 @@ public class GameTown : GameUnit
 	[System.NonSerialized] Vector3 mRespawnPos;
 	[System.NonSerialized] float mNextQuest = 0f;
 	[System.NonSerialized] RandomGenerator mRand;
+	[System.NonSerialized] SphereCollider mTrigger;
 
 	/// <summary>
 	/// Number of completed tasks the town needs to grow.
@@ -388,13 +389,11 @@ public class GameTown : GameUnit
 		dock.town = this;
 
 		// Ships dock by entering this trigger
-		var col = GetComponent<SphereCollider>();
-
-		if (col == null)
+		if (mTrigger == null)
 		{
-			col = gameObject.AddComponent<SphereCollider>();
-			col.isTrigger = true;
-			col.radius = dockRadius;
+			mTrigger = gameObject.AddComponent<SphereCollider>();
+			mTrigger.isTrigger = true;
+			mTrigger.radius = dockRadius;
 		}
 	}
 
@@ -416,7 +415,7 @@ public class GameTown : GameUnit
 		PlaceBuildings();
 
 		// The trigger sits on the dock
-		GetComponent<SphereCollider>().center = transform.InverseTransformPoint(dockPos);
+		mTrigger.center = transform.InverseTransformPoint(dockPos);
 	}
 
 	protected override void Update ()
@@ -442,7 +441,7 @@ public class GameTown : GameUnit
 		if (GameConfig.GetReaction(this, ship) == GameConfig.Reaction.Hostile) return;
 
 		ship.dockedTown = this;
-		if ((object)ship == MyPlayer.ownedShip) UIGameWindow.ShowTownUI(this);
+		if (ship == MyPlayer.ownedShip) UIGameWindow.ShowTownUI(this);
 	}
 
 	void OnTriggerExit (Collider col)

@@ -62,7 +62,7 @@ static public class GameWorld
 	/// Zone of the current channel, or null when not in a world zone.
 	/// </summary>
 
-	static public ZoneData region { get { return GetZone(TNManager.channelID, false); } }
+	static public ZoneData region { get { return TNManager.isInChannel ? GetZone(TNManager.channelID, false) : null; } }
 
 	/// <summary>
 	/// Climate of the current zone.

@@ -116,7 +116,7 @@ public class ZoneCreator : MonoBehaviour
 
 	void OnDestroy ()
 	{
-		if (terrain == generator.terrain) terrain = null;
+		terrain = null;
 		GameZone.isReady = false;
 	}
 

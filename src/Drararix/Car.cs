@@ -243,8 +243,9 @@ namespace Drararix
 			// Turning in place when slow
 			if (steer != 0f && Mathf.Abs(relativeSpeed) < 1f) TurnInPlace(steer);
 
-			// Brake: decelerate against the horizontal motion
-			if (brake || mBrakeRelease > Time.time)
+			// Brake: decelerate against the horizontal motion. Coasting without throttle also slows down
+			// (GameShip gives a weaker brake torque when the brake is not held).
+			if (brake || mBrakeRelease > Time.time || power == 0f)
 			{
 				Vector3 vel = mRb.velocity;
 				vel.y = 0f;
