@@ -497,7 +497,7 @@ public class Pathfinding : MonoBehaviour
 
 		// Is this node passable?
 		bool checkHeight = (minHeight != float.MinValue || maxHeight != float.MaxValue);
-		isPassable = (node.isValid && (ignoreObstacles || node.blockers == 0) && (node.blockers == 0) && (!reachable || node.isReachable));
+		isPassable = (node.isValid && (ignoreObstacles || node.blockers == 0) && (!reachable || node.isReachable));
 
 		if (isPassable)
 		{

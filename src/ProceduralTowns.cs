@@ -217,7 +217,7 @@ public class ProceduralTowns : MonoBehaviour
 		if (Physics.CheckSphere(node.pos, 1f, sphereCheckLayers)) return -1;
 
 		// Town spots need to be far away from buildings
-		Vector3 p = new Vector3(x, 0f, y);
+		Vector3 p = new Vector3(node.pos.x, 0f, node.pos.z);
 
 		for (int i = 0; i < GameBuilding.list.size; ++i)
 		{

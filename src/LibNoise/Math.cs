@@ -3,12 +3,12 @@
  */
 namespace LibNoise
 {
-	public static class Math
+	static public class Math
 	{
 		/// <summary>
 		/// The smaller of the two values.
 		/// </summary>
 
-		public static double GetSmaller (double a, double b) { return (a < b) ? a : b; }
+		static public double GetSmaller (double a, double b) { return (a < b) ? a : b; }
 	}
 }

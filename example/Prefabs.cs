@@ -1,0 +1,232 @@
+using System;
+using UnityEngine;
+using TNet;
+
+/// <summary>
+/// The prefabs the game loads by resource path, with placeholder art: what the project's prefab files held.
+/// Each is built inactive (root first deactivated, then its components added) and registered with the engine.
+/// </summary>
+
+static public class Prefabs
+{
+	static readonly string[] mTownCultures = { "Nordic", "European", "Asian", "Tropical", "Middle Eastern" };
+	static readonly string[] mPlain =
+	{
+		"Prefabs/Explosion - Water", "Prefabs/Explosion - Terrain", "Prefabs/Explosion - Medium Ship",
+		"Prefabs/Explosion - Water Barrel", "Prefabs/Explosion - Water Barrel 2", "Prefabs/Splash - Medium",
+		"Prefabs/Splash - Huge", "Prefabs/Sinking Ship", "Prefabs/Wake 13", "Prefabs/Ghost 13",
+		"Prefabs/Fire Effect", "Prefabs/Landing Effect", "Prefabs/Takeoff Effect", "Prefabs/Marker",
+	};
+
+	/// <summary>
+	/// Register every prefab: the player, the ships named in the config, towns, projectiles, effects, targets and loot.
+	/// </summary>
+
+	static public void Register ()
+	{
+		GameObject player = Scenes.Root("Player");
+		player.AddComponent<TNObject>();
+		player.AddComponent<GamePlayer>();
+		Engine.RegisterPrefab("Prefabs/Player", player);
+
+		// One prefab per ship of the config ("flying" ones are airships)
+		TextAsset config = Resources.Load<TextAsset>("Config/Config");
+		DataNode ships = (config != null) ? DataNode.Read(config.bytes).GetChild("Ships") : null;
+
+		if (ships != null)
+		{
+			foreach (DataNode ship in ships.children)
+				Engine.RegisterPrefab("Ships/" + ship.name, Ship(ship.name, ship.GetChild<bool>("flying")));
+		}
+
+		foreach (string culture in mTownCultures) Engine.RegisterPrefab("Towns/" + culture, Town(culture));
+
+		// Projectiles: cannonballs of every damage type, barrels
+		foreach (string type in Enum.GetNames(typeof(PlayerItem.DamageType)))
+		{
+			Cannonball<Projectile>("Prefabs/Cannonball - " + type);
+			Cannonball<ExplosiveProjectile>("Prefabs/Cannonball - Dragon " + type).effect = "DamageAOE";
+			Cannonball<ExplosiveProjectile>("Prefabs/Barrel - " + type).effect = "DamageAOE";
+		}
+		Cannonball<Projectile>("Prefabs/Cannonball - Regular");
+		Cannonball<Projectile>("Prefabs/Cannonball - Shredding");
+		Cannonball<ExplosiveProjectile>("Prefabs/Cannonball - Explosive");
+		Cannonball<ExplosiveProjectile>("Prefabs/Cannonball - Dragon Fire").effect = "DamageAOE";
+		Cannonball<ExplosiveBarrel>("Prefabs/Explosive Barrel");
+		Cannonball<WaterBarrel>("Prefabs/Water Barrel");
+		Cannonball<ExplosiveProjectile>("Prefabs/Poison Barrel").effect = "PoisonEffect";
+
+		GameObject sand = Scenes.Root("Sand Barrel");
+		sand.layer = LayerMask.NameToLayer("Projectile");
+		sand.AddComponent<TNObject>();
+		sand.AddComponent<Rigidbody>();
+		sand.AddComponent<SphereCollider>().radius = 0.3f;
+		sand.AddComponent<AudioSource>();
+		sand.AddComponent<ExplodeSandBarrel>();
+		Engine.RegisterPrefab("Prefabs/Sand Barrel", sand);
+
+		GameObject clear = Scenes.Root("Clear Sand");
+		clear.AddComponent<TNObject>();
+		clear.AddComponent<TreeInvalidator>();
+		Engine.RegisterPrefab("Prefabs/Clear Sand", clear);
+
+		// Effects by type name (also without the "Effect" suffix: "Fog" is FogEffect)
+		foreach (Type t in typeof(Effect).Assembly.GetTypes())
+		{
+			if (t.IsAbstract || !typeof(Effect).IsAssignableFrom(t)) continue;
+			GameObject eff = Scenes.Root(t.Name);
+			eff.AddComponent<TNObject>();
+			SphereCollider col = eff.AddComponent<SphereCollider>();
+			col.isTrigger = true;
+			col.radius = 5f;
+			eff.AddComponent(t);
+			Engine.RegisterPrefab("Effects/" + t.Name, eff);
+			if (t.Name.EndsWith("Effect")) Engine.RegisterPrefab("Effects/" + t.Name.Substring(0, t.Name.Length - 6), eff);
+		}
+
+		// Targets and highlights: a child renderer with its own material
+		foreach (string name in new string[] { "Water Target", "Ground Target", "Ground Highlight", "Red HL", "Green HL" })
+		{
+			GameObject go = Scenes.Root(name);
+			if (name.EndsWith("HL")) go.AddComponent<TNObject>();
+			Model(go);
+			Engine.RegisterPrefab("Prefabs/" + name, go);
+		}
+
+		// Effects without scripts: a particle system
+		foreach (string path in mPlain) Engine.RegisterPrefab(path, Particles(path.Substring(8)));
+		foreach (string type in Enum.GetNames(typeof(PlayerItem.DamageType)))
+		{
+			Engine.RegisterPrefab("Prefabs/Curse - " + type, Particles("Curse - " + type));
+			Engine.RegisterPrefab("Prefabs/Curse End - " + type, Particles("Curse End - " + type));
+		}
+
+		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
+	}
+
+	/// <summary>
+	/// A ship: GameShip (GameAirShip when flying) with its body, hull collider on the "Hull" layer, gunners,
+	/// the cannon points under "Cannons", the camera target and the pathfinding obstacle.
+	/// </summary>
+
+	static GameObject Ship (string name, bool flying)
+	{
+		GameObject go = Scenes.Root(name);
+		go.layer = LayerMask.NameToLayer("Hull");
+		go.AddComponent<TNObject>();
+		go.AddComponent<Rigidbody>().mass = 10f;
+		GameShip gs = flying ? go.AddComponent<GameAirShip>() : go.AddComponent<GameShip>();
+
+		BoxCollider hull = go.AddComponent<BoxCollider>();
+		hull.center = new Vector3(0f, 0.5f, 0f);
+		hull.size = new Vector3(1.6f, 1.2f, 4f);
+
+		Model(go).name = "Renderers";
+		gs.aimTarget = Scenes.Child(go, "Aim Target", new Vector3(0f, 1f, 0f)).transform;
+
+		GunnerCrew crew = go.AddComponent<GunnerCrew>();
+		GameObject cannons = Scenes.Child(go, "Cannons", Vector3.zero);
+		crew.cannonRoot = cannons.transform;
+
+		for (int i = 0; i < 4; ++i)
+		{
+			float side = (i < 2) ? -1f : 1f;
+			GameObject c = Scenes.Child(cannons, "Cannon " + i, new Vector3(0.8f * side, 0.6f, (i % 2 == 0) ? -0.8f : 0.8f));
+			c.transform.localRotation = Quaternion.Euler(0f, 90f * side, 0f);
+		}
+
+		Scenes.Child(go, "Camera Target", Vector3.zero).AddComponent<ShipCameraTarget>();
+		gs.obstacle = Scenes.Child(go, "Obstacle", Vector3.zero).AddComponent<PFObstacle>();
+
+		if (flying)
+		{
+			((GameAirShip)gs).offset = Scenes.Child(go, "Offset", Vector3.zero).transform;
+			gs.innateSkills = new string[] { "SkillAirShip" };
+		}
+		return go;
+	}
+
+	/// <summary>
+	/// A town of the culture: GameTown with its network object and a dock trigger.
+	/// </summary>
+
+	static GameObject Town (string culture)
+	{
+		GameObject go = Scenes.Root(culture + " Town");
+		go.AddComponent<TNObject>();
+		SphereCollider dock = go.AddComponent<SphereCollider>();
+		dock.isTrigger = true;
+		dock.radius = 6f;
+		go.AddComponent<GameTown>();
+		Model(go);
+		return go;
+	}
+
+	/// <summary>
+	/// A projectile on the "Projectile" layer: body, collider, the script and a placeholder model.
+	/// </summary>
+
+	static T Cannonball<T> (string path) where T : Projectile
+	{
+		GameObject go = Scenes.Root(path.Substring(8));
+		go.layer = LayerMask.NameToLayer("Projectile");
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<SphereCollider>().radius = 0.2f;
+		T p = go.AddComponent<T>();
+		p.mainRenderer = Model(go).GetComponent<Renderer>();
+		Engine.RegisterPrefab(path, go);
+		return p;
+	}
+
+	/// <summary>
+	/// Placeholder art: a child with a renderer and its own material.
+	/// </summary>
+
+	static GameObject Model (GameObject parent)
+	{
+		GameObject go = Scenes.Child(parent, "Model", Vector3.zero);
+		go.AddComponent<MeshFilter>();
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+		return go;
+	}
+
+	/// <summary>
+	/// A visual effect: only a particle system.
+	/// </summary>
+
+	static GameObject Particles (string name)
+	{
+		GameObject go = Scenes.Root(name);
+		go.AddComponent<ParticleSystem>();
+		return go;
+	}
+
+	/// <summary>
+	/// The unit's name tag and floating text, added under the HUD root.
+	/// </summary>
+
+	static GameObject UnitHud ()
+	{
+		GameObject go = Scenes.Root("Unit HUD");
+		go.layer = LayerMask.NameToLayer("UI");
+		go.AddComponent<UIWidget>();
+		go.AddComponent<UIFollowTarget>();
+		UIGameUnitHud hud = go.AddComponent<UIGameUnitHud>();
+		hud.nameLabel = Scenes.Label(go, "Name", "");
+		hud.healthLabel = Scenes.Label(go, "Health", "");
+		hud.starLabel = Scenes.Label(go, "Stars", "");
+		hud.country = Scenes.Child(go, "Country", Vector3.zero).AddComponent<UISprite>();
+		hud.hudText = Scenes.Child(go, "HUD Text", Vector3.zero).AddComponent<HUDText>();
+		return go;
+	}
+
+	/// <summary>
+	/// A template that code clones (icon, row): registered under a private path so it stays inactive.
+	/// </summary>
+
+	static public GameObject Template (GameObject go)
+	{
+		Engine.RegisterPrefab("Example/" + go.name, go);
+		return go;
+	}
+}
