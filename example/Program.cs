@@ -1,15 +1,91 @@
 using System;
+using System.Globalization;
+using UnityEngine;
 
 /// <summary>
-/// The start: does the engine's part. It registers what the scenes held, loads level 0 and runs frames,
-/// feeding device input from standard input, one line a step.
+/// The start: does the engine's part. It registers what the scenes held, loads level 0, hosts a local game
+/// and runs frames, feeding device input from standard input, one line a step:
+/// key NAME [seconds], click NAME, hover NAME, type TEXT, wait SECONDS, screen, quit.
 /// </summary>
 
 static public class Program
 {
 	static public int Main (string[] args)
 	{
-		Console.WriteLine("Example: the engine stand-in is not complete yet.");
+		Scenes.Register();
+		Application.LoadLevel(0);
+		Engine.Step();
+		Scenes.Host(args.Length > 0 ? args[0] : "Captain");
+
+		string line;
+
+		while (!Engine.quit && (line = Console.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) continue;
+			int space = line.IndexOf(' ');
+			string cmd = (space < 0) ? line : line.Substring(0, space);
+			string arg = (space < 0) ? "" : line.Substring(space + 1).Trim();
+
+			switch (cmd)
+			{
+				case "key": Key(arg); break;
+				case "click": Click(arg, false); break;
+				case "hover": Click(arg, true); break;
+				case "type":
+				if (!UIInput.Type(arg)) Console.WriteLine("No input is selected");
+				Engine.Step();
+				break;
+				case "wait": Engine.RunFor(Seconds(arg, 1f)); break;
+				case "screen": foreach (string s in UILabel.GetVisibleTexts()) Console.WriteLine(s); break;
+				case "quit": Application.Quit(); break;
+				default: Console.WriteLine("Unknown command: " + cmd); break;
+			}
+		}
 		return 0;
+	}
+
+	/// <summary>
+	/// Hold a key for the given seconds (one frame by default), then release it.
+	/// </summary>
+
+	static void Key (string arg)
+	{
+		string[] parts = arg.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		KeyCode key;
+
+		if (parts.Length == 0 || !Enum.TryParse(parts[0], true, out key))
+		{
+			Console.WriteLine("Unknown key: " + arg);
+			return;
+		}
+
+		Engine.SetKey(key, true);
+		if (parts.Length > 1) Engine.RunFor(Seconds(parts[1], 0.02f));
+		else Engine.Step();
+		Engine.SetKey(key, false);
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// Click (or hover) the active object of that name, as the mouse would: not when its collider is off.
+	/// </summary>
+
+	static void Click (string name, bool hover)
+	{
+		GameObject go = GameObject.Find(name);
+		Collider col = (go != null) ? go.GetComponent<Collider>() : null;
+
+		if (go == null) Console.WriteLine("No active object named " + name);
+		else if (col != null && !col.enabled) Console.WriteLine(name + " can't be clicked now");
+		else if (hover) UICamera.Hover(go);
+		else UICamera.Click(go);
+		Engine.Step();
+	}
+
+	static float Seconds (string s, float def)
+	{
+		float f;
+		return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : def;
 	}
 }

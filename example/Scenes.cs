@@ -1,0 +1,447 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using TNet;
+
+/// <summary>
+/// What the scenes held: the builders of level 0 (the menu), "2. WorldGen" (the world map) and "3. Procedural"
+/// (a zone), the windows the code opens, and the menu's part that no script holds (Host).
+/// Objects are built under inactive roots, wired, then activated, so Awake sees the wired fields.
+/// </summary>
+
+static public class Scenes
+{
+	const uint configUID = 1;
+	const uint zoneUID = 2;
+	const uint teamUID = 3;
+
+	/// <summary>
+	/// Register the scenes (index = order) and the prefabs.
+	/// </summary>
+
+	static public void Register ()
+	{
+		Engine.RegisterScene("0", BuildMenu);
+		Engine.RegisterScene("2. WorldGen", BuildWorldGen);
+		Engine.RegisterScene("3. Procedural", BuildProcedural);
+		Prefabs.Register();
+	}
+
+	/// <summary>
+	/// The menu's part: name the player, load the character, then host a local server and connect (J3).
+	/// </summary>
+
+	static public void Host (string playerName)
+	{
+		TNManager.playerName = playerName;
+		GamePlayer.Load(null);
+		GlobalManager.instance.StartServer(false);
+	}
+
+	/// <summary>
+	/// Level 0: GlobalManager before GameConfig (which needs the network client), GameAudio and the menu UI.
+	/// </summary>
+
+	static public void BuildMenu ()
+	{
+		GameObject global = Root("Global Manager");
+		global.AddComponent<GlobalManager>();
+
+		GameObject config = Root("Game Config");
+		config.AddComponent<TNObject>().uid = configUID;
+		config.AddComponent<GameConfig>();
+
+		GameObject audio = Root("Game Audio");
+		audio.AddComponent<AudioSource>();
+		GameAudio ga = audio.AddComponent<GameAudio>();
+		foreach (FieldInfo f in typeof(GameAudio).GetFields(BindingFlags.Public | BindingFlags.Instance))
+			if (f.FieldType == typeof(AudioClip)) f.SetValue(ga, Clip(f.Name));
+
+		GameObject ui = BuildUI();
+		Label(ui, "Version", "").gameObject.AddComponent<UIVersion>();
+
+		// Mods window (shown when mods exist), the main menu, and the auto-connect panel
+		UIModList mods = Child(ui, "Mods", Vector3.zero).AddComponent<UIModList>();
+		mods.modMenu = Panel(ui, "Mod Menu");
+		mods.grid = Child(mods.modMenu.gameObject, "Grid", Vector3.zero).AddComponent<UIGrid>();
+		mods.closeButton = Button(mods.modMenu.gameObject, "Done", "Done");
+		mods.mainMenu = Panel(ui, "Main Menu");
+		Label(mods.mainMenu.gameObject, "Title", "Main Menu");
+		mods.autoConnect = Panel(ui, "Auto Connect");
+		Label(mods.autoConnect.gameObject, "Title", "Connecting...");
+		mods.enableWhenDone = new GameObject[0];
+
+		GameObject row = Root("Mod Row");
+		row.layer = ui.layer;
+		UIModItem item = row.AddComponent<UIModItem>();
+		item.nameLabel = Label(row, "Name", "");
+		item.versionLabel = Label(row, "Version", "");
+		item.toggle = Child(row, "Toggle", Vector3.zero).AddComponent<UIToggle>();
+		Child(item.toggle.gameObject, "Toggle", Vector3.zero).AddComponent<BoxCollider>();
+		mods.rowPrefab = Prefabs.Template(row);
+
+		global.SetActive(true);
+		config.SetActive(true);
+		audio.SetActive(true);
+		ui.SetActive(true);
+	}
+
+	/// <summary>
+	/// "2. WorldGen": the world map with one button per zone, and the play button.
+	/// </summary>
+
+	static public void BuildWorldGen ()
+	{
+		GameObject ui = BuildUI();
+		UIPanel panel = Panel(ui, "World Map");
+		panel.gameObject.SetActive(true);
+
+		UIWorldMap map = panel.gameObject.AddComponent<UIWorldMap>();
+		map.regionTitle = Label(panel.gameObject, "Region Title", "");
+		map.regionInfo = Label(panel.gameObject, "Region Info", "");
+		map.factionTitle = Label(panel.gameObject, "Faction Title", "");
+		map.factionInfo = Label(panel.gameObject, "Faction Info", "");
+		map.clickSound = Clip("click");
+		map.errorSound = Clip("error");
+
+		// The zone button the map clones, one per zone
+		GameObject zone = Root("Zone");
+		zone.layer = ui.layer;
+		zone.AddComponent<UISprite>();
+		zone.AddComponent<BoxCollider>();
+		zone.AddComponent<UIZoneInfo>();
+		Child(zone, "Highlight", Vector3.zero).AddComponent<UISprite>();
+		Child(zone, "Player", Vector3.zero).AddComponent<UISprite>();
+		map.zonePrefab = Prefabs.Template(zone);
+
+		UIButton play = Button(panel.gameObject, "Play", "Play");
+		play.gameObject.AddComponent<UIPlayButton>().transitionPanel = Panel(ui, "Transition");
+		map.acceptButton = play.gameObject;
+		ui.SetActive(true);
+	}
+
+	/// <summary>
+	/// "3. Procedural": the zone (GameZone, terrain generation, towns, teams), the player's creation,
+	/// the follow camera and the HUD.
+	/// </summary>
+
+	static public void BuildProcedural ()
+	{
+		GameObject zone = Root("Game Zone");
+		zone.AddComponent<TNObject>().uid = zoneUID;
+		zone.AddComponent<GameZone>();
+
+		GameObject team = Root("Team Manager");
+		team.AddComponent<TNObject>().uid = teamUID;
+		team.AddComponent<TeamManager>();
+
+		// Terrain: its corner sits below the sea so that heights straddle the water level
+		GameObject creator = Root("Zone Creator");
+		GameObject tgo = Child(creator, "Terrain", new Vector3(-128f, -12f, -128f));
+		tgo.layer = LayerMask.NameToLayer("Terrain");
+		Terrain terrain = tgo.AddComponent<Terrain>();
+		terrain.terrainData = new TerrainData();
+		terrain.terrainData.heightmapResolution = 129;
+		terrain.terrainData.size = new Vector3(256f, 30f, 256f);
+		tgo.AddComponent<TerrainCollider>();
+
+		CreateMaskedTerrain gen = Child(creator, "Generator", Vector3.zero).AddComponent<CreateMaskedTerrain>();
+		gen.terrain = terrain;
+		gen.islandMasks = new Texture2D[] { IslandMask(1), IslandMask(2) };
+		gen.curve1 = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		gen.curve2 = new AnimationCurve(new Keyframe(0f, 0.2f), new Keyframe(1f, 1f));
+		gen.control = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		gen.paintTerrain = Child(gen.gameObject, "Paint", Vector3.zero).AddComponent<PaintTerrain>();
+		gen.placeTrees = Child(gen.gameObject, "Trees", Vector3.zero).AddComponent<PlaceTrees>();
+		gen.placeShipWrecks = Child(gen.gameObject, "Wrecks", Vector3.zero).AddComponent<PlaceShipWrecks>();
+		gen.placeAmbiance = Child(gen.gameObject, "Ambiance", Vector3.zero).AddComponent<PlaceAmbiance>();
+		gen.placeAmbiance.prefabs = new GameObject[0];
+
+		ZoneCreator zc = creator.AddComponent<ZoneCreator>();
+		zc.generator = gen;
+		zc.towns = creator.AddComponent<ProceduralTowns>();
+
+		GameObject misc = Root("Zone Objects");
+		Child(misc, "Create Player", Vector3.zero).AddComponent<CreatePlayer>();
+		Child(misc, "Player Path", Vector3.zero).AddComponent<PlayerPath>();
+
+		GameObject loot = Root("Loot");
+		loot.layer = LayerMask.NameToLayer("Loot");
+		loot.AddComponent<Rigidbody>().isKinematic = true;
+		SphereCollider lc = loot.AddComponent<SphereCollider>();
+		lc.isTrigger = true;
+		lc.radius = 1f;
+		Child(misc, "References", Vector3.zero).AddComponent<References>().floatingLootPrefabs = new GameObject[] { Prefabs.Template(loot) };
+
+		Drararix.GamePrefabs gp = Child(misc, "Game Prefabs", Vector3.zero).AddComponent<Drararix.GamePrefabs>();
+		gp.cannonballSplash = Resources.Load<GameObject>("Prefabs/Splash - Medium");
+		gp.hullMat = new PhysicMaterial();
+		gp.noFrictionMat = new PhysicMaterial();
+
+		// The follow camera: target follower, ship camera with its offset/slide/tilt chain, main camera
+		GameObject follow = Root("Follow Player Ship");
+		Drararix.FollowCameraTarget fct = follow.AddComponent<Drararix.FollowCameraTarget>();
+		ShipCamera sc = Child(follow, "Ship Camera", Vector3.zero).AddComponent<ShipCamera>();
+		sc.tiltTransform = Child(sc.gameObject, "Tilt", Vector3.zero).transform;
+		sc.slideTransform = Child(sc.tiltTransform.gameObject, "Slide", Vector3.zero).transform;
+		sc.offsetTransform = Child(sc.slideTransform.gameObject, "Offset", new Vector3(0f, 0f, -10f)).transform;
+		GameObject cam = Child(sc.offsetTransform.gameObject, "Main Camera", new Vector3(0f, 12f, 0f));
+		cam.tag = "MainCamera";
+		cam.transform.localRotation = Quaternion.Euler(45f, 0f, 0f);
+		Camera mainCam = cam.AddComponent<Camera>();
+		cam.AddComponent<AudioListener>();
+		GameCamera gc = follow.AddComponent<GameCamera>();
+		gc.followTarget = fct;
+		gc.shipCamera = sc;
+
+		GameObject ui = BuildUI();
+		GameObject hud = Child(ui, "HUD", Vector3.zero);
+		UIHudRoot hr = hud.AddComponent<UIHudRoot>();
+		hr.gameCamera = mainCam;
+		hr.uiCamera = ui.GetComponentInChildren<Camera>();
+
+		// Minimap
+		GameObject mapCam = Child(misc, "Map Camera", new Vector3(0f, 100f, 0f));
+		mapCam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+		Camera mc = mapCam.AddComponent<Camera>();
+		mc.orthographic = true;
+		mc.enabled = false;
+		GameObject mapGo = Child(ui, "Map", Vector3.zero);
+		mapGo.AddComponent<UITexture>().width = 256;
+		mapGo.GetComponent<UITexture>().height = 256;
+		mapGo.AddComponent<BoxCollider>();
+		UIGameMap gm = mapGo.AddComponent<UIGameMap>();
+		gm.mapRenderer = mc;
+		GameObject icon = Root("Map Icon");
+		icon.layer = ui.layer;
+		icon.AddComponent<UISprite>();
+		icon.AddComponent<UIGameMapIcon>();
+		gm.iconPrefab = Prefabs.Template(icon);
+
+		// Quest log
+		UIQuestLog ql = Child(ui, "Quest Log", Vector3.zero).AddComponent<UIQuestLog>();
+		ql.container = Child(ql.gameObject, "Container", Vector3.zero).AddComponent<UIWidget>();
+		ql.grid = Child(ql.container.gameObject, "Grid", Vector3.zero).AddComponent<UIGrid>();
+		GameObject qrow = Root("Quest Row");
+		qrow.layer = ui.layer;
+		UIQuestLogItem qi = qrow.AddComponent<UIQuestLogItem>();
+		qi.nameLabel = Label(qrow, "Name", "");
+		qi.infoLabel = Label(qrow, "Info", "");
+		qi.checkmark = Child(qrow, "Checkmark", Vector3.zero).AddComponent<UISprite>();
+		ql.prefab = Prefabs.Template(qrow);
+
+		// Zone control bar and its contest button
+		UIZoneControl zct = Child(ui, "Zone Control", Vector3.zero).AddComponent<UIZoneControl>();
+		zct.spriteName = "Bar";
+		zct.spriteParent = Child(zct.gameObject, "Bars", Vector3.zero);
+		zct.indicator = Child(zct.gameObject, "Indicator", Vector3.zero).AddComponent<UIWidget>();
+		zct.indicator.width = 200;
+		zct.indicator.height = 10;
+		zct.indicatorTween = zct.indicator.gameObject.AddComponent<TweenAlpha>();
+		zct.contestButton = Button(zct.gameObject, "Contest", null);
+		zct.contestLabel = Label(zct.contestButton.gameObject, "Label", "");
+		zct.contestTween = zct.contestButton.gameObject.AddComponent<TweenScale>();
+		zct.label = Label(zct.gameObject, "Label", "");
+
+		// Stats and speed
+		GameObject stats = Child(ui, "Stats", Vector3.zero);
+		UIPlayerStats ps = stats.AddComponent<UIPlayerStats>();
+		ps.statName = Label(stats, "Names", "");
+		ps.fullStat = Label(stats, "Full", "");
+		ps.baseStat = Label(stats, "Base", "");
+		ps.bonusStat = Label(stats, "Bonus", "");
+		ps.resists = Label(stats, "Resists", "");
+		Label(ui, "Speed", "").gameObject.AddComponent<UIPlayerSpeed>();
+
+		zone.SetActive(true);
+		team.SetActive(true);
+		creator.SetActive(true);
+		misc.SetActive(true);
+		follow.SetActive(true);
+		ui.SetActive(true);
+	}
+
+	/// <summary>
+	/// The UI root of every scene (left inactive): event camera, game window with the menu, chat, status bar,
+	/// loading screen, dialog, tooltip and pro tips.
+	/// </summary>
+
+	static public GameObject BuildUI ()
+	{
+		GameObject ui = Root("UI Root");
+		ui.layer = LayerMask.NameToLayer("UI");
+		ui.AddComponent<UIRoot>();
+		GameObject cam = Child(ui, "Camera", Vector3.zero);
+		cam.AddComponent<Camera>().orthographic = true;
+		cam.AddComponent<UICamera>();
+
+		// Escape menu
+		UIGameWindow gw = Child(ui, "Game Window", Vector3.zero).AddComponent<UIGameWindow>();
+		gw.menu = Panel(ui, "Menu");
+		Button(gw.menu.gameObject, "Resume", "Resume").gameObject.AddComponent<UIWindowButton>();
+		Button(gw.menu.gameObject, "Quit", "Quit").gameObject.AddComponent<UIQuitButton>();
+		gw.popup = Child(ui, "Popup", Vector3.zero).AddComponent<UIPopupList>();
+
+		// Chat: its window shows on the first message
+		UIGameChat chat = Child(ui, "Chat", Vector3.zero).AddComponent<UIGameChat>();
+		chat.window = Child(chat.gameObject, "Chat Window", Vector3.zero).AddComponent<UIWidget>();
+		chat.window.gameObject.SetActive(false);
+		chat.input = Child(chat.window.gameObject, "Chat Input", Vector3.zero).AddComponent<UIInput>();
+		chat.input.label = Label(chat.input.gameObject, "Label", "");
+		chat.input.gameObject.AddComponent<BoxCollider>();
+		GameObject tab = Child(chat.window.gameObject, "Tab 1", Vector3.zero);
+		tab.AddComponent<UIToggle>();
+		UIChatFilterTab ft = tab.AddComponent<UIChatFilterTab>();
+		ft.highlight = Child(tab, "Highlight", Vector3.zero).AddComponent<UISprite>();
+		ft.textList = Child(chat.window.gameObject, "Text List", Vector3.zero).AddComponent<UITextList>();
+		ft.textList.textLabel = ft.textList.gameObject.AddComponent<UILabel>();
+
+		UIStatusBar sb = Child(ui, "Status Bar", Vector3.zero).AddComponent<UIStatusBar>();
+		sb.label = Label(sb.gameObject, "Label", "");
+
+		UILoadingScreen ls = Child(ui, "Loading Screen", Vector3.zero).AddComponent<UILoadingScreen>();
+		ls.content = Child(ls.gameObject, "Content", Vector3.zero);
+		ls.label = Label(ls.content, "Label", "");
+		ls.progressBar = Child(ls.content, "Progress", Vector3.zero).AddComponent<UIProgressBar>();
+
+		UIDialogWindow dw = Child(ui, "Dialog", Vector3.zero).AddComponent<UIDialogWindow>();
+		dw.window = Panel(dw.gameObject, "Dialog Window");
+		GameObject dwin = dw.window.gameObject;
+		dw.title = Label(dwin, "Title", "");
+		dw.text = Label(dwin, "Text", "");
+		dw.rewards = Label(dwin, "Rewards", "");
+		dw.item = Child(dwin, "Item", Vector3.zero);
+		dw.itemIcon = Child(dw.item, "Icon", Vector3.zero).AddComponent<UISprite>();
+		dw.itemName = Label(dw.item, "Name", "");
+		dw.yesButton = Button(dwin, "Yes", "Yes");
+		dw.noButton = Button(dwin, "No", "No");
+
+		UIGameTooltip tt = Child(ui, "Tooltip", Vector3.zero).AddComponent<UIGameTooltip>();
+		GameObject bg = Child(tt.gameObject, "Background", Vector3.zero);
+		tt.rect = bg.AddComponent<UIWidget>();
+		tt.iconSprite = Child(bg, "Icon", Vector3.zero).AddComponent<UISprite>();
+		tt.iconBG = Child(bg, "Icon Background", Vector3.zero).AddComponent<UISprite>();
+		tt.titleLabel = Label(bg, "Title", "");
+		tt.captionLabel = Label(bg, "Caption", "");
+		tt.contentLabel = Label(bg, "Content", "");
+		tt.contentBG = Child(bg, "Content Background", Vector3.zero).AddComponent<EnvelopContent>();
+		tt.comparisonLabel = Label(bg, "Comparison", "");
+		tt.comparisonBG = Child(bg, "Comparison Background", Vector3.zero).AddComponent<EnvelopContent>();
+
+		UIProTip pt = Child(ui, "Pro Tip", Vector3.zero).AddComponent<UIProTip>();
+		pt.label = Label(pt.gameObject, "Label", "");
+		pt.sprite = Child(pt.gameObject, "Sprite", Vector3.zero).AddComponent<UISprite>();
+		pt.closeButton = Button(pt.gameObject, "Close Tip", null);
+		return ui;
+	}
+
+	/// <summary>
+	/// An inactive root object (activated by the builder once wired).
+	/// </summary>
+
+	static public GameObject Root (string name)
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		return go;
+	}
+
+	/// <summary>
+	/// A child at the local position, on its parent's layer.
+	/// </summary>
+
+	static public GameObject Child (GameObject parent, string name, Vector3 pos)
+	{
+		GameObject go = new GameObject(name);
+		go.layer = parent.layer;
+		Transform t = go.transform;
+		t.parent = parent.transform;
+		t.localPosition = pos;
+		t.localRotation = Quaternion.identity;
+		t.localScale = Vector3.one;
+		return go;
+	}
+
+	/// <summary>
+	/// A label with the text.
+	/// </summary>
+
+	static public UILabel Label (GameObject parent, string name, string text)
+	{
+		UILabel lbl = Child(parent, name, Vector3.zero).AddComponent<UILabel>();
+		lbl.text = text;
+		return lbl;
+	}
+
+	/// <summary>
+	/// A clickable button (sprite, collider, UIButton), with a label when text is given.
+	/// </summary>
+
+	static public UIButton Button (GameObject parent, string name, string text)
+	{
+		GameObject go = Child(parent, name, Vector3.zero);
+		go.AddComponent<UISprite>();
+		go.AddComponent<BoxCollider>();
+		UIButton btn = go.AddComponent<UIButton>();
+		if (text != null) Label(go, "Label", text);
+		return btn;
+	}
+
+	/// <summary>
+	/// A window panel, hidden until UIWindow shows it.
+	/// </summary>
+
+	static public UIPanel Panel (GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name, Vector3.zero);
+		UIPanel p = go.AddComponent<UIPanel>();
+		go.SetActive(false);
+		return p;
+	}
+
+	/// <summary>
+	/// A silent placeholder sound.
+	/// </summary>
+
+	static AudioClip Clip (string name)
+	{
+		AudioClip clip = new AudioClip();
+		clip.name = name;
+		return clip;
+	}
+
+	/// <summary>
+	/// Placeholder island mask: a few round islands in each channel, clear of the map's edges.
+	/// </summary>
+
+	static Texture2D IslandMask (int seed)
+	{
+		const int size = 52;
+		Texture2D tex = new Texture2D(size, size);
+		Color[] cols = new Color[size * size];
+		System.Random rand = new System.Random(seed);
+
+		for (int c = 0; c < 4; ++c)
+		{
+			for (int n = 0; n < 3; ++n)
+			{
+				float cx = size * (0.3f + 0.4f * (float)rand.NextDouble());
+				float cy = size * (0.3f + 0.4f * (float)rand.NextDouble());
+				float r = size * (0.06f + 0.06f * (float)rand.NextDouble());
+
+				for (int y = 0; y < size; ++y)
+				{
+					for (int x = 0; x < size; ++x)
+					{
+						float d = Mathf.Sqrt((x - cx) * (x - cx) + (y - cy) * (y - cy));
+						float v = Mathf.Clamp01(1.5f - d / r);
+						int i = y * size + x;
+						cols[i][c] = Mathf.Max(cols[i][c], v);
+					}
+				}
+			}
+		}
+		tex.SetPixels(cols);
+		return tex;
+	}
+}
