@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game as the example does (its scene builders and prefabs), in a data folder of its own.
+/// </summary>
+
+static public class GameFixture
+{
+	/// <summary>
+	/// Fresh engine and data folder, level 0 built, then the menu's part: host a local game as the named player.
+	/// Returns once the world map ("2. WorldGen") is joined.
+	/// </summary>
+
+	static public void Boot (string playerName = "Captain")
+	{
+		Reset();
+		Application.LoadLevel(0);
+		Engine.Step();
+		Scenes.Host(playerName);
+		Assert.True(RunUntil(() => Application.loadedLevelName == "2. WorldGen" && TNManager.isInChannel && !TNManager.isJoiningChannel, 10f), "The world map was not reached");
+	}
+
+	/// <summary>
+	/// Fresh engine and an empty data folder, with the example's scenes and prefabs registered.
+	/// </summary>
+
+	static public void Reset ()
+	{
+		Engine.Reset();
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+		Scenes.Register();
+	}
+
+	/// <summary>
+	/// Run frames until the condition holds or the time is up; returns the condition.
+	/// </summary>
+
+	static public bool RunUntil (Func<bool> condition, float seconds)
+	{
+		for (float end = Time.time + seconds; !condition() && Time.time < end; ) Engine.Step();
+		return condition();
+	}
+}
