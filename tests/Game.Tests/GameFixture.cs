@@ -27,6 +27,21 @@ static public class GameFixture
 	}
 
 	/// <summary>
+	/// Boot, then travel for the faction into the first open zone of the world map, as the play button does;
+	/// returns once the zone is built and the player's ship has spawned.
+	/// </summary>
+
+	static public void EnterZone (int faction = 1)
+	{
+		Boot();
+		ZoneData zone = null;
+		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked) { zone = z; break; }
+		MyPlayer.factionID = faction;
+		MyPlayer.TravelTo(zone.id);
+		Assert.True(RunUntil(() => GameZone.isReady && MyPlayer.ownedShip != null, 30f), "The ship did not spawn in the zone");
+	}
+
+	/// <summary>
 	/// Fresh engine and an empty data folder, with the example's scenes and prefabs registered.
 	/// </summary>
 
