@@ -19,6 +19,13 @@ static public class Prefabs
 	};
 
 	/// <summary>
+	/// Templates that scene objects reference (the code clones them): world map zone button, mod row,
+	/// minimap icon, quest log row, floating loot.
+	/// </summary>
+
+	static public GameObject zoneButton, modRow, mapIcon, questRow, loot;
+
+	/// <summary>
 	/// Register every prefab: the player, the ships named in the config, towns, projectiles, effects, targets and loot.
 	/// </summary>
 
@@ -102,6 +109,39 @@ static public class Prefabs
 		}
 
 		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
+
+		// Templates
+		int ui = LayerMask.NameToLayer("UI");
+		zoneButton = Template("Zone", ui);
+		zoneButton.AddComponent<UISprite>();
+		zoneButton.AddComponent<BoxCollider>();
+		zoneButton.AddComponent<UIZoneInfo>();
+		Scenes.Child(zoneButton, "Highlight", Vector3.zero).AddComponent<UISprite>();
+		Scenes.Child(zoneButton, "Player", Vector3.zero).AddComponent<UISprite>();
+
+		modRow = Template("Mod Row", ui);
+		UIModItem item = modRow.AddComponent<UIModItem>();
+		item.nameLabel = Scenes.Label(modRow, "Name", "");
+		item.versionLabel = Scenes.Label(modRow, "Version", "");
+		item.toggle = Scenes.Child(modRow, "Toggle", Vector3.zero).AddComponent<UIToggle>();
+		item.toggle.gameObject.AddComponent<BoxCollider>();
+
+		mapIcon = Template("Map Icon", ui);
+		mapIcon.AddComponent<UISprite>();
+		mapIcon.AddComponent<UIGameMapIcon>();
+
+		questRow = Template("Quest Row", ui);
+		UIQuestLogItem qi = questRow.AddComponent<UIQuestLogItem>();
+		qi.nameLabel = Scenes.Label(questRow, "Name", "");
+		qi.infoLabel = Scenes.Label(questRow, "Info", "");
+		qi.checkmark = Scenes.Child(questRow, "Checkmark", Vector3.zero).AddComponent<UISprite>();
+
+		loot = Template("Loot", LayerMask.NameToLayer("Loot"));
+		loot.AddComponent<Rigidbody>().isKinematic = true;
+		SphereCollider lc = loot.AddComponent<SphereCollider>();
+		lc.isTrigger = true;
+		lc.radius = 1f;
+		Model(loot);
 	}
 
 	/// <summary>
@@ -221,12 +261,14 @@ static public class Prefabs
 	}
 
 	/// <summary>
-	/// A template that code clones (icon, row): registered under a private path so it stays inactive.
+	/// A template (registered under a private path so that it stays inactive, as prefabs do).
 	/// </summary>
 
-	static public GameObject Template (GameObject go)
+	static GameObject Template (string name, int layer)
 	{
-		Engine.RegisterPrefab("Example/" + go.name, go);
+		GameObject go = Scenes.Root(name);
+		go.layer = layer;
+		Engine.RegisterPrefab("Example/" + name, go);
 		return go;
 	}
 }

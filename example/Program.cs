@@ -42,6 +42,12 @@ static public class Program
 				default: Console.WriteLine("Unknown command: " + cmd); break;
 			}
 		}
+
+		// As the engine does on quit: destroy every object (their OnDisable stops the worker threads), then end
+		Application.Quit();
+		Engine.Reset();
+		Console.Out.Flush();
+		Environment.Exit(0);
 		return 0;
 	}
 

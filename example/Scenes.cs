@@ -14,6 +14,7 @@ static public class Scenes
 	const uint configUID = 1;
 	const uint zoneUID = 2;
 	const uint teamUID = 3;
+	const uint chatUID = 4;
 
 	/// <summary>
 	/// Register the scenes (index = order) and the prefabs.
@@ -55,7 +56,10 @@ static public class Scenes
 		audio.AddComponent<AudioSource>();
 		GameAudio ga = audio.AddComponent<GameAudio>();
 		foreach (FieldInfo f in typeof(GameAudio).GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
 			if (f.FieldType == typeof(AudioClip)) f.SetValue(ga, Clip(f.Name));
+			else if (f.FieldType == typeof(AudioClip[])) f.SetValue(ga, new AudioClip[] { Clip(f.Name) });
+		}
 
 		GameObject ui = BuildUI();
 		Label(ui, "Version", "").gameObject.AddComponent<UIVersion>();
@@ -70,15 +74,7 @@ static public class Scenes
 		mods.autoConnect = Panel(ui, "Auto Connect");
 		Label(mods.autoConnect.gameObject, "Title", "Connecting...");
 		mods.enableWhenDone = new GameObject[0];
-
-		GameObject row = Root("Mod Row");
-		row.layer = ui.layer;
-		UIModItem item = row.AddComponent<UIModItem>();
-		item.nameLabel = Label(row, "Name", "");
-		item.versionLabel = Label(row, "Version", "");
-		item.toggle = Child(row, "Toggle", Vector3.zero).AddComponent<UIToggle>();
-		Child(item.toggle.gameObject, "Toggle", Vector3.zero).AddComponent<BoxCollider>();
-		mods.rowPrefab = Prefabs.Template(row);
+		mods.rowPrefab = Prefabs.modRow;
 
 		global.SetActive(true);
 		config.SetActive(true);
@@ -103,16 +99,7 @@ static public class Scenes
 		map.factionInfo = Label(panel.gameObject, "Faction Info", "");
 		map.clickSound = Clip("click");
 		map.errorSound = Clip("error");
-
-		// The zone button the map clones, one per zone
-		GameObject zone = Root("Zone");
-		zone.layer = ui.layer;
-		zone.AddComponent<UISprite>();
-		zone.AddComponent<BoxCollider>();
-		zone.AddComponent<UIZoneInfo>();
-		Child(zone, "Highlight", Vector3.zero).AddComponent<UISprite>();
-		Child(zone, "Player", Vector3.zero).AddComponent<UISprite>();
-		map.zonePrefab = Prefabs.Template(zone);
+		map.zonePrefab = Prefabs.zoneButton;
 
 		UIButton play = Button(panel.gameObject, "Play", "Play");
 		play.gameObject.AddComponent<UIPlayButton>().transitionPanel = Panel(ui, "Transition");
@@ -165,13 +152,7 @@ static public class Scenes
 		Child(misc, "Create Player", Vector3.zero).AddComponent<CreatePlayer>();
 		Child(misc, "Player Path", Vector3.zero).AddComponent<PlayerPath>();
 
-		GameObject loot = Root("Loot");
-		loot.layer = LayerMask.NameToLayer("Loot");
-		loot.AddComponent<Rigidbody>().isKinematic = true;
-		SphereCollider lc = loot.AddComponent<SphereCollider>();
-		lc.isTrigger = true;
-		lc.radius = 1f;
-		Child(misc, "References", Vector3.zero).AddComponent<References>().floatingLootPrefabs = new GameObject[] { Prefabs.Template(loot) };
+		Child(misc, "References", Vector3.zero).AddComponent<References>().floatingLootPrefabs = new GameObject[] { Prefabs.loot };
 
 		Drararix.GamePrefabs gp = Child(misc, "Game Prefabs", Vector3.zero).AddComponent<Drararix.GamePrefabs>();
 		gp.cannonballSplash = Resources.Load<GameObject>("Prefabs/Splash - Medium");
@@ -212,23 +193,13 @@ static public class Scenes
 		mapGo.AddComponent<BoxCollider>();
 		UIGameMap gm = mapGo.AddComponent<UIGameMap>();
 		gm.mapRenderer = mc;
-		GameObject icon = Root("Map Icon");
-		icon.layer = ui.layer;
-		icon.AddComponent<UISprite>();
-		icon.AddComponent<UIGameMapIcon>();
-		gm.iconPrefab = Prefabs.Template(icon);
+		gm.iconPrefab = Prefabs.mapIcon;
 
 		// Quest log
 		UIQuestLog ql = Child(ui, "Quest Log", Vector3.zero).AddComponent<UIQuestLog>();
 		ql.container = Child(ql.gameObject, "Container", Vector3.zero).AddComponent<UIWidget>();
 		ql.grid = Child(ql.container.gameObject, "Grid", Vector3.zero).AddComponent<UIGrid>();
-		GameObject qrow = Root("Quest Row");
-		qrow.layer = ui.layer;
-		UIQuestLogItem qi = qrow.AddComponent<UIQuestLogItem>();
-		qi.nameLabel = Label(qrow, "Name", "");
-		qi.infoLabel = Label(qrow, "Info", "");
-		qi.checkmark = Child(qrow, "Checkmark", Vector3.zero).AddComponent<UISprite>();
-		ql.prefab = Prefabs.Template(qrow);
+		ql.prefab = Prefabs.questRow;
 
 		// Zone control bar and its contest button
 		UIZoneControl zct = Child(ui, "Zone Control", Vector3.zero).AddComponent<UIZoneControl>();
@@ -282,13 +253,20 @@ static public class Scenes
 		Button(gw.menu.gameObject, "Quit", "Quit").gameObject.AddComponent<UIQuitButton>();
 		gw.popup = Child(ui, "Popup", Vector3.zero).AddComponent<UIPopupList>();
 
-		// Chat: its window shows on the first message
+		// Chat: the network side, then the window, which shows on the first message
+		GameObject net = Child(ui, "Game Chat", Vector3.zero);
+		net.AddComponent<TNObject>().uid = chatUID;
+		net.AddComponent<GameChat>();
 		UIGameChat chat = Child(ui, "Chat", Vector3.zero).AddComponent<UIGameChat>();
 		chat.window = Child(chat.gameObject, "Chat Window", Vector3.zero).AddComponent<UIWidget>();
 		chat.window.gameObject.SetActive(false);
 		chat.input = Child(chat.window.gameObject, "Chat Input", Vector3.zero).AddComponent<UIInput>();
 		chat.input.label = Label(chat.input.gameObject, "Label", "");
 		chat.input.gameObject.AddComponent<BoxCollider>();
+		EventDelegate.Add(chat.input.onSubmit, chat.OnSubmit);
+		UIKeyBinding enter = chat.input.gameObject.AddComponent<UIKeyBinding>();
+		enter.keyCode = KeyCode.Return;
+		enter.action = UIKeyBinding.Action.Select;
 		GameObject tab = Child(chat.window.gameObject, "Tab 1", Vector3.zero);
 		tab.AddComponent<UIToggle>();
 		UIChatFilterTab ft = tab.AddComponent<UIChatFilterTab>();
@@ -403,7 +381,7 @@ static public class Scenes
 	/// A silent placeholder sound.
 	/// </summary>
 
-	static AudioClip Clip (string name)
+	static public AudioClip Clip (string name)
 	{
 		AudioClip clip = new AudioClip();
 		clip.name = name;
@@ -423,11 +401,11 @@ static public class Scenes
 
 		for (int c = 0; c < 4; ++c)
 		{
-			for (int n = 0; n < 3; ++n)
+			for (int n = 0; n < 2; ++n)
 			{
 				float cx = size * (0.3f + 0.4f * (float)rand.NextDouble());
 				float cy = size * (0.3f + 0.4f * (float)rand.NextDouble());
-				float r = size * (0.06f + 0.06f * (float)rand.NextDouble());
+				float r = size * (0.12f + 0.08f * (float)rand.NextDouble());
 
 				for (int y = 0; y < size; ++y)
 				{

@@ -92,6 +92,7 @@ public class ZoneCreator : MonoBehaviour
 		go.transform.parent = transform;
 		var pf = go.AddComponent<Pathfinding>();
 		pf.globalPathfinding = true;
+		pf.layerMask = 1;
 		Pathfinding.instance = pf;
 		pf.size = new Vector2(terrainSize, terrainSize);
 		pf.spacing = spacing;
