@@ -240,6 +240,11 @@ namespace Drararix
 			if (steer == 0f || Mathf.Sign(yaw) != Mathf.Sign(steer) || Mathf.Abs(yaw) < Mathf.Abs(targetYaw))
 				mRb.AddRelativeTorque(0f, (targetYaw - yaw) * 4f, 0f, ForceMode.Acceleration);
 
+			// The hull grips the water sideways, so the motion follows the heading (picked rate: no source)
+			Vector3 side = mRb.velocity - dir * Vector3.Dot(mRb.velocity, dir);
+			side.y = 0f;
+			mRb.AddForce(side * -Mathf.Min(4f, 1f / Time.deltaTime), ForceMode.Acceleration);
+
 			// Turning in place when slow
 			if (steer != 0f && Mathf.Abs(relativeSpeed) < 1f) TurnInPlace(steer);
 
