@@ -15,7 +15,7 @@ static public class Prefabs
 		"Prefabs/Explosion - Water", "Prefabs/Explosion - Terrain", "Prefabs/Explosion - Medium Ship",
 		"Prefabs/Explosion - Water Barrel", "Prefabs/Explosion - Water Barrel 2", "Prefabs/Splash - Medium",
 		"Prefabs/Splash - Huge", "Prefabs/Sinking Ship", "Prefabs/Wake 13", "Prefabs/Ghost 13",
-		"Prefabs/Fire Effect", "Prefabs/Marker",
+		"Prefabs/Fire Effect", "Prefabs/Landing Effect", "Prefabs/Takeoff Effect", "Prefabs/Marker",
 	};
 
 	/// <summary>
@@ -102,6 +102,7 @@ static public class Prefabs
 
 		// Effects without scripts: a particle system
 		foreach (string path in mPlain) Engine.RegisterPrefab(path, Particles(path.Substring(8)));
+		foreach (string path in new string[] { "Prefabs/Landing Effect", "Prefabs/Takeoff Effect" }) Resources.Load<GameObject>(path).AddComponent<FollowTarget>();
 		foreach (string type in Enum.GetNames(typeof(PlayerItem.DamageType)))
 		{
 			Engine.RegisterPrefab("Prefabs/Curse - " + type, Particles("Curse - " + type));
@@ -109,14 +110,6 @@ static public class Prefabs
 		}
 
 		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
-
-		// An airship's take-off and landing effects follow its hull
-		foreach (string path in new string[] { "Prefabs/Landing Effect", "Prefabs/Takeoff Effect" })
-		{
-			GameObject fx = Particles(path.Substring(8));
-			fx.AddComponent<FollowTarget>();
-			Engine.RegisterPrefab(path, fx);
-		}
 
 		// Templates
 		int ui = LayerMask.NameToLayer("UI");

@@ -224,6 +224,10 @@ static public class Scenes
 		ps.resists = Label(stats, "Resists", "");
 		Label(ui, "Speed", "").gameObject.AddComponent<UIPlayerSpeed>();
 
+		// Mouse steering and its option toggle
+		GameObject mouse = Child(ui, "Mouse Control", Vector3.zero);
+		mouse.AddComponent<MouseControl>().toggle = Child(mouse, "Toggle", Vector3.zero).AddComponent<UIToggle>();
+
 		zone.SetActive(true);
 		team.SetActive(true);
 		creator.SetActive(true);

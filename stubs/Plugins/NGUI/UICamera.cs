@@ -314,5 +314,18 @@ public class UICamera : MonoBehaviour
 			Notify(mSelected, "OnKey", key);
 			currentKey = KeyCode.None;
 		}
+
+		// Mouse buttons pressed and released over the world (no widget under the mouse): onPress with no object
+		for (int b = 0; b < 2; ++b)
+		{
+			bool down = Input.GetMouseButtonDown(b);
+			if (!down && !Input.GetMouseButtonUp(b)) continue;
+			currentTouchID = -1 - b;
+			currentTouch = GetTouch(currentTouchID, true);
+			isOverUI = false;
+			if (onPress != null) onPress(null, down);
+			currentTouch = null;
+			currentTouchID = -100;
+		}
 	}
 }
