@@ -107,6 +107,46 @@ public class SailingTests
 	}
 
 	/// <summary>
+	/// J14: the player's airship takes off with SkillAirShip and hovers; over land the skill can't land it
+	/// and a landing falls back to flight; over open water the skill lands it.
+	/// </summary>
+
+	[Fact]
+	public void AirshipSkillFliesAndLandsOnlyOnWater ()
+	{
+		GameFixture.EnterZone();
+		GameShip sloop = MyPlayer.ownedShip;
+		GamePlayer.me.SetShip("Zeppelin");
+		sloop.DestroySelf();
+		Engine.Run(3);
+		GameShip.Create(GamePlayer.me, new Vector3(-40f, 0f, 116f), 90f);
+		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip is GameAirShip, 5f), "No airship");
+		GameAirShip air = (GameAirShip)MyPlayer.ownedShip;
+		SkillAirShip skill = air.GetComponent<SkillAirShip>();
+
+		skill.Activate();
+		Engine.RunFor(4f);
+		Assert.True(air.isFlying);
+		Assert.True(air.position.y > 4f, "The airship does not rise");
+
+		Vector3 land = Vector3.zero;
+		for (int i = 0; GameTools.SampleHeight(land) < 1f; ++i) land = new Vector3(i % 60 * 4f - 120f, air.position.y, i / 60 * 4f - 120f);
+		Place(air, land, 90f);
+		Engine.Run(2);
+		Assert.False(skill.isUsable, "Landing is offered over land");
+		air.isFlying = false;
+		Engine.RunFor(1f);
+		Assert.True(air.isFlying, "The airship landed on land");
+
+		Place(air, new Vector3(-40f, air.position.y, 116f), 90f);
+		Engine.Run(2);
+		skill.Activate();
+		Engine.RunFor(5f);
+		Assert.False(air.isFlying);
+		Assert.True(air.position.y < 0.5f, "The airship does not land");
+	}
+
+	/// <summary>
 	/// J15: a ship sailing over the zone's edge takes its player into the neighbouring zone, arriving at the opposite edge;
 	/// an NPC crossing the edge sinks.
 	/// </summary>
