@@ -26,7 +26,7 @@ public class SailingTests
 		Assert.InRange(ship.position.x - start.x, 6f, 9f);
 		Assert.Equal(0f, ship.position.y, 2);
 		Assert.Equal(Mathf.RoundToInt(ship.currentSpeed * 10f).ToString(), GameObject.Find("Speed").GetComponent<UILabel>().text);
-		Assert.True(Vector3.Distance(Drararix.FollowCameraTarget.position, ship.position) < 0.5f, "The camera does not follow");
+		Assert.True(Vector3.Distance(GameObject.Find("Follow Player Ship").transform.position, ship.position) < 0.5f, "The camera does not follow");
 
 		// The lever stays forward: the speed settles just under the top speed that the wind allows
 		Engine.RunFor(3f);
