@@ -50,6 +50,7 @@ static public class Scenes
 		GameObject config = Root("Game Config");
 		config.AddComponent<TNObject>().uid = configUID;
 		config.AddComponent<GameConfig>();
+		config.AddComponent<GameChat>();
 
 		GameObject audio = Root("Game Audio");
 		audio.AddComponent<AudioSource>();
@@ -295,6 +296,8 @@ static public class Scenes
 		ft.highlight = Child(tab, "Highlight", Vector3.zero).AddComponent<UISprite>();
 		ft.textList = Child(chat.window.gameObject, "Text List", Vector3.zero).AddComponent<UITextList>();
 		ft.textList.textLabel = ft.textList.gameObject.AddComponent<UILabel>();
+		ChatInput(chat, ft);
+		gw.who = WhoList(ui);
 
 		UIStatusBar sb = Child(ui, "Status Bar", Vector3.zero).AddComponent<UIStatusBar>();
 		sb.label = Label(sb.gameObject, "Label", "");
@@ -333,6 +336,57 @@ static public class Scenes
 		pt.sprite = Child(pt.gameObject, "Sprite", Vector3.zero).AddComponent<UISprite>();
 		pt.closeButton = Button(pt.gameObject, "Close Tip", null);
 		return ui;
+	}
+
+	/// <summary>
+	/// The chat's wiring: Return selects the input, submitting runs OnSubmit; a second tab ("Tab 2") with its
+	/// own text list, in one toggle group with the first.
+	/// </summary>
+
+	static void ChatInput (UIGameChat chat, UIChatFilterTab first)
+	{
+		UIKeyBinding kb = chat.input.gameObject.AddComponent<UIKeyBinding>();
+		kb.keyCode = KeyCode.Return;
+		kb.action = UIKeyBinding.Action.Select;
+		EventDelegate.Add(chat.input.onSubmit, chat.OnSubmit);
+		chat.messageSound = Clip("message");
+
+		GameObject tab = Child(chat.window.gameObject, "Tab 2", Vector3.zero);
+		tab.AddComponent<BoxCollider>();
+		tab.AddComponent<UIToggle>().group = 1;
+		first.GetComponent<UIToggle>().group = 1;
+		first.gameObject.AddComponent<BoxCollider>();
+		UIChatFilterTab ft = tab.AddComponent<UIChatFilterTab>();
+		ft.highlight = Child(tab, "Highlight", Vector3.zero).AddComponent<UISprite>();
+		ft.textList = Child(chat.window.gameObject, "Text List 2", Vector3.zero).AddComponent<UITextList>();
+		ft.textList.textLabel = ft.textList.gameObject.AddComponent<UILabel>();
+	}
+
+	/// <summary>
+	/// The who list window (J34): a panel with a scroll view and a grid of rows (UIWhoListItem).
+	/// </summary>
+
+	static UIWhoList WhoList (GameObject ui)
+	{
+		UIPanel panel = Panel(ui, "Who List");
+		UIWhoList who = panel.gameObject.AddComponent<UIWhoList>();
+		who.scrollview = Child(panel.gameObject, "Scroll View", Vector3.zero).AddComponent<UIScrollView>();
+		who.grid = Child(who.scrollview.gameObject, "Grid", Vector3.zero).AddComponent<UIGrid>();
+
+		GameObject row = Root("Who Row");
+		row.layer = ui.layer;
+		UIWhoListItem item = row.AddComponent<UIWhoListItem>();
+		item.index = Label(row, "Index", "");
+		item.playerName = Label(row, "Name", "");
+		item.playerName.gameObject.AddComponent<BoxCollider>();
+		item.playerName.gameObject.AddComponent<UIPMonClick>().nameLabel = item.playerName;
+		item.level = Label(row, "Level", "");
+		item.specialization = Label(row, "Specialization", "");
+		item.region = Label(row, "Region", "");
+		item.version = Label(row, "Version", "");
+		item.ping = Label(row, "Ping", "");
+		who.rowPrefab = Prefabs.Template(row);
+		return who;
 	}
 
 	/// <summary>

@@ -174,7 +174,7 @@ public class GameChat : TNBehaviour
 
 			if (teamOnly)
 			{
-				mInst.tno.Send("OnGbl2", Target.Broadcast, TNManager.playerName, TNManager.playerID, MyPlayer.savedFaction, text);
+				mInst.tno.Send("OnGbl2", Target.Broadcast, TNManager.playerName, TNManager.playerID, MyPlayer.activeFaction, text);
 			}
 			else
 			{

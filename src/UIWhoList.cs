@@ -99,6 +99,7 @@ public class UIWhoList : MonoBehaviour
 		if (child == null)
 		{
 			var go = NGUITools.AddChild(grid.gameObject, rowPrefab);
+			go.name = name;
 			child = go.transform;
 			grid.Reposition();
 		}
