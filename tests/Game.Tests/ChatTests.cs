@@ -136,4 +136,68 @@ public class ChatTests
 		}
 		finally { AdminKey(null); }
 	}
+
+	[Fact]
+	public void J33_PlayerAndAdminCommands ()
+	{
+		AdminKey(null);
+		GameFixture.EnterZone();
+		Assert.True(TNManager.isAdmin);
+
+		// Player commands
+		Say("/stats Captain");
+		Assert.Contains("Hull: ", Tab("Tab 1"));
+		Say("ignore Bob", KeyCode.Slash);
+		Assert.True(UIGameChat.IsIgnoring("Bob"));
+		Say("ignore Bob", KeyCode.Slash);
+		Assert.False(UIGameChat.IsIgnoring("Bob"));
+		Assert.Contains("No longer ignoring Bob", Tab("Tab 1"));
+		Say("help", KeyCode.Slash);
+		Assert.Contains("[url=https://", Tab("Tab 1"));
+		Say("info", KeyCode.Slash);
+		Assert.Contains("Contribution: 0, kills: 0", Tab("Tab 1"));
+		Say("fps", KeyCode.Slash);
+		Assert.NotNull(GlobalManager.instance.GetComponent<ShowFPS>());
+		Say("rep", KeyCode.Slash);
+		Assert.Contains("Traders' League[-]: 0", Tab("Tab 1"));
+		Say("bogus", KeyCode.Slash);
+		Assert.Contains("Invalid command", Tab("Tab 1"));
+
+		// Admin commands
+		Say("set pirateSpeak=true", KeyCode.Slash);
+		Assert.True(TNManager.GetServerOption<bool>("pirateSpeak"));
+		Say("get pirateSpeak", KeyCode.Slash);
+		Assert.Contains("\n[ffeb04]pirateSpeak = \"true\"[-]", Tab("Tab 1"));
+		Say("motd Fair winds\\nto all", KeyCode.Slash);
+		Assert.Equal("Fair winds\nto all", GlobalManager.messageOfTheDay);
+		Say("safe", KeyCode.Slash);
+		Assert.True(GameZone.isSafe);
+		Say("ctf", KeyCode.Slash);
+		Assert.True(CTF.isActive);
+		Say("kick Bob", KeyCode.Slash);
+		Assert.Contains("Kicking Bob", Tab("Tab 1"));
+		Say("ban Bob", KeyCode.Slash);
+		Assert.Contains("Banning Bob", Tab("Tab 1"));
+	}
+
+	[Fact]
+	public void J34_WhoList_OneRowPerPlayer ()
+	{
+		AdminKey(null);
+		GameFixture.EnterZone();
+
+		Say("/who all");
+		UIWhoList who = GameObject.Find("Who List").GetComponent<UIWhoList>();
+		Assert.Equal(1, who.grid.transform.childCount);
+		UIWhoListItem row = who.grid.GetComponentInChildren<UIWhoListItem>();
+		Assert.Equal("1", row.index.text);
+		Assert.Equal("Captain", row.playerName.text);
+
+		// Another reply from the same player updates its row
+		GameChat.SendWho();
+		Assert.Equal(1, who.grid.transform.childCount);
+
+		Say("who Capt", KeyCode.Slash);
+		Assert.Contains("Captain (", Tab("Tab 1"));
+	}
 }
