@@ -142,6 +142,7 @@ static public class Prefabs
 		lc.isTrigger = true;
 		lc.radius = 1f;
 		Model(loot);
+		whoRow = WhoRow(ui);
 	}
 
 	/// <summary>
@@ -270,5 +271,27 @@ static public class Prefabs
 		go.layer = layer;
 		Engine.RegisterPrefab("Example/" + name, go);
 		return go;
+	}
+
+	/// <summary>
+	/// The who list's row template (UIWhoListItem).
+	/// </summary>
+
+	static public GameObject whoRow;
+
+	static GameObject WhoRow (int layer)
+	{
+		GameObject row = Template("Who Row", layer);
+		UIWhoListItem item = row.AddComponent<UIWhoListItem>();
+		item.index = Scenes.Label(row, "Index", "");
+		item.playerName = Scenes.Label(row, "Name", "");
+		item.playerName.gameObject.AddComponent<BoxCollider>();
+		item.playerName.gameObject.AddComponent<UIPMonClick>().nameLabel = item.playerName;
+		item.level = Scenes.Label(row, "Level", "");
+		item.specialization = Scenes.Label(row, "Specialization", "");
+		item.region = Scenes.Label(row, "Region", "");
+		item.version = Scenes.Label(row, "Version", "");
+		item.ping = Scenes.Label(row, "Ping", "");
+		return row;
 	}
 }

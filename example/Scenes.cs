@@ -51,7 +51,6 @@ static public class Scenes
 		GameObject config = Root("Game Config");
 		config.AddComponent<TNObject>().uid = configUID;
 		config.AddComponent<GameConfig>();
-		config.AddComponent<GameChat>();
 
 		GameObject audio = Root("Game Audio");
 		audio.AddComponent<AudioSource>();
@@ -274,7 +273,7 @@ static public class Scenes
 		ft.highlight = Child(tab, "Highlight", Vector3.zero).AddComponent<UISprite>();
 		ft.textList = Child(chat.window.gameObject, "Text List", Vector3.zero).AddComponent<UITextList>();
 		ft.textList.textLabel = ft.textList.gameObject.AddComponent<UILabel>();
-		ChatInput(chat, ft);
+		ChatTab2(chat, ft);
 		gw.who = WhoList(ui);
 
 		UIStatusBar sb = Child(ui, "Status Bar", Vector3.zero).AddComponent<UIStatusBar>();
@@ -317,16 +316,11 @@ static public class Scenes
 	}
 
 	/// <summary>
-	/// The chat's wiring: Return selects the input, submitting runs OnSubmit; a second tab ("Tab 2") with its
-	/// own text list, in one toggle group with the first.
+	/// The chat's second tab ("Tab 2") with its own text list, in one toggle group with the first.
 	/// </summary>
 
-	static void ChatInput (UIGameChat chat, UIChatFilterTab first)
+	static void ChatTab2 (UIGameChat chat, UIChatFilterTab first)
 	{
-		UIKeyBinding kb = chat.input.gameObject.AddComponent<UIKeyBinding>();
-		kb.keyCode = KeyCode.Return;
-		kb.action = UIKeyBinding.Action.Select;
-		EventDelegate.Add(chat.input.onSubmit, chat.OnSubmit);
 		chat.messageSound = Clip("message");
 
 		GameObject tab = Child(chat.window.gameObject, "Tab 2", Vector3.zero);
@@ -341,7 +335,7 @@ static public class Scenes
 	}
 
 	/// <summary>
-	/// The who list window (J34): a panel with a scroll view and a grid of rows (UIWhoListItem).
+	/// The who list window (J34): a panel with a scroll view and a grid of rows (Prefabs.whoRow).
 	/// </summary>
 
 	static UIWhoList WhoList (GameObject ui)
@@ -350,20 +344,7 @@ static public class Scenes
 		UIWhoList who = panel.gameObject.AddComponent<UIWhoList>();
 		who.scrollview = Child(panel.gameObject, "Scroll View", Vector3.zero).AddComponent<UIScrollView>();
 		who.grid = Child(who.scrollview.gameObject, "Grid", Vector3.zero).AddComponent<UIGrid>();
-
-		GameObject row = Root("Who Row");
-		row.layer = ui.layer;
-		UIWhoListItem item = row.AddComponent<UIWhoListItem>();
-		item.index = Label(row, "Index", "");
-		item.playerName = Label(row, "Name", "");
-		item.playerName.gameObject.AddComponent<BoxCollider>();
-		item.playerName.gameObject.AddComponent<UIPMonClick>().nameLabel = item.playerName;
-		item.level = Label(row, "Level", "");
-		item.specialization = Label(row, "Specialization", "");
-		item.region = Label(row, "Region", "");
-		item.version = Label(row, "Version", "");
-		item.ping = Label(row, "Ping", "");
-		who.rowPrefab = Prefabs.Template(row);
+		who.rowPrefab = Prefabs.whoRow;
 		return who;
 	}
 
