@@ -95,7 +95,6 @@ public class ZoneCreator : MonoBehaviour
 		Pathfinding.instance = pf;
 		pf.size = new Vector2(terrainSize, terrainSize);
 		pf.spacing = spacing;
-		pf.layerMask = 1;
 		pf.reachableMaxHeight = -0.5f;
 		pf.startingPos = GetSidePosition(openSide, terrainSize * 0.5f - 4f);
 		pf.Generate(false);
