@@ -187,7 +187,7 @@ static public class Prefabs
 	}
 
 	/// <summary>
-	/// A town of the culture: GameTown with its network object and a dock trigger.
+	/// A town of the culture: GameTown with its network object, a dock trigger and its capture point.
 	/// </summary>
 
 	static GameObject Town (string culture)
@@ -198,6 +198,7 @@ static public class Prefabs
 		dock.isTrigger = true;
 		dock.radius = 6f;
 		go.AddComponent<GameTown>();
+		go.AddComponent<CapturableTown>();
 		Model(go);
 		return go;
 	}
