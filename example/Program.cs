@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The start: does the engine's part. It registers what the scenes held, loads level 0, hosts a local game
 /// and runs frames, feeding device input from standard input, one line a step:
-/// key NAME [seconds], click NAME, hover NAME, type TEXT, wait SECONDS, screen, quit.
+/// key NAME [seconds], click NAME, hover NAME, type TEXT, wait SECONDS, screen, quit;
+/// rclick NAME (right-click), set NAME = VALUE (a slider's value, or the item of a popup list).
 /// </summary>
 
 static public class Program
@@ -32,6 +33,8 @@ static public class Program
 				case "key": Key(arg); break;
 				case "click": Click(arg, false); break;
 				case "hover": Click(arg, true); break;
+				case "rclick": RightClick(arg); break;
+				case "set": Set(arg); break;
 				case "type":
 				if (!UIInput.Type(arg)) Console.WriteLine("No input is selected");
 				Engine.Step();
@@ -87,5 +90,35 @@ static public class Program
 	{
 		float f;
 		return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : def;
+	}
+
+	/// <summary>
+	/// Right-click the active object of that name, as the mouse's right button would.
+	/// </summary>
+
+	static void RightClick (string name)
+	{
+		GameObject go = GameObject.Find(name);
+		if (go == null) Console.WriteLine("No active object named " + name);
+		else UICamera.Click(go, true);
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// "NAME = VALUE": drag the named slider to the value, or choose the item of the named popup list.
+	/// </summary>
+
+	static void Set (string arg)
+	{
+		int eq = arg.IndexOf('=');
+		GameObject go = (eq < 0) ? null : GameObject.Find(arg.Substring(0, eq).Trim());
+		string val = (eq < 0) ? "" : arg.Substring(eq + 1).Trim();
+		UIProgressBar bar = (go != null) ? go.GetComponent<UIProgressBar>() : null;
+		UIPopupList list = (go != null) ? go.GetComponent<UIPopupList>() : null;
+
+		if (bar != null) bar.value = Seconds(val, bar.value);
+		else if (list != null && list.items.Contains(val)) list.value = val;
+		else Console.WriteLine("Nothing to set: " + arg);
+		Engine.Step();
 	}
 }

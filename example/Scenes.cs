@@ -259,6 +259,7 @@ static public class Scenes
 		misc.SetActive(true);
 		follow.SetActive(true);
 		ui.SetActive(true);
+		BuildHud(ui, mainCam);
 	}
 
 	/// <summary>
@@ -332,6 +333,7 @@ static public class Scenes
 		pt.label = Label(pt.gameObject, "Label", "");
 		pt.sprite = Child(pt.gameObject, "Sprite", Vector3.zero).AddComponent<UISprite>();
 		pt.closeButton = Button(pt.gameObject, "Close Tip", null);
+		BuildSettings(ui, gw.menu);
 		return ui;
 	}
 
@@ -443,5 +445,162 @@ static public class Scenes
 		}
 		tex.SetPixels(cols);
 		return tex;
+	}
+
+	/// <summary>
+	/// Settings of every scene (J35-J37, J40): graphics quality, the options window opened from the menu
+	/// (graphics slider and popup, resolution, music and sound), the key-bound map button and its window,
+	/// and the screenshot tools (a root of their own, as hiding the UI root must not disable them).
+	/// </summary>
+
+	static public void BuildSettings (GameObject ui, UIPanel menu)
+	{
+		ui.AddComponent<GraphicsQuality>();
+
+		UIPanel opt = Panel(ui, "Options");
+		UIWindowButton ob = Button(menu.gameObject, "Options", "Options").gameObject.AddComponent<UIWindowButton>();
+		ob.action = UIWindowButton.Action.Show;
+		ob.window = opt;
+		GameObject og = opt.gameObject;
+
+		Label(og, "Graphics", "Graphics");
+		Child(og, "Graphics Level", Vector3.zero).AddComponent<UISlider>().gameObject.AddComponent<UIGraphicsLevel>();
+		Child(og, "Graphics Quality", Vector3.zero).AddComponent<UIPopupList>().gameObject.AddComponent<UIGraphicsSelection>();
+		RequireGraphicsLevel rgl = Child(og, "Detail", Vector3.zero).AddComponent<RequireGraphicsLevel>();
+		rgl.target = Label(rgl.gameObject, "High Detail", "High detail").gameObject;
+
+		UIResolutionSelection rs = Child(og, "Resolution", Vector3.zero).AddComponent<UIResolutionSelection>();
+		rs.resolutionList = Child(rs.gameObject, "Resolution List", Vector3.zero).AddComponent<UIPopupList>();
+		rs.fullScreenToggle = Child(rs.gameObject, "Full Screen", Vector3.zero).AddComponent<UIToggle>();
+		EventDelegate.Add(Button(rs.gameObject, "Apply", "Apply").onClick, rs.Save);
+
+		Label(og, "Music", "Music");
+		Child(og, "Music Volume", Vector3.zero).AddComponent<UISlider>().gameObject.AddComponent<UIMusicVolume>();
+		Label(og, "Sound", "Sound");
+		UISlider snd = Child(og, "Sound Volume", Vector3.zero).AddComponent<UISlider>();
+		snd.value = NGUITools.soundVolume;
+		EventDelegate.Add(snd.onChange, delegate () { NGUITools.soundVolume = UIProgressBar.current.value; });
+
+		// The map button: bound to the "Map" key (M by default), right-click to rebind
+		UIPanel map = Panel(ui, "Map Window");
+		Label(map.gameObject, "Title", "Map");
+		UIButton mb = Button(ui, "Map Button", null);
+		UIWindowButton mw = mb.gameObject.AddComponent<UIWindowButton>();
+		mw.action = UIWindowButton.Action.Toggle;
+		mw.window = map;
+		UIGameKeyBinding kb = mb.gameObject.AddComponent<UIGameKeyBinding>();
+		kb.regularBinding = "Map";
+		kb.caption = Label(mb.gameObject, "Key", "");
+
+		GameObject tools = Root("Screenshot Tools");
+		tools.AddComponent<UIScreenshotTools>();
+		tools.SetActive(true);
+	}
+
+	/// <summary>
+	/// The zone's HUD and visuals (J36-J41), added once the zone is active: the full map in the map window,
+	/// XP, gold and reputation, the challenge-level banner, music, image effects on the main camera, the sun,
+	/// a cloud, a flock of birds, wind haze and a wind trail.
+	/// </summary>
+
+	static public void BuildHud (GameObject ui, Camera mainCam)
+	{
+		GameObject hud = Child(ui, "Zone HUD", Vector3.zero);
+		hud.SetActive(false);
+
+		// Full map: labels, tooltips and clickable icons
+		GameObject win = ui.transform.Find("Map Window").gameObject;
+		GameObject fm = Child(win, "Full Map", Vector3.zero);
+		UITexture tex = fm.AddComponent<UITexture>();
+		tex.width = 512;
+		tex.height = 512;
+		fm.AddComponent<BoxCollider>();
+		UIGameMap gm = fm.AddComponent<UIGameMap>();
+		gm.mapRenderer = GameObject.Find("Map Camera").GetComponent<Camera>();
+		gm.tooltips = true;
+		gm.atlas = Child(fm, "Atlas", Vector3.zero).AddComponent<UIAtlas>();
+		gm.labelFont = Child(fm, "Font", Vector3.zero).AddComponent<UIFont>();
+		GameObject icon = Root("Full Map Icon");
+		icon.layer = ui.layer;
+		icon.AddComponent<UISprite>();
+		icon.AddComponent<UIGameMapIcon>();
+		gm.iconPrefab = Prefabs.Template(icon);
+
+		// Player panels
+		UIPlayerXP xp = Label(hud, "XP", "").gameObject.AddComponent<UIPlayerXP>();
+		xp.slider = Child(hud, "XP Bar", Vector3.zero).AddComponent<UISlider>();
+		Label(hud, "Gold", "").gameObject.AddComponent<UIPlayerResource>().resourceName = "gold";
+		UIReputation rep = Child(hud, "Reputation", Vector3.zero).AddComponent<UIReputation>();
+		rep.slider = Child(rep.gameObject, "Bar", Vector3.zero).AddComponent<UISlider>();
+		rep.label = Label(rep.gameObject, "Label", "");
+
+		// Challenge-level banner: one badge per range
+		UIChallengeLevel cl = Child(hud, "Challenge Level", Vector3.zero).AddComponent<UIChallengeLevel>();
+		cl.container = Child(cl.gameObject, "Container", Vector3.zero).AddComponent<UIWidget>();
+		GameObject cg = cl.container.gameObject;
+		cl.header = Label(cg, "Header", "");
+		cl.ch0 = Badge(cg, "Easy");
+		cl.ch1 = Badge(cg, "Normal");
+		cl.ch3 = Badge(cg, "Hard");
+		cl.ch9 = Badge(cg, "Heroic");
+		cl.ch13 = Badge(cg, "Legendary");
+		hud.SetActive(true);
+
+		GameObject music = Root("Music");
+		GameMusic gmu = music.AddComponent<GameMusic>();
+		gmu.normal = new AudioClip[] { Clip("Normal 1"), Clip("Normal 2") };
+		gmu.combat = new AudioClip[] { Clip("Combat 1") };
+		music.SetActive(true);
+
+		mainCam.gameObject.AddComponent<Bloom>();
+		mainCam.gameObject.AddComponent<FOWImageEffect>();
+		mainCam.gameObject.AddComponent<GameBloom>();
+
+		// Visuals: the sun's day animation and light, a cloud and its shadow, birds, wind haze and trail
+		GameObject sun = Root("Sun");
+		sun.AddComponent<TNObject>().uid = 4;
+		AnimationClip day = new AnimationClip();
+		day.name = "Day";
+		day.length = 1f;
+		sun.AddComponent<Animation>().AddClip(day, "Day");
+		sun.AddComponent<Light>();
+		sun.AddComponent<GameSun>();
+		sun.SetActive(true);
+
+		GameObject cloud = Root("Cloud");
+		GameCloud gcl = cloud.AddComponent<GameCloud>();
+		gcl.upper = Child(cloud, "Upper", new Vector3(0f, 20f, 0f)).transform;
+		gcl.upper.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+		gcl.lower = Child(cloud, "Lower", Vector3.zero).transform;
+		cloud.SetActive(true);
+
+		GameObject bird = Root("Bird");
+		FlockChild fc = bird.AddComponent<FlockChild>();
+		fc.animation = bird.AddComponent<Animation>();
+		fc.renderer = bird.AddComponent<MeshRenderer>();
+		GameObject birds = Root("Birds");
+		Flock flock = birds.AddComponent<Flock>();
+		flock.type = Flock.Type.Bird;
+		flock._childPrefab = Prefabs.Template(bird);
+		flock._childAmount = 20;
+		birds.SetActive(true);
+
+		GameObject haze = Root("Wind Haze");
+		haze.AddComponent<ParticleSystem>();
+		haze.AddComponent<WindHaze>();
+		Child(haze, "Trail", Vector3.zero).AddComponent<WindTrail>();
+		haze.SetActive(true);
+	}
+
+	/// <summary>
+	/// An inactive challenge badge with its name.
+	/// </summary>
+
+	static GameObject Badge (GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name, Vector3.zero);
+		Label(go, "Label", name);
+		go.SetActive(false);
+		return go;
 	}
 }
