@@ -1,0 +1,116 @@
+using System.Linq;
+using UnityEngine;
+using TNet;
+using Xunit;
+
+/// <summary>
+/// Settings and HUD (J35-J42), through the example's scenes: key bindings, graphics, resolution, volumes,
+/// map, name tags and panels, pro tips and banners, visuals, and the town production grid.
+/// </summary>
+
+public class SettingsTests
+{
+	/// <summary>
+	/// Hold the key for one frame, then release it.
+	/// </summary>
+
+	static void Press (KeyCode key)
+	{
+		Engine.SetKey(key, true);
+		Engine.Step();
+		Engine.SetKey(key, false);
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// Open the panel of that name (a window of the UI root) and return it.
+	/// </summary>
+
+	static GameObject Open (string name)
+	{
+		UIPanel p = Object.FindObjectsOfType<UIRoot>()[0].GetComponentsInChildren<UIPanel>(true).First(x => x.name == name);
+		UIWindow.Show(p);
+		Engine.Step();
+		return p.gameObject;
+	}
+
+	// J35: defaults seeded, rebound from the right-click popup, cleared with Escape, saved and restored.
+	[Fact]
+	public void KeyBindingRebindClearSaveRestore ()
+	{
+		GameFixture.EnterZone();
+		GameObject btn = GameObject.Find("Map Button");
+		UIGameKeyBinding kb = btn.GetComponent<UIGameKeyBinding>();
+		DataNode keys = TNManager.playerDataNode.GetChild("Keybindings");
+		Assert.Equal("M", keys.GetChild<string>("Map"));
+		Assert.Equal("R", keys.GetChild<string>("SkillRepair"));
+		Assert.True(GameFixture.RunUntil(() => kb.keyCode == KeyCode.M, 1f));
+		Press(KeyCode.M);
+		Assert.NotNull(GameObject.Find("Map Window"));
+
+		UICamera.Click(btn, true);
+		UIGameWindow.popupList.value = UIGameWindow.popupList.items[0];
+		Engine.Step();
+		Press(KeyCode.N);
+		Assert.Equal("N", TNManager.playerDataNode.GetChild("Keybindings").GetChild<string>("Map"));
+		Assert.Equal("N", kb.caption.text);
+		Assert.True(MyPlayer.saveNeeded);
+		GameFixture.RunUntil(() => false, 0.2f);
+		Press(KeyCode.N);
+		Assert.Null(GameObject.Find("Map Window"));
+
+		// Saved, then restored by loading the character again
+		MyPlayer.Save(false);
+		TNManager.playerDataNode.GetChild("Keybindings").SetChild("Map", "X");
+		GamePlayer.Load(null);
+		Assert.Equal("N", TNManager.playerDataNode.GetChild("Keybindings").GetChild<string>("Map"));
+
+		kb.Rebind();
+		Engine.Step();
+		Press(KeyCode.Escape);
+		Assert.Null(TNManager.playerDataNode.GetChild("Keybindings").GetChild("Map"));
+		Assert.Equal(KeyCode.None, kb.keyCode);
+		Assert.Equal("", kb.caption.text);
+	}
+
+	// J36: the slider and the popup set the level, saved, and the listeners follow; resolutions listed and saved.
+	[Fact]
+	public void GraphicsLevelAndResolution ()
+	{
+		GameFixture.EnterZone();
+		PlayerPrefs.SetInt("Shadows", 1);
+		GameObject opt = Open("Options");
+		UISlider slider = GameObject.Find("Graphics Level").GetComponent<UISlider>();
+		Bloom bloom = Camera.main.GetComponent<Bloom>();
+		Flock flock = Object.FindObjectOfType<Flock>();
+		Assert.True(GameFixture.RunUntil(() => flock.transform.childCount == 20, 5f));
+		flock.transform.position = MyPlayer.ship.position;
+
+		slider.value = 1f;
+		GameFixture.RunUntil(() => false, 0.5f);
+		Assert.Equal(1f, PlayerPrefs.GetFloat("Graphics"));
+		Assert.NotNull(GameObject.Find("High Detail"));
+		Assert.True(bloom.enabled && Camera.main.hdr && Camera.main.GetComponent<FOWImageEffect>().enabled);
+		Assert.Equal(20, flock.GetComponentsInChildren<FlockChild>().Count(c => c.renderer.enabled));
+		Assert.Equal(LightShadows.Hard, Object.FindObjectOfType<GameSun>().GetComponent<Light>().shadows);
+
+		UIPopupList popup = GameObject.Find("Graphics Quality").GetComponent<UIPopupList>();
+		popup.value = "Graphics75";
+		GameFixture.RunUntil(() => false, 0.5f);
+		Assert.Equal(0.25f, GraphicsQuality.level);
+		Assert.Null(GameObject.Find("High Detail"));
+		Assert.False(bloom.enabled || Camera.main.hdr);
+		Assert.Equal(5, flock.GetComponentsInChildren<FlockChild>().Count(c => c.renderer.enabled));
+
+		// Resolutions of 1280x720 and more at the top rate; Apply saves and sets the chosen one
+		UIResolutionSelection rs = opt.GetComponentInChildren<UIResolutionSelection>();
+		Assert.Equal(new string[] { "1280 x 720", "1920 x 1080" }, rs.resolutionList.items.ToArray());
+		rs.resolutionList.value = "1920 x 1080";
+		rs.fullScreenToggle.value = true;
+		UICamera.Click(GameObject.Find("Apply"));
+		Assert.Equal(1080, Screen.height);
+		Assert.Equal(1920, PlayerPrefs.GetInt("Screen Width"));
+		Assert.Equal(1, PlayerPrefs.GetInt("FullScreen"));
+		Screen.SetResolution(1280, 720, false);
+	}
+}
