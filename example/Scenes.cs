@@ -577,6 +577,11 @@ static public class Scenes
 		GameObject bird = Root("Bird");
 		FlockChild fc = bird.AddComponent<FlockChild>();
 		fc.animation = bird.AddComponent<Animation>();
+		AnimationClip fly = new AnimationClip();
+		fly.name = "Fly";
+		fly.length = 1f;
+		fc.animation.AddClip(fly, "Fly");
+		fc.clips = new string[] { "Fly" };
 		fc.renderer = bird.AddComponent<MeshRenderer>();
 		GameObject birds = Root("Birds");
 		Flock flock = birds.AddComponent<Flock>();

@@ -113,4 +113,63 @@ public class SettingsTests
 		Assert.Equal(1, PlayerPrefs.GetInt("FullScreen"));
 		Screen.SetResolution(1280, 720, false);
 	}
+
+	// J37: the volume sliders set and save the music and sound volumes; the music follows normal, combat and special.
+	[Fact]
+	public void MusicAndSoundVolume ()
+	{
+		GameFixture.EnterZone();
+		Open("Options");
+		GameObject.Find("Music Volume").GetComponent<UISlider>().value = 0.8f;
+		GameObject.Find("Sound Volume").GetComponent<UISlider>().value = 0.5f;
+		Assert.Equal(0.8f, PlayerPrefs.GetFloat("Music"));
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("Sound"));
+		Assert.Equal(0.5f, NGUITools.soundVolume);
+
+		GameMusic music = Object.FindObjectOfType<GameMusic>();
+		System.Func<string, bool> playing = (clip) => music.GetComponents<AudioSource>().Any(a => a.isPlaying && a.clip != null &&
+			a.clip.name.StartsWith(clip) && Mathf.Abs(a.volume - 0.8f) < 0.01f);
+		Assert.True(GameFixture.RunUntil(() => playing("Normal"), 5f));
+		Assert.True(GameFixture.RunUntil(() => { MyPlayer.ship.enemiesNearby = true; return playing("Combat"); }, 5f));
+		Assert.True(GameFixture.RunUntil(() => { MyPlayer.ship.enemiesNearby = false; return playing("Normal"); }, 10f));
+
+		GameMusic.special = new AudioClip();
+		GameMusic.special.name = "Special";
+		bool special = GameFixture.RunUntil(() => playing("Special"), 5f);
+		GameMusic.special = null;
+		Assert.True(special);
+	}
+
+	// J38: one icon per visible unit in faction colour, labels and "You"; a click sets the target (ring) or, ashore, the respawn town.
+	[Fact]
+	public void MapIconsLabelsAndClicks ()
+	{
+		GameFixture.EnterZone();
+		GameShip ship = MyPlayer.ship;
+		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Port", 3, null);
+		UIGameMap map = Open("Map Window").GetComponentInChildren<UIGameMap>();
+		System.Func<UIGameMapIcon[]> icons = () => map.GetComponentsInChildren<UIGameMapIcon>();
+		Assert.True(GameFixture.RunUntil(() => icons().Length > 1, 2f));
+		Assert.Equal(GameUnit.list.size, icons().Length);
+		UIGameMapIcon mine = icons().Single(x => x.unit == ship);
+		Assert.Equal("You", mine.label.text);
+		Assert.Equal(Color.Lerp(GameConfig.GetFactionColor(ship.factionID), Color.white, 0.5f), mine.sprite.color);
+		UIGameMapIcon town = icons().First(x => x.unit is GameTown && MyPlayer.GetReaction(x.unit) != GameConfig.Reaction.Hostile);
+		Assert.Equal(town.unit.name, town.label.text);
+		Color tc = GameConfig.GetFactionColor(town.unit.factionID);
+		Assert.Equal(new Color(tc.r * 0.65f, tc.g * 0.65f, tc.b * 0.65f, tc.a), town.sprite.color);
+
+		// At sea: the popup sets the target, which gets the ring
+		UICamera.Click(town.gameObject);
+		UIGameWindow.popupList.value = Localization.Get("Set Target");
+		Assert.Equal(town.unit, MyPlayer.target);
+		Assert.True(GameFixture.RunUntil(() => town.transform.Find("Selection") != null, 1f));
+
+		// Ashore (no active ship): the click chooses the respawn town
+		ship.isActive = false;
+		MyPlayer.respawnTown = null;
+		UICamera.Click(town.gameObject);
+		Assert.Equal(town.unit, MyPlayer.respawnTown);
+		Assert.Null(MyPlayer.target);
+	}
 }
