@@ -172,4 +172,36 @@ public class SettingsTests
 		Assert.Equal(town.unit, MyPlayer.respawnTown);
 		Assert.Null(MyPlayer.target);
 	}
+
+	// J39: the ship's name tag (name, 20-dot health bar) shows on hover and on damage; tooltip, stats, XP, gold, reputation.
+	[Fact]
+	public void NameTagTooltipAndPanels ()
+	{
+		GameFixture.EnterZone();
+		GameShip ship = MyPlayer.ship;
+		UIGameUnitHud hud = null;
+		Assert.True(GameFixture.RunUntil(() => (hud = Object.FindObjectsOfType<UIGameUnitHud>().FirstOrDefault(h => h.unit == ship)) != null && hud.nameLabel.text == ship.name, 2f));
+		GameFixture.RunUntil(() => false, 4f);
+		UICamera.Hover(ship.gameObject);
+		Assert.True(GameFixture.RunUntil(() => hud.nameLabel.alpha == 1f && hud.GetComponent<UIWidget>().alpha > 0.9f, 2f));
+		UICamera.Hover(null);
+		ship.health = 0.5f;
+		Assert.True(GameFixture.RunUntil(() => hud.healthLabel.alpha == 1f, 3f));
+		Assert.Equal("..........[333333]..........", hud.healthLabel.text.Substring(8));
+
+		UICamera.Hover(GameObject.Find("Gold"));
+		Assert.True(UIGameTooltip.isVisible);
+		Assert.Equal(Localization.Get("gold"), Object.FindObjectOfType<UIGameTooltip>().titleLabel.text);
+		Assert.StartsWith("(G) ", GameObject.Find("Gold").GetComponent<UILabel>().text);
+		Assert.StartsWith("(XP) ", GameObject.Find("XP").GetComponent<UILabel>().text);
+		Assert.NotEqual("", GameObject.Find("Stats").GetComponent<UIPlayerStats>().fullStat.text);
+
+		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Port", 3, null);
+		Assert.True(GameFixture.RunUntil(() => (ship.dockedTown = GameTown.Find("Port")) != null, 1f));
+		GameObject rep = GameObject.Find("Reputation");
+		rep.SetActive(false);
+		rep.SetActive(true);
+		Assert.Equal(Localization.Format("Rep with", Localization.Get("Fac" + ship.factionID), Localization.Get("Rep" + MyPlayer.GetReputationRank(ship.factionID)),
+			MyPlayer.GetReputation(ship.factionID)), rep.GetComponent<UIReputation>().label.text);
+	}
 }
