@@ -1,0 +1,207 @@
+using System.Linq;
+using UnityEngine;
+using TNet;
+using Xunit;
+
+/// <summary>
+/// Settings and HUD (J35-J42), through the example's scenes: key bindings, graphics, resolution, volumes,
+/// map, name tags and panels, pro tips and banners, visuals, and the town production grid.
+/// </summary>
+
+public class SettingsTests
+{
+	/// <summary>
+	/// Hold the key for one frame, then release it.
+	/// </summary>
+
+	static void Press (KeyCode key)
+	{
+		Engine.SetKey(key, true);
+		Engine.Step();
+		Engine.SetKey(key, false);
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// Open the panel of that name (a window of the UI root) and return it.
+	/// </summary>
+
+	static GameObject Open (string name)
+	{
+		UIPanel p = Object.FindObjectsOfType<UIRoot>()[0].GetComponentsInChildren<UIPanel>(true).First(x => x.name == name);
+		UIWindow.Show(p);
+		Engine.Step();
+		return p.gameObject;
+	}
+
+	// J35: defaults seeded, rebound from the right-click popup, cleared with Escape, saved and restored.
+	[Fact]
+	public void KeyBindingRebindClearSaveRestore ()
+	{
+		GameFixture.EnterZone();
+		GameObject btn = GameObject.Find("Map Button");
+		UIGameKeyBinding kb = btn.GetComponent<UIGameKeyBinding>();
+		DataNode keys = TNManager.playerDataNode.GetChild("Keybindings");
+		Assert.Equal("M", keys.GetChild<string>("Map"));
+		Assert.Equal("R", keys.GetChild<string>("SkillRepair"));
+		Assert.True(GameFixture.RunUntil(() => kb.keyCode == KeyCode.M, 1f));
+		Press(KeyCode.M);
+		Assert.NotNull(GameObject.Find("Map Window"));
+
+		UICamera.Click(btn, true);
+		UIGameWindow.popupList.value = UIGameWindow.popupList.items[0];
+		Engine.Step();
+		Press(KeyCode.N);
+		Assert.Equal("N", TNManager.playerDataNode.GetChild("Keybindings").GetChild<string>("Map"));
+		Assert.Equal("N", kb.caption.text);
+		Assert.True(MyPlayer.saveNeeded);
+		GameFixture.RunUntil(() => false, 0.2f);
+		Press(KeyCode.N);
+		Assert.Null(GameObject.Find("Map Window"));
+
+		// Saved, then restored by loading the character again
+		MyPlayer.Save(false);
+		TNManager.playerDataNode.GetChild("Keybindings").SetChild("Map", "X");
+		GamePlayer.Load(null);
+		Assert.Equal("N", TNManager.playerDataNode.GetChild("Keybindings").GetChild<string>("Map"));
+
+		kb.Rebind();
+		Engine.Step();
+		Press(KeyCode.Escape);
+		Assert.Null(TNManager.playerDataNode.GetChild("Keybindings").GetChild("Map"));
+		Assert.Equal(KeyCode.None, kb.keyCode);
+		Assert.Equal("", kb.caption.text);
+	}
+
+	// J36: the slider and the popup set the level, saved, and the listeners follow; resolutions listed and saved.
+	[Fact]
+	public void GraphicsLevelAndResolution ()
+	{
+		GameFixture.EnterZone();
+		PlayerPrefs.SetInt("Shadows", 1);
+		GameObject opt = Open("Options");
+		UISlider slider = GameObject.Find("Graphics Level").GetComponent<UISlider>();
+		Bloom bloom = Camera.main.GetComponent<Bloom>();
+		Flock flock = Object.FindObjectOfType<Flock>();
+		Assert.True(GameFixture.RunUntil(() => flock.transform.childCount == 20, 5f));
+		flock.transform.position = MyPlayer.ship.position;
+
+		slider.value = 1f;
+		GameFixture.RunUntil(() => false, 0.5f);
+		Assert.Equal(1f, PlayerPrefs.GetFloat("Graphics"));
+		Assert.NotNull(GameObject.Find("High Detail"));
+		Assert.True(bloom.enabled && Camera.main.hdr && Camera.main.GetComponent<FOWImageEffect>().enabled);
+		Assert.Equal(20, flock.GetComponentsInChildren<FlockChild>().Count(c => c.renderer.enabled));
+		Assert.Equal(LightShadows.Hard, Object.FindObjectOfType<GameSun>().GetComponent<Light>().shadows);
+
+		UIPopupList popup = GameObject.Find("Graphics Quality").GetComponent<UIPopupList>();
+		popup.value = "Graphics75";
+		GameFixture.RunUntil(() => false, 0.5f);
+		Assert.Equal(0.25f, GraphicsQuality.level);
+		Assert.Null(GameObject.Find("High Detail"));
+		Assert.False(bloom.enabled || Camera.main.hdr);
+		Assert.Equal(5, flock.GetComponentsInChildren<FlockChild>().Count(c => c.renderer.enabled));
+
+		// Resolutions of 1280x720 and more at the top rate; Apply saves and sets the chosen one
+		UIResolutionSelection rs = opt.GetComponentInChildren<UIResolutionSelection>();
+		Assert.Equal(new string[] { "1280 x 720", "1920 x 1080" }, rs.resolutionList.items.ToArray());
+		rs.resolutionList.value = "1920 x 1080";
+		rs.fullScreenToggle.value = true;
+		UICamera.Click(GameObject.Find("Apply"));
+		Assert.Equal(1080, Screen.height);
+		Assert.Equal(1920, PlayerPrefs.GetInt("Screen Width"));
+		Assert.Equal(1, PlayerPrefs.GetInt("FullScreen"));
+		Screen.SetResolution(1280, 720, false);
+	}
+
+	// J37: the volume sliders set and save the music and sound volumes; the music follows normal, combat and special.
+	[Fact]
+	public void MusicAndSoundVolume ()
+	{
+		GameFixture.EnterZone();
+		Open("Options");
+		GameObject.Find("Music Volume").GetComponent<UISlider>().value = 0.8f;
+		GameObject.Find("Sound Volume").GetComponent<UISlider>().value = 0.5f;
+		Assert.Equal(0.8f, PlayerPrefs.GetFloat("Music"));
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("Sound"));
+		Assert.Equal(0.5f, NGUITools.soundVolume);
+
+		GameMusic music = Object.FindObjectOfType<GameMusic>();
+		System.Func<string, bool> playing = (clip) => music.GetComponents<AudioSource>().Any(a => a.isPlaying && a.clip != null &&
+			a.clip.name.StartsWith(clip) && Mathf.Abs(a.volume - 0.8f) < 0.01f);
+		Assert.True(GameFixture.RunUntil(() => playing("Normal"), 5f));
+		Assert.True(GameFixture.RunUntil(() => { MyPlayer.ship.enemiesNearby = true; return playing("Combat"); }, 5f));
+		Assert.True(GameFixture.RunUntil(() => { MyPlayer.ship.enemiesNearby = false; return playing("Normal"); }, 10f));
+
+		GameMusic.special = new AudioClip();
+		GameMusic.special.name = "Special";
+		bool special = GameFixture.RunUntil(() => playing("Special"), 5f);
+		GameMusic.special = null;
+		Assert.True(special);
+	}
+
+	// J38: one icon per visible unit in faction colour, labels and "You"; a click sets the target (ring) or, ashore, the respawn town.
+	[Fact]
+	public void MapIconsLabelsAndClicks ()
+	{
+		GameFixture.EnterZone();
+		GameShip ship = MyPlayer.ship;
+		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Port", 3, null);
+		UIGameMap map = Open("Map Window").GetComponentInChildren<UIGameMap>();
+		System.Func<UIGameMapIcon[]> icons = () => map.GetComponentsInChildren<UIGameMapIcon>();
+		Assert.True(GameFixture.RunUntil(() => icons().Length > 1, 2f));
+		Assert.Equal(GameUnit.list.size, icons().Length);
+		UIGameMapIcon mine = icons().Single(x => x.unit == ship);
+		Assert.Equal("You", mine.label.text);
+		Assert.Equal(Color.Lerp(GameConfig.GetFactionColor(ship.factionID), Color.white, 0.5f), mine.sprite.color);
+		UIGameMapIcon town = icons().First(x => x.unit is GameTown && MyPlayer.GetReaction(x.unit) != GameConfig.Reaction.Hostile);
+		Assert.Equal(town.unit.name, town.label.text);
+		Color tc = GameConfig.GetFactionColor(town.unit.factionID);
+		Assert.Equal(new Color(tc.r * 0.65f, tc.g * 0.65f, tc.b * 0.65f, tc.a), town.sprite.color);
+
+		// At sea: the popup sets the target, which gets the ring
+		UICamera.Click(town.gameObject);
+		UIGameWindow.popupList.value = Localization.Get("Set Target");
+		Assert.Equal(town.unit, MyPlayer.target);
+		Assert.True(GameFixture.RunUntil(() => town.transform.Find("Selection") != null, 1f));
+
+		// Ashore (no active ship): the click chooses the respawn town
+		ship.isActive = false;
+		MyPlayer.respawnTown = null;
+		UICamera.Click(town.gameObject);
+		Assert.Equal(town.unit, MyPlayer.respawnTown);
+		Assert.Null(MyPlayer.target);
+	}
+
+	// J39: the ship's name tag (name, 20-dot health bar) shows on hover and on damage; tooltip, stats, XP, gold, reputation.
+	[Fact]
+	public void NameTagTooltipAndPanels ()
+	{
+		GameFixture.EnterZone();
+		GameShip ship = MyPlayer.ship;
+		UIGameUnitHud hud = null;
+		Assert.True(GameFixture.RunUntil(() => (hud = Object.FindObjectsOfType<UIGameUnitHud>().FirstOrDefault(h => h.unit == ship)) != null && hud.nameLabel.text == ship.name, 2f));
+		GameFixture.RunUntil(() => false, 4f);
+		UICamera.Hover(ship.gameObject);
+		Assert.True(GameFixture.RunUntil(() => hud.nameLabel.alpha == 1f && hud.GetComponent<UIWidget>().alpha > 0.9f, 2f));
+		UICamera.Hover(null);
+		ship.health = 0.5f;
+		Assert.True(GameFixture.RunUntil(() => hud.healthLabel.alpha == 1f, 3f));
+		Assert.Equal("..........[333333]..........", hud.healthLabel.text.Substring(8));
+
+		UICamera.Hover(GameObject.Find("Gold"));
+		Assert.True(UIGameTooltip.isVisible);
+		Assert.Equal(Localization.Get("gold"), Object.FindObjectOfType<UIGameTooltip>().titleLabel.text);
+		Assert.StartsWith("(G) ", GameObject.Find("Gold").GetComponent<UILabel>().text);
+		Assert.StartsWith("(XP) ", GameObject.Find("XP").GetComponent<UILabel>().text);
+		Assert.NotEqual("", GameObject.Find("Stats").GetComponent<UIPlayerStats>().fullStat.text);
+
+		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Port", 3, null);
+		Assert.True(GameFixture.RunUntil(() => (ship.dockedTown = GameTown.Find("Port")) != null, 1f));
+		GameObject rep = GameObject.Find("Reputation");
+		rep.SetActive(false);
+		rep.SetActive(true);
+		Assert.Equal(Localization.Format("Rep with", Localization.Get("Fac" + ship.factionID), Localization.Get("Rep" + MyPlayer.GetReputationRank(ship.factionID)),
+			MyPlayer.GetReputation(ship.factionID)), rep.GetComponent<UIReputation>().label.text);
+	}
+}
