@@ -102,6 +102,7 @@ static public class Prefabs
 
 		// Effects without scripts: a particle system
 		foreach (string path in mPlain) Engine.RegisterPrefab(path, Particles(path.Substring(8)));
+		foreach (string path in new string[] { "Prefabs/Landing Effect", "Prefabs/Takeoff Effect" }) Resources.Load<GameObject>(path).AddComponent<FollowTarget>();
 		foreach (string type in Enum.GetNames(typeof(PlayerItem.DamageType)))
 		{
 			Engine.RegisterPrefab("Prefabs/Curse - " + type, Particles("Curse - " + type));
