@@ -288,7 +288,7 @@ public class Projectile : MonoBehaviour
 
 				if (obj.isActive && obj.canBeAttacked)
 				{
-					bool hit = (obj == source) || (source != null ? GameConfig.GetReaction(source, obj) : GameConfig.GetReaction(factionID, obj.factionID)) == GameConfig.Reaction.Neutral;
+					bool hit = (obj == source) || (source != null ? GameConfig.GetReaction(source, obj) : GameConfig.GetReaction(factionID, obj.factionID)) != GameConfig.Reaction.Friendly;
 
 					if (hit)
 					{
@@ -344,8 +344,8 @@ public class Projectile : MonoBehaviour
 		if (target == null || source == null) return;
 		var reac = GameConfig.GetReaction(source, target);
 
-		// Neutral reaction -- the projectile is not a friendly
-		if (reac == GameConfig.Reaction.Neutral && target.CanApplyDamageFrom(source, false))
+		// The projectile is not a friendly
+		if (reac != GameConfig.Reaction.Friendly && target.CanApplyDamageFrom(source, false))
 		{
 			if (!string.IsNullOrEmpty(negativeEffect))
 			{
