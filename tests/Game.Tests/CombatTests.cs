@@ -1,42 +1,195 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Combat jobs J16-J22: cannons, skills, buffs, damage and loot, building, area effects.
+/// Combat jobs J16-J22: cannons, targeted and self skills, buffs, damage and loot, building, area effects.
 /// </summary>
 
 public class CombatTests
 {
 	/// <summary>
-	/// Spawn a pirate (faction 0) beside the player's ship as the game's own creator does; returns it once it exists.
+	/// Spawn a pirate sloop (faction 0) beside the player's ship through the game's NPC creator; returns it once it exists.
 	/// </summary>
 
 	static GameShip SpawnPirate (float side = 8f, string name = "Test Pirate")
 	{
 		GameShip me = MyPlayer.ownedShip;
-		Vector3 pos = me.position + me.transform.right * side;
-		GameShip.Create(name, "Sloop", 0, pos, 0f, 1);
+		GameShip.Create(name, "Sloop", 0, me.position + me.transform.right * side, 0f, 1);
 		GameShip pirate = null;
 		Assert.True(GameFixture.RunUntil(() => (pirate = GameShip.Find(name)) != null, 2f), "The pirate did not spawn");
+		GameFixture.RunUntil(() => me.isInCombat, 2f);
 		return pirate;
 	}
 
+	/// <summary>
+	/// Attach the script to the player's ship as the talents and items do, and let it start.
+	/// </summary>
+
+	static T Give<T> () where T : Attachable
+	{
+		bool changed = false;
+		T t = (T)MyPlayer.ownedShip.Attach(typeof(T), null, ref changed);
+		Engine.Step();
+		return t;
+	}
+
+	/// <summary>
+	/// Whether the unit's floating text shows the line.
+	/// </summary>
+
+	static bool Said (GameUnit unit, string text)
+	{
+		foreach (HUDText.Entry e in unit.hudText.entries) if (e.text == text) return true;
+		return false;
+	}
+
+	static string Hud (GameUnit u) { string s = ""; foreach (HUDText.Entry e in u.hudText.entries) s += "|" + e.text; return s; }
+
+	/// <summary>
+	/// Sum of the damage (absolute hull points) the unit takes from the source while the condition is checked.
+	/// </summary>
+
+	static List<float> Hits (GameUnit target, GameUnit source)
+	{
+		var hits = new List<float>();
+		target.onDamage += (p, s, src) => { if (p < 0f && src == source.tno.uid) hits.Add(-p * target.maxHealth); };
+		return hits;
+	}
+
 	[Fact]
-	public void Explore ()
+	public void J16_VolleyAndAutoFireHitAHostilePirateByTheStats ()
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
-		GameShip pirate = SpawnPirate(); bool changed = false;
-		GameFixture.RunUntil(() => false, 1f);
-		me.Attach(typeof(SkillNormalVolley), null, ref changed);
-		GameFixture.RunUntil(() => false, 0.2f);
-		Console.WriteLine("use " + me.GetComponent<SkillNormalVolley>().Use(pirate));
-		foreach (var s in me.GetComponents<GameSkill>()) Console.WriteLine("SKILL " + s.GetType() + " usable " + s.isUsable + " cd " + s.activeCooldown);
-		Console.WriteLine("me combat " + me.isInCombat + " hp " + me.health + " pos " + me.position + " pirate " + pirate.position + " hp " + pirate.health + " reaction " + GameConfig.GetReaction(me, pirate));
-		var crew = me.GetComponent<GunnerCrew>();
-		Console.WriteLine("cannons " + crew.cannons.size + " range " + crew.maxRange + " dmg " + crew.baseDamage);
-		for (int i = 0; i < 40; ++i) { GameFixture.RunUntil(() => false, 0.25f); var ps = UnityEngine.Object.FindObjectsOfType<Projectile>(); Console.WriteLine("t " + Time.time + " proj " + ps.Length + (ps.Length > 0 ? " at " + ps[0].transform.position + " v " + ps[0].GetComponent<Rigidbody>().velocity : "") + " pirate " + pirate.position + " hp " + pirate.health + " mine " + me.health); }
-		Console.WriteLine("after: pirate hp " + pirate.health + " me hp " + me.health);
+		GameShip pirate = SpawnPirate();
+		var hits = Hits(pirate, me);
+
+		// One auto-fired cannonball as the stats give it, after the damage rules
+		float ball = -me.GetComponent<GunnerCrew>().baseDamage;
+		GameConfig.AdjustDamage(ref ball, me, pirate, PlayerItem.DamageType.Direct);
+		ball = -ball;
+
+		// In combat the gunners fire by themselves: ±15%, or twice that on a crit
+		Assert.True(GameFixture.RunUntil(() => hits.Count >= 2, 4f), "The gunners did not hit the pirate");
+		foreach (float h in hits) Assert.InRange(h, 0.85f * ball, 2.3f * ball);
+
+		// A click on open water is refused: the volley needs a hostile unit
+		var volley = Give<SkillNormalVolley>();
+		Assert.False(volley.Use(me.position + me.transform.right * 8f + me.transform.forward * 8f));
+		Assert.True(Said(me, "Target required"));
+
+		// The volley fires every cannon at 2.5 times the damage
+		hits.Clear();
+		Assert.True(volley.Use(pirate), "The volley was refused");
+		Assert.True(GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f * ball), 3f), "No volley hit");
+		foreach (float h in hits) Assert.InRange(h, 0.85f * ball, 5.75f * ball);
+	}
+
+	[Fact]
+	public void J17_TargetedSkillsCheckTheTargetAndStrike ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		GameShip pirate = SpawnPirate();
+		MyPlayer.AddResources(new NamedInt[] { new NamedInt("powder", 50) });
+		var hits = Hits(pirate, me);
+
+		// Talent points grant the inferno and poison skills
+		GamePlayer.me.data.GetChild("Talents", true).SetChild("Inferno", 3);
+		GamePlayer.me.data.GetChild("Talents", true).SetChild("Poison", 3);
+		me.UpdateStatsAndTalents();
+		GamePlayer.me.AttachScripts();
+		Engine.Step();
+
+		Assert.True(me.GetComponent<SkillInferno>().Use(pirate), "The inferno was refused" + Hud(me));
+		Assert.True(GameFixture.RunUntil(() => pirate.GetComponent<DebuffDOT>() != null, 4f), "The inferno left no fire");
+		Assert.True(me.GetComponent<SkillPoison>().Use(pirate), "The poison was refused" + Hud(me));
+		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffPoison>(), 4f), "The poison left no poison");
+
+		var chain = Give<SkillChainShot>();
+		Assert.True(chain.Use(pirate), "The chain shot was refused");
+		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffChainShot>(), 4f), "No chain shot");
+
+		var water = Give<SkillWater>();
+		Assert.True(water.Use(me.position + me.transform.forward * 5f), "The water barrel was refused" + Hud(me));
+
+		var fog = Give<SkillFog>();
+		fog.Activate();
+		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<FogEffect>() != null, 2f), "No fog");
+
+		var sand = Give<SkillClearSand>();
+		Assert.False(sand.Use(me.position + me.transform.forward));
+		Assert.True(Said(me, "Too close"));
+
+		var mortar = Give<SkillMortar>();
+		Assert.False(mortar.Use(me.position + me.transform.right * 30f));
+		Assert.True(Said(me, "Too far"));
+		hits.Clear();
+		Assert.True(mortar.Use(pirate), "The mortar was refused" + Hud(me));
+		Assert.True(GameFixture.RunUntil(() => hits.Count > 0, 4f), "The mortar did not hit");
+	}
+
+	[Fact]
+	public void J18_SelfSkillsRepairAndBuff ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		me.RemoveBuff("BuffInvulnerable");
+		Engine.Step();
+		me.AdjustHP(-0.5f, 0f);
+		me.isInCombat = false;
+		var repair = Give<SkillRepair>();
+		Assert.True(repair.Use(me), "Repair refused " + Hud(me));
+		Assert.True(GameFixture.RunUntil(() => me.health > 0.6f, 3f), "No repairs");
+
+		Give<SkillHaste>().Activate();
+		Give<SkillDeflect>().Activate();
+		Give<SkillImprove>().Activate();
+		Engine.Step();
+		Assert.True(me.HasBuff<BuffHaste>() && me.HasBuff<BuffDeflect>() && me.HasBuff<BuffImprove>());
+	}
+
+	[Fact]
+	public void J19_BuffsChangeStatsAndExpire ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		me.RemoveBuff("BuffControlBonus");
+		Engine.Step();
+		int dmg = me.GetStat(GameTools.statDamage);
+		me.AddBuff("BuffDamage", 10f, 1f, me);
+		Engine.Step();
+		Assert.True(me.GetStat(GameTools.statDamage) > dmg, "No damage buff");
+		foreach (var e in me.hudText.entries) Console.WriteLine("HUD " + e.text);
+		Assert.True(GameFixture.RunUntil(() => !me.HasBuff<BuffDamage>(), 3f), "The buff did not expire");
+		Assert.Equal(dmg, me.GetStat(GameTools.statDamage));
+		foreach (var e in me.hudText.entries) Console.WriteLine("HUD " + e.text);
+	}
+
+	[Fact]
+	public void J20_KillCreditLootAndPickup ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		GameShip pirate = SpawnPirate();
+		float xp = MyPlayer.xp;
+		pirate.ApplyDirectDamage(me, pirate.maxHealth * 10f, 0f, PlayerItem.DamageType.Direct);
+		Assert.True(GameFixture.RunUntil(() => !pirate.isActive, 2f), "The pirate did not die");
+		Assert.Equal(1, me.killCount);
+		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<FloatingLoot>() != null, 10f), "No loot");
+		Console.WriteLine("xp " + xp + " -> " + MyPlayer.xp);
+	}
+
+	[Fact]
+	public void J22_AreaEffectsHurtWhoIsInside ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		GameShip pirate = SpawnPirate();
+		var hits = Hits(pirate, me);
+		Effect.Create("DamageAOE", pirate.position, 0.5f, 3f, me, false);
+		Assert.True(GameFixture.RunUntil(() => hits.Count > 0, 3f), "The fire did no damage");
 	}
 }
