@@ -15,7 +15,8 @@ static public class Program
 		Scenes.Register();
 		Application.LoadLevel(0);
 		Engine.Step();
-		Scenes.Host(args.Length > 0 ? args[0] : "Captain");
+		// "menu": stay in the main menu (mods, Host, join an Address, the servers) instead of hosting at once
+		if (Array.IndexOf(args, "menu") < 0) Scenes.Host(args.Length > 0 ? args[0] : "Captain");
 
 		string line;
 

@@ -75,6 +75,7 @@ static public class Scenes
 		Label(mods.autoConnect.gameObject, "Title", "Connecting...");
 		mods.enableWhenDone = new GameObject[0];
 		mods.rowPrefab = Prefabs.modRow;
+		BuildMainMenu(mods.mainMenu.gameObject);
 
 		global.SetActive(true);
 		config.SetActive(true);
@@ -421,5 +422,52 @@ static public class Scenes
 		}
 		tex.SetPixels(cols);
 		return tex;
+	}
+
+	/// <summary>
+	/// The menu's part of joining a server (J4): name the player, load the character, then connect to the address.
+	/// </summary>
+
+	static public void Join (string playerName, string address)
+	{
+		TNManager.playerName = playerName;
+		GamePlayer.Load(null);
+		GlobalManager.instance.ConnectTo(address);
+	}
+
+	/// <summary>
+	/// The main menu's buttons: host alone ("Host"), join the address typed into "Address", and the list of
+	/// servers from the lobby (rows are UIServerListEntry).
+	/// </summary>
+
+	static void BuildMainMenu (GameObject menu)
+	{
+		EventDelegate.Set(Button(menu, "Host", "Host").onClick, delegate () { Host("Captain"); });
+		UIInput addr = Child(menu, "Address", Vector3.zero).AddComponent<UIInput>();
+		addr.label = Label(addr.gameObject, "Label", "");
+		addr.gameObject.AddComponent<BoxCollider>();
+		EventDelegate.Set(addr.onSubmit, delegate () { Join("Captain", UIInput.current.value); });
+
+		GameObject servers = Child(menu, "Servers", Vector3.zero);
+		servers.SetActive(false);
+		UIServerList list = servers.AddComponent<UIServerList>();
+		list.client = servers.AddComponent<TNLobbyClient>();
+		list.grid = Child(servers, "Grid", Vector3.zero).AddComponent<UIGrid>();
+		list.noServersLabel = Label(servers, "No Servers", "");
+		list.background = Child(servers, "Background", Vector3.zero);
+		list.background.AddComponent<UIWidget>();
+
+		GameObject row = Root("Server");
+		row.layer = menu.layer;
+		row.AddComponent<BoxCollider>();
+		row.AddComponent<UIKeyNavigation>();
+		UIServerListEntry ent = row.AddComponent<UIServerListEntry>();
+		ent.players = Label(row, "Players", "");
+		ent.serverName = Label(row, "Name", "");
+		ent.country = Child(row, "Country", Vector3.zero).AddComponent<UISprite>();
+		ent.tash = Child(row, "Tash", Vector3.zero).AddComponent<UISprite>();
+		Engine.RegisterPrefab("Example/Server", row);
+		list.prefab = row;
+		servers.SetActive(true);
 	}
 }

@@ -406,9 +406,12 @@ static public class GameTools
 
 	static public string GetAdminKey ()
 	{
-		if (mAdminKey == null)
+		string path = Tools.GetDocumentsPath("ServerConfig/admin.txt");
+
+		// Read again when the documents folder has changed (the file is missing there)
+		if (mAdminKey == null || !System.IO.File.Exists(path))
 		{
-			string path = Tools.GetDocumentsPath("ServerConfig/admin.txt");
+			mAdminKey = null;
 
 			if (System.IO.File.Exists(path))
 			{
