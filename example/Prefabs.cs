@@ -264,6 +264,16 @@ static public class Prefabs
 	}
 
 	/// <summary>
+	/// Make a scene-built object a template (registered under a private path, so it stays inactive as prefabs do).
+	/// </summary>
+
+	static public GameObject Template (GameObject go)
+	{
+		Engine.RegisterPrefab("Example/" + go.name, go);
+		return go;
+	}
+
+	/// <summary>
 	/// A template (registered under a private path so that it stays inactive, as prefabs do).
 	/// </summary>
 
