@@ -223,6 +223,7 @@ static public class Scenes
 		ps.bonusStat = Label(stats, "Bonus", "");
 		ps.resists = Label(stats, "Resists", "");
 		Label(ui, "Speed", "").gameObject.AddComponent<UIPlayerSpeed>();
+		TownWindow(ui);
 
 		zone.SetActive(true);
 		team.SetActive(true);
@@ -421,5 +422,57 @@ static public class Scenes
 		}
 		tex.SetPixels(cols);
 		return tex;
+	}
+
+	/// <summary>
+	/// The town window the game window opens on docking (J26): trade rows, ship rows (UIShipItem)
+	/// and quest rows (UIQuestListing); the rows are cloned from templates.
+	/// </summary>
+
+	static void TownWindow (GameObject ui)
+	{
+		UIPanel panel = Panel(ui, "Town");
+		GameObject win = panel.gameObject;
+		UITown town = win.AddComponent<UITown>();
+		town.title = Label(win, "Town Name", "");
+		town.info = Label(win, "Town Info", "");
+		town.vaultCount = Label(win, "Vault Count", "");
+		town.tradeGrid = Child(win, "Trade", Vector3.zero).AddComponent<UIGrid>();
+		town.shipGrid = Child(win, "Ships", Vector3.zero).AddComponent<UIGrid>();
+		town.questGrid = Child(win, "Quests", Vector3.zero).AddComponent<UIGrid>();
+
+		GameObject trade = Root("Trade Row");
+		trade.layer = ui.layer;
+		Label(trade, "Good", "");
+		Button(trade, "Trade", "");
+		Engine.RegisterPrefab("Example/Trade Row", trade);
+		town.tradePrefab = trade;
+
+		GameObject ship = Root("Ship Row");
+		ship.layer = ui.layer;
+		UIShipItem si = ship.AddComponent<UIShipItem>();
+		si.nameLabel = Label(ship, "Name", "");
+		si.statsLabel0 = Label(ship, "Stat Values", "");
+		si.statsLabel1 = Label(ship, "Stat Names", "");
+		si.textLabel = Label(ship, "Text", "");
+		si.infoLabel = Label(ship, "Info", "");
+		si.priceLabel = Label(ship, "Price", "");
+		si.cargoLabel = Label(ship, "Cargo", "");
+		si.buyButton = Button(ship, "Buy", "Buy");
+		si.chooseButton = Button(ship, "Choose", "Choose");
+		Engine.RegisterPrefab("Example/Ship Row", ship);
+		town.shipPrefab = ship;
+
+		GameObject quest = Root("Quest Offer");
+		quest.layer = ui.layer;
+		quest.AddComponent<BoxCollider>();
+		UIQuestListing ql = quest.AddComponent<UIQuestListing>();
+		ql.summaryLabel = Label(quest, "Summary", "");
+		ql.bonusLabel = Label(quest, "Bonus", "");
+		ql.iconSprite = Child(quest, "Icon", Vector3.zero).AddComponent<UISprite>();
+		Engine.RegisterPrefab("Example/Quest Offer", quest);
+		town.questPrefab = quest;
+
+		ui.GetComponentInChildren<UIGameWindow>(true).town = town;
 	}
 }

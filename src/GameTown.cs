@@ -377,7 +377,9 @@ public class GameTown : GameUnit
 		if (mRand.value < 0.3f)
 		{
 			var values = System.Enum.GetValues(typeof(Quest.Bonus));
-			entry.bonusList.Add((Quest.Bonus)values.GetValue(mRand.Range(values.Length)));
+			var bonus = (Quest.Bonus)values.GetValue(mRand.Range(values.Length));
+			entry.bonusList.Add(bonus);
+			data.AddChild("Bonus").AddChild(bonus.ToString(), 0);
 		}
 		quests.Add(entry);
 	}

@@ -131,8 +131,8 @@ public class UITown : MonoBehaviour
 		GameObject go = NGUITools.AddChild(tradeGrid.gameObject, tradePrefab);
 		UILabel[] labels = go.GetComponentsInChildren<UILabel>(true);
 		labels[0].text = Localization.Get(res.name);
-		UIButton btn = go.GetComponentInChildren<UIButton>();
-		btn.GetComponentInChildren<UILabel>().text = action;
+		UIButton btn = go.GetComponentInChildren<UIButton>(true);
+		btn.GetComponentInChildren<UILabel>(true).text = action;
 		EventDelegate.Set(btn.onClick, onClick);
 	}
 

@@ -129,7 +129,7 @@ public class DataNode
 
 		if (v != null && type.IsInstanceOfType(v)) return v;
 
-		if (typeof(IDataNodeSerializable).IsAssignableFrom(type))
+		if (typeof(IDataNodeSerializable).IsAssignableFrom(type) && (v != null || children.size > 0))
 		{
 			IDataNodeSerializable o = (IDataNodeSerializable)Serialization.Create(type);
 			o.Deserialize(this);
