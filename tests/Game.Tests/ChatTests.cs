@@ -12,21 +12,31 @@ using Xunit;
 public class ChatTests
 {
 	/// <summary>
-	/// Boot with this machine's admin key listed on the local server (as at the start) or not listed
-	/// (as a player who is no admin). The key and the spam guard's time outlive a reset, so both are set here.
+	/// Boot as the start does, where the host is an admin, or as a player the server made no admin.
 	/// </summary>
 
 	static void Boot (bool admin)
 	{
-		AdminKey(admin ? null : "not listed");
-		typeof(GameChat).GetField("mNextMessage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		Fresh();
 		GameFixture.Boot();
+		if (!admin) Static(typeof(TNManager), "mAdmin", false);
 		Assert.Equal(admin, TNManager.isAdmin);
 	}
 
-	static void AdminKey (string key)
+	/// <summary>
+	/// What outlives an engine reset: the cached admin key (made again in the new documents folder)
+	/// and the spam guard's time of the last message.
+	/// </summary>
+
+	static void Fresh ()
 	{
-		typeof(GameTools).GetField("mAdminKey", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, key);
+		Static(typeof(GameTools), "mAdminKey", null);
+		Static(typeof(GameChat), "mNextMessage", 0f);
+	}
+
+	static void Static (Type type, string field, object val)
+	{
+		type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, val);
 	}
 
 	/// <summary>
@@ -121,26 +131,22 @@ public class ChatTests
 	[Fact]
 	public void J32_SpamGuard_QuitsANonAdmin_WhoGetsNoAdminCommands ()
 	{
-		try
-		{
-			Boot(false);
-			Say("/safe");
-			Assert.Contains("Invalid command", Tab("Tab 1"));
-			Assert.False(GameZone.isSafe);
+		Boot(false);
+		Say("/safe");
+		Assert.Contains("Invalid command", Tab("Tab 1"));
+		Assert.False(GameZone.isSafe);
 
-			Say("one", KeyCode.Return, 0f);
-			Assert.False(Engine.quit);
-			Say("two", KeyCode.Return, 0f);
-			Assert.True(Engine.quit);
-			Assert.False(TNManager.isConnected);
-		}
-		finally { AdminKey(null); }
+		Say("one", KeyCode.Return, 0f);
+		Assert.False(Engine.quit);
+		Say("two", KeyCode.Return, 0f);
+		Assert.True(Engine.quit);
+		Assert.False(TNManager.isConnected);
 	}
 
 	[Fact]
 	public void J33_PlayerAndAdminCommands ()
 	{
-		AdminKey(null);
+		Fresh();
 		GameFixture.EnterZone();
 		Assert.True(TNManager.isAdmin);
 
@@ -183,7 +189,7 @@ public class ChatTests
 	[Fact]
 	public void J34_WhoList_OneRowPerPlayer ()
 	{
-		AdminKey(null);
+		Fresh();
 		GameFixture.EnterZone();
 
 		Say("/who all");
