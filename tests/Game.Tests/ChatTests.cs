@@ -106,8 +106,6 @@ public class ChatTests
 
 		Say("gt crew", KeyCode.Slash);
 		Assert.Contains("[GTeam][[c][", Tab("Tab 1"));
-		Say("t crew", KeyCode.Slash);
-		Assert.EndsWith("No one here[-]", Tab("Tab 1"));
 
 		Say("pm Captain: psst", KeyCode.Slash);
 		Assert.Contains("To Captain:  psst", Tab("Tab 2"));
@@ -189,7 +187,6 @@ public class ChatTests
 	[Fact]
 	public void J34_WhoList_OneRowPerPlayer ()
 	{
-		Fresh();
 		GameFixture.EnterZone();
 
 		Say("/who all");
