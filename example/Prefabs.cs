@@ -102,6 +102,7 @@ static public class Prefabs
 
 		// Effects without scripts: a particle system
 		foreach (string path in mPlain) Engine.RegisterPrefab(path, Particles(path.Substring(8)));
+		foreach (string path in new string[] { "Prefabs/Landing Effect", "Prefabs/Takeoff Effect" }) Resources.Load<GameObject>(path).AddComponent<FollowTarget>();
 		foreach (string type in Enum.GetNames(typeof(PlayerItem.DamageType)))
 		{
 			Engine.RegisterPrefab("Prefabs/Curse - " + type, Particles("Curse - " + type));
@@ -188,7 +189,7 @@ static public class Prefabs
 	}
 
 	/// <summary>
-	/// A town of the culture: GameTown with its network object and a dock trigger.
+	/// A town of the culture: GameTown with its network object, a dock trigger and its capture point.
 	/// </summary>
 
 	static GameObject Town (string culture)
@@ -199,6 +200,7 @@ static public class Prefabs
 		dock.isTrigger = true;
 		dock.radius = 6f;
 		go.AddComponent<GameTown>();
+		go.AddComponent<CapturableTown>();
 		Model(go);
 		return go;
 	}
@@ -258,6 +260,16 @@ static public class Prefabs
 		hud.starLabel = Scenes.Label(go, "Stars", "");
 		hud.country = Scenes.Child(go, "Country", Vector3.zero).AddComponent<UISprite>();
 		hud.hudText = Scenes.Child(go, "HUD Text", Vector3.zero).AddComponent<HUDText>();
+		return go;
+	}
+
+	/// <summary>
+	/// Make a scene-built object a template (registered under a private path, so it stays inactive as prefabs do).
+	/// </summary>
+
+	static public GameObject Template (GameObject go)
+	{
+		Engine.RegisterPrefab("Example/" + go.name, go);
 		return go;
 	}
 
