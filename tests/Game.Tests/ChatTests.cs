@@ -182,6 +182,10 @@ public class ChatTests
 		Assert.Contains("Kicking Bob", Tab("Tab 1"));
 		Say("ban Bob", KeyCode.Slash);
 		Assert.Contains("Banning Bob", Tab("Tab 1"));
+
+		// Last, as it hides the UI with the chat
+		Say("noui", KeyCode.Slash);
+		Assert.Null(GameObject.Find("Chat"));
 	}
 
 	[Fact]
