@@ -204,4 +204,52 @@ public class SettingsTests
 		Assert.Equal(Localization.Format("Rep with", Localization.Get("Fac" + ship.factionID), Localization.Get("Rep" + MyPlayer.GetReputationRank(ship.factionID)),
 			MyPlayer.GetReputation(ship.factionID)), rep.GetComponent<UIReputation>().label.text);
 	}
+
+	// J40: pro tip shown until closed, challenge banner after loading, Left Alt + Z hides the UI, status bar, dialog.
+	[Fact]
+	public void ProTipBannerScreenshotStatusDialog ()
+	{
+		GameFixture.EnterZone();
+		UIChallengeLevel banner = Object.FindObjectOfType<UIChallengeLevel>();
+		Assert.True(GameFixture.RunUntil(() => banner.container.alpha == 1f, 4f));
+		Assert.Equal(Localization.Format("Challenge Level", GameZone.challengeLevel * 3), banner.header.text);
+		Assert.Single(new GameObject[] { banner.ch0, banner.ch1, banner.ch3, banner.ch9, banner.ch13 }, g => g.activeSelf);
+		Assert.True(GameFixture.RunUntil(() => !banner.gameObject.activeSelf, 10f));
+
+		// Tips show only up to challenge level 2, until closed once
+		UIProTip tip = Object.FindObjectOfType<UIProTip>();
+		GameZone.challengeLevel = 3;
+		UIProTip.Show(40);
+		GameFixture.RunUntil(() => false, 0.5f);
+		Assert.Equal(0f, tip.label.alpha);
+		GameZone.challengeLevel = 2;
+		UIProTip.Show(40);
+		Assert.True(GameFixture.RunUntil(() => tip.label.alpha == 1f, 1f));
+		Assert.Equal(Localization.Get("ProTip40"), tip.label.text);
+		UICamera.Click(GameObject.Find("Close Tip"));
+		Assert.True(GameFixture.RunUntil(() => tip.label.alpha == 0f, 1f));
+		Assert.Equal(1, PlayerPrefs.GetInt("ProTip40"));
+		UIProTip.Show(40);
+		GameFixture.RunUntil(() => false, 0.5f);
+		Assert.Equal(0f, tip.label.alpha);
+
+		GameObject root = UIRoot.list[0].gameObject;
+		Engine.SetKey(KeyCode.LeftAlt, true);
+		Press(KeyCode.Z);
+		Assert.False(root.activeSelf);
+		Press(KeyCode.Z);
+		Engine.SetKey(KeyCode.LeftAlt, false);
+		Assert.True(root.activeSelf);
+
+		UIStatusBar.Show("Hello", 1f);
+		Assert.Contains("Hello", UILabel.GetVisibleTexts());
+		Assert.True(GameFixture.RunUntil(() => !UILabel.GetVisibleTexts().Contains("Hello"), 3f));
+
+		int answer = 0;
+		UIDialogWindow.Show("Title", "Sure?", delegate () { answer = 1; }, delegate () { answer = 2; });
+		Assert.True(UIDialogWindow.isVisible);
+		UICamera.Click(GameObject.Find("No"));
+		Assert.Equal(2, answer);
+		Assert.False(UIDialogWindow.isVisible);
+	}
 }
