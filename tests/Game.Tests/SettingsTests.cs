@@ -252,4 +252,40 @@ public class SettingsTests
 		Assert.Equal(2, answer);
 		Assert.False(UIDialogWindow.isVisible);
 	}
+
+	// J41: the day follows the server clock; the cloud drifts with the wind; birds fly; haze and trail follow the wind.
+	[Fact]
+	public void DayCloudsFlocksAndWind ()
+	{
+		GameFixture.EnterZone();
+		GraphicsQuality.level = 1f;
+		Flock flock = Object.FindObjectOfType<Flock>();
+		flock.transform.position = MyPlayer.ship.position;
+		Assert.True(GameFixture.RunUntil(() => flock.transform.childCount == 20, 5f));
+		GameFixture.RunUntil(() => false, 0.5f);
+		Vector3 bird = flock.transform.GetChild(0).position;
+		Transform cloud = Object.FindObjectOfType<GameCloud>().transform;
+		Vector3 from = cloud.position;
+		float day = GameSun.time;
+		long start = TNManager.serverTime;
+
+		GameFixture.RunUntil(() => false, 1f);
+		float elapsed = (TNManager.serverTime - start) * 0.001f;
+		Assert.Equal(day + elapsed / 120f, GameSun.time, 3);
+		Assert.Equal(GameSun.time < 0.23f || GameSun.time > 0.93f, GameSun.isNightTime);
+		Vector3 drift = cloud.position - from;
+		Assert.Equal(0f, Vector3.Distance(drift, GameWind.direction * (GameWind.strength * 4f * elapsed)), 1);
+		Assert.NotEqual(bird, flock.transform.GetChild(0).position);
+
+		Transform trail = GameObject.Find("Trail").transform;
+		Assert.Equal(0f, Vector3.Angle(trail.forward, GameWind.direction), 1);
+		ParticleSystem haze = GameObject.Find("Wind Haze").GetComponent<ParticleSystem>();
+		haze.Emit(3);
+		Vector3 p0 = haze.transform.position;
+		Engine.Step();
+		ParticleSystem.Particle[] parts = new ParticleSystem.Particle[3];
+		haze.GetParticles(parts);
+		Assert.Equal(0f, Vector3.Distance(parts[0].position - p0, GameWind.direction * (GameWind.strength * 4f * Time.deltaTime)), 3);
+		Assert.Equal(-GameWind.strength * 4f * haze.startLifetime * 0.5f, haze.transform.localPosition.z, 3);
+	}
 }
