@@ -288,4 +288,28 @@ public class SettingsTests
 		Assert.Equal(0f, Vector3.Distance(parts[0].position - p0, GameWind.direction * (GameWind.strength * 4f * Time.deltaTime)), 3);
 		Assert.Equal(-GameWind.strength * 4f * haze.startLifetime * 0.5f, haze.transform.localPosition.z, 3);
 	}
+
+	// J42: the editor's resource grid read from the config's town production rows; a short row stops the read.
+	[Fact]
+	public void TownProductionGrid ()
+	{
+		GameFixture.Boot();
+		DataNode grid = GameConfig.data.GetChild("Town Production");
+		EditorOnly.GameResourceEditor editor = new GameObject("Editor").AddComponent<EditorOnly.GameResourceEditor>();
+		EditorOnly.TownResources.Load(grid, ref editor.resources);
+		Assert.Equal(grid.children.size, editor.resources.Length);
+		EditorOnly.TownResources first = editor.resources[0];
+		Assert.True(first.granite && first.lumber && first.gems && first.spices && first.leather);
+		Assert.False(first.iron || first.snakeskins || first.fish);
+		Assert.True(editor.resources[5].snakeskins);
+
+		DataNode bad = new DataNode("Town Production");
+		bad.AddChild("xx-----x----x----x-----");
+		bad.AddChild("xx");
+		bad.AddChild("-xx-----x----x----x----");
+		EditorOnly.TownResources.Load(bad, ref editor.resources);
+		Assert.Equal(3, editor.resources.Length);
+		Assert.NotNull(editor.resources[0]);
+		Assert.Null(editor.resources[2]);
+	}
 }
