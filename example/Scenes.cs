@@ -472,6 +472,8 @@ static public class Scenes
 		UIResolutionSelection rs = Child(og, "Resolution", Vector3.zero).AddComponent<UIResolutionSelection>();
 		rs.resolutionList = Child(rs.gameObject, "Resolution List", Vector3.zero).AddComponent<UIPopupList>();
 		rs.fullScreenToggle = Child(rs.gameObject, "Full Screen", Vector3.zero).AddComponent<UIToggle>();
+		UILabel rl = Label(rs.resolutionList.gameObject, "Label", "");
+		EventDelegate.Add(rs.resolutionList.onChange, delegate () { rl.text = UIPopupList.current.value; });
 		EventDelegate.Add(Button(rs.gameObject, "Apply", "Apply").onClick, rs.Save);
 
 		Label(og, "Music", "Music");
