@@ -6,7 +6,8 @@ using UnityEngine;
 /// The start: does the engine's part. It registers what the scenes held, loads level 0, hosts a local game
 /// and runs frames, feeding device input from standard input, one line a step:
 /// key NAME [seconds], click NAME, hover NAME, type TEXT, wait SECONDS, screen, quit;
-/// rclick NAME (right-click), set NAME = VALUE (a slider's value, or the item of a popup list).
+/// rclick NAME (right-click), set NAME = VALUE (a slider's value, or the item of a popup list),
+/// chord NAME NAME... (keys held together for a frame, as Left Alt + Z).
 /// </summary>
 
 static public class Program
@@ -34,6 +35,7 @@ static public class Program
 				case "click": Click(arg, false); break;
 				case "hover": Click(arg, true); break;
 				case "rclick": RightClick(arg); break;
+				case "chord": Chord(arg); break;
 				case "set": Set(arg); break;
 				case "type":
 				if (!UIInput.Type(arg)) Console.WriteLine("No input is selected");
@@ -119,6 +121,27 @@ static public class Program
 		if (bar != null) bar.value = Seconds(val, bar.value);
 		else if (list != null && list.items.Contains(val)) list.value = val;
 		else Console.WriteLine("Nothing to set: " + arg);
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// Hold the keys together for one frame, then release them.
+	/// </summary>
+
+	static void Chord (string arg)
+	{
+		System.Collections.Generic.List<KeyCode> keys = new System.Collections.Generic.List<KeyCode>();
+
+		foreach (string s in arg.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+		{
+			KeyCode key;
+			if (Enum.TryParse(s, true, out key)) keys.Add(key);
+			else Console.WriteLine("Unknown key: " + s);
+		}
+
+		foreach (KeyCode key in keys) Engine.SetKey(key, true);
+		Engine.Step();
+		foreach (KeyCode key in keys) Engine.SetKey(key, false);
 		Engine.Step();
 	}
 }
