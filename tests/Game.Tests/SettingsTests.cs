@@ -79,6 +79,7 @@ public class SettingsTests
 	{
 		GameFixture.EnterZone();
 		PlayerPrefs.SetInt("Shadows", 1);
+		GraphicsQuality.level = 0f;
 		GameObject opt = Open("Options");
 		UISlider slider = GameObject.Find("Graphics Level").GetComponent<UISlider>();
 		Bloom bloom = Camera.main.GetComponent<Bloom>();
@@ -311,5 +312,97 @@ public class SettingsTests
 		Assert.Equal(3, editor.resources.Length);
 		Assert.NotNull(editor.resources[0]);
 		Assert.Null(editor.resources[2]);
+	}
+
+	// Key binding rules: a missing group is seeded again alone; a bad stored name reads as no key; the controller
+	// scheme reads the controller entry; while listening, a left click is not bound.
+	[Fact]
+	public void KeyBindingRules ()
+	{
+		GameFixture.Boot();
+		DataNode keys = TNManager.playerDataNode.GetChild("Keybindings");
+		UIGameKeyBinding kb = GameObject.Find("Map Button").GetComponent<UIGameKeyBinding>();
+		keys.SetChild("SkillRepair", "P");
+		keys.RemoveChild("Map");
+		keys.RemoveChild("Players");
+		kb.UpdateKeyBindings();
+		Engine.Step();
+		Assert.Equal("M", keys.GetChild<string>("Map"));
+		Assert.Equal("Tab", keys.GetChild<string>("Players"));
+		Assert.Equal("P", keys.GetChild<string>("SkillRepair"));
+
+		keys.SetChild("Map", "Nope");
+		kb.UpdateKeyBindings();
+		Engine.Step();
+		Assert.Equal(KeyCode.None, kb.keyCode);
+		Assert.Equal("", kb.caption.text);
+
+		UIGameKeyBinding skill = new GameObject("Skill").AddComponent<UIGameKeyBinding>();
+		skill.bindingName = "SkillRepair";
+		UICamera.currentScheme = UICamera.ControlScheme.Controller;
+		KeyCode pad = skill.savedKeyBinding;
+		UICamera.currentScheme = UICamera.ControlScheme.Mouse;
+		Assert.Equal(KeyCode.JoystickButton0, pad);
+		Assert.Equal(KeyCode.P, skill.savedKeyBinding);
+
+		kb.Rebind();
+		Engine.Step();
+		Press(KeyCode.Mouse0);
+		Assert.Equal("Nope", keys.GetChild<string>("Map"));
+		Press(KeyCode.K);
+		Assert.Equal("K", keys.GetChild<string>("Map"));
+	}
+
+	// Graphics rules: the level is clamped; RequireGraphicsLevel toggles children, inverse or not, and wraps a childless object.
+	[Fact]
+	public void GraphicsRules ()
+	{
+		GameFixture.Boot();
+		GraphicsQuality.level = 2f;
+		Assert.Equal(1f, GraphicsQuality.level);
+
+		GameObject parent = new GameObject("Props");
+		GameObject low = new GameObject("Low");
+		low.transform.parent = parent.transform;
+		RequireGraphicsLevel inv = low.AddComponent<RequireGraphicsLevel>();
+		inv.inverse = true;
+		GameObject lowKid = new GameObject("Low Kid");
+		lowKid.transform.parent = low.transform;
+		GameObject lone = new GameObject("Lone");
+		lone.transform.parent = parent.transform;
+		lone.AddComponent<RequireGraphicsLevel>();
+		GameFixture.RunUntil(() => false, 0.1f);
+		Assert.NotEqual(parent.transform, lone.transform.parent);
+		Assert.True(lone.activeSelf);
+		Assert.False(lowKid.activeSelf);
+
+		GraphicsQuality.level = 0.25f;
+		Assert.False(lone.activeSelf);
+		Assert.True(lowKid.activeSelf);
+		Assert.True(low.activeSelf);
+	}
+
+	// Map and name tag rules: units off the map get no icon, a destroyed unit's icon goes; stars and kill marks.
+	[Fact]
+	public void MapAndNameTagRules ()
+	{
+		GameFixture.EnterZone();
+		GameShip ship = MyPlayer.ship;
+		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Near", 3, null);
+		GameTown.Create("Towns/Nordic", new Vector3(5000f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Far", 3, null);
+		UIGameMap map = Open("Map Window").GetComponentInChildren<UIGameMap>();
+		System.Func<string, bool> has = (n) => map.GetComponentsInChildren<UIGameMapIcon>().Any(x => x.unit != null && x.unit.name == n);
+		Assert.True(GameFixture.RunUntil(() => has("Near"), 2f));
+		Assert.False(has("Far"));
+		Object.Destroy(GameTown.Find("Near").gameObject);
+		Assert.True(GameFixture.RunUntil(() => !has("Near"), 2f));
+
+		UIGameUnitHud hud = Object.FindObjectsOfType<UIGameUnitHud>().First(h => h.unit == ship);
+		ship.killCount = 3;
+		Engine.Step();
+		Assert.Equal("***", hud.starLabel.text);
+		ship.killCount = 6;
+		Engine.Step();
+		Assert.Equal("(SK)", hud.starLabel.text);
 	}
 }
