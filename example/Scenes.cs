@@ -560,7 +560,7 @@ static public class Scenes
 
 		// Visuals: the sun's day animation and light, a cloud and its shadow, birds, wind haze and trail
 		GameObject sun = Root("Sun");
-		sun.AddComponent<TNObject>().uid = 4;
+		sun.AddComponent<TNObject>().uid = 41;
 		AnimationClip day = new AnimationClip();
 		day.name = "Day";
 		day.length = 1f;
