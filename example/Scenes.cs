@@ -491,6 +491,8 @@ static public class Scenes
 		UIResolutionSelection rs = Child(og, "Resolution", Vector3.zero).AddComponent<UIResolutionSelection>();
 		rs.resolutionList = Child(rs.gameObject, "Resolution List", Vector3.zero).AddComponent<UIPopupList>();
 		rs.fullScreenToggle = Child(rs.gameObject, "Full Screen", Vector3.zero).AddComponent<UIToggle>();
+		UILabel rl = Label(rs.resolutionList.gameObject, "Label", "");
+		EventDelegate.Add(rs.resolutionList.onChange, delegate () { rl.text = UIPopupList.current.value; });
 		EventDelegate.Add(Button(rs.gameObject, "Apply", "Apply").onClick, rs.Save);
 
 		Label(og, "Music", "Music");
@@ -577,7 +579,7 @@ static public class Scenes
 
 		// Visuals: the sun's day animation and light, a cloud and its shadow, birds, wind haze and trail
 		GameObject sun = Root("Sun");
-		sun.AddComponent<TNObject>().uid = 4;
+		sun.AddComponent<TNObject>().uid = 41;
 		AnimationClip day = new AnimationClip();
 		day.name = "Day";
 		day.length = 1f;

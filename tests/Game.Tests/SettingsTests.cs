@@ -79,6 +79,7 @@ public class SettingsTests
 	{
 		GameFixture.EnterZone();
 		PlayerPrefs.SetInt("Shadows", 1);
+		GraphicsQuality.level = 0f;
 		GameObject opt = Open("Options");
 		UISlider slider = GameObject.Find("Graphics Level").GetComponent<UISlider>();
 		Bloom bloom = Camera.main.GetComponent<Bloom>();
@@ -203,5 +204,205 @@ public class SettingsTests
 		rep.SetActive(true);
 		Assert.Equal(Localization.Format("Rep with", Localization.Get("Fac" + ship.factionID), Localization.Get("Rep" + MyPlayer.GetReputationRank(ship.factionID)),
 			MyPlayer.GetReputation(ship.factionID)), rep.GetComponent<UIReputation>().label.text);
+	}
+
+	// J40: pro tip shown until closed, challenge banner after loading, Left Alt + Z hides the UI, status bar, dialog.
+	[Fact]
+	public void ProTipBannerScreenshotStatusDialog ()
+	{
+		GameFixture.EnterZone();
+		UIChallengeLevel banner = Object.FindObjectOfType<UIChallengeLevel>();
+		Assert.True(GameFixture.RunUntil(() => banner.container.alpha == 1f, 4f));
+		Assert.Equal(Localization.Format("Challenge Level", GameZone.challengeLevel * 3), banner.header.text);
+		Assert.Single(new GameObject[] { banner.ch0, banner.ch1, banner.ch3, banner.ch9, banner.ch13 }, g => g.activeSelf);
+		Assert.True(GameFixture.RunUntil(() => !banner.gameObject.activeSelf, 10f));
+
+		// Tips show only up to challenge level 2, until closed once
+		UIProTip tip = Object.FindObjectOfType<UIProTip>();
+		GameZone.challengeLevel = 3;
+		UIProTip.Show(40);
+		GameFixture.RunUntil(() => false, 0.5f);
+		Assert.Equal(0f, tip.label.alpha);
+		GameZone.challengeLevel = 2;
+		UIProTip.Show(40);
+		Assert.True(GameFixture.RunUntil(() => tip.label.alpha == 1f, 1f));
+		Assert.Equal(Localization.Get("ProTip40"), tip.label.text);
+		UICamera.Click(GameObject.Find("Close Tip"));
+		Assert.True(GameFixture.RunUntil(() => tip.label.alpha == 0f, 1f));
+		Assert.Equal(1, PlayerPrefs.GetInt("ProTip40"));
+		UIProTip.Show(40);
+		GameFixture.RunUntil(() => false, 0.5f);
+		Assert.Equal(0f, tip.label.alpha);
+
+		GameObject root = UIRoot.list[0].gameObject;
+		Engine.SetKey(KeyCode.LeftAlt, true);
+		Press(KeyCode.Z);
+		Assert.False(root.activeSelf);
+		Press(KeyCode.Z);
+		Engine.SetKey(KeyCode.LeftAlt, false);
+		Assert.True(root.activeSelf);
+
+		UIStatusBar.Show("Hello", 1f);
+		Assert.Contains("Hello", UILabel.GetVisibleTexts());
+		Assert.True(GameFixture.RunUntil(() => !UILabel.GetVisibleTexts().Contains("Hello"), 3f));
+
+		int answer = 0;
+		UIDialogWindow.Show("Title", "Sure?", delegate () { answer = 1; }, delegate () { answer = 2; });
+		Assert.True(UIDialogWindow.isVisible);
+		UICamera.Click(GameObject.Find("No"));
+		Assert.Equal(2, answer);
+		Assert.False(UIDialogWindow.isVisible);
+	}
+
+	// J41: the day follows the server clock; the cloud drifts with the wind; birds fly; haze and trail follow the wind.
+	[Fact]
+	public void DayCloudsFlocksAndWind ()
+	{
+		GameFixture.EnterZone();
+		GraphicsQuality.level = 1f;
+		Flock flock = Object.FindObjectOfType<Flock>();
+		flock.transform.position = MyPlayer.ship.position;
+		Assert.True(GameFixture.RunUntil(() => flock.transform.childCount == 20, 5f));
+		GameFixture.RunUntil(() => false, 0.5f);
+		Vector3 bird = flock.transform.GetChild(0).position;
+		Transform cloud = Object.FindObjectOfType<GameCloud>().transform;
+		Vector3 from = cloud.position;
+		float day = GameSun.time;
+		long start = TNManager.serverTime;
+
+		GameFixture.RunUntil(() => false, 1f);
+		float elapsed = (TNManager.serverTime - start) * 0.001f;
+		Assert.Equal(day + elapsed / 120f, GameSun.time, 3);
+		Assert.Equal(GameSun.time < 0.23f || GameSun.time > 0.93f, GameSun.isNightTime);
+		Vector3 drift = cloud.position - from;
+		Assert.Equal(0f, Vector3.Distance(drift, GameWind.direction * (GameWind.strength * 4f * elapsed)), 1);
+		Assert.NotEqual(bird, flock.transform.GetChild(0).position);
+
+		Transform trail = GameObject.Find("Trail").transform;
+		Assert.Equal(0f, Vector3.Angle(trail.forward, GameWind.direction), 1);
+		ParticleSystem haze = GameObject.Find("Wind Haze").GetComponent<ParticleSystem>();
+		haze.Emit(3);
+		Vector3 p0 = haze.transform.position;
+		Engine.Step();
+		ParticleSystem.Particle[] parts = new ParticleSystem.Particle[3];
+		haze.GetParticles(parts);
+		Assert.Equal(0f, Vector3.Distance(parts[0].position - p0, GameWind.direction * (GameWind.strength * 4f * Time.deltaTime)), 3);
+		Assert.Equal(-GameWind.strength * 4f * haze.startLifetime * 0.5f, haze.transform.localPosition.z, 3);
+	}
+
+	// J42: the editor's resource grid read from the config's town production rows; a short row stops the read.
+	[Fact]
+	public void TownProductionGrid ()
+	{
+		GameFixture.Boot();
+		DataNode grid = GameConfig.data.GetChild("Town Production");
+		EditorOnly.GameResourceEditor editor = new GameObject("Editor").AddComponent<EditorOnly.GameResourceEditor>();
+		EditorOnly.TownResources.Load(grid, ref editor.resources);
+		Assert.Equal(grid.children.size, editor.resources.Length);
+		EditorOnly.TownResources first = editor.resources[0];
+		Assert.True(first.granite && first.lumber && first.gems && first.spices && first.leather);
+		Assert.False(first.iron || first.snakeskins || first.fish);
+		Assert.True(editor.resources[5].snakeskins);
+
+		DataNode bad = new DataNode("Town Production");
+		bad.AddChild("xx-----x----x----x-----");
+		bad.AddChild("xx");
+		bad.AddChild("-xx-----x----x----x----");
+		EditorOnly.TownResources.Load(bad, ref editor.resources);
+		Assert.Equal(3, editor.resources.Length);
+		Assert.NotNull(editor.resources[0]);
+		Assert.Null(editor.resources[2]);
+	}
+
+	// Key binding rules: a missing group is seeded again alone; a bad stored name reads as no key; the controller
+	// scheme reads the controller entry; while listening, a left click is not bound.
+	[Fact]
+	public void KeyBindingRules ()
+	{
+		GameFixture.Boot();
+		DataNode keys = TNManager.playerDataNode.GetChild("Keybindings");
+		UIGameKeyBinding kb = GameObject.Find("Map Button").GetComponent<UIGameKeyBinding>();
+		keys.SetChild("SkillRepair", "P");
+		keys.RemoveChild("Map");
+		keys.RemoveChild("Players");
+		kb.UpdateKeyBindings();
+		Engine.Step();
+		Assert.Equal("M", keys.GetChild<string>("Map"));
+		Assert.Equal("Tab", keys.GetChild<string>("Players"));
+		Assert.Equal("P", keys.GetChild<string>("SkillRepair"));
+
+		keys.SetChild("Map", "Nope");
+		kb.UpdateKeyBindings();
+		Engine.Step();
+		Assert.Equal(KeyCode.None, kb.keyCode);
+		Assert.Equal("", kb.caption.text);
+
+		UIGameKeyBinding skill = new GameObject("Skill").AddComponent<UIGameKeyBinding>();
+		skill.bindingName = "SkillRepair";
+		UICamera.currentScheme = UICamera.ControlScheme.Controller;
+		KeyCode pad = skill.savedKeyBinding;
+		UICamera.currentScheme = UICamera.ControlScheme.Mouse;
+		Assert.Equal(KeyCode.JoystickButton0, pad);
+		Assert.Equal(KeyCode.P, skill.savedKeyBinding);
+
+		kb.Rebind();
+		Engine.Step();
+		Press(KeyCode.Mouse0);
+		Assert.Equal("Nope", keys.GetChild<string>("Map"));
+		Press(KeyCode.K);
+		Assert.Equal("K", keys.GetChild<string>("Map"));
+	}
+
+	// Graphics rules: the level is clamped; RequireGraphicsLevel toggles children, inverse or not, and wraps a childless object.
+	[Fact]
+	public void GraphicsRules ()
+	{
+		GameFixture.Boot();
+		GraphicsQuality.level = 2f;
+		Assert.Equal(1f, GraphicsQuality.level);
+
+		GameObject parent = new GameObject("Props");
+		GameObject low = new GameObject("Low");
+		low.transform.parent = parent.transform;
+		RequireGraphicsLevel inv = low.AddComponent<RequireGraphicsLevel>();
+		inv.inverse = true;
+		GameObject lowKid = new GameObject("Low Kid");
+		lowKid.transform.parent = low.transform;
+		GameObject lone = new GameObject("Lone");
+		lone.transform.parent = parent.transform;
+		lone.AddComponent<RequireGraphicsLevel>();
+		GameFixture.RunUntil(() => false, 0.1f);
+		Assert.NotEqual(parent.transform, lone.transform.parent);
+		Assert.True(lone.activeSelf);
+		Assert.False(lowKid.activeSelf);
+
+		GraphicsQuality.level = 0.25f;
+		Assert.False(lone.activeSelf);
+		Assert.True(lowKid.activeSelf);
+		Assert.True(low.activeSelf);
+	}
+
+	// Map and name tag rules: units off the map get no icon, a destroyed unit's icon goes; stars and kill marks.
+	[Fact]
+	public void MapAndNameTagRules ()
+	{
+		GameFixture.EnterZone();
+		GameShip ship = MyPlayer.ship;
+		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Near", 3, null);
+		GameTown.Create("Towns/Nordic", new Vector3(5000f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Far", 3, null);
+		UIGameMap map = Open("Map Window").GetComponentInChildren<UIGameMap>();
+		System.Func<string, bool> has = (n) => map.GetComponentsInChildren<UIGameMapIcon>().Any(x => x.unit != null && x.unit.name == n);
+		Assert.True(GameFixture.RunUntil(() => has("Near"), 2f));
+		Assert.False(has("Far"));
+		Object.Destroy(GameTown.Find("Near").gameObject);
+		Assert.True(GameFixture.RunUntil(() => !has("Near"), 2f));
+
+		UIGameUnitHud hud = Object.FindObjectsOfType<UIGameUnitHud>().First(h => h.unit == ship);
+		ship.killCount = 3;
+		Engine.Step();
+		Assert.Equal("***", hud.starLabel.text);
+		ship.killCount = 6;
+		Engine.Step();
+		Assert.Equal("(SK)", hud.starLabel.text);
 	}
 }
