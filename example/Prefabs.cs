@@ -95,7 +95,15 @@ static public class Prefabs
 		foreach (string name in new string[] { "Water Target", "Ground Target", "Ground Highlight", "Red HL", "Green HL" })
 		{
 			GameObject go = Scenes.Root(name);
-			if (name.EndsWith("HL")) go.AddComponent<TNObject>();
+			if (name.EndsWith("HL"))
+			{
+				// The event flags: a trigger that ships sail into
+				go.AddComponent<TNObject>();
+				go.AddComponent<Rigidbody>().isKinematic = true;
+				SphereCollider trigger = go.AddComponent<SphereCollider>();
+				trigger.isTrigger = true;
+				trigger.radius = 2f;
+			}
 			Model(go);
 			Engine.RegisterPrefab("Prefabs/" + name, go);
 		}

@@ -45,14 +45,14 @@ public class AITests
 	}
 
 	/// <summary>
-	/// As GameFixture.EnterZone, for faction 1 into the first zone it shares with the pirates.
+	/// As GameFixture.EnterZone, for faction 1 into the first open zone whose town counts per faction pass the test.
 	/// </summary>
 
-	static void EnterSharedZone ()
+	static void EnterZone (Func<byte[], bool> towns)
 	{
 		GameFixture.Boot();
 		ZoneData zone = null;
-		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked && z.factions[0] > 0 && z.factions[1] > 0) { zone = z; break; }
+		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked && towns(z.factions)) { zone = z; break; }
 		MyPlayer.factionID = 1;
 		MyPlayer.TravelTo(zone.id);
 		Assert.True(GameFixture.RunUntil(() => GameZone.isReady && MyPlayer.ownedShip != null, 30f), "The ship did not spawn in the zone");
@@ -88,7 +88,7 @@ public class AITests
 	[Fact]
 	public void HostileShipCapturesTownAndTheBarFollows ()
 	{
-		EnterSharedZone();
+		EnterZone(f => f[0] > 0 && f[1] > 0);
 		TeamManager.instance.isPaused = true;
 		for (int i = GameShip.list.size; i-- > 0; ) if (GameShip.list[i].player == null) GameShip.list[i].isActive = false;
 		GameTown town = null;
@@ -112,5 +112,114 @@ public class AITests
 		Assert.True(GameFixture.RunUntil(() => town.factionID == 1, 15f), "The town was not captured");
 		Engine.Step();
 		Assert.Equal((200 * (towns[0] - 1) / total) + " " + (200 * (towns[1] + 1) / total), Bars());
+	}
+
+	/// <summary>
+	/// Number of ships of the faction in the zone.
+	/// </summary>
+
+	static int Ships (int faction)
+	{
+		int n = 0;
+		for (int i = 0; i < GameShip.list.size; ++i) if (GameShip.list[i].factionID == faction) ++n;
+		return n;
+	}
+
+	[Fact]
+	public void PirateRaidInAZoneWithoutPirates ()
+	{
+		EnterZone(f => f[0] == 0 && f[1] > 0);
+		Assert.True(GameFixture.RunUntil(() => Ships(1) > 2, 10f), "TeamManager spawned no faction ships");
+		Assert.Equal(0, Ships(0));
+		TeamManager.StartRaid();
+		Assert.NotNull(MyPlayer.ownedShip.GetComponent<QuestRaid>());
+		Assert.True(GameFixture.RunUntil(() => Ships(0) >= 3, 15f), "No raiders");
+		Assert.True(TeamManager.pirateRaidInProgress);
+	}
+
+	/// <summary>
+	/// Type a line into the chat, as the player does: Return selects the input.
+	/// </summary>
+
+	static void Chat (string text)
+	{
+		Engine.SetKey(KeyCode.Return, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Return, false);
+		Engine.Step();
+		Assert.True(UIInput.Type(text));
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// Enter a zone shared with the pirates, lower the starting white flag (flagged ships take no part in events)
+	/// and, as the admin, let events start with four players.
+	/// </summary>
+
+	static GameShip EnterEventZone ()
+	{
+		EnterZone(f => f[0] > 0 && f[1] > 0);
+		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip.HasBuff<BuffWhiteFlag>(), 5f));
+		MyPlayer.RemoveItem(MyPlayer.GetEquippedItem("Flag"));
+		MyPlayer.Sync();
+		Chat("/set eventPlayerRequirement = 4");
+		Assert.True(GameFixture.RunUntil(() => !MyPlayer.ownedShip.HasBuff<BuffWhiteFlag>(), 2f));
+		return MyPlayer.ownedShip;
+	}
+
+	/// <summary>
+	/// The events read only the size of GamePlayer.list: run the steps with the one player listed four times.
+	/// </summary>
+
+	static void WithFourPlayers (Action steps)
+	{
+		GamePlayer p = GamePlayer.list[0];
+		while (GamePlayer.list.size < 4) GamePlayer.list.Add(p);
+
+		try { steps(); }
+		finally
+		{
+			while (GamePlayer.list.size > 1) GamePlayer.list.RemoveAt(1);
+			Juggernaut.isActive = false;
+			CTF.isActive = false;
+		}
+	}
+
+	[Fact]
+	public void AdminChatStartsJuggernaut ()
+	{
+		GameShip me = EnterEventZone();
+		Chat("/juggernaut");
+		GameFixture.RunUntil(() => false, 1f);
+		Assert.False(me.isGhost);
+		WithFourPlayers(delegate
+		{
+			Assert.True(GameFixture.RunUntil(() => me.isGhost, 2f), "No juggernaut");
+			Assert.Equal(0, me.factionID);
+			Assert.True(me.HasBuff<BuffDamage>() && TeamManager.instance.isPaused);
+			Chat("/juggernaut");
+			Assert.True(GameFixture.RunUntil(() => !me.isActive, 2f), "The juggernaut did not end");
+			Assert.False(TeamManager.instance.isPaused);
+		});
+	}
+
+	[Fact]
+	public void AdminChatStartsCaptureTheFlag ()
+	{
+		GameShip me = EnterEventZone();
+		WithFourPlayers(delegate
+		{
+			Chat("/ctf");
+			Assert.True(GameFixture.RunUntil(() => GameObject.Find("Green HL") != null && me.factionID == 0, 3f), "CTF did not begin");
+			AttachableTarget red = GameObject.Find("Red HL").GetComponent<AttachableTarget>();
+			AttachableTarget green = GameObject.Find("Green HL").GetComponent<AttachableTarget>();
+
+			// Team 0 sails into the other team's flag, then carries it home: a score
+			MoveMyShip(green.position);
+			Assert.True(GameFixture.RunUntil(() => green.target == me, 2f), "The flag was not picked up");
+			MoveMyShip(red.position);
+			Assert.True(GameFixture.RunUntil(() => green.target == null, 2f), "No score");
+			Assert.Contains(Localization.Format("CTF Score", GameConfig.GetFactionName(0), GameConfig.GetFactionName(2)) + "   (", string.Join("\n", UILabel.GetVisibleTexts()));
+		});
 	}
 }
