@@ -154,7 +154,8 @@ static public class Prefabs
 
 	/// <summary>
 	/// A ship: GameShip (GameAirShip when flying) with its body, hull collider on the "Hull" layer, gunners,
-	/// the cannon points under "Cannons", the camera target and the pathfinding obstacle.
+	/// the cannon points under "Cannons", the boss events (idle unless the ship is a boss), the camera target
+	/// and the pathfinding obstacle.
 	/// </summary>
 
 	static GameObject Ship (string name, bool flying)
@@ -183,6 +184,7 @@ static public class Prefabs
 			c.transform.localRotation = Quaternion.Euler(0f, 90f * side, 0f);
 		}
 
+		go.AddComponent<AIBoss>();
 		Scenes.Child(go, "Camera Target", Vector3.zero).AddComponent<ShipCameraTarget>();
 		gs.obstacle = Scenes.Child(go, "Obstacle", Vector3.zero).AddComponent<PFObstacle>();
 

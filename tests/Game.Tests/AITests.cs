@@ -222,4 +222,24 @@ public class AITests
 			Assert.Contains(Localization.Format("CTF Score", GameConfig.GetFactionName(0), GameConfig.GetFactionName(2)) + "   (", string.Join("\n", UILabel.GetVisibleTexts()));
 		});
 	}
+
+	[Fact]
+	public void BossSpawnsAddsAsItsHealthFalls ()
+	{
+		EnterZone(f => f[0] > 0 && f[1] > 0);
+		TeamManager.instance.isPaused = true;
+		GameShip.Create("Boss", "Sloop", 0, GameTown.list[0].respawnPos, 0f, 1, 1f, 1f, 5);
+		GameShip boss = null;
+		Assert.True(GameFixture.RunUntil(() => (boss = (GameShip)GameUnit.Find("Boss")) != null, 2f));
+		int n = Ships(0);
+
+		// Adds (2 to 10) spawn each time its health crosses 75 %, 50 % and 25 %, not in between
+		foreach (float hp in new float[] { 0.7f, 0.6f, 0.45f, 0.2f })
+		{
+			boss.AdjustHP(hp - boss.health);
+			GameFixture.RunUntil(() => false, 0.5f);
+			Assert.True(hp == 0.6f ? Ships(0) == n : Ships(0) >= n + 2, "Adds at " + hp);
+			n = Ships(0);
+		}
+	}
 }
