@@ -110,6 +110,7 @@ static public class Prefabs
 
 		// Effects without scripts: a particle system
 		foreach (string path in mPlain) Engine.RegisterPrefab(path, Particles(path.Substring(8)));
+		foreach (string path in new string[] { "Prefabs/Landing Effect", "Prefabs/Takeoff Effect" }) Resources.Load<GameObject>(path).AddComponent<FollowTarget>();
 		foreach (string type in Enum.GetNames(typeof(PlayerItem.DamageType)))
 		{
 			Engine.RegisterPrefab("Prefabs/Curse - " + type, Particles("Curse - " + type));
@@ -150,6 +151,7 @@ static public class Prefabs
 		lc.isTrigger = true;
 		lc.radius = 1f;
 		Model(loot);
+		whoRow = WhoRow(ui);
 	}
 
 	/// <summary>
@@ -272,6 +274,16 @@ static public class Prefabs
 	}
 
 	/// <summary>
+	/// Make a scene-built object a template (registered under a private path, so it stays inactive as prefabs do).
+	/// </summary>
+
+	static public GameObject Template (GameObject go)
+	{
+		Engine.RegisterPrefab("Example/" + go.name, go);
+		return go;
+	}
+
+	/// <summary>
 	/// A template (registered under a private path so that it stays inactive, as prefabs do).
 	/// </summary>
 
@@ -281,5 +293,27 @@ static public class Prefabs
 		go.layer = layer;
 		Engine.RegisterPrefab("Example/" + name, go);
 		return go;
+	}
+
+	/// <summary>
+	/// The who list's row template (UIWhoListItem).
+	/// </summary>
+
+	static public GameObject whoRow;
+
+	static GameObject WhoRow (int layer)
+	{
+		GameObject row = Template("Who Row", layer);
+		UIWhoListItem item = row.AddComponent<UIWhoListItem>();
+		item.index = Scenes.Label(row, "Index", "");
+		item.playerName = Scenes.Label(row, "Name", "");
+		item.playerName.gameObject.AddComponent<BoxCollider>();
+		item.playerName.gameObject.AddComponent<UIPMonClick>().nameLabel = item.playerName;
+		item.level = Scenes.Label(row, "Level", "");
+		item.specialization = Scenes.Label(row, "Specialization", "");
+		item.region = Scenes.Label(row, "Region", "");
+		item.version = Scenes.Label(row, "Version", "");
+		item.ping = Scenes.Label(row, "Ping", "");
+		return row;
 	}
 }

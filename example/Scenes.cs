@@ -75,6 +75,7 @@ static public class Scenes
 		Label(mods.autoConnect.gameObject, "Title", "Connecting...");
 		mods.enableWhenDone = new GameObject[0];
 		mods.rowPrefab = Prefabs.modRow;
+		BuildMainMenu(mods.mainMenu.gameObject);
 
 		global.SetActive(true);
 		config.SetActive(true);
@@ -223,6 +224,11 @@ static public class Scenes
 		ps.bonusStat = Label(stats, "Bonus", "");
 		ps.resists = Label(stats, "Resists", "");
 		Label(ui, "Speed", "").gameObject.AddComponent<UIPlayerSpeed>();
+		TownWindow(ui);
+
+		// Mouse steering and its option toggle
+		GameObject mouse = Child(ui, "Mouse Control", Vector3.zero);
+		mouse.AddComponent<MouseControl>().toggle = Child(mouse, "Toggle", Vector3.zero).AddComponent<UIToggle>();
 
 		zone.SetActive(true);
 		team.SetActive(true);
@@ -230,6 +236,7 @@ static public class Scenes
 		misc.SetActive(true);
 		follow.SetActive(true);
 		ui.SetActive(true);
+		BuildHud(ui, mainCam);
 	}
 
 	/// <summary>
@@ -273,6 +280,8 @@ static public class Scenes
 		ft.highlight = Child(tab, "Highlight", Vector3.zero).AddComponent<UISprite>();
 		ft.textList = Child(chat.window.gameObject, "Text List", Vector3.zero).AddComponent<UITextList>();
 		ft.textList.textLabel = ft.textList.gameObject.AddComponent<UILabel>();
+		ChatTab2(chat, ft);
+		gw.who = WhoList(ui);
 
 		UIStatusBar sb = Child(ui, "Status Bar", Vector3.zero).AddComponent<UIStatusBar>();
 		sb.label = Label(sb.gameObject, "Label", "");
@@ -310,7 +319,41 @@ static public class Scenes
 		pt.label = Label(pt.gameObject, "Label", "");
 		pt.sprite = Child(pt.gameObject, "Sprite", Vector3.zero).AddComponent<UISprite>();
 		pt.closeButton = Button(pt.gameObject, "Close Tip", null);
+		BuildSettings(ui, gw.menu);
 		return ui;
+	}
+
+	/// <summary>
+	/// The chat's second tab ("Tab 2") with its own text list, in one toggle group with the first.
+	/// </summary>
+
+	static void ChatTab2 (UIGameChat chat, UIChatFilterTab first)
+	{
+		chat.messageSound = Clip("message");
+
+		GameObject tab = Child(chat.window.gameObject, "Tab 2", Vector3.zero);
+		tab.AddComponent<BoxCollider>();
+		tab.AddComponent<UIToggle>().group = 1;
+		first.GetComponent<UIToggle>().group = 1;
+		first.gameObject.AddComponent<BoxCollider>();
+		UIChatFilterTab ft = tab.AddComponent<UIChatFilterTab>();
+		ft.highlight = Child(tab, "Highlight", Vector3.zero).AddComponent<UISprite>();
+		ft.textList = Child(chat.window.gameObject, "Text List 2", Vector3.zero).AddComponent<UITextList>();
+		ft.textList.textLabel = ft.textList.gameObject.AddComponent<UILabel>();
+	}
+
+	/// <summary>
+	/// The who list window (J34): a panel with a scroll view and a grid of rows (Prefabs.whoRow).
+	/// </summary>
+
+	static UIWhoList WhoList (GameObject ui)
+	{
+		UIPanel panel = Panel(ui, "Who List");
+		UIWhoList who = panel.gameObject.AddComponent<UIWhoList>();
+		who.scrollview = Child(panel.gameObject, "Scroll View", Vector3.zero).AddComponent<UIScrollView>();
+		who.grid = Child(who.scrollview.gameObject, "Grid", Vector3.zero).AddComponent<UIGrid>();
+		who.rowPrefab = Prefabs.whoRow;
+		return who;
 	}
 
 	/// <summary>
@@ -421,5 +464,266 @@ static public class Scenes
 		}
 		tex.SetPixels(cols);
 		return tex;
+	}
+
+	/// <summary>
+	/// Settings of every scene (J35-J37, J40): graphics quality, the options window opened from the menu
+	/// (graphics slider and popup, resolution, music and sound), the key-bound map button and its window,
+	/// and the screenshot tools (a root of their own, as hiding the UI root must not disable them).
+	/// </summary>
+
+	static public void BuildSettings (GameObject ui, UIPanel menu)
+	{
+		ui.AddComponent<GraphicsQuality>();
+
+		UIPanel opt = Panel(ui, "Options");
+		UIWindowButton ob = Button(menu.gameObject, "Options", "Options").gameObject.AddComponent<UIWindowButton>();
+		ob.action = UIWindowButton.Action.Show;
+		ob.window = opt;
+		GameObject og = opt.gameObject;
+
+		Label(og, "Graphics", "Graphics");
+		Child(og, "Graphics Level", Vector3.zero).AddComponent<UISlider>().gameObject.AddComponent<UIGraphicsLevel>();
+		Child(og, "Graphics Quality", Vector3.zero).AddComponent<UIPopupList>().gameObject.AddComponent<UIGraphicsSelection>();
+		RequireGraphicsLevel rgl = Child(og, "Detail", Vector3.zero).AddComponent<RequireGraphicsLevel>();
+		rgl.target = Label(rgl.gameObject, "High Detail", "High detail").gameObject;
+
+		UIResolutionSelection rs = Child(og, "Resolution", Vector3.zero).AddComponent<UIResolutionSelection>();
+		rs.resolutionList = Child(rs.gameObject, "Resolution List", Vector3.zero).AddComponent<UIPopupList>();
+		rs.fullScreenToggle = Child(rs.gameObject, "Full Screen", Vector3.zero).AddComponent<UIToggle>();
+		EventDelegate.Add(Button(rs.gameObject, "Apply", "Apply").onClick, rs.Save);
+
+		Label(og, "Music", "Music");
+		Child(og, "Music Volume", Vector3.zero).AddComponent<UISlider>().gameObject.AddComponent<UIMusicVolume>();
+		Label(og, "Sound", "Sound");
+		UISlider snd = Child(og, "Sound Volume", Vector3.zero).AddComponent<UISlider>();
+		snd.value = NGUITools.soundVolume;
+		EventDelegate.Add(snd.onChange, delegate () { NGUITools.soundVolume = UIProgressBar.current.value; });
+
+		// The map button: bound to the "Map" key (M by default), right-click to rebind
+		UIPanel map = Panel(ui, "Map Window");
+		Label(map.gameObject, "Title", "Map");
+		UIButton mb = Button(ui, "Map Button", null);
+		UIWindowButton mw = mb.gameObject.AddComponent<UIWindowButton>();
+		mw.action = UIWindowButton.Action.Toggle;
+		mw.window = map;
+		UIGameKeyBinding kb = mb.gameObject.AddComponent<UIGameKeyBinding>();
+		kb.regularBinding = "Map";
+		kb.caption = Label(mb.gameObject, "Key", "");
+
+		GameObject tools = Root("Screenshot Tools");
+		tools.AddComponent<UIScreenshotTools>();
+		tools.SetActive(true);
+	}
+
+	/// <summary>
+	/// The zone's HUD and visuals (J36-J41), added once the zone is active: the full map in the map window,
+	/// XP, gold and reputation, the challenge-level banner, music, image effects on the main camera, the sun,
+	/// a cloud, a flock of birds, wind haze and a wind trail.
+	/// </summary>
+
+	static public void BuildHud (GameObject ui, Camera mainCam)
+	{
+		GameObject hud = Child(ui, "Zone HUD", Vector3.zero);
+		hud.SetActive(false);
+
+		// Full map: labels, tooltips and clickable icons
+		GameObject win = ui.transform.Find("Map Window").gameObject;
+		GameObject fm = Child(win, "Full Map", Vector3.zero);
+		UITexture tex = fm.AddComponent<UITexture>();
+		tex.width = 512;
+		tex.height = 512;
+		fm.AddComponent<BoxCollider>();
+		UIGameMap gm = fm.AddComponent<UIGameMap>();
+		gm.mapRenderer = GameObject.Find("Map Camera").GetComponent<Camera>();
+		gm.tooltips = true;
+		gm.atlas = Child(fm, "Atlas", Vector3.zero).AddComponent<UIAtlas>();
+		gm.labelFont = Child(fm, "Font", Vector3.zero).AddComponent<UIFont>();
+		GameObject icon = Root("Full Map Icon");
+		icon.layer = ui.layer;
+		icon.AddComponent<UISprite>();
+		icon.AddComponent<UIGameMapIcon>();
+		gm.iconPrefab = Prefabs.Template(icon);
+
+		// Player panels
+		UIPlayerXP xp = Label(hud, "XP", "").gameObject.AddComponent<UIPlayerXP>();
+		xp.slider = Child(hud, "XP Bar", Vector3.zero).AddComponent<UISlider>();
+		Label(hud, "Gold", "").gameObject.AddComponent<UIPlayerResource>().resourceName = "gold";
+		UIReputation rep = Child(hud, "Reputation", Vector3.zero).AddComponent<UIReputation>();
+		rep.slider = Child(rep.gameObject, "Bar", Vector3.zero).AddComponent<UISlider>();
+		rep.label = Label(rep.gameObject, "Label", "");
+
+		// Challenge-level banner: one badge per range
+		UIChallengeLevel cl = Child(hud, "Challenge Level", Vector3.zero).AddComponent<UIChallengeLevel>();
+		cl.container = Child(cl.gameObject, "Container", Vector3.zero).AddComponent<UIWidget>();
+		GameObject cg = cl.container.gameObject;
+		cl.header = Label(cg, "Header", "");
+		cl.ch0 = Badge(cg, "Easy");
+		cl.ch1 = Badge(cg, "Normal");
+		cl.ch3 = Badge(cg, "Hard");
+		cl.ch9 = Badge(cg, "Heroic");
+		cl.ch13 = Badge(cg, "Legendary");
+		hud.SetActive(true);
+
+		GameObject music = Root("Music");
+		GameMusic gmu = music.AddComponent<GameMusic>();
+		gmu.normal = new AudioClip[] { Clip("Normal 1"), Clip("Normal 2") };
+		gmu.combat = new AudioClip[] { Clip("Combat 1") };
+		music.SetActive(true);
+
+		mainCam.gameObject.AddComponent<Bloom>();
+		mainCam.gameObject.AddComponent<FOWImageEffect>();
+		mainCam.gameObject.AddComponent<GameBloom>();
+
+		// Visuals: the sun's day animation and light, a cloud and its shadow, birds, wind haze and trail
+		GameObject sun = Root("Sun");
+		sun.AddComponent<TNObject>().uid = 4;
+		AnimationClip day = new AnimationClip();
+		day.name = "Day";
+		day.length = 1f;
+		sun.AddComponent<Animation>().AddClip(day, "Day");
+		sun.AddComponent<Light>();
+		sun.AddComponent<GameSun>();
+		sun.SetActive(true);
+
+		GameObject cloud = Root("Cloud");
+		GameCloud gcl = cloud.AddComponent<GameCloud>();
+		gcl.upper = Child(cloud, "Upper", new Vector3(0f, 20f, 0f)).transform;
+		gcl.upper.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+		gcl.lower = Child(cloud, "Lower", Vector3.zero).transform;
+		cloud.SetActive(true);
+
+		GameObject bird = Root("Bird");
+		FlockChild fc = bird.AddComponent<FlockChild>();
+		fc.animation = bird.AddComponent<Animation>();
+		AnimationClip fly = new AnimationClip();
+		fly.name = "Fly";
+		fly.length = 1f;
+		fc.animation.AddClip(fly, "Fly");
+		fc.clips = new string[] { "Fly" };
+		fc.renderer = bird.AddComponent<MeshRenderer>();
+		GameObject birds = Root("Birds");
+		Flock flock = birds.AddComponent<Flock>();
+		flock.type = Flock.Type.Bird;
+		flock._childPrefab = Prefabs.Template(bird);
+		flock._childAmount = 20;
+		birds.SetActive(true);
+
+		GameObject haze = Root("Wind Haze");
+		haze.AddComponent<ParticleSystem>();
+		haze.AddComponent<WindHaze>();
+		Child(haze, "Trail", Vector3.zero).AddComponent<WindTrail>();
+		haze.SetActive(true);
+	}
+
+	/// <summary>
+	/// An inactive challenge badge with its name.
+	/// </summary>
+
+	static GameObject Badge (GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name, Vector3.zero);
+		Label(go, "Label", name);
+		go.SetActive(false);
+		return go;
+	}
+
+	/// <summary>
+	/// The menu's part of joining a server (J4): name the player, load the character, then connect to the address.
+	/// </summary>
+
+	static public void Join (string playerName, string address)
+	{
+		TNManager.playerName = playerName;
+		GamePlayer.Load(null);
+		GlobalManager.instance.ConnectTo(address);
+	}
+
+	/// <summary>
+	/// The main menu's buttons: host alone ("Host"), join the address typed into "Address", and the list of
+	/// servers from the lobby (rows are UIServerListEntry).
+	/// </summary>
+
+	static void BuildMainMenu (GameObject menu)
+	{
+		EventDelegate.Set(Button(menu, "Host", "Host").onClick, delegate () { Host("Captain"); });
+		UIInput addr = Child(menu, "Address", Vector3.zero).AddComponent<UIInput>();
+		addr.label = Label(addr.gameObject, "Label", "");
+		addr.gameObject.AddComponent<BoxCollider>();
+		EventDelegate.Set(addr.onSubmit, delegate () { Join("Captain", UIInput.current.value); });
+
+		GameObject servers = Child(menu, "Servers", Vector3.zero);
+		servers.SetActive(false);
+		UIServerList list = servers.AddComponent<UIServerList>();
+		list.client = servers.AddComponent<TNLobbyClient>();
+		list.grid = Child(servers, "Grid", Vector3.zero).AddComponent<UIGrid>();
+		list.noServersLabel = Label(servers, "No Servers", "");
+		list.background = Child(servers, "Background", Vector3.zero);
+		list.background.AddComponent<UIWidget>();
+
+		GameObject row = Root("Server");
+		row.layer = menu.layer;
+		row.AddComponent<BoxCollider>();
+		row.AddComponent<UIKeyNavigation>();
+		UIServerListEntry ent = row.AddComponent<UIServerListEntry>();
+		ent.players = Label(row, "Players", "");
+		ent.serverName = Label(row, "Name", "");
+		ent.country = Child(row, "Country", Vector3.zero).AddComponent<UISprite>();
+		ent.tash = Child(row, "Tash", Vector3.zero).AddComponent<UISprite>();
+		Engine.RegisterPrefab("Example/Server", row);
+		list.prefab = row;
+		servers.SetActive(true);
+	}
+
+	/// <summary>
+	/// The town window the game window opens on docking (J26): trade rows, ship rows (UIShipItem)
+	/// and quest rows (UIQuestListing); the rows are cloned from templates.
+	/// </summary>
+
+	static void TownWindow (GameObject ui)
+	{
+		UIPanel panel = Panel(ui, "Town");
+		GameObject win = panel.gameObject;
+		UITown town = win.AddComponent<UITown>();
+		town.title = Label(win, "Town Name", "");
+		town.info = Label(win, "Town Info", "");
+		town.vaultCount = Label(win, "Vault Count", "");
+		town.tradeGrid = Child(win, "Trade", Vector3.zero).AddComponent<UIGrid>();
+		town.shipGrid = Child(win, "Ships", Vector3.zero).AddComponent<UIGrid>();
+		town.questGrid = Child(win, "Quests", Vector3.zero).AddComponent<UIGrid>();
+
+		GameObject trade = Root("Trade Row");
+		trade.layer = ui.layer;
+		Label(trade, "Good", "");
+		Button(trade, "Trade", "");
+		Engine.RegisterPrefab("Example/Trade Row", trade);
+		town.tradePrefab = trade;
+
+		GameObject ship = Root("Ship Row");
+		ship.layer = ui.layer;
+		UIShipItem si = ship.AddComponent<UIShipItem>();
+		si.nameLabel = Label(ship, "Name", "");
+		si.statsLabel0 = Label(ship, "Stat Values", "");
+		si.statsLabel1 = Label(ship, "Stat Names", "");
+		si.textLabel = Label(ship, "Text", "");
+		si.infoLabel = Label(ship, "Info", "");
+		si.priceLabel = Label(ship, "Price", "");
+		si.cargoLabel = Label(ship, "Cargo", "");
+		si.buyButton = Button(ship, "Buy", "Buy");
+		si.chooseButton = Button(ship, "Choose", "Choose");
+		Engine.RegisterPrefab("Example/Ship Row", ship);
+		town.shipPrefab = ship;
+
+		GameObject quest = Root("Quest Offer");
+		quest.layer = ui.layer;
+		quest.AddComponent<BoxCollider>();
+		UIQuestListing ql = quest.AddComponent<UIQuestListing>();
+		ql.summaryLabel = Label(quest, "Summary", "");
+		ql.bonusLabel = Label(quest, "Bonus", "");
+		ql.iconSprite = Child(quest, "Icon", Vector3.zero).AddComponent<UISprite>();
+		Engine.RegisterPrefab("Example/Quest Offer", quest);
+		town.questPrefab = quest;
+
+		ui.GetComponentInChildren<UIGameWindow>(true).town = town;
 	}
 }
