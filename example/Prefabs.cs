@@ -118,6 +118,7 @@ static public class Prefabs
 		}
 
 		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
+		for (int i = 1; i <= 3; ++i) Engine.RegisterPrefab("Prefabs/Guard Tower S" + i, GuardTower(i));
 
 		// Templates
 		int ui = LayerMask.NameToLayer("UI");
@@ -315,5 +316,36 @@ static public class Prefabs
 		item.version = Scenes.Label(row, "Version", "");
 		item.ping = Scenes.Label(row, "Ping", "");
 		return row;
+	}
+
+	/// <summary>
+	/// A guard tower of the strength: the building with its collider (an obstacle to paths), its gunners
+	/// with a cannon on each side, the aim point and its capture point.
+	/// </summary>
+
+	static GameObject GuardTower (int strength)
+	{
+		GameObject go = Scenes.Root("Guard Tower S" + strength);
+		go.AddComponent<TNObject>();
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		BoxCollider col = go.AddComponent<BoxCollider>();
+		col.center = new Vector3(0f, 1.5f, 0f);
+		col.size = new Vector3(2f, 3f, 2f);
+		GuardTower gt = go.AddComponent<GuardTower>();
+		gt.strength = strength;
+		Model(go);
+		gt.aimTarget = Scenes.Child(go, "Aim Target", new Vector3(0f, 2f, 0f)).transform;
+
+		GunnerCrew crew = go.AddComponent<GunnerCrew>();
+		GameObject cannons = Scenes.Child(go, "Cannons", Vector3.zero);
+		crew.cannonRoot = cannons.transform;
+
+		for (int i = 0; i < 4; ++i)
+		{
+			GameObject c = Scenes.Child(cannons, "Cannon " + i, new Vector3(0f, 2.5f, 0f));
+			c.transform.localRotation = Quaternion.Euler(0f, 90f * i, 0f);
+		}
+		go.AddComponent<CapturableBuilding>();
+		return go;
 	}
 }

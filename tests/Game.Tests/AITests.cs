@@ -242,4 +242,17 @@ public class AITests
 			n = Ships(0);
 		}
 	}
+
+	[Fact]
+	public void GuardTowerFiresOnPirates ()
+	{
+		GameFixture.EnterZone();
+		Assert.True(GameFixture.RunUntil(() => Pirate() != null, 30f), "TeamManager spawned no pirate: towns " + GameTown.list.size + " ships " + GameShip.list.size + " zone " + TNManager.channelID);
+		GameShip pirate = Pirate();
+		GameBuilding.Create("Prefabs/Guard Tower S1", pirate.position + new Vector3(6f, 0f, 0f), 0f, 0f, 0f, 1, 1f);
+		GameBuilding tower = null;
+		Assert.True(GameFixture.RunUntil(() => (tower = UnityEngine.Object.FindObjectOfType<GuardTower>()) != null, 2f));
+		Assert.True(GameFixture.RunUntil(() => HasFired(tower), 3f), "The tower did not fire");
+		Assert.True(GameFixture.RunUntil(() => pirate.health < 1f, 3f), "The pirate took no damage");
+	}
 }
