@@ -136,6 +136,7 @@ static public class Engine
 		Application.Reset();
 		PlayerPrefs.Reset();
 		Physics.Reset();
+		Random.InitState(12345);
 	}
 
 	static void Message (string name)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -48,8 +49,26 @@ static public class GameFixture
 	static public void Reset ()
 	{
 		Engine.Reset();
+		ResetStatics(typeof(GameConfig).Assembly);
+		ResetStatics(typeof(UILabel).Assembly);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
 		Scenes.Register();
+	}
+
+	/// <summary>
+	/// Each test is a fresh run of the program: the game's static fields go back to their initial values
+	/// (cleared, then the type's static initializer runs again).
+	/// </summary>
+
+	static void ResetStatics (Assembly asm)
+	{
+		foreach (Type t in asm.GetTypes())
+		{
+			if (t.IsGenericTypeDefinition) continue;
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (!f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+			if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+		}
 	}
 
 	/// <summary>
