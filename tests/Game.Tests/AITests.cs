@@ -159,11 +159,11 @@ public class AITests
 	static GameShip EnterEventZone ()
 	{
 		EnterZone(f => f[0] > 0 && f[1] > 0);
-		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip.HasBuff<BuffWhiteFlag>(), 5f));
+		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip.HasBuff<BuffWhiteFlag>(), 5f), "No white flag; always at war: " + GameConfig.alwaysAtWar + ", admin: " + TNManager.isAdmin);
 		MyPlayer.RemoveItem(MyPlayer.GetEquippedItem("Flag"));
 		MyPlayer.Sync();
 		Chat("/set eventPlayerRequirement = 4");
-		Assert.True(GameFixture.RunUntil(() => !MyPlayer.ownedShip.HasBuff<BuffWhiteFlag>(), 2f));
+		Assert.True(GameFixture.RunUntil(() => !MyPlayer.ownedShip.HasBuff<BuffWhiteFlag>(), 2f), "The white flag stays");
 		return MyPlayer.ownedShip;
 	}
 
@@ -231,15 +231,17 @@ public class AITests
 		GameShip.Create("Boss", "Sloop", 0, GameTown.list[0].respawnPos, 0f, 1, 1f, 1f, 5);
 		GameShip boss = null;
 		Assert.True(GameFixture.RunUntil(() => (boss = (GameShip)GameUnit.Find("Boss")) != null, 2f));
-		int n = Ships(0);
+		System.Collections.Generic.HashSet<GameShip> seen = new System.Collections.Generic.HashSet<GameShip>();
+		Func<int> count = delegate () { for (int i = 0; i < GameShip.list.size; ++i) seen.Add(GameShip.list[i]); return seen.Count; };
+		int n = count();
 
 		// Adds (2 to 10) spawn each time its health crosses 75 %, 50 % and 25 %, not in between
 		foreach (float hp in new float[] { 0.7f, 0.6f, 0.45f, 0.2f })
 		{
 			boss.AdjustHP(hp - boss.health);
-			GameFixture.RunUntil(() => false, 0.5f);
-			Assert.True(hp == 0.6f ? Ships(0) == n : Ships(0) >= n + 2, "Adds at " + hp);
-			n = Ships(0);
+			GameFixture.RunUntil(() => count() < 0, 0.5f);
+			Assert.True(hp == 0.6f ? count() == n : count() >= n + 2, "Adds at " + hp);
+			n = count();
 		}
 	}
 
