@@ -808,6 +808,9 @@ public class GlobalManager : MonoBehaviour
 
 		RuntimeCode.isExecuting = false;
 
+		// The config was loaded in GameConfig.Awake, before the mods: load it again to merge theirs
+		GameConfig.Load();
+
 		// In the second pass add function listeners for all Awake calls
 		for (i = 0; i < assemblyMods.size; ++i)
 		{

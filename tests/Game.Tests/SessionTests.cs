@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using TNet;
 using Xunit;
@@ -60,9 +61,8 @@ public class SessionTests
 	public void WorldOptionsArePublished ()
 	{
 		GameFixture.Boot();
-		bool before = GameConfig.alwaysAtWar; bool can = GameConfig.canChangeOptions;
 		GameConfig.alwaysAtWar = true;
-		Assert.True(TNManager.GetServerOption<bool>("war", false), before + " " + can + " " + GameConfig.alwaysAtWar + " " + TNManager.GetServerOption("war"));
+		Assert.True(TNManager.GetServerOption<bool>("war", false));
 	}
 
 	/// <summary>
@@ -111,5 +111,77 @@ public class SessionTests
 		int gold = MyPlayer.GetResource("gold");
 		string file = Tools.GetDocumentsPath("Players/Captain.player");
 		Assert.True(gold > 0);
+	}
+
+	/// <summary>
+	/// Set a private static field of the game (state that lives once per process in the game).
+	/// </summary>
+
+	static void SetStatic (System.Type type, string field, object value)
+	{
+		type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
+	}
+
+	/// <summary>
+	/// J2: a mod folder under the documents path is listed as a UIModItem row; enabled there and closed with
+	/// Done, it is loaded: hashed, its strings added and its config merged.
+	/// </summary>
+
+	[Fact]
+	public void ModIsListedEnabledLoadedAndMerged ()
+	{
+		GameFixture.Reset();
+		Application.LoadLevel(0);
+		Engine.Step();
+		string dir = Tools.GetDocumentsPath("Mods/Big Guns");
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(dir + "/info.txt", "Version = 3\n\ttitle = \"Big Guns\"\n");
+		File.WriteAllText(dir + "/Config.txt", "Config\n\tFactions\n\t\tFac1\n\t\t\taffinity = \"Combat\"\n");
+		File.WriteAllText(dir + "/Localization.txt", "KEY,English\nBig Guns Info,Heavy cannons\n");
+		Engine.Reset();
+		Scenes.Register();
+		SetStatic(typeof(UIModList), "mInitDone", false);
+
+		try
+		{
+			Application.LoadLevel(0);
+			Assert.True(GameFixture.RunUntil(() => GameObject.Find("Mod Menu") != null, 2f));
+			Assert.Equal("Big Guns", GameObject.Find("Name").GetComponent<UILabel>().text);
+			Click("Toggle");
+			Click("Done");
+			Assert.True(GameObject.Find("Main Menu") != null);
+			Assert.Equal("Heavy cannons", Localization.Get("Big Guns Info"));
+			Assert.Equal("Combat", GameConfig.GetFaction(1).GetChild<string>("affinity"));
+		}
+		finally
+		{
+			foreach (string list in new string[] { "availableMods", "enabledMods", "assemblyMods" })
+				typeof(GlobalManager).GetField(list, BindingFlags.Static | BindingFlags.NonPublic).FieldType.GetMethod("Clear").Invoke(typeof(GlobalManager).GetField(list, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), null);
+		}
+	}
+
+	/// <summary>
+	/// J4: from the main menu, an address where no server runs ends in the failure message; the lobby's row
+	/// of the server hosted here joins it.
+	/// </summary>
+
+	[Fact]
+	public void JoinFailsElsewhereAndJoinsTheListedServer ()
+	{
+		GameFixture.Reset();
+		Application.LoadLevel(0);
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Main Menu") != null, 2f));
+		Click("Address");
+		UIInput.Type("nowhere.invalid");
+		Engine.Step();
+		Assert.Equal("Unable to connect to nowhere.invalid", GameObject.Find("Status Bar").GetComponentInChildren<UILabel>().text);
+		Assert.False(TNManager.isConnected);
+
+		TNServerInstance.Start(5127, 0, GlobalManager.serverFilePath, true);
+		TNLobbyClient lobby = GameObject.Find("Servers").GetComponent<TNLobbyClient>();
+		lobby.enabled = false;
+		lobby.enabled = true;
+		Click("Server");
+		Assert.True(GameFixture.RunUntil(() => Application.loadedLevelName == "2. WorldGen" && TNManager.isInChannel, 5f));
 	}
 }
