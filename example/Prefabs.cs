@@ -102,6 +102,7 @@ static public class Prefabs
 
 		// Effects without scripts: a particle system
 		foreach (string path in mPlain) Engine.RegisterPrefab(path, Particles(path.Substring(8)));
+		foreach (string path in new string[] { "Prefabs/Landing Effect", "Prefabs/Takeoff Effect" }) Resources.Load<GameObject>(path).AddComponent<FollowTarget>();
 		foreach (string type in Enum.GetNames(typeof(PlayerItem.DamageType)))
 		{
 			Engine.RegisterPrefab("Prefabs/Curse - " + type, Particles("Curse - " + type));
@@ -142,6 +143,7 @@ static public class Prefabs
 		lc.isTrigger = true;
 		lc.radius = 1f;
 		Model(loot);
+		whoRow = WhoRow(ui);
 	}
 
 	/// <summary>
@@ -187,7 +189,7 @@ static public class Prefabs
 	}
 
 	/// <summary>
-	/// A town of the culture: GameTown with its network object and a dock trigger.
+	/// A town of the culture: GameTown with its network object, a dock trigger and its capture point.
 	/// </summary>
 
 	static GameObject Town (string culture)
@@ -198,6 +200,7 @@ static public class Prefabs
 		dock.isTrigger = true;
 		dock.radius = 6f;
 		go.AddComponent<GameTown>();
+		go.AddComponent<CapturableTown>();
 		Model(go);
 		return go;
 	}
@@ -261,6 +264,16 @@ static public class Prefabs
 	}
 
 	/// <summary>
+	/// Make a scene-built object a template (registered under a private path, so it stays inactive as prefabs do).
+	/// </summary>
+
+	static public GameObject Template (GameObject go)
+	{
+		Engine.RegisterPrefab("Example/" + go.name, go);
+		return go;
+	}
+
+	/// <summary>
 	/// A template (registered under a private path so that it stays inactive, as prefabs do).
 	/// </summary>
 
@@ -270,5 +283,27 @@ static public class Prefabs
 		go.layer = layer;
 		Engine.RegisterPrefab("Example/" + name, go);
 		return go;
+	}
+
+	/// <summary>
+	/// The who list's row template (UIWhoListItem).
+	/// </summary>
+
+	static public GameObject whoRow;
+
+	static GameObject WhoRow (int layer)
+	{
+		GameObject row = Template("Who Row", layer);
+		UIWhoListItem item = row.AddComponent<UIWhoListItem>();
+		item.index = Scenes.Label(row, "Index", "");
+		item.playerName = Scenes.Label(row, "Name", "");
+		item.playerName.gameObject.AddComponent<BoxCollider>();
+		item.playerName.gameObject.AddComponent<UIPMonClick>().nameLabel = item.playerName;
+		item.level = Scenes.Label(row, "Level", "");
+		item.specialization = Scenes.Label(row, "Specialization", "");
+		item.region = Scenes.Label(row, "Region", "");
+		item.version = Scenes.Label(row, "Version", "");
+		item.ping = Scenes.Label(row, "Ping", "");
+		return row;
 	}
 }
