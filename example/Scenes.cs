@@ -229,6 +229,7 @@ static public class Scenes
 		// Mouse steering and its option toggle
 		GameObject mouse = Child(ui, "Mouse Control", Vector3.zero);
 		mouse.AddComponent<MouseControl>().toggle = Child(mouse, "Toggle", Vector3.zero).AddComponent<UIToggle>();
+		BuildInstanceAndObserver(ui);
 
 		zone.SetActive(true);
 		team.SetActive(true);
@@ -725,5 +726,27 @@ static public class Scenes
 		town.questPrefab = quest;
 
 		ui.GetComponentInChildren<UIGameWindow>(true).town = town;
+	}
+
+	/// <summary>
+	/// The zone's private instance button and dialog (J11), and the observer panel shown while observing or dead.
+	/// </summary>
+
+	static void BuildInstanceAndObserver (GameObject ui)
+	{
+		UIInstanceButton ib = Button(ui, "Instance", "Instance").gameObject.AddComponent<UIInstanceButton>();
+		ib.dialog = Panel(ui, "Instance Dialog");
+		UIInstanceDialog id = ib.dialog.gameObject.AddComponent<UIInstanceDialog>();
+		id.popup = Child(ib.dialog.gameObject, "Instance Type", Vector3.zero).AddComponent<UIPopupList>();
+		id.text = Label(ib.dialog.gameObject, "Info", "");
+		id.acceptButton = Button(ib.dialog.gameObject, "Accept", "Accept");
+
+		UIObserver obs = Child(ui, "Observer", Vector3.zero).AddComponent<UIObserver>();
+		obs.root = Child(obs.gameObject, "Observer Panel", Vector3.zero);
+		obs.root.SetActive(false);
+		obs.popup = Child(obs.root, "Observe", Vector3.zero).AddComponent<UIPopupList>();
+		obs.label = Label(obs.root, "Watching", "");
+		obs.envelop = obs.root.AddComponent<EnvelopContent>();
+		obs.leaveButton = Button(obs.root, "Leave", "Leave");
 	}
 }

@@ -86,8 +86,8 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// J7 and J8: the zone is built (terrain, towns, pathfinding, loading screen gone) and the ship spawns;
-	/// once sunk, it respawns.
+	/// J7 and J8: the zone is built (towns, pathfinding, loading screen gone) and the ship spawns in the
+	/// faction; once sunk, a new ship respawns.
 	/// </summary>
 
 	[Fact]
@@ -97,20 +97,42 @@ public class SessionTests
 		Assert.True(GameTown.list.size > 0 && Pathfinding.instance.isValid && !UILoadingScreen.isVisible);
 		GameShip first = MyPlayer.ownedShip;
 		Assert.Equal(1, first.factionID);
+		Assert.True(GameFixture.RunUntil(() => first.canBeAttacked, 30f), "invulnerable");
+		first.AdjustHP(-2f, -2f);
+		Assert.Equal(0f, first.health);
+		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip != null && MyPlayer.ownedShip != first && MyPlayer.ownedShip.health > 0f, 30f));
 	}
 
 	/// <summary>
-	/// J9 and J10: Quit saves the character and vault and stops the server; loading them back gives the same
-	/// character, unless the file was saved on another device.
+	/// J9 and J10: Quit in the escape menu saves the character and vault and stops the server; loading them
+	/// gives the same character back, unless the file was saved on another device.
 	/// </summary>
 
 	[Fact]
-	public void QuitSavesAndLoadBindsToDevice ()
+	public void QuitSavesAndLoadIsBoundToDevice ()
 	{
 		GameFixture.EnterZone();
+		MyPlayer.vault.SetChild("0", "Cannon");
 		int gold = MyPlayer.GetResource("gold");
+		Engine.SetKey(KeyCode.Escape, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Escape, false);
+		Click("Quit");
+		Assert.True(Engine.quit && !TNServerInstance.isActive);
+
+		TNManager.playerData = null;
+		GamePlayer.Load(null);
+		Assert.Equal(gold, MyPlayer.GetResource("gold"));
+		Assert.Equal("Cannon", MyPlayer.vault.GetChild<string>("0"));
+
 		string file = Tools.GetDocumentsPath("Players/Captain.player");
-		Assert.True(gold > 0);
+		DataNode node = DataNode.Read(File.ReadAllBytes(file));
+		foreach (string h in new string[] { "h0", "h1", "h2" }) node.SetChild(h, 1);
+		MemoryStream ms = new MemoryStream();
+		node.Write(new BinaryWriter(ms));
+		File.WriteAllBytes(file, ms.ToArray());
+		GamePlayer.Load(null);
+		Assert.Null((TNManager.playerData as DataNode).GetChild("Resources"));
 	}
 
 	/// <summary>
@@ -183,5 +205,25 @@ public class SessionTests
 		lobby.enabled = true;
 		Click("Server");
 		Assert.True(GameFixture.RunUntil(() => Application.loadedLevelName == "2. WorldGen" && TNManager.isInChannel, 5f));
+	}
+
+	/// <summary>
+	/// J11: the instance dialog's Accept takes the player into a private combat instance, where the ship spawns;
+	/// observing shows the observer panel, and Leave ends it.
+	/// </summary>
+
+	[Fact]
+	public void PrivateInstanceAndObserver ()
+	{
+		GameFixture.EnterZone();
+		Click("Instance");
+		Click("Accept");
+		Assert.True(GameFixture.RunUntil(() => TNManager.channelID > 10000 && GameZone.isReady && MyPlayer.ownedShip != null, 30f));
+		Assert.Equal(GameZone.RegionType.Combat, GameZone.regionType);
+
+		MyPlayer.isObserver = true;
+		Engine.Step();
+		Click("Leave");
+		Assert.False(MyPlayer.isObserver);
 	}
 }
