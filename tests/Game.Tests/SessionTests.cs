@@ -174,6 +174,19 @@ public class SessionTests
 			Assert.True(GameObject.Find("Main Menu") != null);
 			Assert.Equal("Heavy cannons", Localization.Get("Big Guns Info"));
 			Assert.Equal("Combat", GameConfig.GetFaction(1).GetChild<string>("affinity"));
+
+			// Hosting requires the mod; the admin's chat command "allowMod" makes it allowed instead
+			Click("Host");
+			Assert.True(GameFixture.RunUntil(() => TNManager.channelID == 10000 && !TNManager.isJoiningChannel, 5f));
+			Assert.Equal("Big Guns", TNManager.GetServerOption("Required Mods").children[0].GetChild<string>("name"));
+			Engine.SetKey(KeyCode.Return, true);
+			Engine.Step();
+			Engine.SetKey(KeyCode.Return, false);
+			Click("Chat Input");
+			Assert.True(UIInput.Type("/allowMod Big Guns"));
+			Engine.Step();
+			Assert.Null(TNManager.GetServerOption("Required Mods"));
+			Assert.Equal("Big Guns", TNManager.GetServerOption("Allowed Mods").children[0].GetChild<string>("name"));
 		}
 		finally
 		{
