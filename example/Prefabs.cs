@@ -95,7 +95,15 @@ static public class Prefabs
 		foreach (string name in new string[] { "Water Target", "Ground Target", "Ground Highlight", "Red HL", "Green HL" })
 		{
 			GameObject go = Scenes.Root(name);
-			if (name.EndsWith("HL")) go.AddComponent<TNObject>();
+			if (name.EndsWith("HL"))
+			{
+				// The event flags: a trigger that ships sail into
+				go.AddComponent<TNObject>();
+				go.AddComponent<Rigidbody>().isKinematic = true;
+				SphereCollider trigger = go.AddComponent<SphereCollider>();
+				trigger.isTrigger = true;
+				trigger.radius = 2f;
+			}
 			Model(go);
 			Engine.RegisterPrefab("Prefabs/" + name, go);
 		}
@@ -110,6 +118,7 @@ static public class Prefabs
 		}
 
 		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
+		for (int i = 1; i <= 3; ++i) Engine.RegisterPrefab("Prefabs/Guard Tower S" + i, GuardTower(i));
 
 		// Templates
 		int ui = LayerMask.NameToLayer("UI");
@@ -148,7 +157,8 @@ static public class Prefabs
 
 	/// <summary>
 	/// A ship: GameShip (GameAirShip when flying) with its body, hull collider on the "Hull" layer, gunners,
-	/// the cannon points under "Cannons", the camera target and the pathfinding obstacle.
+	/// the cannon points under "Cannons", the boss events (idle unless the ship is a boss), the camera target
+	/// and the pathfinding obstacle.
 	/// </summary>
 
 	static GameObject Ship (string name, bool flying)
@@ -177,6 +187,7 @@ static public class Prefabs
 			c.transform.localRotation = Quaternion.Euler(0f, 90f * side, 0f);
 		}
 
+		go.AddComponent<AIBoss>();
 		Scenes.Child(go, "Camera Target", Vector3.zero).AddComponent<ShipCameraTarget>();
 		gs.obstacle = Scenes.Child(go, "Obstacle", Vector3.zero).AddComponent<PFObstacle>();
 
@@ -305,5 +316,36 @@ static public class Prefabs
 		item.version = Scenes.Label(row, "Version", "");
 		item.ping = Scenes.Label(row, "Ping", "");
 		return row;
+	}
+
+	/// <summary>
+	/// A guard tower of the strength: the building with its collider (an obstacle to paths), its gunners
+	/// with a cannon on each side, the aim point and its capture point.
+	/// </summary>
+
+	static GameObject GuardTower (int strength)
+	{
+		GameObject go = Scenes.Root("Guard Tower S" + strength);
+		go.AddComponent<TNObject>();
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		BoxCollider col = go.AddComponent<BoxCollider>();
+		col.center = new Vector3(0f, 1.5f, 0f);
+		col.size = new Vector3(2f, 3f, 2f);
+		GuardTower gt = go.AddComponent<GuardTower>();
+		gt.strength = strength;
+		Model(go);
+		gt.aimTarget = Scenes.Child(go, "Aim Target", new Vector3(0f, 2f, 0f)).transform;
+
+		GunnerCrew crew = go.AddComponent<GunnerCrew>();
+		GameObject cannons = Scenes.Child(go, "Cannons", Vector3.zero);
+		crew.cannonRoot = cannons.transform;
+
+		for (int i = 0; i < 4; ++i)
+		{
+			GameObject c = Scenes.Child(cannons, "Cannon " + i, new Vector3(0f, 2.5f, 0f));
+			c.transform.localRotation = Quaternion.Euler(0f, 90f * i, 0f);
+		}
+		go.AddComponent<CapturableBuilding>();
+		return go;
 	}
 }
