@@ -406,12 +406,9 @@ static public class GameTools
 
 	static public string GetAdminKey ()
 	{
-		string path = Tools.GetDocumentsPath("ServerConfig/admin.txt");
-
-		// Read again when the documents folder has changed (the file is missing there)
-		if (mAdminKey == null || !System.IO.File.Exists(path))
+		if (mAdminKey == null)
 		{
-			mAdminKey = null;
+			string path = Tools.GetDocumentsPath("ServerConfig/admin.txt");
 
 			if (System.IO.File.Exists(path))
 			{

@@ -24,12 +24,24 @@ public class SessionTests
 	}
 
 	/// <summary>
+	/// Forget what an earlier test left in the game's statics: the admin key read from its data folder (so the
+	/// host is the admin of its own) and the ship choice's throttle, timed by its clock.
+	/// </summary>
+
+	static void Fresh ()
+	{
+		SetStatic(typeof(GameTools), "mAdminKey", null);
+		SetStatic(typeof(MyPlayer), "mNextChoice", 0f);
+	}
+
+	/// <summary>
 	/// J1: level 0 reads the config and localization and shows the build.
 	/// </summary>
 
 	[Fact]
 	public void BootShowsTheBuild ()
 	{
+		Fresh();
 		GameFixture.Reset();
 		Application.LoadLevel(0);
 		Engine.Step();
@@ -45,6 +57,7 @@ public class SessionTests
 	[Fact]
 	public void HostAloneThenLicenceRuleDisconnects ()
 	{
+		Fresh();
 		GameFixture.Boot();
 		Assert.True(TNServerInstance.isActive && TNManager.isAdmin && GameConfig.canChangeOptions);
 		TNManager.SetServerOption("allowPrivate", false);
@@ -60,6 +73,7 @@ public class SessionTests
 	[Fact]
 	public void WorldOptionsArePublished ()
 	{
+		Fresh();
 		GameFixture.Boot();
 		GameConfig.alwaysAtWar = true;
 		Assert.True(TNManager.GetServerOption<bool>("war", false));
@@ -73,6 +87,7 @@ public class SessionTests
 	[Fact]
 	public void WorldMapPicksZoneAndPlays ()
 	{
+		Fresh();
 		GameFixture.Boot();
 		Click("Zone 40");
 		Assert.False(GameObject.Find("Play").GetComponent<UIButton>().isEnabled);
@@ -93,11 +108,12 @@ public class SessionTests
 	[Fact]
 	public void TravelSpawnAndRespawn ()
 	{
+		Fresh();
 		GameFixture.EnterZone();
 		Assert.True(GameTown.list.size > 0 && Pathfinding.instance.isValid && !UILoadingScreen.isVisible);
 		GameShip first = MyPlayer.ownedShip;
 		Assert.Equal(1, first.factionID);
-		Assert.True(GameFixture.RunUntil(() => first.canBeAttacked, 30f), "invulnerable");
+		Assert.True(GameFixture.RunUntil(() => first.canBeAttacked, 30f));
 		first.AdjustHP(-2f, -2f);
 		Assert.Equal(0f, first.health);
 		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip != null && MyPlayer.ownedShip != first && MyPlayer.ownedShip.health > 0f, 30f));
@@ -111,9 +127,11 @@ public class SessionTests
 	[Fact]
 	public void QuitSavesAndLoadIsBoundToDevice ()
 	{
+		Fresh();
 		GameFixture.EnterZone();
 		MyPlayer.vault.SetChild("0", "Cannon");
 		int gold = MyPlayer.GetResource("gold");
+		Assert.True(gold > 0);
 		Engine.SetKey(KeyCode.Escape, true);
 		Engine.Step();
 		Engine.SetKey(KeyCode.Escape, false);
@@ -152,6 +170,7 @@ public class SessionTests
 	[Fact]
 	public void ModIsListedEnabledLoadedAndMerged ()
 	{
+		Fresh();
 		GameFixture.Reset();
 		Application.LoadLevel(0);
 		Engine.Step();
@@ -190,8 +209,12 @@ public class SessionTests
 		}
 		finally
 		{
+			// The mod lists live once per process: leave them empty for the other tests
 			foreach (string list in new string[] { "availableMods", "enabledMods", "assemblyMods" })
-				typeof(GlobalManager).GetField(list, BindingFlags.Static | BindingFlags.NonPublic).FieldType.GetMethod("Clear").Invoke(typeof(GlobalManager).GetField(list, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), null);
+			{
+				object mods = typeof(GlobalManager).GetField(list, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+				mods.GetType().GetMethod("Clear").Invoke(mods, null);
+			}
 		}
 	}
 
@@ -203,6 +226,7 @@ public class SessionTests
 	[Fact]
 	public void JoinFailsElsewhereAndJoinsTheListedServer ()
 	{
+		Fresh();
 		GameFixture.Reset();
 		Application.LoadLevel(0);
 		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Main Menu") != null, 2f));
@@ -228,6 +252,7 @@ public class SessionTests
 	[Fact]
 	public void PrivateInstanceAndObserver ()
 	{
+		Fresh();
 		GameFixture.EnterZone();
 		Click("Instance");
 		Click("Accept");
