@@ -24,24 +24,12 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// Forget what an earlier test left in the game's statics: the admin key read from its data folder (so the
-	/// host is the admin of its own) and the ship choice's throttle, timed by its clock.
-	/// </summary>
-
-	static void Fresh ()
-	{
-		SetStatic(typeof(GameTools), "mAdminKey", null);
-		SetStatic(typeof(MyPlayer), "mNextChoice", 0f);
-	}
-
-	/// <summary>
 	/// J1: level 0 reads the config and localization and shows the build.
 	/// </summary>
 
 	[Fact]
 	public void BootShowsTheBuild ()
 	{
-		Fresh();
 		GameFixture.Reset();
 		Application.LoadLevel(0);
 		Engine.Step();
@@ -57,7 +45,6 @@ public class SessionTests
 	[Fact]
 	public void HostAloneThenLicenceRuleDisconnects ()
 	{
-		Fresh();
 		GameFixture.Boot();
 		Assert.True(TNServerInstance.isActive && TNManager.isAdmin && GameConfig.canChangeOptions);
 		TNManager.SetServerOption("allowPrivate", false);
@@ -73,7 +60,6 @@ public class SessionTests
 	[Fact]
 	public void WorldOptionsArePublished ()
 	{
-		Fresh();
 		GameFixture.Boot();
 		GameConfig.alwaysAtWar = true;
 		Assert.True(TNManager.GetServerOption<bool>("war", false));
@@ -87,7 +73,6 @@ public class SessionTests
 	[Fact]
 	public void WorldMapPicksZoneAndPlays ()
 	{
-		Fresh();
 		GameFixture.Boot();
 		Click("Zone 40");
 		Assert.False(GameObject.Find("Play").GetComponent<UIButton>().isEnabled);
@@ -108,7 +93,6 @@ public class SessionTests
 	[Fact]
 	public void TravelSpawnAndRespawn ()
 	{
-		Fresh();
 		GameFixture.EnterZone();
 		Assert.True(GameTown.list.size > 0 && Pathfinding.instance.isValid && !UILoadingScreen.isVisible);
 		GameShip first = MyPlayer.ownedShip;
@@ -127,7 +111,6 @@ public class SessionTests
 	[Fact]
 	public void QuitSavesAndLoadIsBoundToDevice ()
 	{
-		Fresh();
 		GameFixture.EnterZone();
 		MyPlayer.vault.SetChild("0", "Cannon");
 		int gold = MyPlayer.GetResource("gold");
@@ -170,7 +153,6 @@ public class SessionTests
 	[Fact]
 	public void ModIsListedEnabledLoadedAndMerged ()
 	{
-		Fresh();
 		GameFixture.Reset();
 		Application.LoadLevel(0);
 		Engine.Step();
@@ -181,41 +163,29 @@ public class SessionTests
 		File.WriteAllText(dir + "/Localization.txt", "KEY,English\nBig Guns Info,Heavy cannons\n");
 		Engine.Reset();
 		Scenes.Register();
+		// Once per process, the mods window shows at the first level 0: this is that first time
 		SetStatic(typeof(UIModList), "mInitDone", false);
+		Application.LoadLevel(0);
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Mod Menu") != null, 2f));
+		Assert.Equal("Big Guns", GameObject.Find("Name").GetComponent<UILabel>().text);
+		Click("Toggle");
+		Click("Done");
+		Assert.True(GameObject.Find("Main Menu") != null);
+		Assert.Equal("Heavy cannons", Localization.Get("Big Guns Info"));
+		Assert.Equal("Combat", GameConfig.GetFaction(1).GetChild<string>("affinity"));
 
-		try
-		{
-			Application.LoadLevel(0);
-			Assert.True(GameFixture.RunUntil(() => GameObject.Find("Mod Menu") != null, 2f));
-			Assert.Equal("Big Guns", GameObject.Find("Name").GetComponent<UILabel>().text);
-			Click("Toggle");
-			Click("Done");
-			Assert.True(GameObject.Find("Main Menu") != null);
-			Assert.Equal("Heavy cannons", Localization.Get("Big Guns Info"));
-			Assert.Equal("Combat", GameConfig.GetFaction(1).GetChild<string>("affinity"));
-
-			// Hosting requires the mod; the admin's chat command "allowMod" makes it allowed instead
-			Click("Host");
-			Assert.True(GameFixture.RunUntil(() => TNManager.channelID == 10000 && !TNManager.isJoiningChannel, 5f));
-			Assert.Equal("Big Guns", TNManager.GetServerOption("Required Mods").children[0].GetChild<string>("name"));
-			Engine.SetKey(KeyCode.Return, true);
-			Engine.Step();
-			Engine.SetKey(KeyCode.Return, false);
-			Click("Chat Input");
-			Assert.True(UIInput.Type("/allowMod Big Guns"));
-			Engine.Step();
-			Assert.Null(TNManager.GetServerOption("Required Mods"));
-			Assert.Equal("Big Guns", TNManager.GetServerOption("Allowed Mods").children[0].GetChild<string>("name"));
-		}
-		finally
-		{
-			// The mod lists live once per process: leave them empty for the other tests
-			foreach (string list in new string[] { "availableMods", "enabledMods", "assemblyMods" })
-			{
-				object mods = typeof(GlobalManager).GetField(list, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-				mods.GetType().GetMethod("Clear").Invoke(mods, null);
-			}
-		}
+		// Hosting requires the mod; the admin's chat command "allowMod" makes it allowed instead
+		Click("Host");
+		Assert.True(GameFixture.RunUntil(() => TNManager.channelID == 10000 && !TNManager.isJoiningChannel, 5f));
+		Assert.Equal("Big Guns", TNManager.GetServerOption("Required Mods").children[0].GetChild<string>("name"));
+		Engine.SetKey(KeyCode.Return, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Return, false);
+		Click("Chat Input");
+		Assert.True(UIInput.Type("/allowMod Big Guns"));
+		Engine.Step();
+		Assert.Null(TNManager.GetServerOption("Required Mods"));
+		Assert.Equal("Big Guns", TNManager.GetServerOption("Allowed Mods").children[0].GetChild<string>("name"));
 	}
 
 	/// <summary>
@@ -226,7 +196,6 @@ public class SessionTests
 	[Fact]
 	public void JoinFailsElsewhereAndJoinsTheListedServer ()
 	{
-		Fresh();
 		GameFixture.Reset();
 		Application.LoadLevel(0);
 		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Main Menu") != null, 2f));
@@ -252,7 +221,6 @@ public class SessionTests
 	[Fact]
 	public void PrivateInstanceAndObserver ()
 	{
-		Fresh();
 		GameFixture.EnterZone();
 		Click("Instance");
 		Click("Accept");
