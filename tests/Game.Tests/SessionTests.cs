@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using TNet;
 using Xunit;
@@ -60,9 +61,8 @@ public class SessionTests
 	public void WorldOptionsArePublished ()
 	{
 		GameFixture.Boot();
-		bool before = GameConfig.alwaysAtWar; bool can = GameConfig.canChangeOptions;
 		GameConfig.alwaysAtWar = true;
-		Assert.True(TNManager.GetServerOption<bool>("war", false), before + " " + can + " " + GameConfig.alwaysAtWar + " " + TNManager.GetServerOption("war"));
+		Assert.True(TNManager.GetServerOption<bool>("war", false));
 	}
 
 	/// <summary>
@@ -86,8 +86,8 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// J7 and J8: the zone is built (terrain, towns, pathfinding, loading screen gone) and the ship spawns;
-	/// once sunk, it respawns.
+	/// J7 and J8: the zone is built (towns, pathfinding, loading screen gone) and the ship spawns in the
+	/// faction; once sunk, a new ship respawns.
 	/// </summary>
 
 	[Fact]
@@ -97,19 +97,139 @@ public class SessionTests
 		Assert.True(GameTown.list.size > 0 && Pathfinding.instance.isValid && !UILoadingScreen.isVisible);
 		GameShip first = MyPlayer.ownedShip;
 		Assert.Equal(1, first.factionID);
+		Assert.True(GameFixture.RunUntil(() => first.canBeAttacked, 30f));
+		first.AdjustHP(-2f, -2f);
+		Assert.Equal(0f, first.health);
+		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip != null && MyPlayer.ownedShip != first && MyPlayer.ownedShip.health > 0f, 30f));
 	}
 
 	/// <summary>
-	/// J9 and J10: Quit saves the character and vault and stops the server; loading them back gives the same
-	/// character, unless the file was saved on another device.
+	/// J9 and J10: Quit in the escape menu saves the character and vault and stops the server; loading them
+	/// gives the same character back, unless the file was saved on another device.
 	/// </summary>
 
 	[Fact]
-	public void QuitSavesAndLoadBindsToDevice ()
+	public void QuitSavesAndLoadIsBoundToDevice ()
 	{
 		GameFixture.EnterZone();
+		MyPlayer.vault.SetChild("0", "Cannon");
 		int gold = MyPlayer.GetResource("gold");
-		string file = Tools.GetDocumentsPath("Players/Captain.player");
 		Assert.True(gold > 0);
+		Engine.SetKey(KeyCode.Escape, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Escape, false);
+		Click("Quit");
+		Assert.True(Engine.quit && !TNServerInstance.isActive);
+
+		TNManager.playerData = null;
+		GamePlayer.Load(null);
+		Assert.Equal(gold, MyPlayer.GetResource("gold"));
+		Assert.Equal("Cannon", MyPlayer.vault.GetChild<string>("0"));
+
+		string file = Tools.GetDocumentsPath("Players/Captain.player");
+		DataNode node = DataNode.Read(File.ReadAllBytes(file));
+		foreach (string h in new string[] { "h0", "h1", "h2" }) node.SetChild(h, 1);
+		MemoryStream ms = new MemoryStream();
+		node.Write(new BinaryWriter(ms));
+		File.WriteAllBytes(file, ms.ToArray());
+		GamePlayer.Load(null);
+		Assert.Null((TNManager.playerData as DataNode).GetChild("Resources"));
+	}
+
+	/// <summary>
+	/// Set a private static field of the game (state that lives once per process in the game).
+	/// </summary>
+
+	static void SetStatic (System.Type type, string field, object value)
+	{
+		type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
+	}
+
+	/// <summary>
+	/// J2: a mod folder under the documents path is listed as a UIModItem row; enabled there and closed with
+	/// Done, it is loaded: hashed, its strings added and its config merged.
+	/// </summary>
+
+	[Fact]
+	public void ModIsListedEnabledLoadedAndMerged ()
+	{
+		GameFixture.Reset();
+		Application.LoadLevel(0);
+		Engine.Step();
+		string dir = Tools.GetDocumentsPath("Mods/Big Guns");
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(dir + "/info.txt", "Version = 3\n\ttitle = \"Big Guns\"\n");
+		File.WriteAllText(dir + "/Config.txt", "Config\n\tFactions\n\t\tFac1\n\t\t\taffinity = \"Combat\"\n");
+		File.WriteAllText(dir + "/Localization.txt", "KEY,English\nBig Guns Info,Heavy cannons\n");
+		Engine.Reset();
+		Scenes.Register();
+		// Once per process, the mods window shows at the first level 0: this is that first time
+		SetStatic(typeof(UIModList), "mInitDone", false);
+		Application.LoadLevel(0);
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Mod Menu") != null, 2f));
+		Assert.Equal("Big Guns", GameObject.Find("Name").GetComponent<UILabel>().text);
+		Click("Toggle");
+		Click("Done");
+		Assert.True(GameObject.Find("Main Menu") != null);
+		Assert.Equal("Heavy cannons", Localization.Get("Big Guns Info"));
+		Assert.Equal("Combat", GameConfig.GetFaction(1).GetChild<string>("affinity"));
+
+		// Hosting requires the mod; the admin's chat command "allowMod" makes it allowed instead
+		Click("Host");
+		Assert.True(GameFixture.RunUntil(() => TNManager.channelID == 10000 && !TNManager.isJoiningChannel, 5f));
+		Assert.Equal("Big Guns", TNManager.GetServerOption("Required Mods").children[0].GetChild<string>("name"));
+		Engine.SetKey(KeyCode.Return, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Return, false);
+		Click("Chat Input");
+		Assert.True(UIInput.Type("/allowMod Big Guns"));
+		Engine.Step();
+		Assert.Null(TNManager.GetServerOption("Required Mods"));
+		Assert.Equal("Big Guns", TNManager.GetServerOption("Allowed Mods").children[0].GetChild<string>("name"));
+	}
+
+	/// <summary>
+	/// J4: from the main menu, an address where no server runs ends in the failure message; the lobby's row
+	/// of the server hosted here joins it.
+	/// </summary>
+
+	[Fact]
+	public void JoinFailsElsewhereAndJoinsTheListedServer ()
+	{
+		GameFixture.Reset();
+		Application.LoadLevel(0);
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Main Menu") != null, 2f));
+		Click("Address");
+		UIInput.Type("nowhere.invalid");
+		Engine.Step();
+		Assert.Equal("Unable to connect to nowhere.invalid", GameObject.Find("Status Bar").GetComponentInChildren<UILabel>().text);
+		Assert.False(TNManager.isConnected);
+
+		TNServerInstance.Start(5127, 0, GlobalManager.serverFilePath, true);
+		TNLobbyClient lobby = GameObject.Find("Servers").GetComponent<TNLobbyClient>();
+		lobby.enabled = false;
+		lobby.enabled = true;
+		Click("Server");
+		Assert.True(GameFixture.RunUntil(() => Application.loadedLevelName == "2. WorldGen" && TNManager.isInChannel, 5f));
+	}
+
+	/// <summary>
+	/// J11: the instance dialog's Accept takes the player into a private combat instance, where the ship spawns;
+	/// observing shows the observer panel, and Leave ends it.
+	/// </summary>
+
+	[Fact]
+	public void PrivateInstanceAndObserver ()
+	{
+		GameFixture.EnterZone();
+		Click("Instance");
+		Click("Accept");
+		Assert.True(GameFixture.RunUntil(() => TNManager.channelID > 10000 && GameZone.isReady && MyPlayer.ownedShip != null, 30f));
+		Assert.Equal(GameZone.RegionType.Combat, GameZone.regionType);
+
+		MyPlayer.isObserver = true;
+		Engine.Step();
+		Click("Leave");
+		Assert.False(MyPlayer.isObserver);
 	}
 }
