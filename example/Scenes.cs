@@ -104,6 +104,7 @@ static public class Scenes
 		UIButton play = Button(panel.gameObject, "Play", "Play");
 		play.gameObject.AddComponent<UIPlayButton>().transitionPanel = Panel(ui, "Transition");
 		map.acceptButton = play.gameObject;
+		EditButtons(panel.gameObject);
 		ui.SetActive(true);
 	}
 
@@ -474,5 +475,16 @@ static public class Scenes
 		town.questPrefab = quest;
 
 		ui.GetComponentInChildren<UIGameWindow>(true).town = town;
+	}
+
+	/// <summary>
+	/// The world map's edit buttons (J31): what a click on a zone does (UIEditWorldMap.stage).
+	/// </summary>
+
+	static void EditButtons (GameObject parent)
+	{
+		string[] names = { "Choose Zone", "Block Zones", "Place Factions" };
+		for (int i = 0; i < names.Length; ++i)
+			Button(parent, names[i], names[i]).gameObject.AddComponent<UIEditWorldMap>().value = i;
 	}
 }

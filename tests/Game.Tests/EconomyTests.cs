@@ -85,4 +85,50 @@ public class EconomyTests
 		Assert.False(quest.isValid, "The quest did not complete at its target");
 		Assert.Equal(gold + reward, MyPlayer.GetResource("gold"));
 	}
+
+	/// <summary>
+	/// J30: targeting a town makes PlayerPath draw a SplinePath along the pathfinding route to its dock.
+	/// </summary>
+
+	[Fact]
+	public void PathToTargetTown ()
+	{
+		EnterHomeZone();
+		GameTown town = GameTown.FindClosest(-MyPlayer.ownedShip.position, 0f);
+		MyPlayer.target = town;
+		// The pathfinding's worker thread runs in real time: give it a moment each frame
+		Assert.True(GameFixture.RunUntil(() => { System.Threading.Thread.Sleep(1); return SplinePath.list.size > 0 && SplinePath.list[0].path.list.Count > 1; }, 10f), "No path was drawn");
+		Vector3 end = SplinePath.list[0].path.end;
+		Assert.True(Vector3.Distance(end, MyPlayer.ownedShip.position) < Vector3.Distance(town.dockPos, MyPlayer.ownedShip.position), "The path leads away from the town");
+	}
+
+	/// <summary>
+	/// J31: with the edit buttons, a press on a zone blocks it (stage 1); a click on a faction's zone takes
+	/// that faction off the map, and a click on a free zone gives it the faction back (stage 2).
+	/// </summary>
+
+	[Fact]
+	public void EditWorldMap ()
+	{
+		GameFixture.Boot();
+		UIZoneInfo open = null, home = null;
+		foreach (UIZoneInfo zi in UnityEngine.Object.FindObjectsOfType<UIZoneInfo>())
+		{
+			if (zi.zone.isBlocked) continue;
+			if (zi.zone.dominantPlayerFaction == 1) home = zi;
+			else if (zi.zone.dominantPlayerFaction == 0 && open == null) open = zi;
+		}
+
+		UICamera.Click(GameObject.Find("Block Zones"));
+		UICamera.Click(open.gameObject);
+		Assert.True(open.zone.isBlocked);
+		UICamera.Click(open.gameObject);
+		Assert.False(open.zone.isBlocked);
+
+		UICamera.Click(GameObject.Find("Place Factions"));
+		UICamera.Click(home.gameObject);
+		Assert.DoesNotContain(GameWorld.zones, z => z.factions[1] != 0);
+		UICamera.Click(open.gameObject);
+		Assert.Equal(1, open.zone.dominantPlayerFaction);
+	}
 }
