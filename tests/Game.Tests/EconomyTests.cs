@@ -94,11 +94,19 @@ public class EconomyTests
 	public void PathToTargetTown ()
 	{
 		EnterHomeZone();
-		GameTown town = GameTown.FindClosest(-MyPlayer.ownedShip.position, 0f);
+		GameTown town = null;
+		foreach (GameTown t in GameTown.list) if (town == null || (t.dockPos - MyPlayer.ownedShip.position).sqrMagnitude > (town.dockPos - MyPlayer.ownedShip.position).sqrMagnitude) town = t;
 		MyPlayer.target = town;
 		// The pathfinding's worker thread runs in real time: give it a moment each frame
-		Assert.True(GameFixture.RunUntil(() => { System.Threading.Thread.Sleep(1); return SplinePath.list.size > 0 && SplinePath.list[0].path.list.Count > 1; }, 10f), "No path was drawn");
-		Vector3 end = SplinePath.list[0].path.end;
+		SplinePath path = null;
+		Assert.True(GameFixture.RunUntil(() =>
+		{
+			System.Threading.Thread.Sleep(1);
+			GameObject go = GameObject.Find("Spline Path 0");
+			path = (go != null) ? go.GetComponent<SplinePath>() : null;
+			return path != null && path.path.list.Count > 1;
+		}, 10f), "No path was drawn");
+		Vector3 end = path.path.end;
 		Assert.True(Vector3.Distance(end, MyPlayer.ownedShip.position) < Vector3.Distance(town.dockPos, MyPlayer.ownedShip.position), "The path leads away from the town");
 	}
 
