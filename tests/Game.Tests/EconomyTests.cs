@@ -46,44 +46,85 @@ public class EconomyTests
 	}
 
 	/// <summary>
-	/// J26/J28/J29 (Trade): docking opens the town window; its offer row accepts the quest into cargo,
-	/// with the offered rewards; docking at the target town completes it and pays them.
+	/// Dock at a town of the player's faction that offers the quest type, click its offer row and accept
+	/// the dialog. Returns the offer; the town is its source.
 	/// </summary>
 
-	[Fact]
-	public void TradeQuestPaysOnDockingAtTarget ()
+	static GameTown.QuestEntry Accept (string type, out GameTown source)
 	{
-		EnterHomeZone();
-		GameTown source = null;
+		GameTown town = null;
 		GameTown.QuestEntry entry = null;
 		Assert.True(GameFixture.RunUntil(() =>
 		{
 			foreach (GameTown t in GameTown.list)
-				if (t.factionID == 1) foreach (var q in t.quests) if (q.data.name == "QuestTrade") { source = t; entry = q; return true; }
+				if (t.factionID == MyPlayer.factionID) foreach (var q in t.quests) if (q.data.name == type) { town = t; entry = q; return true; }
 			return false;
-		}, 120f), "No town offers a trade quest");
+		}, 300f), "No town offers " + type);
 
-		Dock(source);
+		Dock(town);
 		Assert.True(UITown.isVisible, "The town window did not open");
-		int gold = MyPlayer.GetResource("gold");
-		int reward = entry.rewards.GetChild<int>("gold");
 		UIQuestListing offer = null;
 		foreach (UIQuestListing ql in UITown.instance.questGrid.GetComponentsInChildren<UIQuestListing>())
-			if (ql.iconSprite != null && ql.summaryLabel.text == Localization.Get("QuestTrade")) offer = ql;
-		Assert.NotNull(offer);
+			if (ql.summaryLabel.text == Quest.FormatObjective(type, town.name, entry.target)) offer = ql;
 		UICamera.Click(offer.gameObject);
-		GameFixture.RunUntil(() => false, 0.1f);
 		UICamera.Click(GameObject.Find("Yes"));
-		GameFixture.RunUntil(() => false, 0.5f);
+		GameFixture.RunUntil(() => false, 0.2f);
+		source = town;
+		return entry;
+	}
+
+	/// <summary>
+	/// The quest log's row of the quest.
+	/// </summary>
+
+	static UIQuestLogItem LogRow (Quest quest)
+	{
+		foreach (UIQuestLogItem row in UIQuestLog.instance.grid.GetComponentsInChildren<UIQuestLogItem>(true))
+			if (row.quest == quest) return row;
+		return null;
+	}
+
+	/// <summary>
+	/// J26/J28/J29 (Trade): docking opens the town window; offers are accepted into cargo with the offered
+	/// rewards; the log tracks one and abandons another from its popup; docking at the trade's target town
+	/// completes it and pays the rewards.
+	/// </summary>
+
+	[Fact]
+	public void TownQuestAcceptTrackAbandonComplete ()
+	{
+		EnterHomeZone();
+		GameTown source;
+		GameTown.QuestEntry entry = Accept("QuestTrade", out source);
 		Quest quest = MyPlayer.ownedShip.GetComponent<QuestTrade>();
 		Assert.NotNull(quest);
+		int reward = entry.rewards.GetChild<int>("gold");
 		Assert.Equal(reward, quest.item.quest.GetChild("rewards").GetChild<int>("gold"));
 		Assert.DoesNotContain(entry, source.quests);
 
+		// A second offer of the same town, dropped through the log's popup
+		GameFixture.RunUntil(() => source.quests.size > 0 && source.quests[0].data.name != "QuestTrade", 120f);
+		GameTown.QuestEntry other = source.quests[0];
+		Undock();
+		Accept(other.data.name, out source);
+		Quest dropped = (Quest)MyPlayer.ownedShip.GetComponent(typeof(Quest).Assembly.GetType(other.data.name));
+		UICamera.Click(LogRow(dropped).gameObject, true);
+		UIGameWindow.popupList.value = Localization.Get("Abandon");
+		GameFixture.RunUntil(() => false, 0.2f);
+		Assert.False(dropped != null && dropped.isValid, "The abandoned quest is still valid");
+		Assert.Null(LogRow(dropped));
+
+		// Track the trade from its row, then deliver
+		UIQuestLogItem row = LogRow(quest);
+		Assert.Equal(quest.objectiveText, row.nameLabel.text);
+		UICamera.Click(row.gameObject);
+		Assert.Equal(GameTown.Find(entry.target), MyPlayer.target);
+		int gold = MyPlayer.GetResource("gold");
 		Undock();
 		Dock(GameTown.Find(entry.target));
 		Assert.False(quest.isValid, "The quest did not complete at its target");
 		Assert.Equal(gold + reward, MyPlayer.GetResource("gold"));
+		Assert.Null(MyPlayer.target);
 	}
 
 	/// <summary>
