@@ -15,6 +15,8 @@ public class EconomyTests
 
 	static void EnterHomeZone (int faction = 1)
 	{
+		// The ship choice is throttled by game time, which restarts with each test
+		typeof(MyPlayer).GetField("mNextChoice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
 		GameFixture.Boot();
 		ZoneData zone = null;
 		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked && (zone == null || z.factions[faction] > zone.factions[faction])) zone = z;
