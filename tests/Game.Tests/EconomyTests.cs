@@ -130,6 +130,42 @@ public class EconomyTests
 	}
 
 	/// <summary>
+	/// J26: the town window sells the town's produce at the price scaled by reputation and diplomacy, as a
+	/// shipment in cargo, and its ship shop buys, unlocks and chooses a ship.
+	/// </summary>
+
+	[Fact]
+	public void TownTradeAndShipShop ()
+	{
+		EnterHomeZone();
+		GameTown town = GameTown.list[0];
+		foreach (GameTown t in GameTown.list) if (t.factionID == MyPlayer.factionID) town = t;
+		GameFixture.RunUntil(() => false, 5f);
+		MyPlayer.SetResource("gold", 1000);
+		MyPlayer.AdjustReputation(town.factionID, 5000f);
+		Assert.True(MyPlayer.GetPriceModifier(town.factionID) < 1f, "Reputation did not lower the prices");
+		Dock(town);
+
+		TownResource good = town.production[0];
+		int price = Mathf.RoundToInt(GameConfig.GetResourcePrice(good.name) * MyPlayer.GetPriceModifier(town.factionID));
+		Transform row = UITown.instance.tradeGrid.transform.GetChild(0);
+		Assert.Equal(Localization.Get(good.name), row.GetComponentInChildren<UILabel>().text);
+		UICamera.Click(row.GetComponentInChildren<UIButton>().gameObject);
+		Assert.Equal(1000 - price, MyPlayer.GetResource("gold"));
+		Assert.NotNull(MyPlayer.FindShipmentItem(good.name));
+
+		UIShipItem zeppelin = null;
+		foreach (UIShipItem si in UITown.instance.shipGrid.GetComponentsInChildren<UIShipItem>())
+			if (si.nameLabel.text == Localization.Get("Zeppelin")) zeppelin = si;
+		int shipPrice = Mathf.RoundToInt(500 * MyPlayer.GetPriceModifier(town.factionID));
+		Assert.Equal(GameTools.FormatGold(shipPrice, false, true), zeppelin.priceLabel.text);
+		UICamera.Click(zeppelin.buyButton.gameObject);
+		Assert.True(MyPlayer.IsUnlocked("Zeppelin"));
+		Assert.Equal(1000 - price - shipPrice, MyPlayer.GetResource("gold"));
+		Assert.Equal("Zeppelin", GamePlayer.me.shipItem.name);
+	}
+
+	/// <summary>
 	/// J30: targeting a town makes PlayerPath draw a SplinePath along the pathfinding route to its dock.
 	/// </summary>
 
