@@ -166,6 +166,36 @@ public class EconomyTests
 	}
 
 	/// <summary>
+	/// J27: a better quality gives a stronger item from the same seed; an item goes into the inventory and,
+	/// equipped, takes the slot and is handed back when displaced; the talent requirement refuses an item;
+	/// gold pays only what it covers.
+	/// </summary>
+
+	[Fact]
+	public void ItemsInventoryEquipmentResources ()
+	{
+		EnterHomeZone();
+		PlayerItem normal = GameConfig.GenerateRandomHull(1, (int)PlayerItem.Quality.Normal, new RandomGenerator(7));
+		PlayerItem legendary = GameConfig.GenerateRandomHull(1, (int)PlayerItem.Quality.Legendary, new RandomGenerator(7));
+		Assert.True(legendary.statSum > normal.statSum, "Quality did not raise the stats");
+
+		Assert.True(MyPlayer.AddItem(legendary));
+		Assert.Contains(MyPlayer.inventory.children.ToArray(), n => n.Get<PlayerItem>() == legendary);
+		Assert.Null(MyPlayer.EquipItem(legendary));
+		Assert.Same(legendary, MyPlayer.equipment.GetChild<PlayerItem>("Hull"));
+		Assert.Same(legendary, MyPlayer.EquipItem(normal));
+
+		// Above the player's talent points an item can't be worn
+		PlayerItem strong = GameConfig.GenerateRandomHull(3, (int)PlayerItem.Quality.Normal, new RandomGenerator(7));
+		Assert.Same(strong, MyPlayer.EquipItem(strong));
+
+		MyPlayer.SetResource("gold", 100);
+		Assert.False(MyPlayer.Buy(101));
+		Assert.True(MyPlayer.Buy(100));
+		Assert.Equal(0, MyPlayer.GetResource("gold"));
+	}
+
+	/// <summary>
 	/// J30: targeting a town makes PlayerPath draw a SplinePath along the pathfinding route to its dock.
 	/// </summary>
 
