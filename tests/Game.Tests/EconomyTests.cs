@@ -196,6 +196,70 @@ public class EconomyTests
 	}
 
 	/// <summary>
+	/// Put a quest item of the type into cargo, as an accepted offer does; returns the quest it attaches.
+	/// </summary>
+
+	static Quest Give (string type, GameTown source, GameTown target)
+	{
+		PlayerItem it = new PlayerItem();
+		it.name = type;
+		it.type = "Shipment";
+		it.quest = new DataNode("Quest", type);
+		it.quest.SetChild("source", source.name);
+		it.quest.SetChild("target", target.name);
+		it.quest.GetChild("rewards", true).SetChild("gold", 10);
+		Assert.Null(MyPlayer.EquipItem(it));
+		MyPlayer.Sync();
+		GameFixture.RunUntil(() => false, 0.2f);
+		return (Quest)MyPlayer.ownedShip.GetComponent(typeof(Quest).Assembly.GetType(type));
+	}
+
+	/// <summary>
+	/// J29, arrival quests: Roundtrip completes back at its source, Smuggle on arrival out of combat,
+	/// Sightseeing after its detours; Capture once the target town is the player's, Wreck beside a wreck.
+	/// </summary>
+
+	[Fact]
+	public void ArrivalQuestsComplete ()
+	{
+		EnterHomeZone();
+		GameTown a = GameTown.list[0], b = GameTown.list[1];
+
+		Quest q = Give("QuestRoundtrip", a, b);
+		Dock(b);
+		Undock();
+		Assert.True(q.isValid);
+		Assert.Equal(a.name, q.target);
+		Dock(a);
+		Undock();
+		Assert.False(q.isValid, "Roundtrip");
+
+		q = Give("QuestSmuggle", a, b);
+		Dock(b);
+		Undock();
+		Assert.False(q.isValid, "Smuggle");
+
+		q = Give("QuestSightseeing", a, b);
+		for (int i = 0; i < 3 && q.isValid; ++i)
+		{
+			Dock(GameTown.Find(q.target));
+			Undock();
+		}
+		Assert.False(q.isValid, "Sightseeing");
+
+		q = Give("QuestCapture", a, b);
+		GameFixture.RunUntil(() => false, 2f);
+		Assert.Equal(b.factionID == MyPlayer.factionID, !q.isValid);
+		b.ChangeFaction(MyPlayer.factionID);
+		Assert.True(GameFixture.RunUntil(() => !q.isValid, 2f), "Capture");
+
+		q = Give("QuestWreck", a, b);
+		Shipwreck wreck = Shipwreck.GetClosest(1000f);
+		MyPlayer.ownedShip.transform.position = new Vector3(wreck.pos2d.x, 0f, wreck.pos2d.y);
+		Assert.True(GameFixture.RunUntil(() => !q.isValid, 2f), "Wreck");
+	}
+
+	/// <summary>
 	/// J30: targeting a town makes PlayerPath draw a SplinePath along the pathfinding route to its dock.
 	/// </summary>
 
