@@ -199,14 +199,20 @@ public class EconomyTests
 	/// Put a quest item of the type into cargo, as an accepted offer does; returns the quest it attaches.
 	/// </summary>
 
-	static Quest Give (string type, GameTown source, GameTown target)
+	static Quest Give (string type, GameTown source, GameTown target) { return Give(type, source, target.name); }
+
+	/// <summary>
+	/// Put a quest item of the type into cargo with the named target.
+	/// </summary>
+
+	static Quest Give (string type, GameTown source, string target)
 	{
 		PlayerItem it = new PlayerItem();
 		it.name = type;
 		it.type = "Shipment";
 		it.quest = new DataNode("Quest", type);
 		it.quest.SetChild("source", source.name);
-		it.quest.SetChild("target", target.name);
+		it.quest.SetChild("target", target);
 		it.quest.GetChild("rewards", true).SetChild("gold", 10);
 		Assert.Null(MyPlayer.EquipItem(it));
 		MyPlayer.Sync();
@@ -257,6 +263,27 @@ public class EconomyTests
 		Shipwreck wreck = Shipwreck.GetClosest(1000f);
 		MyPlayer.ownedShip.transform.position = new Vector3(wreck.pos2d.x, 0f, wreck.pos2d.y);
 		Assert.True(GameFixture.RunUntil(() => !q.isValid, 2f), "Wreck");
+	}
+
+	/// <summary>
+	/// J29, hunts: Pirate and SmallBoss spawn their named pirate, which can be sunk once found; sinking it completes them.
+	/// </summary>
+
+	[Fact]
+	public void HuntQuestsComplete ()
+	{
+		EnterHomeZone();
+		foreach (string type in new string[] { "QuestPirate", "QuestSmallBoss" })
+		{
+			Quest q = Give(type, GameTown.list[0], type + " Target");
+			GameShip pirate = null;
+			Assert.True(GameFixture.RunUntil(() => { System.Threading.Thread.Sleep(1); return (pirate = QuestPirate.FindPirate(type + " Target")) != null; }, 10f), type + " spawned no pirate");
+			// An undiscovered quest pirate can't be hurt until the player is close
+			MyPlayer.ownedShip.transform.position = pirate.position + new Vector3(8f, 0f, 0f);
+			GameFixture.RunUntil(() => false, 1f);
+			pirate.ApplyDirectDamage(MyPlayer.ownedShip, 1e6f, 0f, PlayerItem.DamageType.Direct);
+			Assert.True(GameFixture.RunUntil(() => !q.isValid, 3f), type);
+		}
 	}
 
 	/// <summary>
