@@ -287,6 +287,51 @@ public class EconomyTests
 	}
 
 	/// <summary>
+	/// J28/J29, letters and the first tutorial: UncoverShipment advances from its log row only while docked
+	/// at its target, which then produces the good; Exchange completes at the town it picks; Tutorial0
+	/// completes once its town is the player's, paying its gold and item.
+	/// </summary>
+
+	[Fact]
+	public void LetterAndTutorialQuestsComplete ()
+	{
+		EnterHomeZone();
+		GameTown a = GameTown.list[0], b = GameTown.list[1];
+
+		Quest q = Give("QuestUncoverShipment", a, b);
+		GameTown target = GameTown.Find(q.target);
+		string need = q.Get<string>("need");
+		GameTown elsewhere = (target == a) ? b : a;
+		Dock(elsewhere);
+		UICamera.Click(LogRow(q).gameObject);
+		Assert.True(q.isValid);
+		Undock();
+		Dock(target);
+		UICamera.Click(LogRow(q).gameObject);
+		Assert.False(q.isValid, "UncoverShipment");
+		Assert.Contains(target.production.ToArray(), r => r.name == need && r.count >= 3);
+		Undock();
+
+		q = Give("QuestExchange", a, b);
+		Dock(GameTown.Find(q.target));
+		Undock();
+		Assert.False(q.isValid, "Exchange");
+
+		GameTown pirate = b;
+		pirate.ChangeFaction(0);
+		QuestTutorial0 tut = MyPlayer.ownedShip.gameObject.AddMissingComponent<QuestTutorial0>();
+		tut.targetUnit = pirate;
+		GameFixture.RunUntil(() => false, 0.5f);
+		int gold = MyPlayer.GetResource("gold");
+		int items = MyPlayer.inventory.children.size;
+		pirate.ChangeFaction(MyPlayer.factionID);
+		Assert.True(GameFixture.RunUntil(() => !tut || !tut.isValid, 2f), "Tutorial0");
+		Assert.True(MyPlayer.Get<bool>("tutorial0"));
+		Assert.Equal(gold + 250, MyPlayer.GetResource("gold"));
+		Assert.True(MyPlayer.inventory.children.size > items, "No reward item");
+	}
+
+	/// <summary>
 	/// J30: targeting a town makes PlayerPath draw a SplinePath along the pathfinding route to its dock.
 	/// </summary>
 
