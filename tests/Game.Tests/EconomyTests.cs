@@ -332,6 +332,36 @@ public class EconomyTests
 	}
 
 	/// <summary>
+	/// J29, clearing: Raid and CombatInstance complete when a kill leaves no pirate ships (and, for the
+	/// instance, no pirate towns).
+	/// </summary>
+
+	[Fact]
+	public void ClearingQuestsComplete ()
+	{
+		EnterHomeZone();
+		foreach (GameTown t in GameTown.list) if (t.factionID == 0) t.ChangeFaction(MyPlayer.factionID);
+
+		foreach (Type type in new Type[] { typeof(QuestRaid), typeof(QuestCombatInstance) })
+		{
+			QuestPirate.CreatePirate("Raider", GameTown.list[0].respawnPos, 0f);
+			Assert.True(GameFixture.RunUntil(() => QuestPirate.FindPirate("Raider") != null, 2f));
+			Quest q = (Quest)MyPlayer.ownedShip.gameObject.AddComponent(type);
+			GameFixture.RunUntil(() => false, 0.5f);
+
+			for (int i = GameShip.list.size; i-- > 0; )
+			{
+				GameShip ship = GameShip.list[i];
+				if (ship.factionID != 0) continue;
+				MyPlayer.ownedShip.transform.position = ship.position + new Vector3(8f, 0f, 0f);
+				GameFixture.RunUntil(() => false, 0.2f);
+				ship.ApplyDirectDamage(MyPlayer.ownedShip, 1e6f, 0f, PlayerItem.DamageType.Direct);
+			}
+			Assert.True(GameFixture.RunUntil(() => !q || !q.isValid, 3f), type.Name);
+		}
+	}
+
+	/// <summary>
 	/// J30: targeting a town makes PlayerPath draw a SplinePath along the pathfinding route to its dock.
 	/// </summary>
 
