@@ -333,7 +333,7 @@ public class EconomyTests
 
 	/// <summary>
 	/// J29, clearing: Raid and CombatInstance complete when a kill leaves no pirate ships (and, for the
-	/// instance, no pirate towns).
+	/// instance, no pirate towns); Tutorial1 marks the combat tutorial begun, and the cleared instance ends it.
 	/// </summary>
 
 	[Fact]
@@ -341,6 +341,9 @@ public class EconomyTests
 	{
 		EnterHomeZone();
 		foreach (GameTown t in GameTown.list) if (t.factionID == 0) t.ChangeFaction(MyPlayer.factionID);
+		MyPlayer.ownedShip.gameObject.AddMissingComponent<QuestTutorial1>();
+		GameFixture.RunUntil(() => false, 0.2f);
+		Assert.Equal(1, MyPlayer.Get<int>("tutorial1"));
 
 		foreach (Type type in new Type[] { typeof(QuestRaid), typeof(QuestCombatInstance) })
 		{
@@ -359,6 +362,7 @@ public class EconomyTests
 			}
 			Assert.True(GameFixture.RunUntil(() => !q || !q.isValid, 3f), type.Name);
 		}
+		Assert.Equal(2, MyPlayer.Get<int>("tutorial1"));
 	}
 
 	/// <summary>
