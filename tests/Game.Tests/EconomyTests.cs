@@ -417,5 +417,6 @@ public class EconomyTests
 		Assert.DoesNotContain(GameWorld.zones, z => z.factions[1] != 0);
 		UICamera.Click(open.gameObject);
 		Assert.Equal(1, open.zone.dominantPlayerFaction);
+		UICamera.Click(GameObject.Find("Choose Zone"));
 	}
 }
