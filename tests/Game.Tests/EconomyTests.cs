@@ -7,16 +7,26 @@ using Xunit;
 /// Economy and quests (J26-J31): towns, trade, items, town quests and their types, routes, world map editing.
 /// </summary>
 
-public class EconomyTests
+public class EconomyTests : IDisposable
 {
+	/// <summary>
+	/// The ship choice is throttled by game time, which restarts with each test: lift the throttle.
+	/// </summary>
+
+	static void ResetShipChoice ()
+	{
+		typeof(MyPlayer).GetField("mNextChoice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
+	}
+
+	public void Dispose () { ResetShipChoice(); }
+
 	/// <summary>
 	/// Boot and travel into the zone where the faction has the most towns, as the play button does.
 	/// </summary>
 
 	static void EnterHomeZone (int faction = 1)
 	{
-		// The ship choice is throttled by game time, which restarts with each test
-		typeof(MyPlayer).GetField("mNextChoice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
+		ResetShipChoice();
 		GameFixture.Boot();
 		ZoneData zone = null;
 		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked && (zone == null || z.factions[faction] > zone.factions[faction])) zone = z;
