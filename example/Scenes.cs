@@ -105,6 +105,7 @@ static public class Scenes
 		UIButton play = Button(panel.gameObject, "Play", "Play");
 		play.gameObject.AddComponent<UIPlayButton>().transitionPanel = Panel(ui, "Transition");
 		map.acceptButton = play.gameObject;
+		EditButtons(panel.gameObject);
 		ui.SetActive(true);
 	}
 
@@ -750,5 +751,16 @@ static public class Scenes
 		obs.label = Label(obs.root, "Watching", "");
 		obs.envelop = obs.root.AddComponent<EnvelopContent>();
 		obs.leaveButton = Button(obs.root, "Leave", "Leave");
+	}
+
+	/// <summary>
+	/// The world map's edit buttons (J31): what a click on a zone does (UIEditWorldMap.stage).
+	/// </summary>
+
+	static void EditButtons (GameObject parent)
+	{
+		string[] names = { "Choose Zone", "Block Zones", "Place Factions" };
+		for (int i = 0; i < names.Length; ++i)
+			Button(parent, names[i], names[i]).gameObject.AddComponent<UIEditWorldMap>().value = i;
 	}
 }

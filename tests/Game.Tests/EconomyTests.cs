@@ -7,14 +7,26 @@ using Xunit;
 /// Economy and quests (J26-J31): towns, trade, items, town quests and their types, routes, world map editing.
 /// </summary>
 
-public class EconomyTests
+public class EconomyTests : IDisposable
 {
+	/// <summary>
+	/// The ship choice is throttled by game time, which restarts with each test: lift the throttle.
+	/// </summary>
+
+	static void ResetShipChoice ()
+	{
+		typeof(MyPlayer).GetField("mNextChoice", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
+	}
+
+	public void Dispose () { ResetShipChoice(); }
+
 	/// <summary>
 	/// Boot and travel into the zone where the faction has the most towns, as the play button does.
 	/// </summary>
 
 	static void EnterHomeZone (int faction = 1)
 	{
+		ResetShipChoice();
 		GameFixture.Boot();
 		ZoneData zone = null;
 		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked && (zone == null || z.factions[faction] > zone.factions[faction])) zone = z;
@@ -46,43 +58,375 @@ public class EconomyTests
 	}
 
 	/// <summary>
-	/// J26/J28/J29 (Trade): docking opens the town window; its offer row accepts the quest into cargo,
-	/// with the offered rewards; docking at the target town completes it and pays them.
+	/// Dock at a town of the player's faction that offers the quest type, click its offer row and accept
+	/// the dialog. Returns the offer; the town is its source.
 	/// </summary>
 
-	[Fact]
-	public void TradeQuestPaysOnDockingAtTarget ()
+	static GameTown.QuestEntry Accept (string type, out GameTown source)
 	{
-		EnterHomeZone();
-		GameTown source = null;
+		GameTown town = null;
 		GameTown.QuestEntry entry = null;
 		Assert.True(GameFixture.RunUntil(() =>
 		{
 			foreach (GameTown t in GameTown.list)
-				if (t.factionID == 1) foreach (var q in t.quests) if (q.data.name == "QuestTrade") { source = t; entry = q; return true; }
+				if (t.factionID == MyPlayer.factionID) foreach (var q in t.quests) if (q.data.name == type) { town = t; entry = q; return true; }
 			return false;
-		}, 120f), "No town offers a trade quest");
+		}, 300f), "No town offers " + type);
 
-		Dock(source);
+		Dock(town);
 		Assert.True(UITown.isVisible, "The town window did not open");
-		int gold = MyPlayer.GetResource("gold");
-		int reward = entry.rewards.GetChild<int>("gold");
 		UIQuestListing offer = null;
 		foreach (UIQuestListing ql in UITown.instance.questGrid.GetComponentsInChildren<UIQuestListing>())
-			if (ql.iconSprite != null && ql.summaryLabel.text == Localization.Get("QuestTrade")) offer = ql;
-		Assert.NotNull(offer);
+			if (ql.summaryLabel.text == Quest.FormatObjective(type, town.name, entry.target)) offer = ql;
 		UICamera.Click(offer.gameObject);
-		GameFixture.RunUntil(() => false, 0.1f);
 		UICamera.Click(GameObject.Find("Yes"));
-		GameFixture.RunUntil(() => false, 0.5f);
+		GameFixture.RunUntil(() => false, 0.2f);
+		source = town;
+		return entry;
+	}
+
+	/// <summary>
+	/// The quest log's row of the quest.
+	/// </summary>
+
+	static UIQuestLogItem LogRow (Quest quest)
+	{
+		foreach (UIQuestLogItem row in UIQuestLog.instance.grid.GetComponentsInChildren<UIQuestLogItem>(true))
+			if (row.quest == quest) return row;
+		return null;
+	}
+
+	/// <summary>
+	/// J26/J28/J29 (Trade): docking opens the town window; offers are accepted into cargo with the offered
+	/// rewards; the log tracks one and abandons another from its popup; docking at the trade's target town
+	/// completes it and pays the rewards.
+	/// </summary>
+
+	[Fact]
+	public void TownQuestAcceptTrackAbandonComplete ()
+	{
+		EnterHomeZone();
+		GameTown source;
+		GameTown.QuestEntry entry = Accept("QuestTrade", out source);
 		Quest quest = MyPlayer.ownedShip.GetComponent<QuestTrade>();
 		Assert.NotNull(quest);
+		int reward = entry.rewards.GetChild<int>("gold");
 		Assert.Equal(reward, quest.item.quest.GetChild("rewards").GetChild<int>("gold"));
 		Assert.DoesNotContain(entry, source.quests);
 
+		// A second offer of the same town, dropped through the log's popup
+		GameFixture.RunUntil(() => source.quests.size > 0 && source.quests[0].data.name != "QuestTrade", 120f);
+		GameTown.QuestEntry other = source.quests[0];
+		Undock();
+		Accept(other.data.name, out source);
+		Quest dropped = (Quest)MyPlayer.ownedShip.GetComponent(typeof(Quest).Assembly.GetType(other.data.name));
+		UICamera.Click(LogRow(dropped).gameObject, true);
+		UIGameWindow.popupList.value = Localization.Get("Abandon");
+		GameFixture.RunUntil(() => false, 0.2f);
+		Assert.False(dropped != null && dropped.isValid, "The abandoned quest is still valid");
+		Assert.Null(LogRow(dropped));
+
+		// Track the trade from its row, then deliver
+		UIQuestLogItem row = LogRow(quest);
+		Assert.Equal(quest.objectiveText, row.nameLabel.text);
+		UICamera.Click(row.gameObject);
+		Assert.Equal(GameTown.Find(entry.target), MyPlayer.target);
+		int gold = MyPlayer.GetResource("gold");
 		Undock();
 		Dock(GameTown.Find(entry.target));
 		Assert.False(quest.isValid, "The quest did not complete at its target");
 		Assert.Equal(gold + reward, MyPlayer.GetResource("gold"));
+		Assert.Null(MyPlayer.target);
+	}
+
+	/// <summary>
+	/// J26: the town window sells the town's produce at the price scaled by reputation and diplomacy, as a
+	/// shipment in cargo, and its ship shop buys, unlocks and chooses a ship.
+	/// </summary>
+
+	[Fact]
+	public void TownTradeAndShipShop ()
+	{
+		EnterHomeZone();
+		GameTown town = GameTown.list[0];
+		foreach (GameTown t in GameTown.list) if (t.factionID == MyPlayer.factionID) town = t;
+		GameFixture.RunUntil(() => false, 5f);
+		MyPlayer.SetResource("gold", 1000);
+		MyPlayer.AdjustReputation(town.factionID, 5000f);
+		Assert.True(MyPlayer.GetPriceModifier(town.factionID) < 1f, "Reputation did not lower the prices");
+		Dock(town);
+
+		TownResource good = town.production[0];
+		int price = Mathf.RoundToInt(GameConfig.GetResourcePrice(good.name) * MyPlayer.GetPriceModifier(town.factionID));
+		Transform row = UITown.instance.tradeGrid.transform.GetChild(0);
+		Assert.Equal(Localization.Get(good.name), row.GetComponentInChildren<UILabel>().text);
+		UICamera.Click(row.GetComponentInChildren<UIButton>().gameObject);
+		Assert.Equal(1000 - price, MyPlayer.GetResource("gold"));
+		Assert.NotNull(MyPlayer.FindShipmentItem(good.name));
+
+		UIShipItem zeppelin = null;
+		foreach (UIShipItem si in UITown.instance.shipGrid.GetComponentsInChildren<UIShipItem>())
+			if (si.nameLabel.text == Localization.Get("Zeppelin")) zeppelin = si;
+		int shipPrice = Mathf.RoundToInt(500 * MyPlayer.GetPriceModifier(town.factionID));
+		Assert.Equal(GameTools.FormatGold(shipPrice, false, true), zeppelin.priceLabel.text);
+		UICamera.Click(zeppelin.buyButton.gameObject);
+		Assert.True(MyPlayer.IsUnlocked("Zeppelin"));
+		Assert.Equal(1000 - price - shipPrice, MyPlayer.GetResource("gold"));
+		Assert.Equal("Zeppelin", GamePlayer.me.shipItem.name);
+	}
+
+	/// <summary>
+	/// J27: a better quality gives a stronger item from the same seed; an item goes into the inventory and,
+	/// equipped, takes the slot and is handed back when displaced; the talent requirement refuses an item;
+	/// gold pays only what it covers.
+	/// </summary>
+
+	[Fact]
+	public void ItemsInventoryEquipmentResources ()
+	{
+		EnterHomeZone();
+		PlayerItem normal = GameConfig.GenerateRandomHull(1, (int)PlayerItem.Quality.Normal, new RandomGenerator(7));
+		PlayerItem legendary = GameConfig.GenerateRandomHull(1, (int)PlayerItem.Quality.Legendary, new RandomGenerator(7));
+		Assert.True(legendary.statSum > normal.statSum, "Quality did not raise the stats");
+
+		Assert.True(MyPlayer.AddItem(legendary));
+		Assert.Contains(MyPlayer.inventory.children.ToArray(), n => n.Get<PlayerItem>() == legendary);
+		Assert.Null(MyPlayer.EquipItem(legendary));
+		Assert.Same(legendary, MyPlayer.equipment.GetChild<PlayerItem>("Hull"));
+		Assert.Same(legendary, MyPlayer.EquipItem(normal));
+
+		// Above the player's talent points an item can't be worn
+		PlayerItem strong = GameConfig.GenerateRandomHull(3, (int)PlayerItem.Quality.Normal, new RandomGenerator(7));
+		Assert.Same(strong, MyPlayer.EquipItem(strong));
+
+		MyPlayer.SetResource("gold", 100);
+		Assert.False(MyPlayer.Buy(101));
+		Assert.True(MyPlayer.Buy(100));
+		Assert.Equal(0, MyPlayer.GetResource("gold"));
+	}
+
+	/// <summary>
+	/// Put a quest item of the type into cargo, as an accepted offer does; returns the quest it attaches.
+	/// </summary>
+
+	static Quest Give (string type, GameTown source, GameTown target) { return Give(type, source, target.name); }
+
+	/// <summary>
+	/// Put a quest item of the type into cargo with the named target.
+	/// </summary>
+
+	static Quest Give (string type, GameTown source, string target)
+	{
+		PlayerItem it = new PlayerItem();
+		it.name = type;
+		it.type = "Shipment";
+		it.quest = new DataNode("Quest", type);
+		it.quest.SetChild("source", source.name);
+		it.quest.SetChild("target", target);
+		it.quest.GetChild("rewards", true).SetChild("gold", 10);
+		Assert.Null(MyPlayer.EquipItem(it));
+		MyPlayer.Sync();
+		GameFixture.RunUntil(() => false, 0.2f);
+		return (Quest)MyPlayer.ownedShip.GetComponent(typeof(Quest).Assembly.GetType(type));
+	}
+
+	/// <summary>
+	/// J29, arrival quests: Roundtrip completes back at its source, Smuggle on arrival out of combat,
+	/// Sightseeing after its detours; Capture once the target town is the player's, Wreck beside a wreck.
+	/// </summary>
+
+	[Fact]
+	public void ArrivalQuestsComplete ()
+	{
+		EnterHomeZone();
+		GameTown a = GameTown.list[0], b = GameTown.list[1];
+
+		Quest q = Give("QuestRoundtrip", a, b);
+		Dock(b);
+		Undock();
+		Assert.True(q.isValid);
+		Assert.Equal(a.name, q.target);
+		Dock(a);
+		Undock();
+		Assert.False(q.isValid, "Roundtrip");
+
+		q = Give("QuestSmuggle", a, b);
+		Dock(b);
+		Undock();
+		Assert.False(q.isValid, "Smuggle");
+
+		q = Give("QuestSightseeing", a, b);
+		for (int i = 0; i < 3 && q.isValid; ++i)
+		{
+			Dock(GameTown.Find(q.target));
+			Undock();
+		}
+		Assert.False(q.isValid, "Sightseeing");
+
+		q = Give("QuestCapture", a, b);
+		GameFixture.RunUntil(() => false, 2f);
+		Assert.Equal(b.factionID == MyPlayer.factionID, !q.isValid);
+		b.ChangeFaction(MyPlayer.factionID);
+		Assert.True(GameFixture.RunUntil(() => !q.isValid, 2f), "Capture");
+
+		q = Give("QuestWreck", a, b);
+		Shipwreck wreck = Shipwreck.GetClosest(1000f);
+		MyPlayer.ownedShip.transform.position = new Vector3(wreck.pos2d.x, 0f, wreck.pos2d.y);
+		Assert.True(GameFixture.RunUntil(() => !q.isValid, 2f), "Wreck");
+	}
+
+	/// <summary>
+	/// J29, hunts: Pirate and SmallBoss spawn their named pirate, which can be sunk once found; sinking it completes them.
+	/// </summary>
+
+	[Fact]
+	public void HuntQuestsComplete ()
+	{
+		EnterHomeZone();
+		foreach (string type in new string[] { "QuestPirate", "QuestSmallBoss" })
+		{
+			Quest q = Give(type, GameTown.list[0], type + " Target");
+			GameShip pirate = null;
+			Assert.True(GameFixture.RunUntil(() => { System.Threading.Thread.Sleep(1); return (pirate = QuestPirate.FindPirate(type + " Target")) != null; }, 10f), type + " spawned no pirate");
+			// An undiscovered quest pirate can't be hurt until the player is close
+			MyPlayer.ownedShip.transform.position = pirate.position + new Vector3(8f, 0f, 0f);
+			GameFixture.RunUntil(() => false, 1f);
+			pirate.ApplyDirectDamage(MyPlayer.ownedShip, 1e6f, 0f, PlayerItem.DamageType.Direct);
+			Assert.True(GameFixture.RunUntil(() => !q.isValid, 3f), type);
+		}
+	}
+
+	/// <summary>
+	/// J28/J29, letters and the first tutorial: UncoverShipment advances from its log row only while docked
+	/// at its target, which then produces the good; Exchange completes at the town it picks; Tutorial0
+	/// completes once its town is the player's, paying its gold and item.
+	/// </summary>
+
+	[Fact]
+	public void LetterAndTutorialQuestsComplete ()
+	{
+		EnterHomeZone();
+		GameTown a = GameTown.list[0], b = GameTown.list[1];
+
+		Quest q = Give("QuestUncoverShipment", a, b);
+		GameTown target = GameTown.Find(q.target);
+		string need = q.Get<string>("need");
+		GameTown elsewhere = (target == a) ? b : a;
+		Dock(elsewhere);
+		UICamera.Click(LogRow(q).gameObject);
+		Assert.True(q.isValid);
+		Undock();
+		Dock(target);
+		UICamera.Click(LogRow(q).gameObject);
+		Assert.False(q.isValid, "UncoverShipment");
+		Assert.Contains(target.production.ToArray(), r => r.name == need && r.count >= 3);
+		Undock();
+
+		q = Give("QuestExchange", a, b);
+		Dock(GameTown.Find(q.target));
+		Undock();
+		Assert.False(q.isValid, "Exchange");
+
+		GameTown pirate = b;
+		pirate.ChangeFaction(0);
+		QuestTutorial0 tut = MyPlayer.ownedShip.gameObject.AddMissingComponent<QuestTutorial0>();
+		tut.targetUnit = pirate;
+		GameFixture.RunUntil(() => false, 0.5f);
+		int gold = MyPlayer.GetResource("gold");
+		int items = MyPlayer.inventory.children.size;
+		pirate.ChangeFaction(MyPlayer.factionID);
+		Assert.True(GameFixture.RunUntil(() => !tut || !tut.isValid, 2f), "Tutorial0");
+		Assert.True(MyPlayer.Get<bool>("tutorial0"));
+		Assert.Equal(gold + 250, MyPlayer.GetResource("gold"));
+		Assert.True(MyPlayer.inventory.children.size > items, "No reward item");
+	}
+
+	/// <summary>
+	/// J29, clearing: Raid and CombatInstance complete when a kill leaves no pirate ships (and, for the
+	/// instance, no pirate towns); Tutorial1 marks the combat tutorial begun, and the cleared instance ends it.
+	/// </summary>
+
+	[Fact]
+	public void ClearingQuestsComplete ()
+	{
+		EnterHomeZone();
+		foreach (GameTown t in GameTown.list) if (t.factionID == 0) t.ChangeFaction(MyPlayer.factionID);
+		MyPlayer.ownedShip.gameObject.AddMissingComponent<QuestTutorial1>();
+		GameFixture.RunUntil(() => false, 0.2f);
+		Assert.Equal(1, MyPlayer.Get<int>("tutorial1"));
+
+		foreach (Type type in new Type[] { typeof(QuestRaid), typeof(QuestCombatInstance) })
+		{
+			QuestPirate.CreatePirate("Raider", GameTown.list[0].respawnPos, 0f);
+			Assert.True(GameFixture.RunUntil(() => QuestPirate.FindPirate("Raider") != null, 2f));
+			Quest q = (Quest)MyPlayer.ownedShip.gameObject.AddComponent(type);
+			GameFixture.RunUntil(() => false, 0.5f);
+
+			for (int i = GameShip.list.size; i-- > 0; )
+			{
+				GameShip ship = GameShip.list[i];
+				if (ship.factionID != 0) continue;
+				MyPlayer.ownedShip.transform.position = ship.position + new Vector3(8f, 0f, 0f);
+				GameFixture.RunUntil(() => false, 0.2f);
+				ship.ApplyDirectDamage(MyPlayer.ownedShip, 1e6f, 0f, PlayerItem.DamageType.Direct);
+			}
+			Assert.True(GameFixture.RunUntil(() => !q || !q.isValid, 3f), type.Name);
+		}
+		Assert.Equal(2, MyPlayer.Get<int>("tutorial1"));
+	}
+
+	/// <summary>
+	/// J30: targeting a town makes PlayerPath draw a SplinePath along the pathfinding route to its dock.
+	/// </summary>
+
+	[Fact]
+	public void PathToTargetTown ()
+	{
+		EnterHomeZone();
+		GameTown town = null;
+		foreach (GameTown t in GameTown.list) if (town == null || (t.dockPos - MyPlayer.ownedShip.position).sqrMagnitude > (town.dockPos - MyPlayer.ownedShip.position).sqrMagnitude) town = t;
+		MyPlayer.target = town;
+		// The pathfinding's worker thread runs in real time: give it a moment each frame
+		SplinePath path = null;
+		Assert.True(GameFixture.RunUntil(() =>
+		{
+			System.Threading.Thread.Sleep(1);
+			GameObject go = GameObject.Find("Spline Path 0");
+			path = (go != null) ? go.GetComponent<SplinePath>() : null;
+			return path != null && path.path.list.Count > 1;
+		}, 10f), "No path was drawn");
+		Vector3 end = path.path.end;
+		Assert.True(Vector3.Distance(end, MyPlayer.ownedShip.position) < Vector3.Distance(town.dockPos, MyPlayer.ownedShip.position), "The path leads away from the town");
+	}
+
+	/// <summary>
+	/// J31: with the edit buttons, a press on a zone blocks it (stage 1); a click on a faction's zone takes
+	/// that faction off the map, and a click on a free zone gives it the faction back (stage 2).
+	/// </summary>
+
+	[Fact]
+	public void EditWorldMap ()
+	{
+		GameFixture.Boot();
+		UIZoneInfo open = null, home = null;
+		foreach (UIZoneInfo zi in UnityEngine.Object.FindObjectsOfType<UIZoneInfo>())
+		{
+			if (zi.zone.isBlocked) continue;
+			if (zi.zone.dominantPlayerFaction == 1) home = zi;
+			else if (zi.zone.dominantPlayerFaction == 0 && open == null) open = zi;
+		}
+
+		UICamera.Click(GameObject.Find("Block Zones"));
+		UICamera.Click(open.gameObject);
+		Assert.True(open.zone.isBlocked);
+		UICamera.Click(open.gameObject);
+		Assert.False(open.zone.isBlocked);
+
+		UICamera.Click(GameObject.Find("Place Factions"));
+		UICamera.Click(home.gameObject);
+		Assert.DoesNotContain(GameWorld.zones, z => z.factions[1] != 0);
+		UICamera.Click(open.gameObject);
+		Assert.Equal(1, open.zone.dominantPlayerFaction);
+		UICamera.Click(GameObject.Find("Choose Zone"));
 	}
 }
