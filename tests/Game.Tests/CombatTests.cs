@@ -13,10 +13,10 @@ public class CombatTests
 	/// Spawn a pirate sloop (faction 0) beside the player's ship through the game's NPC creator; returns it once it exists.
 	/// </summary>
 
-	static GameShip SpawnPirate (float side = 8f, string name = "Test Pirate")
+	static GameShip SpawnPirate (float hp = 1f, string name = "Test Pirate")
 	{
 		GameShip me = MyPlayer.ownedShip;
-		GameShip.Create(name, "Sloop", 0, me.position + me.transform.right * side, 0f, 1);
+		GameShip.Create(name, "Sloop", 0, me.position + me.transform.right * 8f, 0f, 1, hp);
 		GameShip pirate = null;
 		Assert.True(GameFixture.RunUntil(() => (pirate = GameShip.Find(name)) != null, 2f), "The pirate did not spawn");
 		GameFixture.RunUntil(() => me.isInCombat, 2f);
@@ -92,7 +92,9 @@ public class CombatTests
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
-		GameShip pirate = SpawnPirate();
+		GameShip pirate = SpawnPirate(50f);
+		pirate.GetComponent<AIShip>().enabled = false;
+		pirate.GetComponent<Rigidbody>().isKinematic = true;
 		MyPlayer.AddResources(new NamedInt[] { new NamedInt("powder", 50) });
 		var hits = Hits(pirate, me);
 
@@ -105,27 +107,28 @@ public class CombatTests
 
 		Assert.True(me.GetComponent<SkillInferno>().Use(pirate), "The inferno was refused" + Hud(me));
 		Assert.True(GameFixture.RunUntil(() => pirate.GetComponent<DebuffDOT>() != null, 4f), "The inferno left no fire");
-		Assert.True(me.GetComponent<SkillPoison>().Use(pirate), "The poison was refused" + Hud(me));
-		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffPoison>(), 4f), "The poison left no poison");
+		Assert.True(me.GetComponent<SkillPoison>().Use(pirate), "The poison was refused" + Hud(me) + pirate.position + me.position + pirate.aimPosition + pirate.movementVelocity);
+		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffPoison>(), 4f), "The poison left no poison " + pirate.health + " " + UnityEngine.Object.FindObjectsOfType<PoisonEffect>().Length + " " + pirate.position + " " + me.position + Hud(me));
 
 		var chain = Give<SkillChainShot>();
 		Assert.True(chain.Use(pirate), "The chain shot was refused");
-		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffChainShot>(), 4f), "No chain shot");
+		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffChainShot>(), 4f), "No chain shot " + pirate.health + " " + pirate.isActive + chain.IsInvoking("ApplyChain") + Hud(pirate));
 
 		var water = Give<SkillWater>();
 		Assert.True(water.Use(me.position + me.transform.forward * 5f), "The water barrel was refused" + Hud(me));
 
 		var fog = Give<SkillFog>();
+		GameFixture.RunUntil(() => me.globalCooldown == 0f, 2f);
 		fog.Activate();
 		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<FogEffect>() != null, 2f), "No fog");
 
 		var sand = Give<SkillClearSand>();
 		Assert.False(sand.Use(me.position + me.transform.forward));
-		Assert.True(Said(me, "Too close"));
+		Assert.True(Said(me, "Too close"), "Clear sand" + Hud(me));
 
 		var mortar = Give<SkillMortar>();
 		Assert.False(mortar.Use(me.position + me.transform.right * 30f));
-		Assert.True(Said(me, "Too far"));
+		Assert.True(Said(me, "Too far"), "Mortar" + Hud(me));
 		hits.Clear();
 		Assert.True(mortar.Use(pirate), "The mortar was refused" + Hud(me));
 		Assert.True(GameFixture.RunUntil(() => hits.Count > 0, 4f), "The mortar did not hit");
@@ -144,10 +147,11 @@ public class CombatTests
 		Assert.True(repair.Use(me), "Repair refused " + Hud(me));
 		Assert.True(GameFixture.RunUntil(() => me.health > 0.6f, 3f), "No repairs");
 
-		Give<SkillHaste>().Activate();
-		Give<SkillDeflect>().Activate();
-		Give<SkillImprove>().Activate();
-		Engine.Step();
+		foreach (GameSkill s in new GameSkill[] { Give<SkillHaste>(), Give<SkillDeflect>(), Give<SkillImprove>() })
+		{
+			GameFixture.RunUntil(() => me.globalCooldown == 0f, 2f);
+			s.Activate();
+		}
 		Assert.True(me.HasBuff<BuffHaste>() && me.HasBuff<BuffDeflect>() && me.HasBuff<BuffImprove>());
 	}
 
