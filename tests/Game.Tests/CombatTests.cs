@@ -173,17 +173,26 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J20_KillCreditLootAndPickup ()
+	public void J20_KillCreditXPLootAndPickup ()
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
 		GameShip pirate = SpawnPirate();
-		float xp = MyPlayer.xp;
+		int xp = MyPlayer.xp, gold = MyPlayer.GetResource("gold");
 		pirate.ApplyDirectDamage(me, pirate.maxHealth * 10f, 0f, PlayerItem.DamageType.Direct);
 		Assert.True(GameFixture.RunUntil(() => !pirate.isActive, 2f), "The pirate did not die");
 		Assert.Equal(1, me.killCount);
-		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<FloatingLoot>() != null, 10f), "No loot");
-		Console.WriteLine("xp " + xp + " -> " + MyPlayer.xp);
+		Assert.True(MyPlayer.xp > xp, "No XP for the kill");
+
+		FloatingLoot loot = null;
+		Assert.True(GameFixture.RunUntil(() => (loot = UnityEngine.Object.FindObjectOfType<FloatingLoot>()) != null, 10f), "No loot");
+
+		// A click from afar is refused; the pickup hands the contents to the player
+		loot.SendMessage("OnClick");
+		Assert.True(Said(me, "Too far"));
+		loot.PickupLoot();
+		Assert.True(GameFixture.RunUntil(() => !loot || !loot.gameObject.activeInHierarchy, 2f), "The loot was not picked up");
+		Assert.True(MyPlayer.GetResource("gold") > gold, "The loot's gold was not added");
 	}
 
 	[Fact]
