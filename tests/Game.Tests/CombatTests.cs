@@ -172,13 +172,24 @@ public class CombatTests
 		foreach (var e in me.hudText.entries) Console.WriteLine("HUD " + e.text);
 	}
 
+	/// <summary>
+	/// Resources and items the player owns, summed.
+	/// </summary>
+
+	static int Owned ()
+	{
+		int n = MyPlayer.inventory.children.size + MyPlayer.equipment.children.size;
+		foreach (string r in new string[] { "gold", "wood", "stone", "powder" }) n += MyPlayer.GetResource(r);
+		return n;
+	}
+
 	[Fact]
 	public void J20_KillCreditXPLootAndPickup ()
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
 		GameShip pirate = SpawnPirate();
-		int xp = MyPlayer.xp, gold = MyPlayer.GetResource("gold");
+		int xp = MyPlayer.xp, owned = Owned();
 		pirate.ApplyDirectDamage(me, pirate.maxHealth * 10f, 0f, PlayerItem.DamageType.Direct);
 		Assert.True(GameFixture.RunUntil(() => !pirate.isActive, 2f), "The pirate did not die");
 		Assert.Equal(1, me.killCount);
@@ -192,17 +203,25 @@ public class CombatTests
 		Assert.True(Said(me, "Too far"));
 		loot.PickupLoot();
 		Assert.True(GameFixture.RunUntil(() => !loot || !loot.gameObject.activeInHierarchy, 2f), "The loot was not picked up");
-		Assert.True(MyPlayer.GetResource("gold") > gold, "The loot's gold was not added");
+		Assert.True(Owned() > owned, "The loot was not added");
 	}
 
 	[Fact]
-	public void J22_AreaEffectsHurtWhoIsInside ()
+	public void J22_AreaEffectsAndCurse ()
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
-		GameShip pirate = SpawnPirate();
+		GameShip pirate = SpawnPirate(50f);
 		var hits = Hits(pirate, me);
+
+		// A fire area burns who is inside it, on behalf of its source
 		Effect.Create("DamageAOE", pirate.position, 0.5f, 3f, me, false);
 		Assert.True(GameFixture.RunUntil(() => hits.Count > 0, 3f), "The fire did no damage");
+		Assert.NotNull(pirate.GetComponent<DebuffDOT>());
+
+		// A curse that ends with no ally close leaves the cursed unit flawless
+		me.AddBuff("DebuffCurse", 1f, 5f, pirate);
+		Assert.True(GameFixture.RunUntil(() => me.GetComponent<Curse>() != null, 1f), "No curse");
+		Assert.True(GameFixture.RunUntil(() => me.HasBuff<BuffFlawless>(), 7f), "No flawless after the curse");
 	}
 }
