@@ -144,6 +144,7 @@ static public class Prefabs
 		lc.radius = 1f;
 		Model(loot);
 		whoRow = WhoRow(ui);
+		RegisterBuildings();
 	}
 
 	/// <summary>
@@ -305,5 +306,41 @@ static public class Prefabs
 		item.version = Scenes.Label(row, "Version", "");
 		item.ping = Scenes.Label(row, "Ping", "");
 		return row;
+	}
+
+	/// <summary>
+	/// Structures the build skills create: guard towers of each strength (with gunners) and the lighthouse.
+	/// </summary>
+
+	static void RegisterBuildings ()
+	{
+		for (int i = 1; i <= 4; ++i)
+		{
+			GameObject go = Building("Guard Tower S" + i);
+			go.AddComponent<GuardTower>().strength = i;
+			GunnerCrew crew = go.AddComponent<GunnerCrew>();
+			crew.cannonRoot = Scenes.Child(go, "Cannons", Vector3.zero).transform;
+			Scenes.Child(crew.cannonRoot.gameObject, "Cannon", new Vector3(0f, 2f, 0f));
+			Engine.RegisterPrefab("Prefabs/Guard Tower S" + i, go);
+		}
+
+		GameObject lh = Building("Lighthouse");
+		lh.AddComponent<Lighthouse>();
+		Engine.RegisterPrefab("Prefabs/Lighthouse", lh);
+	}
+
+	/// <summary>
+	/// A building's body: network object, solid collider on the "Default" layer and a placeholder model.
+	/// </summary>
+
+	static GameObject Building (string name)
+	{
+		GameObject go = Scenes.Root(name);
+		go.AddComponent<TNObject>();
+		BoxCollider col = go.AddComponent<BoxCollider>();
+		col.center = new Vector3(0f, 1f, 0f);
+		col.size = new Vector3(2f, 2f, 2f);
+		Model(go);
+		return go;
 	}
 }

@@ -64,16 +64,20 @@ public class CombatTests
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
 		GameShip pirate = SpawnPirate();
-		var hits = Hits(pirate, me);
+		GunnerCrew guns = me.GetComponent<GunnerCrew>();
 
-		// One auto-fired cannonball as the stats give it, after the damage rules
-		float ball = -me.GetComponent<GunnerCrew>().baseDamage;
-		GameConfig.AdjustDamage(ref ball, me, pirate, PlayerItem.DamageType.Direct);
-		ball = -ball;
+		// Each hit as a multiple of one cannonball as the stats give it now, after the damage rules
+		var hits = new List<float>();
+		pirate.onDamage += (p, s, src) =>
+		{
+			float ball = -guns.baseDamage;
+			GameConfig.AdjustDamage(ref ball, me, pirate, PlayerItem.DamageType.Direct);
+			if (p < 0f && src == me.tno.uid) hits.Add(p * pirate.maxHealth / ball);
+		};
 
 		// In combat the gunners fire by themselves: ±15%, or twice that on a crit
 		Assert.True(GameFixture.RunUntil(() => hits.Count >= 2, 4f), "The gunners did not hit the pirate");
-		foreach (float h in hits) Assert.InRange(h, 0.85f * ball, 2.3f * ball);
+		foreach (float h in hits) Assert.InRange(h, 0.85f, 2.3f);
 
 		// A click on open water is refused: the volley needs a hostile unit
 		var volley = Give<SkillNormalVolley>();
@@ -83,8 +87,8 @@ public class CombatTests
 		// The volley fires every cannon at 2.5 times the damage
 		hits.Clear();
 		Assert.True(volley.Use(pirate), "The volley was refused");
-		Assert.True(GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f * ball), 3f), "No volley hit");
-		foreach (float h in hits) Assert.InRange(h, 0.85f * ball, 5.75f * ball);
+		Assert.True(GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f), 3f), "No volley hit");
+		foreach (float h in hits) Assert.InRange(h, 0.85f, 5.75f);
 	}
 
 	[Fact]
@@ -166,10 +170,8 @@ public class CombatTests
 		me.AddBuff("BuffDamage", 10f, 1f, me);
 		Engine.Step();
 		Assert.True(me.GetStat(GameTools.statDamage) > dmg, "No damage buff");
-		foreach (var e in me.hudText.entries) Console.WriteLine("HUD " + e.text);
 		Assert.True(GameFixture.RunUntil(() => !me.HasBuff<BuffDamage>(), 3f), "The buff did not expire");
 		Assert.Equal(dmg, me.GetStat(GameTools.statDamage));
-		foreach (var e in me.hudText.entries) Console.WriteLine("HUD " + e.text);
 	}
 
 	/// <summary>
@@ -204,6 +206,47 @@ public class CombatTests
 		loot.PickupLoot();
 		Assert.True(GameFixture.RunUntil(() => !loot || !loot.gameObject.activeInHierarchy, 2f), "The loot was not picked up");
 		Assert.True(Owned() > owned, "The loot was not added");
+	}
+
+	[Fact]
+	public void J21_BuildATowerNearTheShore ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+
+		// Construction supplies in the cargo grant the build skills
+		PlayerItem supplies = new PlayerItem();
+		supplies.type = "Cargo";
+		supplies.quality = 11;
+		supplies.name = "Construction Supplies";
+		typeof(PlayerItem).GetField("attachables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(supplies, new string[] { "SkillBuildTower", "SkillBuildLighthouse", "SkillClearSand" });
+		if (MyPlayer.cargoSlots == 0) GamePlayer.me.SetShip(me.prefabName);
+		Assert.True(MyPlayer.EquipItem(supplies) == null, "Not equipped: level " + supplies.meetsLevelRequirement + " slots " + MyPlayer.cargoSlots + " " + MyPlayer.equipment.GetChild("Cargo0") + MyPlayer.equipment.GetChild("Cargo1"));
+		GamePlayer.me.AttachScripts();
+		MyPlayer.AddResources(new NamedInt[] { new NamedInt("wood", 100), new NamedInt("stone", 100), new NamedInt("powder", 100) });
+		SkillBuildTower build = null;
+		Assert.True(GameFixture.RunUntil(() => (build = me.GetComponent<SkillBuildTower>()) != null, 3f), "No build skill");
+		GameFixture.RunUntil(() => !me.isInCombat && me.globalCooldown == 0f && me.hudText != null, 10f);
+
+		// Open water is no place for a tower
+		Assert.False(build.Use(me.position + me.transform.forward * 4f));
+		Assert.True(Said(me, "Invalid location"), Hud(me));
+
+		// On the ground beside a town, where the mouse would hit it, with the ship a few steps out
+		bool built = false;
+		Vector3 town = GameTown.list[0].position;
+
+		for (int i = 0; i < 1600 && !built; ++i)
+		{
+			Vector3 dir = Quaternion.Euler(0f, i * 9f, 0f) * Vector3.forward;
+			Vector3 pos = town + dir * (4f + (i / 40) * 0.75f);
+			pos.y = Mathf.Max(0f, ZoneCreator.terrain.SampleHeight(pos) + ZoneCreator.terrain.transform.position.y);
+			me.transform.position = new Vector3(pos.x, 0f, pos.z) + dir * 4f;
+			built = build.Use(pos);
+		}
+		Assert.True(built, "No place to build" + Hud(me));
+		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuardTower>() != null, 2f), "No tower");
 	}
 
 	[Fact]
