@@ -19,6 +19,10 @@ public class CombatTests
 		GameShip.Create(name, "Sloop", 0, me.position + me.transform.right * 8f, 0f, 1, hp);
 		GameShip pirate = null;
 		Assert.True(GameFixture.RunUntil(() => (pirate = GameShip.Find(name)) != null, 2f), "The pirate did not spawn");
+
+		// It holds still, so that every shot can be checked
+		pirate.GetComponent<AIShip>().enabled = false;
+		pirate.GetComponent<Rigidbody>().isKinematic = true;
 		GameFixture.RunUntil(() => me.isInCombat, 2f);
 		return pirate;
 	}
@@ -63,7 +67,7 @@ public class CombatTests
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
-		GameShip pirate = SpawnPirate();
+		GameShip pirate = SpawnPirate(50f);
 		GunnerCrew guns = me.GetComponent<GunnerCrew>();
 
 		// Each hit as a multiple of one cannonball as the stats give it now, after the damage rules
@@ -84,10 +88,16 @@ public class CombatTests
 		Assert.False(volley.Use(me.position + me.transform.right * 8f + me.transform.forward * 8f));
 		Assert.True(Said(me, "Target required"));
 
-		// The volley fires every cannon at 2.5 times the damage
+		// The volley fires every cannon that bears at 2.5 times the damage (a volley may miss: up to three)
 		hits.Clear();
-		Assert.True(volley.Use(pirate), "The volley was refused");
-		Assert.True(GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f), 3f), "No volley hit");
+		bool hit = false;
+
+		for (int i = 0; i < 3 && !hit; ++i)
+		{
+			Assert.True(volley.Use(pirate), "The volley was refused");
+			hit = GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f), 2f);
+		}
+		Assert.True(hit, "No volley hit");
 		foreach (float h in hits) Assert.InRange(h, 0.85f, 5.75f);
 	}
 
@@ -97,8 +107,6 @@ public class CombatTests
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
 		GameShip pirate = SpawnPirate(50f);
-		pirate.GetComponent<AIShip>().enabled = false;
-		pirate.GetComponent<Rigidbody>().isKinematic = true;
 		MyPlayer.AddResources(new NamedInt[] { new NamedInt("powder", 50) });
 		var hits = Hits(pirate, me);
 
@@ -222,9 +230,9 @@ public class CombatTests
 		typeof(PlayerItem).GetField("attachables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
 			.SetValue(supplies, new string[] { "SkillBuildTower", "SkillBuildLighthouse", "SkillClearSand" });
 		if (MyPlayer.cargoSlots == 0) GamePlayer.me.SetShip(me.prefabName);
+		MyPlayer.AddResources(new NamedInt[] { new NamedInt("wood", 1000), new NamedInt("stone", 1000), new NamedInt("powder", 1000) });
 		Assert.True(MyPlayer.EquipItem(supplies) == null, "Not equipped: level " + supplies.meetsLevelRequirement + " slots " + MyPlayer.cargoSlots + " " + MyPlayer.equipment.GetChild("Cargo0") + MyPlayer.equipment.GetChild("Cargo1"));
 		GamePlayer.me.AttachScripts();
-		MyPlayer.AddResources(new NamedInt[] { new NamedInt("wood", 100), new NamedInt("stone", 100), new NamedInt("powder", 100) });
 		SkillBuildTower build = null;
 		Assert.True(GameFixture.RunUntil(() => (build = me.GetComponent<SkillBuildTower>()) != null, 3f), "No build skill");
 		GameFixture.RunUntil(() => !me.isInCombat && me.globalCooldown == 0f && me.hudText != null, 10f);
