@@ -156,6 +156,7 @@ public class CombatTests
 		me.AdjustHP(-0.5f, 0f);
 		me.isInCombat = false;
 		var repair = Give<SkillRepair>();
+		GameFixture.RunUntil(() => repair.isUsable, 10f);
 		Assert.True(repair.Use(me), "Repair refused " + Hud(me));
 		Assert.True(GameFixture.RunUntil(() => me.health > 0.6f, 3f), "No repairs");
 
