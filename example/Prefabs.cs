@@ -118,7 +118,6 @@ static public class Prefabs
 		}
 
 		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
-		for (int i = 1; i <= 3; ++i) Engine.RegisterPrefab("Prefabs/Guard Tower S" + i, GuardTower(i));
 
 		// Templates
 		int ui = LayerMask.NameToLayer("UI");
@@ -153,6 +152,7 @@ static public class Prefabs
 		lc.radius = 1f;
 		Model(loot);
 		whoRow = WhoRow(ui);
+		RegisterBuildings();
 	}
 
 	/// <summary>
@@ -346,6 +346,34 @@ static public class Prefabs
 			c.transform.localRotation = Quaternion.Euler(0f, 90f * i, 0f);
 		}
 		go.AddComponent<CapturableBuilding>();
+		return go;
+	}
+
+	/// <summary>
+	/// Structures the build skills create: guard towers of each strength (with gunners) and the lighthouse.
+	/// </summary>
+
+	static void RegisterBuildings ()
+	{
+		for (int i = 1; i <= 4; ++i) Engine.RegisterPrefab("Prefabs/Guard Tower S" + i, GuardTower(i));
+
+		GameObject lh = Building("Lighthouse");
+		lh.AddComponent<Lighthouse>();
+		Engine.RegisterPrefab("Prefabs/Lighthouse", lh);
+	}
+
+	/// <summary>
+	/// A building's body: network object, solid collider on the "Default" layer and a placeholder model.
+	/// </summary>
+
+	static GameObject Building (string name)
+	{
+		GameObject go = Scenes.Root(name);
+		go.AddComponent<TNObject>();
+		BoxCollider col = go.AddComponent<BoxCollider>();
+		col.center = new Vector3(0f, 1f, 0f);
+		col.size = new Vector3(2f, 2f, 2f);
+		Model(go);
 		return go;
 	}
 }

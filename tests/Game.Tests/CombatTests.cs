@@ -13,12 +13,16 @@ public class CombatTests
 	/// Spawn a pirate sloop (faction 0) beside the player's ship through the game's NPC creator; returns it once it exists.
 	/// </summary>
 
-	static GameShip SpawnPirate (float side = 8f, string name = "Test Pirate")
+	static GameShip SpawnPirate (float hp = 1f, string name = "Test Pirate")
 	{
 		GameShip me = MyPlayer.ownedShip;
-		GameShip.Create(name, "Sloop", 0, me.position + me.transform.right * side, 0f, 1);
+		GameShip.Create(name, "Sloop", 0, me.position + me.transform.right * 8f, 0f, 1, hp);
 		GameShip pirate = null;
 		Assert.True(GameFixture.RunUntil(() => (pirate = GameShip.Find(name)) != null, 2f), "The pirate did not spawn");
+
+		// It holds still, so that every shot can be checked
+		pirate.GetComponent<AIShip>().enabled = false;
+		pirate.GetComponent<Rigidbody>().isKinematic = true;
 		GameFixture.RunUntil(() => me.isInCombat, 2f);
 		return pirate;
 	}
@@ -63,28 +67,38 @@ public class CombatTests
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
-		GameShip pirate = SpawnPirate();
-		var hits = Hits(pirate, me);
+		GameShip pirate = SpawnPirate(50f);
+		GunnerCrew guns = me.GetComponent<GunnerCrew>();
 
-		// One auto-fired cannonball as the stats give it, after the damage rules
-		float ball = -me.GetComponent<GunnerCrew>().baseDamage;
-		GameConfig.AdjustDamage(ref ball, me, pirate, PlayerItem.DamageType.Direct);
-		ball = -ball;
+		// Each hit as a multiple of one cannonball as the stats give it now, after the damage rules
+		var hits = new List<float>();
+		pirate.onDamage += (p, s, src) =>
+		{
+			float ball = -guns.baseDamage;
+			GameConfig.AdjustDamage(ref ball, me, pirate, PlayerItem.DamageType.Direct);
+			if (p < 0f && src == me.tno.uid) hits.Add(p * pirate.maxHealth / ball);
+		};
 
 		// In combat the gunners fire by themselves: ±15%, or twice that on a crit
 		Assert.True(GameFixture.RunUntil(() => hits.Count >= 2, 4f), "The gunners did not hit the pirate");
-		foreach (float h in hits) Assert.InRange(h, 0.85f * ball, 2.3f * ball);
+		foreach (float h in hits) Assert.InRange(h, 0.85f, 2.3f);
 
 		// A click on open water is refused: the volley needs a hostile unit
 		var volley = Give<SkillNormalVolley>();
 		Assert.False(volley.Use(me.position + me.transform.right * 8f + me.transform.forward * 8f));
 		Assert.True(Said(me, "Target required"));
 
-		// The volley fires every cannon at 2.5 times the damage
+		// The volley fires every cannon that bears at 2.5 times the damage (a volley may miss: up to three)
 		hits.Clear();
-		Assert.True(volley.Use(pirate), "The volley was refused");
-		Assert.True(GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f * ball), 3f), "No volley hit");
-		foreach (float h in hits) Assert.InRange(h, 0.85f * ball, 5.75f * ball);
+		bool hit = false;
+
+		for (int i = 0; i < 3 && !hit; ++i)
+		{
+			Assert.True(volley.Use(pirate), "The volley was refused");
+			hit = GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f), 2f);
+		}
+		Assert.True(hit, "No volley hit");
+		foreach (float h in hits) Assert.InRange(h, 0.85f, 5.75f);
 	}
 
 	[Fact]
@@ -92,7 +106,7 @@ public class CombatTests
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
-		GameShip pirate = SpawnPirate();
+		GameShip pirate = SpawnPirate(50f);
 		MyPlayer.AddResources(new NamedInt[] { new NamedInt("powder", 50) });
 		var hits = Hits(pirate, me);
 
@@ -105,27 +119,28 @@ public class CombatTests
 
 		Assert.True(me.GetComponent<SkillInferno>().Use(pirate), "The inferno was refused" + Hud(me));
 		Assert.True(GameFixture.RunUntil(() => pirate.GetComponent<DebuffDOT>() != null, 4f), "The inferno left no fire");
-		Assert.True(me.GetComponent<SkillPoison>().Use(pirate), "The poison was refused" + Hud(me));
-		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffPoison>(), 4f), "The poison left no poison");
+		Assert.True(me.GetComponent<SkillPoison>().Use(pirate), "The poison was refused" + Hud(me) + pirate.position + me.position + pirate.aimPosition + pirate.movementVelocity);
+		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffPoison>(), 4f), "The poison left no poison " + pirate.health + " " + UnityEngine.Object.FindObjectsOfType<PoisonEffect>().Length + " " + pirate.position + " " + me.position + Hud(me));
 
 		var chain = Give<SkillChainShot>();
 		Assert.True(chain.Use(pirate), "The chain shot was refused");
-		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffChainShot>(), 4f), "No chain shot");
+		Assert.True(GameFixture.RunUntil(() => pirate.HasBuff<BuffChainShot>(), 4f), "No chain shot " + pirate.health + " " + pirate.isActive + chain.IsInvoking("ApplyChain") + Hud(pirate));
 
 		var water = Give<SkillWater>();
 		Assert.True(water.Use(me.position + me.transform.forward * 5f), "The water barrel was refused" + Hud(me));
 
 		var fog = Give<SkillFog>();
+		GameFixture.RunUntil(() => me.globalCooldown == 0f, 2f);
 		fog.Activate();
 		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<FogEffect>() != null, 2f), "No fog");
 
 		var sand = Give<SkillClearSand>();
 		Assert.False(sand.Use(me.position + me.transform.forward));
-		Assert.True(Said(me, "Too close"));
+		Assert.True(Said(me, "Too close"), "Clear sand" + Hud(me));
 
 		var mortar = Give<SkillMortar>();
 		Assert.False(mortar.Use(me.position + me.transform.right * 30f));
-		Assert.True(Said(me, "Too far"));
+		Assert.True(Said(me, "Too far"), "Mortar" + Hud(me));
 		hits.Clear();
 		Assert.True(mortar.Use(pirate), "The mortar was refused" + Hud(me));
 		Assert.True(GameFixture.RunUntil(() => hits.Count > 0, 4f), "The mortar did not hit");
@@ -141,13 +156,15 @@ public class CombatTests
 		me.AdjustHP(-0.5f, 0f);
 		me.isInCombat = false;
 		var repair = Give<SkillRepair>();
+		GameFixture.RunUntil(() => repair.isUsable, 10f);
 		Assert.True(repair.Use(me), "Repair refused " + Hud(me));
 		Assert.True(GameFixture.RunUntil(() => me.health > 0.6f, 3f), "No repairs");
 
-		Give<SkillHaste>().Activate();
-		Give<SkillDeflect>().Activate();
-		Give<SkillImprove>().Activate();
-		Engine.Step();
+		foreach (GameSkill s in new GameSkill[] { Give<SkillHaste>(), Give<SkillDeflect>(), Give<SkillImprove>() })
+		{
+			GameFixture.RunUntil(() => me.globalCooldown == 0f, 2f);
+			s.Activate();
+		}
 		Assert.True(me.HasBuff<BuffHaste>() && me.HasBuff<BuffDeflect>() && me.HasBuff<BuffImprove>());
 	}
 
@@ -162,34 +179,101 @@ public class CombatTests
 		me.AddBuff("BuffDamage", 10f, 1f, me);
 		Engine.Step();
 		Assert.True(me.GetStat(GameTools.statDamage) > dmg, "No damage buff");
-		foreach (var e in me.hudText.entries) Console.WriteLine("HUD " + e.text);
 		Assert.True(GameFixture.RunUntil(() => !me.HasBuff<BuffDamage>(), 3f), "The buff did not expire");
 		Assert.Equal(dmg, me.GetStat(GameTools.statDamage));
-		foreach (var e in me.hudText.entries) Console.WriteLine("HUD " + e.text);
+	}
+
+	/// <summary>
+	/// Resources and items the player owns, summed.
+	/// </summary>
+
+	static int Owned ()
+	{
+		int n = MyPlayer.inventory.children.size + MyPlayer.equipment.children.size;
+		foreach (string r in new string[] { "gold", "wood", "stone", "powder" }) n += MyPlayer.GetResource(r);
+		return n;
 	}
 
 	[Fact]
-	public void J20_KillCreditLootAndPickup ()
+	public void J20_KillCreditXPLootAndPickup ()
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
 		GameShip pirate = SpawnPirate();
-		float xp = MyPlayer.xp;
+		int xp = MyPlayer.xp, owned = Owned();
 		pirate.ApplyDirectDamage(me, pirate.maxHealth * 10f, 0f, PlayerItem.DamageType.Direct);
 		Assert.True(GameFixture.RunUntil(() => !pirate.isActive, 2f), "The pirate did not die");
 		Assert.Equal(1, me.killCount);
-		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<FloatingLoot>() != null, 10f), "No loot");
-		Console.WriteLine("xp " + xp + " -> " + MyPlayer.xp);
+		Assert.True(MyPlayer.xp > xp, "No XP for the kill");
+
+		FloatingLoot loot = null;
+		Assert.True(GameFixture.RunUntil(() => (loot = UnityEngine.Object.FindObjectOfType<FloatingLoot>()) != null, 10f), "No loot");
+
+		// A click from afar is refused; the pickup hands the contents to the player
+		loot.SendMessage("OnClick");
+		Assert.True(Said(me, "Too far"));
+		loot.PickupLoot();
+		Assert.True(GameFixture.RunUntil(() => !loot || !loot.gameObject.activeInHierarchy, 2f), "The loot was not picked up");
+		Assert.True(Owned() > owned, "The loot was not added");
 	}
 
 	[Fact]
-	public void J22_AreaEffectsHurtWhoIsInside ()
+	public void J21_BuildATowerNearTheShore ()
 	{
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
-		GameShip pirate = SpawnPirate();
+
+		// Construction supplies in the cargo grant the build skills
+		PlayerItem supplies = new PlayerItem();
+		supplies.type = "Cargo";
+		supplies.quality = 11;
+		supplies.name = "Construction Supplies";
+		typeof(PlayerItem).GetField("attachables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(supplies, new string[] { "SkillBuildTower", "SkillBuildLighthouse", "SkillClearSand" });
+		if (MyPlayer.cargoSlots == 0) GamePlayer.me.SetShip(me.prefabName);
+		MyPlayer.AddResources(new NamedInt[] { new NamedInt("wood", 1000), new NamedInt("stone", 1000), new NamedInt("powder", 1000) });
+		Assert.True(MyPlayer.EquipItem(supplies) == null, "Not equipped: level " + supplies.meetsLevelRequirement + " slots " + MyPlayer.cargoSlots + " " + MyPlayer.equipment.GetChild("Cargo0") + MyPlayer.equipment.GetChild("Cargo1"));
+		GamePlayer.me.AttachScripts();
+		SkillBuildTower build = null;
+		Assert.True(GameFixture.RunUntil(() => (build = me.GetComponent<SkillBuildTower>()) != null, 3f), "No build skill");
+		GameFixture.RunUntil(() => !me.isInCombat && me.globalCooldown == 0f && me.hudText != null, 10f);
+
+		// Open water is no place for a tower
+		Assert.False(build.Use(me.position + me.transform.forward * 4f));
+		Assert.True(Said(me, "Invalid location"), Hud(me));
+
+		// On the ground beside a town, where the mouse would hit it, with the ship a few steps out
+		bool built = false;
+		Vector3 town = GameTown.list[0].position;
+
+		for (int i = 0; i < 1600 && !built; ++i)
+		{
+			Vector3 dir = Quaternion.Euler(0f, i * 9f, 0f) * Vector3.forward;
+			Vector3 pos = town + dir * (4f + (i / 40) * 0.75f);
+			pos.y = Mathf.Max(0f, ZoneCreator.terrain.SampleHeight(pos) + ZoneCreator.terrain.transform.position.y);
+			me.transform.position = new Vector3(pos.x, 0f, pos.z) + dir * 4f;
+			built = build.Use(pos);
+		}
+		Assert.True(built, "No place to build" + Hud(me));
+		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuardTower>() != null, 2f), "No tower");
+	}
+
+	[Fact]
+	public void J22_AreaEffectsAndCurse ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		GameShip pirate = SpawnPirate(50f);
 		var hits = Hits(pirate, me);
+
+		// A fire area burns who is inside it, on behalf of its source
 		Effect.Create("DamageAOE", pirate.position, 0.5f, 3f, me, false);
 		Assert.True(GameFixture.RunUntil(() => hits.Count > 0, 3f), "The fire did no damage");
+		Assert.NotNull(pirate.GetComponent<DebuffDOT>());
+
+		// A curse that ends with no ally close leaves the cursed unit flawless
+		me.AddBuff("DebuffCurse", 1f, 5f, pirate);
+		Assert.True(GameFixture.RunUntil(() => me.GetComponent<Curse>() != null, 1f), "No curse");
+		Assert.True(GameFixture.RunUntil(() => me.HasBuff<BuffFlawless>(), 7f), "No flawless after the curse");
 	}
 }
