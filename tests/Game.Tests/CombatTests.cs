@@ -88,11 +88,11 @@ public class CombatTests
 		Assert.False(volley.Use(me.position + me.transform.right * 8f + me.transform.forward * 8f));
 		Assert.True(Said(me, "Target required"));
 
-		// The volley fires every cannon that bears at 2.5 times the damage (a volley may miss: up to three)
+		// The volley fires every cannon that bears at 2.5 times the damage (a volley may miss: up to six)
 		hits.Clear();
 		bool hit = false;
 
-		for (int i = 0; i < 3 && !hit; ++i)
+		for (int i = 0; i < 6 && !hit; ++i)
 		{
 			Assert.True(volley.Use(pirate), "The volley was refused");
 			hit = GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f), 2f);

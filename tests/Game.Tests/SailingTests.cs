@@ -24,7 +24,7 @@ public class SailingTests
 		Hold(KeyCode.W, 3f);
 		Assert.Equal(1f, ship.moveAxis.y);
 		Assert.InRange(ship.position.x - start.x, 6f, 9f);
-		Assert.Equal(0f, ship.position.y, 2);
+		Assert.Equal(0f, ship.position.y, 0.005);
 		Assert.Equal(Mathf.RoundToInt(ship.currentSpeed * 10f).ToString(), GameObject.Find("Speed").GetComponent<UILabel>().text);
 		Assert.True(Vector3.Distance(GameObject.Find("Follow Player Ship").transform.position, ship.position) < 0.5f, "The camera does not follow");
 

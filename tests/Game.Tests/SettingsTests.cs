@@ -272,22 +272,22 @@ public class SettingsTests
 
 		GameFixture.RunUntil(() => false, 1f);
 		float elapsed = (TNManager.serverTime - start) * 0.001f;
-		Assert.Equal(day + elapsed / 120f, GameSun.time, 3);
+		Assert.Equal(day + elapsed / 120f, GameSun.time, 0.001);
 		Assert.Equal(GameSun.time < 0.23f || GameSun.time > 0.93f, GameSun.isNightTime);
 		Vector3 drift = cloud.position - from;
-		Assert.Equal(0f, Vector3.Distance(drift, GameWind.direction * (GameWind.strength * 4f * elapsed)), 1);
+		Assert.Equal(0f, Vector3.Distance(drift, GameWind.direction * (GameWind.strength * 4f * elapsed)), 0.05);
 		Assert.NotEqual(bird, flock.transform.GetChild(0).position);
 
 		Transform trail = GameObject.Find("Trail").transform;
-		Assert.Equal(0f, Vector3.Angle(trail.forward, GameWind.direction), 1);
+		Assert.Equal(0f, Vector3.Angle(trail.forward, GameWind.direction), 0.05);
 		ParticleSystem haze = GameObject.Find("Wind Haze").GetComponent<ParticleSystem>();
 		haze.Emit(3);
 		Vector3 p0 = haze.transform.position;
 		Engine.Step();
 		ParticleSystem.Particle[] parts = new ParticleSystem.Particle[3];
 		haze.GetParticles(parts);
-		Assert.Equal(0f, Vector3.Distance(parts[0].position - p0, GameWind.direction * (GameWind.strength * 4f * Time.deltaTime)), 3);
-		Assert.Equal(-GameWind.strength * 4f * haze.startLifetime * 0.5f, haze.transform.localPosition.z, 3);
+		Assert.Equal(0f, Vector3.Distance(parts[0].position - p0, GameWind.direction * (GameWind.strength * 4f * Time.deltaTime)), 0.001);
+		Assert.Equal(-GameWind.strength * 4f * haze.startLifetime * 0.5f, haze.transform.localPosition.z, 0.001);
 	}
 
 	// J42: the editor's resource grid read from the config's town production rows; a short row stops the read.
