@@ -57,7 +57,7 @@ static public class Prefabs
 		}
 		Cannonball<Projectile>("Prefabs/Cannonball - Regular");
 		Cannonball<Projectile>("Prefabs/Cannonball - Shredding");
-		Cannonball<ExplosiveProjectile>("Prefabs/Cannonball - Explosive");
+		Cannonball<ExplosiveProjectile>("Prefabs/Cannonball - Explosive").effect = "DamageAOE";
 		Cannonball<ExplosiveProjectile>("Prefabs/Cannonball - Dragon Fire").effect = "DamageAOE";
 		Cannonball<ExplosiveBarrel>("Prefabs/Explosive Barrel");
 		Cannonball<WaterBarrel>("Prefabs/Water Barrel");
