@@ -101,6 +101,19 @@ public class CombatTests
 		foreach (float h in hits) Assert.InRange(h, 0.85f, 5.75f);
 	}
 
+	/// <summary>
+	/// J16: explosive ammo (as the Explosive Ammo item gives it): the cannonballs burst into a fire area where they land.
+	/// </summary>
+
+	[Fact]
+	public void J16_ExplosiveAmmoLeavesAFireArea ()
+	{
+		GameFixture.EnterZone();
+		SpawnPirate(50f);
+		MyPlayer.ownedShip.AdjustBaseStat(GameTools.statExplosive, 1);
+		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<DamageAOE>() != null, 5f), "No fire area");
+	}
+
 	[Fact]
 	public void J17_TargetedSkillsCheckTheTargetAndStrike ()
 	{
