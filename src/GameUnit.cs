@@ -1060,6 +1060,7 @@ public abstract class GameUnit : TNBehaviour
 	{
 		base.OnEnable();
 		list.Add(this);
+		if (!mHudCreated && UIHudRoot.root != null) CreateHud();
 	}
 
 	protected virtual void OnDisable ()
