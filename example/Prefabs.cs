@@ -118,6 +118,9 @@ static public class Prefabs
 		}
 
 		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
+		GameObject font = Scenes.Root("Font - Qlassik22");
+		font.AddComponent<UIFont>().defaultSize = 22;
+		Engine.RegisterPrefab("UI/Font - Qlassik22", font);
 
 		// Templates
 		int ui = LayerMask.NameToLayer("UI");
