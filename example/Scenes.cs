@@ -231,6 +231,7 @@ static public class Scenes
 		GameObject mouse = Child(ui, "Mouse Control", Vector3.zero);
 		mouse.AddComponent<MouseControl>().toggle = Child(mouse, "Toggle", Vector3.zero).AddComponent<UIToggle>();
 		BuildInstanceAndObserver(ui);
+		FastTravelWindow(ui);
 
 		zone.SetActive(true);
 		team.SetActive(true);
@@ -762,5 +763,33 @@ static public class Scenes
 		string[] names = { "Choose Zone", "Block Zones", "Place Factions" };
 		for (int i = 0; i < names.Length; ++i)
 			Button(parent, names[i], names[i]).gameObject.AddComponent<UIEditWorldMap>().value = i;
+	}
+
+	/// <summary>
+	/// The zone's fast travel window (J6): the world map and its play button, toggled by its button or the
+	/// "Fast Travel" key (T by default).
+	/// </summary>
+
+	static void FastTravelWindow (GameObject ui)
+	{
+		UIPanel panel = Panel(ui, "Fast Travel");
+		UIWorldMap map = panel.gameObject.AddComponent<UIWorldMap>();
+		map.regionTitle = Label(panel.gameObject, "Region Title", "");
+		map.regionInfo = Label(panel.gameObject, "Region Info", "");
+		map.factionTitle = Label(panel.gameObject, "Faction Title", "");
+		map.factionInfo = Label(panel.gameObject, "Faction Info", "");
+		map.clickSound = Clip("click");
+		map.errorSound = Clip("error");
+		map.zonePrefab = Prefabs.zoneButton;
+		map.acceptButton = Button(panel.gameObject, "Play", "Play").gameObject;
+		map.acceptButton.AddComponent<UIPlayButton>();
+
+		UIButton ft = Button(ui, "Fast Travel Button", null);
+		UIWindowButton wb = ft.gameObject.AddComponent<UIWindowButton>();
+		wb.action = UIWindowButton.Action.Toggle;
+		wb.window = panel;
+		UIGameKeyBinding kb = ft.gameObject.AddComponent<UIGameKeyBinding>();
+		kb.regularBinding = "Fast Travel";
+		kb.caption = Label(ft.gameObject, "Key", "");
 	}
 }

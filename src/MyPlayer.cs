@@ -3169,7 +3169,7 @@ static public class MyPlayer
 		if (facID == -1) return false;
 
 		// The player's level must be higher than the region's level
-		if (!MeetsLevelRequirement(zone.challengeLevel)) return false;
+		if (!MeetsLevelRequirement(zone.challengeLevel, 0)) return false;
 
 		// Get the faction
 		var fac = GameConfig.GetFaction(facID);

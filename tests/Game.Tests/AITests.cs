@@ -257,4 +257,26 @@ public class AITests
 		Assert.True(GameFixture.RunUntil(() => HasFired(tower), 3f), "The tower did not fire");
 		Assert.True(GameFixture.RunUntil(() => pirate.health < 1f, 3f), "The pirate took no damage");
 	}
+
+	/// <summary>
+	/// J24: with another faction's town in a zone free of pirates and the white flag lowered, the contest button
+	/// shows while the mouse is over the top middle; its dialog's Yes starts the ten-minute contest.
+	/// </summary>
+
+	[Fact]
+	public void ContestButtonStartsAContest ()
+	{
+		EnterZone(f => f[0] == 0 && f[1] > 0);
+		GameShip me = MyPlayer.ownedShip;
+		Assert.True(GameFixture.RunUntil(() => me.HasBuff<BuffWhiteFlag>(), 5f));
+		MyPlayer.RemoveItem(MyPlayer.GetEquippedItem("Flag"));
+		MyPlayer.Sync();
+		GameTown.Create("Towns/Nordic", me.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], 2, "Rival", 3, null);
+		Engine.mousePosition = new Vector3(Screen.width * 0.5f, Screen.height - 10f, 0f);
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Contest") != null, 5f), "No contest button");
+		Assert.Equal(Localization.Get("Contest the Area"), GameObject.Find("Contest").GetComponentInChildren<UILabel>().text);
+		UICamera.Click(GameObject.Find("Contest"));
+		UICamera.Click(GameObject.Find("Yes"));
+		Assert.True(GameZone.isContested && GameZone.contestedTime > 590f);
+	}
 }

@@ -86,6 +86,55 @@ public class SessionTests
 	}
 
 	/// <summary>
+	/// Press and release the key, as the player does.
+	/// </summary>
+
+	static void Press (KeyCode key)
+	{
+		Engine.SetKey(key, true);
+		Engine.Step();
+		Engine.SetKey(key, false);
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// J6 in a zone: the fast travel window (T) refuses a pirate, a ship in combat and a pending download, each
+	/// with its message; then Play travels to a lower level zone of the faction, where the ship has its cargo slots.
+	/// </summary>
+
+	[Fact]
+	public void FastTravelRefusalsThenTravel ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		ZoneData target = null;
+		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked && z.factions[1] > 0 && z.challengeLevel < GameZone.challengeLevel) target = z;
+		UILabel status = GameObject.Find("Status Bar").GetComponent<UIStatusBar>().label;
+		Press(KeyCode.T);
+		me.ChangeFaction(0);
+		Click("Zone " + target.id);
+		Click("Play");
+		Assert.Equal("FT pirate", status.text);
+		Assert.Null(GameObject.Find("Fast Travel"));
+
+		me.ChangeFaction(1);
+		me.isInCombat = true;
+		Press(KeyCode.T);
+		Click("Play");
+		Assert.Equal("FT combat", status.text);
+
+		me.isInCombat = false;
+		GlobalManager.instance.isDownloadingFiles = true;
+		Press(KeyCode.T);
+		Click("Play");
+		Assert.Equal("Downloading", status.text);
+		GlobalManager.instance.isDownloadingFiles = false;
+		Click("Play");
+		Assert.True(GameFixture.RunUntil(() => TNManager.channelID == target.id && MyPlayer.ownedShip != null, 30f));
+		Assert.Equal(2, MyPlayer.cargoSlots);
+	}
+
+	/// <summary>
 	/// J7 and J8: the zone is built (towns, pathfinding, loading screen gone) and the ship spawns in the
 	/// faction; once sunk, a new ship respawns.
 	/// </summary>
@@ -231,5 +280,21 @@ public class SessionTests
 		Engine.Step();
 		Click("Leave");
 		Assert.False(MyPlayer.isObserver);
+	}
+
+	/// <summary>
+	/// J11: after five idle minutes the player is AFK; the host is never made an observer for
+	/// it (SetAFK leaves that to joined players), and input ends it.
+	/// </summary>
+
+	[Fact]
+	public void IdleHostGoesAFKButKeepsPlaying ()
+	{
+		GameFixture.EnterZone();
+		GamePlayer me = GamePlayer.me;
+		Assert.True(GameFixture.RunUntil(() => me.isAFK, 310f));
+		Assert.False(me.IsInvoking("GoObserver") || MyPlayer.isObserver);
+		Press(KeyCode.W);
+		Assert.False(me.isAFK);
 	}
 }
