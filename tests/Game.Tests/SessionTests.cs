@@ -114,20 +114,20 @@ public class SessionTests
 		me.ChangeFaction(0);
 		Click("Zone " + target.id);
 		Click("Play");
-		Assert.Equal("FT pirate", status.text);
+		Assert.Equal(Localization.Get("FT pirate"), status.text);
 		Assert.Null(GameObject.Find("Fast Travel"));
 
 		me.ChangeFaction(1);
 		me.isInCombat = true;
 		Press(KeyCode.T);
 		Click("Play");
-		Assert.Equal("FT combat", status.text);
+		Assert.Equal(Localization.Get("FT combat"), status.text);
 
 		me.isInCombat = false;
 		GlobalManager.instance.isDownloadingFiles = true;
 		Press(KeyCode.T);
 		Click("Play");
-		Assert.Equal("Downloading", status.text);
+		Assert.Equal(Localization.Get("Downloading"), status.text);
 		GlobalManager.instance.isDownloadingFiles = false;
 		Click("Play");
 		Assert.True(GameFixture.RunUntil(() => TNManager.channelID == target.id && MyPlayer.ownedShip != null, 30f));
