@@ -153,6 +153,7 @@ static public class Prefabs
 		Model(loot);
 		whoRow = WhoRow(ui);
 		RegisterBuildings();
+		if (ships != null) RegisterCombatParts(ships);
 	}
 
 	/// <summary>
@@ -375,5 +376,45 @@ static public class Prefabs
 		col.size = new Vector3(2f, 2f, 2f);
 		Model(go);
 		return go;
+	}
+
+	/// <summary>
+	/// Combat parts the code looks for: on each ship a turret (SkillStrike) and a fire breath at the bow
+	/// (SkillFireBreath); the lantern effect's light; the explosive mine and the target dummy.
+	/// </summary>
+
+	static void RegisterCombatParts (DataNode ships)
+	{
+		foreach (DataNode ship in ships.children)
+		{
+			GameObject go = Resources.Load<GameObject>("Ships/" + ship.name);
+			Turret turret = Scenes.Child(go, "Turret", new Vector3(0f, 1.2f, 1f)).AddComponent<Turret>();
+			turret.gunBarrel = Scenes.Child(turret.gameObject, "Barrel", Vector3.zero).transform;
+			turret.firingPoint = Scenes.Child(turret.gunBarrel.gameObject, "Firing Point", new Vector3(0f, 0f, 1f)).transform;
+
+			ShipFireBreath breath = Scenes.Child(go, "Fire Breath", new Vector3(0f, 0.5f, 2f)).AddComponent<ShipFireBreath>();
+			breath.particle = Scenes.Child(breath.gameObject, "Flames", Vector3.zero).AddComponent<ParticleSystem>();
+			breath.fireCenter = Scenes.Child(breath.gameObject, "Fire Center", new Vector3(0f, 0f, 2f)).transform;
+			breath.fireRadius = 2f;
+			breath.mask = 1 | (1 << LayerMask.NameToLayer("Hull"));
+		}
+
+		GameObject lantern = Resources.Load<GameObject>("Effects/LanternEffect");
+		lantern.GetComponent<LanternEffect>().lightSource = Scenes.Child(lantern, "Light", Vector3.zero).AddComponent<Light>();
+
+		GameObject mine = Scenes.Root("Explosive Mine");
+		mine.AddComponent<TNObject>();
+		mine.AddComponent<Rigidbody>().isKinematic = true;
+		SphereCollider trigger = mine.AddComponent<SphereCollider>();
+		trigger.isTrigger = true;
+		trigger.radius = 1f;
+		mine.AddComponent<MeshRenderer>();
+		mine.AddComponent<ExplosiveMine>().explosionPrefab = Resources.Load<GameObject>("Prefabs/Explosion - Medium Ship");
+		Engine.RegisterPrefab("Prefabs/Explosive Mine", mine);
+
+		GameObject dummy = Building("Target Dummy");
+		dummy.AddComponent<Rigidbody>().isKinematic = true;
+		dummy.AddComponent<TargetDummy>().aimTarget = Scenes.Child(dummy, "Aim Target", new Vector3(0f, 1f, 0f)).transform;
+		Engine.RegisterPrefab("Prefabs/Target Dummy", dummy);
 	}
 }

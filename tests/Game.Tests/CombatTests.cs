@@ -276,4 +276,127 @@ public class CombatTests
 		Assert.True(GameFixture.RunUntil(() => me.GetComponent<Curse>() != null, 1f), "No curse");
 		Assert.True(GameFixture.RunUntil(() => me.HasBuff<BuffFlawless>(), 7f), "No flawless after the curse");
 	}
+
+	[Fact]
+	public void J17_StrikeWhereTheTurretBearsAndBreathBurnsAhead ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		GameShip pirate = SpawnPirate(50f);
+		MyPlayer.AddResources(new NamedInt[] { new NamedInt("powder", 50) });
+		int sails = 0;
+		pirate.onDamage += (p, s, src) => { if (s < 0f && src == me.tno.uid) ++sails; };
+
+		// Aiming turns the turret toward the marker: the strike waits until the barrel bears on it
+		var strike = Give<SkillStrike>();
+		strike.Activate();
+		Func<bool> aimed = () => { Engine.mousePosition = Camera.main.WorldToScreenPoint(pirate.position); return strike.isUsable; };
+		aimed();
+		Engine.Step();
+		Engine.Step();
+		Assert.False(aimed());
+		Assert.True(GameFixture.RunUntil(aimed, 3f), "The turret did not bear");
+		Assert.True(strike.Use(pirate), "The strike was refused" + Hud(me));
+		Assert.True(GameFixture.RunUntil(() => sails > 0, 1f), "The strike did not hit");
+
+		// The breath burns what is ahead of the bow, not beside it, and goes out
+		var breath = Give<SkillFireBreath>();
+		GameFixture.RunUntil(() => me.globalCooldown == 0f, 2f);
+		breath.Activate();
+		Assert.True(breath.breath.isActive, "No breath");
+		GameFixture.RunUntil(() => false, 1f);
+		Assert.Null(pirate.GetComponent<DebuffDOT>());
+		Vector3 ahead = breath.breath.fireCenter.position;
+		pirate.transform.position = new Vector3(ahead.x, 0f, ahead.z);
+		Assert.True(GameFixture.RunUntil(() => pirate.GetComponent<DebuffDOT>() != null, 1f), "The breath did not burn");
+		Assert.True(GameFixture.RunUntil(() => !breath.breath.isActive, 5f), "The breath did not stop");
+	}
+
+	[Fact]
+	public void J20_ADivingSuitSalvagesAWreckOnce ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		Assert.True(Shipwreck.list.size > 0, "The zone has no wrecks");
+
+		// The diving suit, a tool, grants the skill; it needs a wreck within reach
+		PlayerItem tool = new PlayerItem { type = "Tool", name = "Diving Suit", quality = 10 };
+		typeof(PlayerItem).GetField("attachables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(tool, new string[] { "SkillDivingSuit" });
+		MyPlayer.EquipItem(tool);
+		GamePlayer.me.AttachScripts();
+		var suit = me.GetComponent<SkillDivingSuit>();
+		Engine.Step();
+		Assert.False(suit.isUsable, "Usable far from wrecks");
+
+		// Over a wreck away from hostiles (salvage is for peace time) the dive brings up loot that the ship takes
+		Shipwreck wreck = null;
+		float best = 0f;
+
+		foreach (Shipwreck w in Shipwreck.list)
+		{
+			float d = 1000f;
+			foreach (GameUnit u in GameUnit.list)
+				if (GameConfig.GetReaction(me, u) == GameConfig.Reaction.Hostile) d = Mathf.Min(d, Vector2.Distance(w.pos2d, new Vector2(u.position.x, u.position.z)));
+			if (d > best) { best = d; wreck = w; }
+		}
+		me.transform.position = new Vector3(wreck.pos2d.x, 0f, wreck.pos2d.y);
+		Assert.True(GameFixture.RunUntil(() => suit.isUsable, 10f), "Not usable over the wreck");
+		int owned = Owned();
+		suit.Activate();
+		Assert.True(GameFixture.RunUntil(() => Owned() > owned, 4f), "No loot from the wreck");
+		Assert.False(wreck.canBeSalvaged);
+		Assert.False(suit.isUsable);
+	}
+
+	[Fact]
+	public void J22_MinesBlowUpUnderHostilesAndLanternsLightAtNight ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		GameShip pirate = SpawnPirate(50f);
+
+		// Nothing lays mines: one created as the network creates objects, laid by the player nearer the middle
+		Vector3 at = pirate.position - pirate.position.normalized * 10f;
+		TNManager.Create(Resources.Load<GameObject>("Prefabs/Explosive Mine"), at, Quaternion.identity);
+		ExplosiveMine mine = UnityEngine.Object.FindObjectOfType<ExplosiveMine>();
+		mine.source = me;
+		mine.factionID = me.factionID;
+
+		// Its layer sails over it unharmed; the pirate sets it off
+		me.transform.position = at;
+		GameFixture.RunUntil(() => false, 1f);
+		Assert.True(mine, "The mine went off under its layer");
+		float hp = pirate.health;
+		me.transform.position = pirate.position - pirate.transform.right * 8f;
+		pirate.transform.position = at;
+		Assert.True(GameFixture.RunUntil(() => !mine, 1f), "The mine did not go off");
+		Assert.True(pirate.health < hp, "The mine did no damage");
+
+		// A lantern on the equipment follows the ship and lights up at night only
+		PlayerItem lamp = new PlayerItem { type = "Tool", name = "Lantern", quality = 10 };
+		lamp.Set("effects", new string[] { "LanternEffect" });
+		MyPlayer.EquipItem(lamp);
+		LanternEffect lantern = null;
+		Assert.True(GameFixture.RunUntil(() => (lantern = UnityEngine.Object.FindObjectOfType<LanternEffect>()) != null, 1f), "No lantern");
+		GameFixture.RunUntil(() => false, 1f);
+		Assert.False(lantern.lightSource.enabled, "Lit by day");
+		GameObject.Find("Sun").GetComponent<TNObject>().Send("SetStartTime", TNet.Target.All, TNManager.serverTime - 90000L);
+		Assert.True(GameFixture.RunUntil(() => lantern.lightSource.enabled, 2f), "Not lit at night");
+	}
+
+	[Fact]
+	public void J23_TheTargetDummyReportsTheDPS ()
+	{
+		GameFixture.EnterZone();
+		GameShip me = MyPlayer.ownedShip;
+		GameBuilding.Create("Prefabs/Target Dummy", me.position + me.transform.right * 8f, 0f, 0f, 0f, 0, 1f);
+		TargetDummy dummy = null;
+		Assert.True(GameFixture.RunUntil(() => (dummy = UnityEngine.Object.FindObjectOfType<TargetDummy>()) != null, 1f), "No dummy");
+
+		// The damage of ten seconds is summed per attacker and shown as damage per second
+		dummy.ApplyDirectDamage(me, 1000f, 0f, PlayerItem.DamageType.Direct);
+		Assert.True(GameFixture.RunUntil(() => me.hudText != null && Hud(me).Contains("DPS: "), 11f), "No DPS" + Hud(me));
+		Assert.True(dummy.health > 0.99f);
+	}
 }
