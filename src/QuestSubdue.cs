@@ -117,7 +117,7 @@ public class QuestSubdue : Quest
 			yield return new WaitForSeconds(0.1f);
 
 			// Find the target pirate
-			mTargetUnit = QuestPirate.FindPirate(target);
+			mTargetUnit = GameShip.Find(target);
 
 			// Nothing needs to be done if we already have a target
 			if (mTargetUnit != null)

@@ -429,4 +429,110 @@ public class EconomyTests : IDisposable
 		Assert.Equal(1, open.zone.dominantPlayerFaction);
 		UICamera.Click(GameObject.Find("Choose Zone"));
 	}
+
+	/// <summary>
+	/// Sink the ship from close by, as the hunts do.
+	/// </summary>
+
+	static void Sink (GameShip ship)
+	{
+		MyPlayer.ownedShip.transform.position = ship.position + new Vector3(8f, 0f, 0f);
+		GameFixture.RunUntil(() => false, 1f);
+		ship.ApplyDirectDamage(MyPlayer.ownedShip, 1e6f, 0f, PlayerItem.DamageType.Direct);
+	}
+
+	/// <summary>
+	/// J29, building and escort: Tower and Lighthouse complete when their build skill builds beside the
+	/// source town; Subdue turns its pirate below a quarter of its health, and a quest resumed after that
+	/// escorts it home; ZPL goes through its stages to the zeppelin; RaidInstance ends with its boss, but
+	/// pays nothing with too few players.
+	/// </summary>
+
+	[Fact]
+	public void BuildAndEscortQuestsComplete ()
+	{
+		EnterHomeZone();
+		GameShip me = MyPlayer.ownedShip;
+		GameTown a = GameTown.list[0], b = GameTown.list[1];
+		PlayerItem supplies = new PlayerItem();
+		supplies.type = "Cargo";
+		supplies.name = "Construction Supplies";
+		typeof(PlayerItem).GetField("attachables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(supplies, new string[] { "SkillBuildTower", "SkillBuildLighthouse" });
+		MyPlayer.AddResources(new NamedInt[] { new NamedInt("wood", 1000), new NamedInt("stone", 1000), new NamedInt("powder", 1000) });
+		Assert.Null(MyPlayer.EquipItem(supplies));
+
+		foreach (string type in new string[] { "QuestTower", "QuestLighthouse" })
+		{
+			Quest q = Give(type, a, b);
+			SkillBuildStructure build = (SkillBuildStructure)me.GetComponent(typeof(Quest).Assembly.GetType("SkillBuild" + type.Substring(5)));
+			GameFixture.RunUntil(() => me.globalCooldown == 0f && !me.isInCombat, 10f);
+			int gold = MyPlayer.GetResource("gold");
+			for (int i = 0; i < 1600 && q.isValid; ++i)
+			{
+				Vector3 dir = Quaternion.Euler(0f, i * 9f, 0f) * Vector3.forward;
+				Vector3 pos = a.position + dir * (4f + (i / 40) * 0.75f);
+				pos.y = Mathf.Max(0f, ZoneCreator.terrain.SampleHeight(pos) + ZoneCreator.terrain.transform.position.y);
+				me.transform.position = new Vector3(pos.x, 0f, pos.z) + dir * 4f;
+				build.Use(pos);
+			}
+			Assert.Equal(gold + 10, MyPlayer.GetResource("gold"));
+		}
+
+		Quest sq = Give("QuestSubdue", a, "Subdue Target");
+		GameShip pirate = null;
+		Assert.True(GameFixture.RunUntil(() => { System.Threading.Thread.Sleep(1); return (pirate = QuestPirate.FindPirate("Subdue Target")) != null; }, 10f), "Subdue spawned no pirate");
+		me.transform.position = pirate.position + new Vector3(8f, 0f, 0f);
+		GameFixture.RunUntil(() => false, 1f);
+		while (pirate.health > 0.2f) pirate.ApplyDirectDamage(me, pirate.maxHealth * 0.05f, 0f, PlayerItem.DamageType.Direct);
+		Assert.True(GameFixture.RunUntil(() => pirate.factionID == me.factionID, 3f), "Not subdued");
+		// Attached anew, as on a new ship, the quest finds its pirate subdued and takes up the escort
+		UnityEngine.Object.Destroy(sq);
+		GameFixture.RunUntil(() => false, 0.2f);
+		GamePlayer.me.AttachScripts();
+		GameFixture.RunUntil(() => false, 1f);
+		sq = me.GetComponent<QuestSubdue>();
+		Assert.Same(a, sq.destination);
+		int g = MyPlayer.GetResource("gold");
+		pirate.transform.position = a.respawnPos;
+		Assert.True(GameFixture.RunUntil(() => !sq.isValid, 3f), "Subdue");
+		Assert.Equal(g + 10, MyPlayer.GetResource("gold"));
+
+		MyPlayer.RemoveItem(supplies);
+		Quest z = Give("QuestZPL", a, "");
+		GameZone.challengeLevel = 12;
+		a.townSize = 10;
+		MyPlayer.AddResources(new NamedInt[] { new NamedInt("gold", 500000), new NamedInt("wood", 10000), new NamedInt("stone", 5000), new NamedInt("powder", 3000) });
+		Dock(a);
+		foreach (string res in new string[] { null, null, "Res1", "Res19", "Res23", "Res16" })
+		{
+			if (res != null)
+			{
+				PlayerItem cargo = new PlayerItem();
+				cargo.name = res;
+				cargo.type = "Shipment";
+				cargo.SetStat(res, z.stage - 1);
+				// A good some climate produces, so a town may sell it
+				Assert.NotEmpty(GameConfig.GetResourceClimates(res));
+				Assert.Null(MyPlayer.EquipItem(cargo));
+			}
+			Assert.True(z.Advance(), "ZPL stage " + z.stage);
+		}
+		// The ten minutes of stage 6 are over
+		z.item.quest.SetChild("done", 0L);
+		Assert.True(z.Advance(), "ZPL stage 6");
+		Undock();
+		Sink(GameShip.Find(z.target));
+		Assert.True(GameFixture.RunUntil(() => !z.isValid, 3f), "ZPL");
+		Assert.True(MyPlayer.IsUnlocked("Zeppelin"));
+
+		QuestPirate.CreatePirate("Boss", b.respawnPos, 0f);
+		GameZone.Set("boss", "Boss");
+		QuestRaidInstance r = me.gameObject.AddMissingComponent<QuestRaidInstance>();
+		Assert.True(GameFixture.RunUntil(() => r.targetUnit != null, 3f));
+		int items = MyPlayer.inventory.children.size;
+		Sink((GameShip)r.targetUnit);
+		Assert.True(GameFixture.RunUntil(() => !r || !r.isValid, 3f), "RaidInstance");
+		Assert.Equal(items, MyPlayer.inventory.children.size);
+	}
 }
