@@ -520,7 +520,10 @@ public class EconomyTests : IDisposable
 		}
 		// The ten minutes of stage 6 are over
 		z.item.quest.SetChild("done", 0L);
-		Assert.True(z.Advance(), "ZPL stage 6");
+		// Only a town with a free dock can be taken: while AI ships fill them, try again later
+		int tries = 0;
+		while (!z.Advance() && ++tries < 60) GameFixture.RunUntil(() => false, 1f);
+		Assert.True(tries < 60, "ZPL stage 6");
 		Undock();
 		Sink(GameShip.Find(z.target));
 		Assert.True(GameFixture.RunUntil(() => !z.isValid, 3f), "ZPL");
