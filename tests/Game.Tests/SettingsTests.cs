@@ -147,7 +147,7 @@ public class SettingsTests
 	{
 		GameFixture.EnterZone();
 		GameShip ship = MyPlayer.ship;
-		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Port", 3, null);
+		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Test Quay", 3, null);
 		UIGameMap map = Open("Map Window").GetComponentInChildren<UIGameMap>();
 		System.Func<UIGameMapIcon[]> icons = () => map.GetComponentsInChildren<UIGameMapIcon>();
 		Assert.True(GameFixture.RunUntil(() => icons().Length > 1, 2f));
@@ -197,8 +197,8 @@ public class SettingsTests
 		Assert.StartsWith("(XP) ", GameObject.Find("XP").GetComponent<UILabel>().text);
 		Assert.NotEqual("", GameObject.Find("Stats").GetComponent<UIPlayerStats>().fullStat.text);
 
-		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Port", 3, null);
-		Assert.True(GameFixture.RunUntil(() => (ship.dockedTown = GameTown.Find("Port")) != null, 1f));
+		GameTown.Create("Towns/Nordic", ship.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], ship.factionID, "Test Quay", 3, null);
+		Assert.True(GameFixture.RunUntil(() => (ship.dockedTown = GameTown.Find("Test Quay")) != null, 1f));
 		GameObject rep = GameObject.Find("Reputation");
 		rep.SetActive(false);
 		rep.SetActive(true);
