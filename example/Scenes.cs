@@ -93,18 +93,7 @@ static public class Scenes
 		UIPanel panel = Panel(ui, "World Map");
 		panel.gameObject.SetActive(true);
 
-		UIWorldMap map = panel.gameObject.AddComponent<UIWorldMap>();
-		map.regionTitle = Label(panel.gameObject, "Region Title", "");
-		map.regionInfo = Label(panel.gameObject, "Region Info", "");
-		map.factionTitle = Label(panel.gameObject, "Faction Title", "");
-		map.factionInfo = Label(panel.gameObject, "Faction Info", "");
-		map.clickSound = Clip("click");
-		map.errorSound = Clip("error");
-		map.zonePrefab = Prefabs.zoneButton;
-
-		UIButton play = Button(panel.gameObject, "Play", "Play");
-		play.gameObject.AddComponent<UIPlayButton>().transitionPanel = Panel(ui, "Transition");
-		map.acceptButton = play.gameObject;
+		WorldMap(panel).acceptButton.GetComponent<UIPlayButton>().transitionPanel = Panel(ui, "Transition");
 		EditButtons(panel.gameObject);
 		ui.SetActive(true);
 	}
@@ -773,6 +762,23 @@ static public class Scenes
 	static void FastTravelWindow (GameObject ui)
 	{
 		UIPanel panel = Panel(ui, "Fast Travel");
+		WorldMap(panel);
+
+		UIButton ft = Button(ui, "Fast Travel Button", null);
+		UIWindowButton wb = ft.gameObject.AddComponent<UIWindowButton>();
+		wb.action = UIWindowButton.Action.Toggle;
+		wb.window = panel;
+		UIGameKeyBinding kb = ft.gameObject.AddComponent<UIGameKeyBinding>();
+		kb.regularBinding = "Fast Travel";
+		kb.caption = Label(ft.gameObject, "Key", "");
+	}
+
+	/// <summary>
+	/// The world map on the panel: its labels and sounds, the zone button it clones and the play button.
+	/// </summary>
+
+	static UIWorldMap WorldMap (UIPanel panel)
+	{
 		UIWorldMap map = panel.gameObject.AddComponent<UIWorldMap>();
 		map.regionTitle = Label(panel.gameObject, "Region Title", "");
 		map.regionInfo = Label(panel.gameObject, "Region Info", "");
@@ -783,13 +789,6 @@ static public class Scenes
 		map.zonePrefab = Prefabs.zoneButton;
 		map.acceptButton = Button(panel.gameObject, "Play", "Play").gameObject;
 		map.acceptButton.AddComponent<UIPlayButton>();
-
-		UIButton ft = Button(ui, "Fast Travel Button", null);
-		UIWindowButton wb = ft.gameObject.AddComponent<UIWindowButton>();
-		wb.action = UIWindowButton.Action.Toggle;
-		wb.window = panel;
-		UIGameKeyBinding kb = ft.gameObject.AddComponent<UIGameKeyBinding>();
-		kb.regularBinding = "Fast Travel";
-		kb.caption = Label(ft.gameObject, "Key", "");
+		return map;
 	}
 }
