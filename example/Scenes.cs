@@ -497,13 +497,7 @@ static public class Scenes
 		// The map button: bound to the "Map" key (M by default), right-click to rebind
 		UIPanel map = Panel(ui, "Map Window");
 		Label(map.gameObject, "Title", "Map");
-		UIButton mb = Button(ui, "Map Button", null);
-		UIWindowButton mw = mb.gameObject.AddComponent<UIWindowButton>();
-		mw.action = UIWindowButton.Action.Toggle;
-		mw.window = map;
-		UIGameKeyBinding kb = mb.gameObject.AddComponent<UIGameKeyBinding>();
-		kb.regularBinding = "Map";
-		kb.caption = Label(mb.gameObject, "Key", "");
+		WindowKeyButton(ui, "Map Button", map, "Map");
 
 		GameObject tools = Root("Screenshot Tools");
 		tools.AddComponent<UIScreenshotTools>();
@@ -763,14 +757,7 @@ static public class Scenes
 	{
 		UIPanel panel = Panel(ui, "Fast Travel");
 		WorldMap(panel);
-
-		UIButton ft = Button(ui, "Fast Travel Button", null);
-		UIWindowButton wb = ft.gameObject.AddComponent<UIWindowButton>();
-		wb.action = UIWindowButton.Action.Toggle;
-		wb.window = panel;
-		UIGameKeyBinding kb = ft.gameObject.AddComponent<UIGameKeyBinding>();
-		kb.regularBinding = "Fast Travel";
-		kb.caption = Label(ft.gameObject, "Key", "");
+		WindowKeyButton(ui, "Fast Travel Button", panel, "Fast Travel");
 	}
 
 	/// <summary>
@@ -790,5 +777,20 @@ static public class Scenes
 		map.acceptButton = Button(panel.gameObject, "Play", "Play").gameObject;
 		map.acceptButton.AddComponent<UIPlayButton>();
 		return map;
+	}
+
+	/// <summary>
+	/// A button that opens and closes the window, bound to the key binding of that name (right-click to rebind).
+	/// </summary>
+
+	static void WindowKeyButton (GameObject ui, string name, UIPanel window, string binding)
+	{
+		UIButton b = Button(ui, name, null);
+		UIWindowButton wb = b.gameObject.AddComponent<UIWindowButton>();
+		wb.action = UIWindowButton.Action.Toggle;
+		wb.window = window;
+		UIGameKeyBinding kb = b.gameObject.AddComponent<UIGameKeyBinding>();
+		kb.regularBinding = binding;
+		kb.caption = Label(b.gameObject, "Key", "");
 	}
 }

@@ -89,10 +89,7 @@ public class PFQuery
 
 		for (int i = 0; i < mNodes.size; ++i)
 		{
-			Vector3 p = mNodes[i].pos;
-			float dx = p.x - pos.x;
-			float dz = p.z - pos.z;
-			float dist = dx * dx + dz * dz;
+			float dist = GameTools.GetFlatSqrDistance(mNodes[i].pos, pos);
 
 			if (dist < min)
 			{
