@@ -204,16 +204,13 @@ static public class Prefabs
 	}
 
 	/// <summary>
-	/// A town of the culture: GameTown with its network object, a dock trigger and its capture point.
+	/// A town of the culture: GameTown (which makes its dock trigger) with its network object and its capture point.
 	/// </summary>
 
 	static GameObject Town (string culture)
 	{
 		GameObject go = Scenes.Root(culture + " Town");
 		go.AddComponent<TNObject>();
-		SphereCollider dock = go.AddComponent<SphereCollider>();
-		dock.isTrigger = true;
-		dock.radius = 6f;
 		go.AddComponent<GameTown>();
 		go.AddComponent<CapturableTown>();
 		Model(go);
