@@ -29,6 +29,7 @@ public class UITown : MonoBehaviour
 	public GameObject questPrefab;
 
 	[System.NonSerialized] GameTown mTown;
+	[System.NonSerialized] List<GameTown.QuestEntry> mQuests = new List<GameTown.QuestEntry>();
 
 	/// <summary>
 	/// Whether the town window is shown.
@@ -67,21 +68,49 @@ public class UITown : MonoBehaviour
 		}
 		shipGrid.Reposition();
 
-		NGUITools.DestroyChildren(questGrid.transform);
-		for (int i = 0; i < town.quests.size; ++i)
-			NGUITools.AddChild(questGrid.gameObject, questPrefab).GetComponent<UIQuestListing>().Set(town, town.quests[i]);
-		questGrid.Reposition();
-
+		RefreshQuests();
 		UIWindow.Show(GetComponent<UIPanel>());
 	}
 
 	/// <summary>
-	/// The window closes once the ship is no longer docked in the town.
+	/// The window closes once the ship is no longer docked in the town, and follows the town's offers.
 	/// </summary>
 
 	void Update ()
 	{
 		if (mTown == null || MyPlayer.dockedTown != mTown) UIWindow.Hide(GetComponent<UIPanel>());
+		else if (questsChanged) RefreshQuests();
+	}
+
+	/// <summary>
+	/// Whether the town's offers differ from the listed ones.
+	/// </summary>
+
+	bool questsChanged
+	{
+		get
+		{
+			if (mQuests.size != mTown.quests.size) return true;
+			for (int i = 0; i < mQuests.size; ++i) if (mQuests[i] != mTown.quests[i]) return true;
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// List the quests the town offers, keeping a copy of the list to notice when it changes.
+	/// </summary>
+
+	void RefreshQuests ()
+	{
+		NGUITools.DestroyChildren(questGrid.transform);
+		mQuests.Clear();
+
+		for (int i = 0; i < mTown.quests.size; ++i)
+		{
+			mQuests.Add(mTown.quests[i]);
+			NGUITools.AddChild(questGrid.gameObject, questPrefab).GetComponent<UIQuestListing>().Set(mTown, mTown.quests[i]);
+		}
+		questGrid.Reposition();
 	}
 
 	/// <summary>

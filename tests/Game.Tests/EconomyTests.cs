@@ -98,7 +98,7 @@ public class EconomyTests : IDisposable
 
 	/// <summary>
 	/// J26/J28/J29 (Trade): docking opens the town window; offers are accepted into cargo with the offered
-	/// rewards; the log tracks one and abandons another from its popup; docking at the trade's target town
+	/// rewards, and the window follows the town's offers; the log tracks one and abandons another from its popup; docking at the trade's target town
 	/// completes it and pays the rewards.
 	/// </summary>
 
@@ -113,6 +113,15 @@ public class EconomyTests : IDisposable
 		int reward = entry.rewards.GetChild<int>("gold");
 		Assert.Equal(reward, quest.item.quest.GetChild("rewards").GetChild<int>("gold"));
 		Assert.DoesNotContain(entry, source.quests);
+
+		// The town window follows the offers: the taken one's row goes, and an offer added while docked comes
+		Func<UIQuestListing[]> rows = () => UITown.instance.questGrid.GetComponentsInChildren<UIQuestListing>();
+		Assert.Equal(source.quests.size, rows().Length);
+		Assert.DoesNotContain(rows(), ql => ql.summaryLabel.text == Quest.FormatObjective("QuestTrade", source.name, entry.target));
+		int offers = source.quests.size;
+		Assert.True(GameFixture.RunUntil(() => rows().Length > offers, 120f), "No new offer in the window");
+		Assert.Equal(source, MyPlayer.dockedTown);
+		Assert.Equal(source.quests.size, rows().Length);
 
 		// A second offer of the same town, dropped through the log's popup
 		GameFixture.RunUntil(() => source.quests.size > 0 && source.quests[0].data.name != "QuestTrade", 120f);
