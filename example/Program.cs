@@ -81,11 +81,12 @@ static public class Program
 
 	/// <summary>
 	/// Click (or hover) the active object of that name, as the mouse would: not when its collider is off.
+	/// "NAME #N" takes the Nth active object of that name.
 	/// </summary>
 
 	static void Click (string name, bool hover)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Find(name);
 		Collider col = (go != null) ? go.GetComponent<Collider>() : null;
 
 		if (go == null) Console.WriteLine("No active object named " + name);
@@ -93,6 +94,31 @@ static public class Program
 		else if (hover) UICamera.Hover(go);
 		else UICamera.Click(go);
 		Engine.Step();
+	}
+
+	/// <summary>
+	/// The active object of that name (or path, as GameObject.Find takes it); "NAME #N": the Nth of them, in the
+	/// order GameObject.Find looks, so "#1" is the one it finds.
+	/// </summary>
+
+	static public GameObject Find (string arg)
+	{
+		int hash = arg.LastIndexOf(" #");
+		int n;
+		if (hash < 0 || !int.TryParse(arg.Substring(hash + 2), out n)) return GameObject.Find(arg);
+
+		string[] parts = arg.Substring(0, hash).Split('/');
+
+		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+		{
+			Transform t = go.transform;
+			int i = parts.Length - 1;
+			for (; i >= 0 && parts[i].Length > 0 && t != null && t.name == parts[i]; --i) t = t.parent;
+			if (i >= 0 && parts[i].Length > 0) continue;
+			if (i == 0 && t != null) continue;
+			if (--n == 0) return go;
+		}
+		return null;
 	}
 
 	static float Seconds (string s, float def)
@@ -107,7 +133,7 @@ static public class Program
 
 	static void RightClick (string name)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Find(name);
 		if (go == null) Console.WriteLine("No active object named " + name);
 		else UICamera.Click(go, true);
 		Engine.Step();

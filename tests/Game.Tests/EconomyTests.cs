@@ -150,7 +150,7 @@ public class EconomyTests : IDisposable
 
 	/// <summary>
 	/// J26: the town window sells the town's produce at the price scaled by reputation and diplomacy, as a
-	/// shipment in cargo, and its ship shop buys, unlocks and chooses a ship.
+	/// shipment in cargo (the second row too, as input reaches it), and its ship shop buys, unlocks and chooses a ship.
 	/// </summary>
 
 	[Fact]
@@ -172,6 +172,13 @@ public class EconomyTests : IDisposable
 		UICamera.Click(row.GetComponentInChildren<UIButton>().gameObject);
 		Assert.Equal(1000 - price, MyPlayer.GetResource("gold"));
 		Assert.NotNull(MyPlayer.FindShipmentItem(good.name));
+
+		// The second row of the list, as input reaches it ("click Trade Row/Trade #2")
+		TownResource second = town.production[1];
+		price += Mathf.RoundToInt(GameConfig.GetResourcePrice(second.name) * MyPlayer.GetPriceModifier(town.factionID));
+		UICamera.Click(Program.Find("Trade Row/Trade #2"));
+		Assert.Equal(1000 - price, MyPlayer.GetResource("gold"));
+		Assert.NotNull(MyPlayer.FindShipmentItem(second.name));
 
 		UIShipItem zeppelin = null;
 		foreach (UIShipItem si in UITown.instance.shipGrid.GetComponentsInChildren<UIShipItem>())
