@@ -221,6 +221,7 @@ static public class Scenes
 		mouse.AddComponent<MouseControl>().toggle = Child(mouse, "Toggle", Vector3.zero).AddComponent<UIToggle>();
 		BuildInstanceAndObserver(ui);
 		FastTravelWindow(ui);
+		InventoryWindow(ui);
 
 		zone.SetActive(true);
 		team.SetActive(true);
@@ -758,6 +759,60 @@ static public class Scenes
 		UIPanel panel = Panel(ui, "Fast Travel");
 		WorldMap(panel);
 		WindowKeyButton(ui, "Fast Travel Button", panel, "Fast Travel");
+	}
+
+	/// <summary>
+	/// The zone's inventory window (J27), toggled by its button or the "Inventory" key (I by default): item slots
+	/// (UIItemSlot) for the equipment types, the cargo holds of the largest ship, the inventory and the vault.
+	/// </summary>
+
+	static void InventoryWindow (GameObject ui)
+	{
+		UIPanel panel = Panel(ui, "Inventory Window");
+		GameObject win = panel.gameObject;
+		int cargo = 0;
+		foreach (DataNode ship in GameConfig.ships.children) cargo = Mathf.Max(cargo, ship.GetChild<int>("cargo", 2));
+
+		Slots(win, "Equipment", UIItemSlot.Container.Equipment, new string[] { "Hull", "Sails", "Cannons", "Ammo", "Crew",
+			"Captain", "Specialist", "Special", "Tool", "Flag", "Symbol", "Paint0", "Paint1", "Dye0", "Dye1" });
+		Slots(win, "Cargo", UIItemSlot.Container.Equipment, SlotNames("Cargo", cargo));
+		Slots(win, "Inventory", UIItemSlot.Container.Inventory, SlotNames("", 25));
+		Slots(win, "Vault", UIItemSlot.Container.Vault, SlotNames("", 120));
+
+		ui.GetComponentInChildren<UIGameWindow>(true).inventory = win;
+		WindowKeyButton(ui, "Inventory Button", panel, "Inventory");
+	}
+
+	/// <summary>
+	/// A titled group of item slots of the container, each named after its slot, with an icon and the item's name.
+	/// </summary>
+
+	static void Slots (GameObject win, string title, UIItemSlot.Container container, string[] names)
+	{
+		GameObject group = Child(win, title, Vector3.zero);
+		Label(group, "Title", title);
+
+		foreach (string name in names)
+		{
+			GameObject go = Child(group, name, Vector3.zero);
+			go.AddComponent<BoxCollider>();
+			UIItemSlot slot = go.AddComponent<UIItemSlot>();
+			slot.container = container;
+			slot.slotName = name;
+			slot.icon = Child(go, "Icon", Vector3.zero).AddComponent<UISprite>();
+			slot.label = Label(go, "Name", "");
+		}
+	}
+
+	/// <summary>
+	/// Slot names as MyPlayer numbers them: the prefix and 0 to count - 1.
+	/// </summary>
+
+	static string[] SlotNames (string prefix, int count)
+	{
+		string[] names = new string[count];
+		for (int i = 0; i < count; ++i) names[i] = prefix + i;
+		return names;
 	}
 
 	/// <summary>

@@ -71,6 +71,19 @@ public class UIItemSlot : MonoBehaviour
 	void OnDisable () { mList.Remove(this); }
 
 	/// <summary>
+	/// Clicking an item in the inventory equips it; the item it replaces takes its slot.
+	/// </summary>
+
+	void OnClick ()
+	{
+		PlayerItem it = item;
+		if (container != Container.Inventory || it == null || !MyPlayer.CanEquip(it)) return;
+		node.GetChild(slotName).value = MyPlayer.EquipItem(it);
+		Refresh();
+		MyPlayer.Sync();
+	}
+
+	/// <summary>
 	/// Refresh the slots with the specified name.
 	/// </summary>
 

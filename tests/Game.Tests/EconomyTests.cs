@@ -194,7 +194,8 @@ public class EconomyTests : IDisposable
 	/// <summary>
 	/// J27: a better quality gives a stronger item from the same seed; an item goes into the inventory and,
 	/// equipped, takes the slot and is handed back when displaced; the talent requirement refuses an item;
-	/// gold pays only what it covers.
+	/// gold pays only what it covers; the inventory window (I) shows the equipped items and quest cargo, and an
+	/// admin's pennant clicked in the inventory replaces the White Flag.
 	/// </summary>
 
 	[Fact]
@@ -219,6 +220,34 @@ public class EconomyTests : IDisposable
 		Assert.False(MyPlayer.Buy(101));
 		Assert.True(MyPlayer.Buy(100));
 		Assert.Equal(0, MyPlayer.GetResource("gold"));
+
+		// The inventory key opens the window: the equipped items and the cargo taken on a quest
+		Quest quest = Give("QuestTrade", GameTown.list[0], GameTown.list[1]);
+		Engine.SetKey(KeyCode.I, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.I, false);
+		Engine.Step();
+		Assert.Equal(normal.name, Program.Find("Equipment/Hull").GetComponent<UIItemSlot>().label.text);
+		Assert.Equal(quest.item.name, Program.Find("Cargo/Cargo0").GetComponent<UIItemSlot>().label.text);
+		PlayerItem flag = MyPlayer.GetEquippedItem("Flag");
+		Assert.Equal(flag.name, Program.Find("Equipment/Flag").GetComponent<UIItemSlot>().label.text);
+		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip.HasBuff<BuffWhiteFlag>(), 5f), "No white flag");
+
+		// The admin's pennant, clicked in the inventory, replaces the White Flag, which takes its slot
+		Engine.SetKey(KeyCode.Return, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Return, false);
+		Engine.Step();
+		Assert.True(UIInput.Type("/createPennant Jolly"), "The chat input was not selected");
+		UIItemSlot slot = null;
+		foreach (UIItemSlot s in Program.Find("Inventory Window/Inventory").GetComponentsInChildren<UIItemSlot>())
+			if (s.item != null && s.item.info == "Jolly") slot = s;
+		PlayerItem pennant = slot.item;
+		UICamera.Click(slot.gameObject);
+		Assert.Same(pennant, MyPlayer.GetEquippedItem("Flag"));
+		Assert.Same(flag, slot.item);
+		Assert.Equal(pennant.name, Program.Find("Equipment/Flag").GetComponent<UIItemSlot>().label.text);
+		Assert.True(GameFixture.RunUntil(() => !MyPlayer.ownedShip.HasBuff<BuffWhiteFlag>(), 2f), "The white flag stays");
 	}
 
 	/// <summary>
