@@ -1,4 +1,5 @@
-// Stand-in for TNet's TNLobbyClient: the list of known servers, which here is the local server only.
+// Stand-in for TNet's TNLobbyClient: the list of known servers, which here is the open-port server of this
+// process only. As a real lobby does, it answers on a later frame (the first Update after it is enabled).
 using System.Net;
 using UnityEngine;
 using TNet;
@@ -17,8 +18,16 @@ public class TNLobbyClient : MonoBehaviour
 	/// <summary>Called when the list changes.</summary>
 	static public OnListChange onChange;
 
-	void OnEnable ()
+	/// <summary>Whether the list is still to be answered (it was asked for when enabled).</summary>
+	bool mAnswer = false;
+
+	void OnEnable () { mAnswer = true; }
+
+	void Update ()
 	{
+		if (!mAnswer) return;
+		mAnswer = false;
+
 		lock (knownServers.list)
 		{
 			knownServers.list.Clear();
