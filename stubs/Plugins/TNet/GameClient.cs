@@ -22,6 +22,12 @@ public class GameClient
 	public OnSetServerOption onServerOption;
 
 	/// <summary>
+	/// Handlers of the server's packets, by packet kind (TNManager.SetPacketHandler).
+	/// </summary>
+
+	public System.Collections.Generic.Dictionary<byte, OnPacket> packetHandlers = new System.Collections.Generic.Dictionary<byte, OnPacket>();
+
+	/// <summary>
 	/// The server's options (one child per option).
 	/// </summary>
 

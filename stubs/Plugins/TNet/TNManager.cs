@@ -213,6 +213,10 @@ public class TNManager : MonoBehaviour
 			mAdmin = false;
 			mInChannel = false;
 			UnityTools.Broadcast("OnNetworkConnect", true, null);
+
+			// As a server sends its options to a joining client
+			DataNode[] opts = serverOptions.children.ToArray();
+			for (int i = 0; i < opts.Length && mConnected; ++i) Notify(opts[i]);
 		}
 		else UnityTools.Broadcast("OnNetworkConnect", false, "Unable to connect to " + address);
 	}
@@ -245,8 +249,26 @@ public class TNManager : MonoBehaviour
 	/// <summary>Send a line to the server's log.</summary>
 	static public void Log (string text) { Debug.Log("[Server] " + text); }
 
-	/// <summary>Register a packet handler (no packets arrive here).</summary>
-	static public void SetPacketHandler (Packet packet, GameClient.OnPacket handler) { }
+	/// <summary>Register the handler of the server's packet of that kind.</summary>
+	static public void SetPacketHandler (Packet packet, GameClient.OnPacket handler) { if (mClient != null) mClient.packetHandlers[(byte)packet] = handler; }
+
+	/// <summary>
+	/// The server's answer (on the next frame) to a call forwarded to a player name that nobody has:
+	/// ForwardTargetNotFound with the name.
+	/// </summary>
+
+	static internal void TargetNotFound (string name)
+	{
+		Request(delegate ()
+		{
+			GameClient.OnPacket handler;
+			if (mClient == null || !mClient.packetHandlers.TryGetValue((byte)Packet.ForwardTargetNotFound, out handler)) return;
+			MemoryStream ms = new MemoryStream();
+			new BinaryWriter(ms).Write(name);
+			ms.Position = 0;
+			handler(Packet.ForwardTargetNotFound, new BinaryReader(ms), null);
+		});
+	}
 
 	/// <summary>Start a raw request to the server; EndSend drops it.</summary>
 	static public BinaryWriter BeginSend (Packet packet)

@@ -1,5 +1,6 @@
 // Stand-in for TNet's TNObject: a networked object's id and owner, and remote function calls to its scripts.
-// Calls whose targets include this player run at once; calls for others only are kept if saved.
+// Calls whose targets include this player run at once; calls for others only are kept if saved; a call to a
+// player name that nobody has is answered with ForwardTargetNotFound.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -105,6 +106,7 @@ public class TNObject : MonoBehaviour
 	public void Send (string rfcName, string playerName, params object[] objs)
 	{
 		if (playerName == TNManager.playerName) Execute(0, rfcName, objs);
+		else TNManager.TargetNotFound(playerName);
 	}
 
 	void SendRFC (int rfcID, string rfcName, Target target, object[] objs)
