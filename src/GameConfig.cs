@@ -177,6 +177,8 @@ public class GameConfig : TNBehaviour
         mChallenge = Steam.GetFloat("Challenge", 0.5f);
         mDamage = Steam.GetFloat("Damage", 0.5f);
         mPirates = PlayerPrefs.GetFloat("Pirate Presence", 0.5f);
+        mWar = (Steam.GetInt("War", 0) == 1);
+        mCap = (Steam.GetInt("Cap", 1) == 1);
         mMaskLimit = int.MaxValue;
     }
 

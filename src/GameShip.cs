@@ -1713,10 +1713,10 @@ public class GameShip : Ship
 			return;
 		}
 
-		mIsTraveling = true;
 		ZoneData zone = GameWorld.GetZone(x, y);
 		if (zone == null || (zone.isBlocked && zone.townCount == 0)) return;
 
+		mIsTraveling = true;
 		mCanTravel = false;
 		MyPlayer.TravelTo(zone.id, pos, angle, direction);
 	}

@@ -788,7 +788,7 @@ public class GlobalManager : MonoBehaviour
 							// below and left out of the hash.
 							mod.hash += UnityTools.GetMD5Hash(bytes);
 							mod.assemblies.Add(asm);
-							assemblyMods.Add(mod);
+							assemblyMods.Add(mod, true);
 						}
 					}
 					catch (Exception ex)
