@@ -17,8 +17,15 @@ static public class Program
 		Scenes.Register();
 		Application.LoadLevel(0);
 		Engine.Step();
-		// "menu": stay in the main menu (mods, Host, join an Address, the servers) instead of hosting at once
-		if (Array.IndexOf(args, "menu") < 0) Scenes.Host(args.Length > 0 ? args[0] : "Captain");
+		// "lobby": also run another player's game, an open-port server that the menu's lobby lists;
+		// "offline": the offline test ship instead of hosting; "menu": stay in the main menu (mods, Host,
+		// join an Address, the servers) instead of hosting at once. The first other argument names the player.
+		string[] words = { "menu", "lobby", "offline" };
+		string playerName = "Captain";
+		foreach (string a in args) if (Array.IndexOf(words, a) < 0) { playerName = a; break; }
+		if (Array.IndexOf(args, "lobby") >= 0) Scenes.OpenServer();
+		if (Array.IndexOf(args, "offline") >= 0) Application.LoadLevel("Test Ship");
+		else if (Array.IndexOf(args, "menu") < 0) Scenes.Host(playerName);
 
 		string line;
 

@@ -25,6 +25,7 @@ static public class Scenes
 		Engine.RegisterScene("0", BuildMenu);
 		Engine.RegisterScene("2. WorldGen", BuildWorldGen);
 		Engine.RegisterScene("3. Procedural", BuildProcedural);
+		Engine.RegisterScene("Test Ship", BuildTestShip);
 		Prefabs.Register();
 	}
 
@@ -37,6 +38,16 @@ static public class Scenes
 		TNManager.playerName = playerName;
 		GamePlayer.Load(null);
 		GlobalManager.instance.StartServer(false);
+	}
+
+	/// <summary>
+	/// Another player's game on this machine (J4): a server on the open port, as StartServer(true) starts it,
+	/// that this player does not join; the menu's lobby lists it.
+	/// </summary>
+
+	static public void OpenServer ()
+	{
+		TNServerInstance.Start(5127, 0, GlobalManager.serverFilePath, true);
 	}
 
 	/// <summary>
@@ -95,6 +106,7 @@ static public class Scenes
 
 		WorldMap(panel).acceptButton.GetComponent<UIPlayButton>().transitionPanel = Panel(ui, "Transition");
 		EditButtons(panel.gameObject);
+		WorldOptions(panel.gameObject);
 		ui.SetActive(true);
 	}
 
@@ -251,6 +263,8 @@ static public class Scenes
 		Button(gw.menu.gameObject, "Resume", "Resume").gameObject.AddComponent<UIWindowButton>();
 		Button(gw.menu.gameObject, "Quit", "Quit").gameObject.AddComponent<UIQuitButton>();
 		gw.popup = Child(ui, "Popup", Vector3.zero).AddComponent<UIPopupList>();
+		// Closing the menu saves the player when a save is pending
+		gw.menu.gameObject.AddComponent<UISavePlayerWhenClosed>();
 
 		// Chat: the network side, then the window, which shows on the first message
 		GameObject net = Child(ui, "Game Chat", Vector3.zero);
@@ -274,6 +288,8 @@ static public class Scenes
 		ft.textList.textLabel = ft.textList.gameObject.AddComponent<UILabel>();
 		ChatTab2(chat, ft);
 		gw.who = WhoList(ui);
+		// The who list button: bound to the "Players" key (Tab by default), it shows everyone online
+		EventDelegate.Set(WindowKeyButton(ui, "Players Button", null, "Players").onClick, gw.who.ShowWhoAll);
 
 		UIStatusBar sb = Child(ui, "Status Bar", Vector3.zero).AddComponent<UIStatusBar>();
 		sb.label = Label(sb.gameObject, "Label", "");
@@ -638,7 +654,8 @@ static public class Scenes
 		UIInput addr = Child(menu, "Address", Vector3.zero).AddComponent<UIInput>();
 		addr.label = Label(addr.gameObject, "Label", "");
 		addr.gameObject.AddComponent<BoxCollider>();
-		EventDelegate.Set(addr.onSubmit, delegate () { Join("Captain", UIInput.current.value); });
+		// The input is emptied once submitted, so that it starts empty the next time
+		EventDelegate.Set(addr.onSubmit, delegate () { string a = addr.value; addr.value = ""; Join("Captain", a); });
 
 		GameObject servers = Child(menu, "Servers", Vector3.zero);
 		servers.SetActive(false);
@@ -780,10 +797,11 @@ static public class Scenes
 	}
 
 	/// <summary>
-	/// A button that opens and closes the window, bound to the key binding of that name (right-click to rebind).
+	/// A button that opens and closes the window (none: its onClick acts), bound to the key binding of that name
+	/// (right-click to rebind).
 	/// </summary>
 
-	static void WindowKeyButton (GameObject ui, string name, UIPanel window, string binding)
+	static UIButton WindowKeyButton (GameObject ui, string name, UIPanel window, string binding)
 	{
 		UIButton b = Button(ui, name, null);
 		UIWindowButton wb = b.gameObject.AddComponent<UIWindowButton>();
@@ -792,5 +810,76 @@ static public class Scenes
 		UIGameKeyBinding kb = b.gameObject.AddComponent<UIGameKeyBinding>();
 		kb.regularBinding = binding;
 		kb.caption = Label(b.gameObject, "Key", "");
+		return b;
+	}
+
+	/// <summary>
+	/// The world options on the world map (J5), for the host or an admin: each control starts at the option and
+	/// calls its GameConfig setter, which saves it and publishes the options (SyncOptions).
+	/// </summary>
+
+	static void WorldOptions (GameObject parent)
+	{
+		GameObject win = Child(parent, "World Options", Vector3.zero);
+		OptionToggle(win, "Player Ships", GameConfig.allowPlayerShips, delegate (bool v) { GameConfig.allowPlayerShips = v; });
+		OptionToggle(win, "Cap Stats", GameConfig.capPlayerStats, delegate (bool v) { GameConfig.capPlayerStats = v; });
+		OptionToggle(win, "Always at War", GameConfig.alwaysAtWar, delegate (bool v) { GameConfig.alwaysAtWar = v; });
+		OptionSlider(win, "Challenge", GameConfig.challengeScale, delegate (float v) { GameConfig.challengeScale = v; });
+		OptionSlider(win, "Damage", GameConfig.damageScale, delegate (float v) { GameConfig.damageScale = v; });
+		OptionSlider(win, "Pirate Presence", GameConfig.piratePresence, delegate (float v) { GameConfig.piratePresence = v; });
+
+		// Which side applies damage: the setter is internal to the game, so it is reached by name
+		PropertyInfo dmg = typeof(GameConfig).GetProperty("damageApplication", BindingFlags.Static | BindingFlags.NonPublic);
+		UIPopupList app = Child(win, "Damage Application", Vector3.zero).AddComponent<UIPopupList>();
+		foreach (string s in Enum.GetNames(typeof(GameConfig.DamageApplication))) app.AddItem(s);
+		app.value = dmg.GetValue(null, null).ToString();
+		Label(app.gameObject, "Label", "Damage Application");
+		EventDelegate.Add(app.onChange, delegate () { dmg.SetValue(null, Enum.Parse(typeof(GameConfig.DamageApplication), app.value), null); });
+	}
+
+	/// <summary>
+	/// A labelled toggle of a world option, set to its value, that calls the setter when clicked.
+	/// </summary>
+
+	static void OptionToggle (GameObject parent, string name, bool value, Action<bool> setter)
+	{
+		UIToggle tg = Child(parent, name, Vector3.zero).AddComponent<UIToggle>();
+		tg.gameObject.AddComponent<BoxCollider>();
+		Label(tg.gameObject, "Label", name);
+		tg.value = value;
+		EventDelegate.Add(tg.onChange, delegate () { setter(tg.value); });
+	}
+
+	/// <summary>
+	/// A labelled slider of a world option, set to its value, that calls the setter when dragged.
+	/// </summary>
+
+	static void OptionSlider (GameObject parent, string name, float value, Action<float> setter)
+	{
+		UISlider sl = Child(parent, name, Vector3.zero).AddComponent<UISlider>();
+		Label(sl.gameObject, "Label", name);
+		sl.value = value;
+		EventDelegate.Add(sl.onChange, delegate () { setter(sl.value); });
+	}
+
+	/// <summary>
+	/// "Test Ship": the offline scene TestShip was made for (J13, J14), built instead of hosting: one airship that
+	/// TestShip drives from the movement keys (Space flies, F fires the fire breath), the camera's target, whose
+	/// speed the label shows.
+	/// </summary>
+
+	static public void BuildTestShip ()
+	{
+		GameObject ship = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Ships/Zeppelin"), Vector3.zero, Quaternion.identity);
+		ship.name = "Zeppelin";
+		ship.AddComponent<TestShip>();
+		ship.SetActive(true);
+		ShipCameraTarget.target = ship.GetComponent<GameShip>();
+
+		GameObject ui = Root("UI Root");
+		ui.layer = LayerMask.NameToLayer("UI");
+		ui.AddComponent<UIRoot>();
+		Label(ui, "Speed", "").gameObject.AddComponent<UIPlayerSpeed>();
+		ui.SetActive(true);
 	}
 }
