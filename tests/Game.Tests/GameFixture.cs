@@ -14,13 +14,13 @@ using Xunit;
 static public class GameFixture
 {
 	/// <summary>
-	/// Fresh engine and data folder, level 0 built, then the menu's part: host a local game as the named player.
-	/// Returns once the world map ("2. WorldGen") is joined.
+	/// Fresh engine and data folder (the same one on a restart), level 0 built, then the menu's part: host a local
+	/// game as the named player. Returns once the world map ("2. WorldGen") is joined.
 	/// </summary>
 
-	static public void Boot (string playerName = "Captain")
+	static public void Boot (string playerName = "Captain", bool restart = false)
 	{
-		Reset();
+		Reset(restart);
 		Application.LoadLevel(0);
 		Engine.Step();
 		Scenes.Host(playerName);
@@ -29,12 +29,12 @@ static public class GameFixture
 
 	/// <summary>
 	/// Boot, then travel for the faction into the first open zone of the world map, as the play button does;
-	/// returns once the zone is built and the player's ship has spawned.
+	/// returns once the zone is built and the player's ship has spawned. On a restart the data folder is kept.
 	/// </summary>
 
-	static public void EnterZone (int faction = 1)
+	static public void EnterZone (int faction = 1, bool restart = false)
 	{
-		Boot();
+		Boot("Captain", restart);
 		ZoneData zone = null;
 		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked) { zone = z; break; }
 		MyPlayer.factionID = faction;
@@ -43,15 +43,16 @@ static public class GameFixture
 	}
 
 	/// <summary>
-	/// Fresh engine and an empty data folder, with the example's scenes and prefabs registered.
+	/// Fresh engine and an empty data folder, with the example's scenes and prefabs registered; a restart
+	/// (a new start of the program) keeps the data folder.
 	/// </summary>
 
-	static public void Reset ()
+	static public void Reset (bool restart = false)
 	{
 		Engine.Reset();
 		ResetStatics(typeof(GameConfig).Assembly);
 		ResetStatics(typeof(UILabel).Assembly);
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+		if (!restart) Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
 		Scenes.Register();
 	}
 

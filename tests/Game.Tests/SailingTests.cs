@@ -147,8 +147,8 @@ public class SailingTests
 	}
 
 	/// <summary>
-	/// J15: a ship sailing over the zone's edge takes its player into the neighbouring zone, arriving at the opposite edge;
-	/// an NPC crossing the edge sinks.
+	/// J15: a ship sailing over the zone's edge takes its player into the neighbouring zone, arriving at the opposite edge,
+	/// also after it touched an edge toward a blocked zone (or none), where it can't travel; an NPC crossing the edge sinks.
 	/// </summary>
 
 	[Fact]
@@ -169,7 +169,14 @@ public class SailingTests
 		for (; d < 4; ++d) if ((to = GameWorld.GetZone(from.x + dx[d], from.y + dz[d])) != null && !to.isBlocked) break;
 		Vector3 dir = new Vector3(dx[d], 0f, dz[d]);
 
+		// An edge toward a blocked zone, or toward none past the world's border
+		int b = 0;
+		for (; b < 4; ++b) { ZoneData z = GameWorld.GetZone(from.x + dx[b], from.y + dz[b]); if (z == null || z.isBlocked) break; }
 		GameShip ship = MyPlayer.ownedShip;
+		Place(ship, new Vector3(dx[b], 0f, dz[b]) * 140f, 0f);
+		Engine.Run(3);
+		Assert.Equal(from.id, TNManager.channelID);
+
 		Place(ship, dir * 124f, Quaternion.LookRotation(dir).eulerAngles.y);
 		Engine.SetKey(KeyCode.W, true);
 		bool arrived = GameFixture.RunUntil(() => TNManager.channelID == to.id && GameZone.isReady && MyPlayer.ownedShip != null && MyPlayer.ownedShip != ship, 30f);

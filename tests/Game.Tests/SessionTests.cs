@@ -54,15 +54,19 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// J5: the host's option setters publish the server options.
+	/// J5: a world option changed on the world map's controls is published, and "/get" reads it back.
 	/// </summary>
 
 	[Fact]
 	public void WorldOptionsArePublished ()
 	{
 		GameFixture.Boot();
-		GameConfig.alwaysAtWar = true;
+		Click("Always at War");
 		Assert.True(TNManager.GetServerOption<bool>("war", false));
+		Press(KeyCode.Return);
+		Assert.True(UIInput.Type("/get war"));
+		Engine.Step();
+		Assert.Contains("war = true", GameObject.Find("Text List").GetComponent<UITextList>().textLabel.text);
 	}
 
 	/// <summary>
@@ -153,8 +157,9 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// J9 and J10: Quit in the escape menu saves the character and vault and stops the server; loading them
-	/// gives the same character back, unless the file was saved on another device.
+	/// J9 and J10: Quit in the escape menu saves the character and vault, and the server with the message of the
+	/// day set in chat; on the next start that message shows in the zone's chat. A key rebound in the menu is saved
+	/// when the menu closes. Loading gives the same character back, unless the file was saved on another device.
 	/// </summary>
 
 	[Fact]
@@ -164,16 +169,30 @@ public class SessionTests
 		MyPlayer.vault.SetChild("0", "Cannon");
 		int gold = MyPlayer.GetResource("gold");
 		Assert.True(gold > 0);
-		Engine.SetKey(KeyCode.Escape, true);
+		Press(KeyCode.Return);
+		Assert.True(UIInput.Type("/motd Fair winds"));
 		Engine.Step();
-		Engine.SetKey(KeyCode.Escape, false);
+		Press(KeyCode.Escape);
 		Click("Quit");
 		Assert.True(Engine.quit && !TNServerInstance.isActive);
+
+		GameFixture.EnterZone(1, true);
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Text List") != null &&
+			GameObject.Find("Text List").GetComponent<UITextList>().textLabel.text.Contains("Fair winds"), 2f), "No message of the day");
+		for (int i = 0; i < 3 && GameObject.Find("Menu") == null; ++i) Press(KeyCode.Escape);
+		UICamera.Click(GameObject.Find("Map Button"), true);
+		GameObject.Find("Popup").GetComponent<UIPopupList>().value = Localization.Get("Key Binding");
+		Engine.Step();
+		Press(KeyCode.N);
+		Engine.Step();
+		Press(KeyCode.Escape);
+		Assert.Null(GameObject.Find("Menu"));
 
 		TNManager.playerData = null;
 		GamePlayer.Load(null);
 		Assert.Equal(gold, MyPlayer.GetResource("gold"));
 		Assert.Equal("Cannon", MyPlayer.vault.GetChild<string>("0"));
+		Assert.Equal("N", TNManager.playerDataNode.GetChild("Keybindings").GetChild<string>("Map"));
 
 		string file = Tools.GetDocumentsPath("Players/Captain.player");
 		DataNode node = DataNode.Read(File.ReadAllBytes(file));
@@ -238,8 +257,8 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// J4: from the main menu, an address where no server runs ends in the failure message; the lobby's row
-	/// of the server hosted here joins it.
+	/// J4: the main menu lists another player's game (the open-port server that the start runs with "lobby");
+	/// an address where no server runs ends in the failure message, and clicking the listed row joins the server.
 	/// </summary>
 
 	[Fact]
@@ -247,17 +266,15 @@ public class SessionTests
 	{
 		GameFixture.Reset();
 		Application.LoadLevel(0);
-		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Main Menu") != null, 2f));
+		Engine.Step();
+		Scenes.OpenServer();
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Server") != null, 2f), "The menu does not list the server");
 		Click("Address");
 		UIInput.Type("nowhere.invalid");
 		Engine.Step();
 		Assert.Equal("Unable to connect to nowhere.invalid", GameObject.Find("Status Bar").GetComponentInChildren<UILabel>().text);
 		Assert.False(TNManager.isConnected);
 
-		TNServerInstance.Start(5127, 0, GlobalManager.serverFilePath, true);
-		TNLobbyClient lobby = GameObject.Find("Servers").GetComponent<TNLobbyClient>();
-		lobby.enabled = false;
-		lobby.enabled = true;
 		Click("Server");
 		Assert.True(GameFixture.RunUntil(() => Application.loadedLevelName == "2. WorldGen" && TNManager.isInChannel, 5f));
 	}
