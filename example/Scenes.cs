@@ -883,13 +883,12 @@ static public class Scenes
 		OptionSlider(win, "Damage", GameConfig.damageScale, delegate (float v) { GameConfig.damageScale = v; });
 		OptionSlider(win, "Pirate Presence", GameConfig.piratePresence, delegate (float v) { GameConfig.piratePresence = v; });
 
-		// Which side applies damage: the setter is internal to the game, so it is reached by name
-		PropertyInfo dmg = typeof(GameConfig).GetProperty("damageApplication", BindingFlags.Static | BindingFlags.NonPublic);
+		// Which side applies damage
 		UIPopupList app = Child(win, "Damage Application", Vector3.zero).AddComponent<UIPopupList>();
 		foreach (string s in Enum.GetNames(typeof(GameConfig.DamageApplication))) app.AddItem(s);
-		app.value = dmg.GetValue(null, null).ToString();
+		app.value = GameConfig.damageApplication.ToString();
 		Label(app.gameObject, "Label", "Damage Application");
-		EventDelegate.Add(app.onChange, delegate () { dmg.SetValue(null, Enum.Parse(typeof(GameConfig.DamageApplication), app.value), null); });
+		EventDelegate.Add(app.onChange, delegate () { GameConfig.damageApplication = (GameConfig.DamageApplication)Enum.Parse(typeof(GameConfig.DamageApplication), app.value); });
 	}
 
 	/// <summary>
