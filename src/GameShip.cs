@@ -2111,6 +2111,7 @@ public class GameShip : Ship
 	protected override void OnKillNotification ()
 	{
 		if (player == null && mAI != null) mAI.OnKill();
+		if (MyPlayer.ownedShip == this && isMine) Steam.IncrementStat("kills");
 	}
 
 	/// <summary>

@@ -241,6 +241,7 @@ public abstract class Quest : Attachable
 				}
 
 				MyPlayer.AddResources(list);
+				Steam.IncrementStat("quests");
 				if (rewardItem != null) MyPlayer.AddItem(rewardItem, true, false, item == null);
 
 				GameTown town = string.IsNullOrEmpty(source) ? null : GameTown.Find(source);

@@ -157,6 +157,7 @@ public class UITown : MonoBehaviour
 		it.SetStat(res.name, 1);
 		MyPlayer.AddItem(it);
 		MyPlayer.Sync();
+		Steam.IncrementStat("trades");
 		NGUITools.PlaySound(GameAudio.instance.build);
 		RefreshTrade();
 	}
@@ -171,6 +172,7 @@ public class UITown : MonoBehaviour
 		if (it == null || !MyPlayer.RemoveItem(it)) return;
 		MyPlayer.ModifyResource("gold", GetSellPrice(res), true);
 		MyPlayer.Sync();
+		Steam.IncrementStat("trades");
 		NGUITools.PlaySound(GameAudio.instance.build);
 		RefreshTrade();
 	}
