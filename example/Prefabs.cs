@@ -154,6 +154,10 @@ static public class Prefabs
 		lc.isTrigger = true;
 		lc.radius = 1f;
 		Model(loot);
+		// It floats: Buoyancy lifts the body at a point in its middle
+		Buoyancy buoy = loot.AddComponent<Buoyancy>();
+		buoy.points = new Transform[] { Scenes.Child(loot, "Float Point", Vector3.zero).transform };
+		buoy.forceAmount = 40f;
 		whoRow = WhoRow(ui);
 		RegisterBuildings();
 		if (ships != null) RegisterCombatParts(ships);

@@ -217,15 +217,19 @@ public class CombatTests
 		pirate.ApplyDirectDamage(me, pirate.maxHealth * 10f, 0f, PlayerItem.DamageType.Direct);
 		Assert.True(GameFixture.RunUntil(() => !pirate.isActive, 2f), "The pirate did not die");
 		Assert.Equal(1, me.killCount);
+		Assert.Equal(1, MyPlayer.recordedKills);
 		Assert.True(MyPlayer.xp > xp, "No XP for the kill");
 
 		FloatingLoot loot = null;
 		Assert.True(GameFixture.RunUntil(() => (loot = UnityEngine.Object.FindObjectOfType<FloatingLoot>()) != null, 10f), "No loot");
 
-		// A click from afar is refused; the pickup hands the contents to the player
+		// A click from afar is refused; the loot floats, and sailing onto it hands the contents to the player
 		loot.SendMessage("OnClick");
 		Assert.True(Said(me, "Too far"));
-		loot.PickupLoot();
+		GameFixture.RunUntil(() => false, 20f);
+		Vector3 at = loot.transform.position;
+		Assert.True(at.y > -1f, "The loot sank to " + at.y);
+		me.transform.position = new Vector3(at.x, 0f, at.z);
 		Assert.True(GameFixture.RunUntil(() => !loot || !loot.gameObject.activeInHierarchy, 2f), "The loot was not picked up");
 		Assert.True(Owned() > owned, "The loot was not added");
 	}
