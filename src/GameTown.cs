@@ -178,6 +178,9 @@ public class GameTown : GameUnit
 		node = pf.FindClosestValidNode(mRespawnPos, float.MinValue, -2f, true, true);
 		if (node != null) mRespawnPos = new Vector3(node.pos.x, 0f, node.pos.z);
 		mPosValid = true;
+
+		// A town made before the zone's grid (one the channel kept) moves its trigger onto the dock found now
+		if (mTrigger != null) mTrigger.center = transform.InverseTransformPoint(mDockPos);
 	}
 
 	/// <summary>

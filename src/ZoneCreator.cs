@@ -66,6 +66,16 @@ public class ZoneCreator : MonoBehaviour
 	IEnumerator Start ()
 	{
 		GameZone.isReady = false;
+
+		// The global pathfinding grid is there from the start, empty until generated: the channel's objects, made
+		// as it is joined, look paths up while the zone is built. Reachable cells are those connected by water to
+		// the open side.
+		var go = new GameObject("Pathfinding");
+		go.transform.parent = transform;
+		var pf = go.AddComponent<Pathfinding>();
+		pf.globalPathfinding = true;
+		pf.layerMask = 1;
+		Pathfinding.instance = pf;
 		while (TNManager.isJoiningChannel) yield return null;
 
 		int seed = GameWorld.seed + TNManager.channelID * 7;
@@ -84,16 +94,10 @@ public class ZoneCreator : MonoBehaviour
 		generator.terrainSize = terrainSize;
 		yield return StartCoroutine(generator.ContinueGeneration(GameConfig.terrainMaskLimit, 0.1f, 0.8f, true));
 
-		// The global pathfinding grid. Reachable cells are those connected by water to the open side.
+		// The global pathfinding grid
 		UILoadingScreen.Show("Finding paths...", 0.85f);
 		yield return null;
 
-		var go = new GameObject("Pathfinding");
-		go.transform.parent = transform;
-		var pf = go.AddComponent<Pathfinding>();
-		pf.globalPathfinding = true;
-		pf.layerMask = 1;
-		Pathfinding.instance = pf;
 		pf.size = new Vector2(terrainSize, terrainSize);
 		pf.spacing = spacing;
 		pf.reachableMaxHeight = -0.5f;

@@ -14,13 +14,13 @@ using Xunit;
 static public class GameFixture
 {
 	/// <summary>
-	/// Fresh engine and data folder, level 0 built, then the menu's part: host a local game as the named player.
-	/// Returns once the world map ("2. WorldGen") is joined.
+	/// Fresh engine and data folder (the same data folder for a new start after Quit), level 0 built, then the
+	/// menu's part: host a local game as the named player. Returns once the world map ("2. WorldGen") is joined.
 	/// </summary>
 
-	static public void Boot (string playerName = "Captain")
+	static public void Boot (string playerName = "Captain", bool sameData = false)
 	{
-		Reset();
+		Reset(sameData);
 		Application.LoadLevel(0);
 		Engine.Step();
 		Scenes.Host(playerName);
@@ -43,15 +43,15 @@ static public class GameFixture
 	}
 
 	/// <summary>
-	/// Fresh engine and an empty data folder, with the example's scenes and prefabs registered.
+	/// Fresh engine and an empty data folder (or the same one), with the example's scenes and prefabs registered.
 	/// </summary>
 
-	static public void Reset ()
+	static public void Reset (bool sameData = false)
 	{
 		Engine.Reset();
 		ResetStatics(typeof(GameConfig).Assembly);
 		ResetStatics(typeof(UILabel).Assembly);
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+		if (!sameData) Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
 		Scenes.Register();
 	}
 

@@ -25,6 +25,7 @@ public class TNManager : MonoBehaviour
 	static int mChannelID = 0;
 	static int mObjectOwner = -1;
 	static uint mNextUID = 16777216;
+	static uint mRestoreUID = 0;
 	static System.Collections.Generic.Dictionary<int, MethodInfo> mRCCs = new System.Collections.Generic.Dictionary<int, MethodInfo>();
 	static System.Collections.Generic.List<Action> mQueue = new System.Collections.Generic.List<Action>();
 	static GameObject mLoadMarker;
@@ -100,7 +101,18 @@ public class TNManager : MonoBehaviour
 	/// <summary>The server's options.</summary>
 	static public DataNode serverOptions { get { return TNServerInstance.options; } }
 
-	static internal uint NewUID () { return mNextUID++; }
+	static internal uint NewUID ()
+	{
+		uint uid = (mRestoreUID != 0) ? mRestoreUID : mNextUID++;
+		mRestoreUID = 0;
+		return uid;
+	}
+
+	/// <summary>The first id given to a created object (scene objects have lower ones).</summary>
+	static internal uint firstUID { get { return 16777216; } }
+
+	/// <summary>The id the next created object gets (kept in the server's file).</summary>
+	static internal uint nextUID { get { return mNextUID; } set { mNextUID = (value > mNextUID) ? value : mNextUID; } }
 
 	#endregion
 	#region Lifecycle
@@ -290,6 +302,7 @@ public class TNManager : MonoBehaviour
 	{
 		if (!mConnected) return;
 		mJoining = true;
+		if (persistent) TNServerInstance.SetPersistent(channelID);
 
 		Request(delegate ()
 		{
@@ -321,9 +334,25 @@ public class TNManager : MonoBehaviour
 		mLoadMarker = null;
 		if (!mConnected) return;
 		mInChannel = true;
+		RecreateObjects(mChannelID);
 		TNObject.ReplaySaved(mChannelID);
 		mJoining = false;
 		UnityTools.Broadcast("OnNetworkJoinChannel", true, null);
+	}
+
+	/// <summary>
+	/// Make the channel's persistent objects again, with their ids, as the server sends them to a joining player.
+	/// </summary>
+
+	static void RecreateObjects (int channelID)
+	{
+		foreach (TNServerInstance.SavedObject o in TNServerInstance.GetObjects(channelID).ToArray())
+		{
+			if (TNObject.Find(o.uid) != null) continue;
+			mRestoreUID = o.uid;
+			CreateEx(o.rccID, false, o.path, o.args);
+			mRestoreUID = 0;
+		}
 	}
 
 	/// <summary>Delete a channel's saved state.</summary>
@@ -467,6 +496,8 @@ public class TNManager : MonoBehaviour
 		if (go != null)
 		{
 			if (!go.activeSelf) go.SetActive(true);
+			TNObject tno = go.GetComponent<TNObject>();
+			if (persistent && tno != null) TNServerInstance.Keep(channelID, tno.uid, rccID, path, objs);
 			if (onObjectCreated != null) onObjectCreated(go);
 		}
 	}
