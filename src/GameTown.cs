@@ -201,7 +201,9 @@ public class GameTown : GameUnit
 
 	static public void Create (string prefab, Vector3 pos, float angle, Vector3[] buildingSpots, int faction, string name, int size, string owner)
 	{
-		if (string.IsNullOrEmpty(name)) name = GameConfig.GenerateTownName();
+		// A generated name is one that no town of the zone has
+		if (string.IsNullOrEmpty(name))
+			for (int i = 0; i < 100 && (i == 0 || Find(name) != null); ++i) name = GameConfig.GenerateTownName();
 		TNManager.CreateEx(15, true, prefab, pos, angle, buildingSpots, faction, name, size, owner ?? "");
 	}
 
@@ -370,6 +372,14 @@ public class GameTown : GameUnit
 		else if (type == "QuestPirate" || type == "QuestSmallBoss" || type == "QuestSubdue")
 		{
 			entry.target = GameConfig.GenerateUniqueShipName(mRand);
+		}
+		else if (type == "QuestCapture")
+		{
+			// A town of another faction, to be taken for this one
+			var others = new List<GameTown>();
+			for (int i = 0; i < list.size; ++i) if (list[i].factionID != factionID) others.Add(list[i]);
+			if (others.size == 0) return;
+			entry.target = others[mRand.Range(others.size)].name;
 		}
 
 		float level = 1f + GameZone.challengeLevel;

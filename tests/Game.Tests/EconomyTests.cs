@@ -21,13 +21,14 @@ public class EconomyTests : IDisposable
 	public void Dispose () { ResetShipChoice(); }
 
 	/// <summary>
-	/// Boot and travel into the zone where the faction has the most towns, as the play button does.
+	/// Boot (again in the same data folder, as a new start after Quit) and travel into the zone where the faction
+	/// has the most towns, as the play button does.
 	/// </summary>
 
-	static void EnterHomeZone (int faction = 1)
+	static void EnterHomeZone (int faction = 1, bool sameData = false)
 	{
 		ResetShipChoice();
-		GameFixture.Boot();
+		GameFixture.Boot("Captain", sameData);
 		ZoneData zone = null;
 		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked && (zone == null || z.factions[faction] > zone.factions[faction])) zone = z;
 		MyPlayer.factionID = faction;
@@ -98,8 +99,9 @@ public class EconomyTests : IDisposable
 
 	/// <summary>
 	/// J26/J28/J29 (Trade): docking opens the town window; offers are accepted into cargo with the offered
-	/// rewards; the log tracks one and abandons another from its popup; docking at the trade's target town
-	/// completes it and pays the rewards.
+	/// rewards; the log tracks one and abandons another from its popup; after Quit and a new start the zone's
+	/// towns are back as they were; docking at the trade's target town completes it, pays the rewards and the
+	/// source town's reputation, and "/info" counts the quest.
 	/// </summary>
 
 	[Fact]
@@ -126,6 +128,21 @@ public class EconomyTests : IDisposable
 		Assert.False(dropped != null && dropped.isValid, "The abandoned quest is still valid");
 		Assert.Null(LogRow(dropped));
 
+		// Quit, then start again with the same data folder: the towns keep their names and factions
+		System.Func<string> towns = () => { string s = ""; foreach (GameTown t in GameTown.list) s += t.name + " " + t.factionID + ", "; return s; };
+		string before = towns(), sourceName = source.name;
+		Undock();
+		Engine.SetKey(KeyCode.Escape, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Escape, false);
+		UICamera.Click(GameObject.Find("Quit"));
+		Assert.True(Engine.quit);
+		EnterHomeZone(1, true);
+		Assert.Equal(before, towns());
+		source = GameTown.Find(sourceName);
+		Assert.True(GameFixture.RunUntil(() => (quest = MyPlayer.ownedShip.GetComponent<QuestTrade>()) != null, 2f), "The quest was not kept");
+		int rep = MyPlayer.GetReputation(source.factionID);
+
 		// Track the trade from its row, then deliver
 		UIQuestLogItem row = LogRow(quest);
 		Assert.Equal(quest.objectiveText, row.nameLabel.text);
@@ -136,12 +153,14 @@ public class EconomyTests : IDisposable
 		Dock(GameTown.Find(entry.target));
 		Assert.False(quest.isValid, "The quest did not complete at its target");
 		Assert.Equal(gold + reward, MyPlayer.GetResource("gold"));
+		Assert.True(MyPlayer.GetReputation(source.factionID) > rep, "No reputation with the source town");
+		Assert.Equal(1, MyPlayer.recordedQuests);
 		Assert.Null(MyPlayer.target);
 	}
 
 	/// <summary>
 	/// J26: the town window sells the town's produce at the price scaled by reputation and diplomacy, as a
-	/// shipment in cargo, and its ship shop buys, unlocks and chooses a ship.
+	/// shipment in cargo ("/info" counts the trade), and its ship shop buys, unlocks and chooses a ship.
 	/// </summary>
 
 	[Fact]
@@ -163,6 +182,7 @@ public class EconomyTests : IDisposable
 		UICamera.Click(row.GetComponentInChildren<UIButton>().gameObject);
 		Assert.Equal(1000 - price, MyPlayer.GetResource("gold"));
 		Assert.NotNull(MyPlayer.FindShipmentItem(good.name));
+		Assert.Equal(1, MyPlayer.recordedTrades);
 
 		UIShipItem zeppelin = null;
 		foreach (UIShipItem si in UITown.instance.shipGrid.GetComponentsInChildren<UIShipItem>())
@@ -232,7 +252,8 @@ public class EconomyTests : IDisposable
 
 	/// <summary>
 	/// J29, arrival quests: Roundtrip completes back at its source, Smuggle on arrival out of combat,
-	/// Sightseeing after its detours; Capture once the target town is the player's, Wreck beside a wreck.
+	/// Sightseeing after its detours; a Capture offer names a town of another faction and completes once that
+	/// town is the player's; Wreck beside a wreck.
 	/// </summary>
 
 	[Fact]
@@ -263,10 +284,19 @@ public class EconomyTests : IDisposable
 		}
 		Assert.False(q.isValid, "Sightseeing");
 
-		q = Give("QuestCapture", a, b);
+		// A town that changes hands makes new offers at once: until the first town, the player's, offers a Capture
+		if (b.factionID == MyPlayer.factionID) b.ChangeFaction(0);
+		GameFixture.RunUntil(() => { foreach (var e in a.quests) if (e.data.name == "QuestCapture") return true; a.ChangeFaction(MyPlayer.factionID); return false; }, 60f);
+		GameTown from;
+		GameTown.QuestEntry capture = Accept("QuestCapture", out from);
+		GameTown target = GameTown.Find(capture.target);
+		Assert.NotEqual(MyPlayer.factionID, target.factionID);
+		q = MyPlayer.ownedShip.GetComponent<QuestCapture>();
+		Assert.Equal(target.name, q.target);
+		Undock();
 		GameFixture.RunUntil(() => false, 2f);
-		Assert.Equal(b.factionID == MyPlayer.factionID, !q.isValid);
-		b.ChangeFaction(MyPlayer.factionID);
+		Assert.True(q.isValid);
+		target.ChangeFaction(MyPlayer.factionID);
 		Assert.True(GameFixture.RunUntil(() => !q.isValid, 2f), "Capture");
 
 		q = Give("QuestWreck", a, b);
@@ -442,9 +472,9 @@ public class EconomyTests : IDisposable
 	}
 
 	/// <summary>
-	/// J29, building and escort: Tower and Lighthouse complete when their build skill builds beside the
-	/// source town; Subdue turns its pirate below a quarter of its health, and a quest resumed after that
-	/// escorts it home; ZPL goes through its stages to the zeppelin; RaidInstance ends with its boss, but
+	/// J29, building and escort: the Tower and Lighthouse offers attach their build skill, and the quests
+	/// complete when it builds beside the source town; Subdue turns its pirate below a quarter of its health,
+	/// and a quest resumed after that escorts it home; ZPL goes through its stages to the zeppelin; RaidInstance ends with its boss, but
 	/// pays nothing with too few players.
 	/// </summary>
 
@@ -454,18 +484,19 @@ public class EconomyTests : IDisposable
 		EnterHomeZone();
 		GameShip me = MyPlayer.ownedShip;
 		GameTown a = GameTown.list[0], b = GameTown.list[1];
-		PlayerItem supplies = new PlayerItem();
-		supplies.type = "Cargo";
-		supplies.name = "Construction Supplies";
-		typeof(PlayerItem).GetField("attachables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			.SetValue(supplies, new string[] { "SkillBuildTower", "SkillBuildLighthouse" });
 		MyPlayer.AddResources(new NamedInt[] { new NamedInt("wood", 1000), new NamedInt("stone", 1000), new NamedInt("powder", 1000) });
-		Assert.Null(MyPlayer.EquipItem(supplies));
 
 		foreach (string type in new string[] { "QuestTower", "QuestLighthouse" })
 		{
-			Quest q = Give(type, a, b);
-			SkillBuildStructure build = (SkillBuildStructure)me.GetComponent(typeof(Quest).Assembly.GetType("SkillBuild" + type.Substring(5)));
+			// A town that changes hands makes new offers at once: until the first town, the player's, offers the quest
+			GameFixture.RunUntil(() => { foreach (var e in a.quests) if (e.data.name == type) return true; a.ChangeFaction(MyPlayer.factionID); return false; }, 60f);
+			Undock();
+			GameTown from;
+			GameTown.QuestEntry offer = Accept(type, out from);
+			Quest q = (Quest)me.GetComponent(typeof(Quest).Assembly.GetType(type));
+			SkillBuildStructure build = null;
+			Assert.True(GameFixture.RunUntil(() => (build = (SkillBuildStructure)me.GetComponent(typeof(Quest).Assembly.GetType("SkillBuild" + type.Substring(5)))) != null, 1f), type + " attached no build skill");
+			Undock();
 			GameFixture.RunUntil(() => me.globalCooldown == 0f && !me.isInCombat, 10f);
 			int gold = MyPlayer.GetResource("gold");
 			for (int i = 0; i < 1600 && q.isValid; ++i)
@@ -476,7 +507,8 @@ public class EconomyTests : IDisposable
 				me.transform.position = new Vector3(pos.x, 0f, pos.z) + dir * 4f;
 				build.Use(pos);
 			}
-			Assert.Equal(gold + 10, MyPlayer.GetResource("gold"));
+			Assert.False(q.isValid, type);
+			Assert.True(MyPlayer.GetResource("gold") >= gold + offer.rewards.GetChild<int>("gold"), type + " paid no reward");
 		}
 
 		Quest sq = Give("QuestSubdue", a, "Subdue Target");
@@ -498,7 +530,6 @@ public class EconomyTests : IDisposable
 		Assert.True(GameFixture.RunUntil(() => !sq.isValid, 3f), "Subdue");
 		Assert.Equal(g + 10, MyPlayer.GetResource("gold"));
 
-		MyPlayer.RemoveItem(supplies);
 		Quest z = Give("QuestZPL", a, "");
 		GameZone.challengeLevel = 12;
 		a.townSize = 10;
