@@ -186,6 +186,7 @@ public class UITown : MonoBehaviour
 		it.SetStat(res.name, 1);
 		MyPlayer.AddItem(it);
 		MyPlayer.Sync();
+		Steam.IncrementStat("trades");
 		NGUITools.PlaySound(GameAudio.instance.build);
 		RefreshTrade();
 	}
@@ -200,6 +201,7 @@ public class UITown : MonoBehaviour
 		if (it == null || !MyPlayer.RemoveItem(it)) return;
 		MyPlayer.ModifyResource("gold", GetSellPrice(res), true);
 		MyPlayer.Sync();
+		Steam.IncrementStat("trades");
 		NGUITools.PlaySound(GameAudio.instance.build);
 		RefreshTrade();
 	}
