@@ -1,6 +1,7 @@
 /// <summary>
 /// Keys of the contextual pro tips ("ProTip" + key in the localization) that are referred to by name.
-/// The other tips are shown by their number directly; apart from Repair, these use numbers no caller uses.
+/// The other tips are shown by their number directly (2, 8, 9, 12, 16, 19, 22, 26-29, 32-34); apart from Repair,
+/// these use numbers that no direct call uses.
 /// </summary>
 
 static public class ProTip
@@ -12,8 +13,8 @@ static public class ProTip
 	public const int Death = 5;
 	public const int Escort = 6;
 	public const int Follower = 7;
-	public const int IdentifyFood = 8;
-	public const int Volley = 9;
+	public const int IdentifyFood = 13;
+	public const int Volley = 14;
 	public const int VolleyMaxRange = 10;
 	public const int MortarRange = 11;
 
