@@ -444,7 +444,7 @@ public class UIGameChat : MonoBehaviour
 
 						if (int.TryParse(val, out i))
 						{
-							TNManager.Log("[DEV] Goto " + cmd);
+							TNManager.Log("[DEV] Goto " + i);
 							TNManager.SetAdmin(GameTools.adminKey);
 							MyPlayer.TravelTo(i, GameZone.RegionType.World);
 						}
@@ -514,7 +514,7 @@ public class UIGameChat : MonoBehaviour
 					}
 					else if (TNManager.isAdmin && cmd == "deleteRegion")
 					{
-						TNManager.Log("[DEV] Delete " + cmd);
+						TNManager.Log("[DEV] Delete " + val);
 						TNManager.SetAdmin(GameTools.adminKey);
 						int i = 0;
 						if (int.TryParse(val, out i))
