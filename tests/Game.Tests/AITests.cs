@@ -102,7 +102,7 @@ public class AITests
 		Engine.mousePosition = new Vector3(Screen.width * 0.5f, Screen.height - 10f, 0f);
 		UILabel label = GameObject.Find("Zone Control").transform.FindChild("Label").GetComponent<UILabel>();
 		Assert.True(GameFixture.RunUntil(() => label.alpha == 1f, 2f));
-		Assert.Equal(Localization.Get("Controlled by"), label.text);
+		Assert.Equal(string.Format(Localization.Get("Controlled by"), Localization.Get("Fac" + GameTown.GetDominantFaction(false))), label.text);
 
 		// The player's ship at the town's capture point: control falls, then the town joins faction 1
 		MoveMyShip(town.respawnPos);

@@ -105,7 +105,7 @@ public class ChatTests
 		Assert.Contains("]: again", Tab("Tab 1"));
 
 		Say("gt crew", KeyCode.Slash);
-		Assert.Contains("[GTeam][[c][", Tab("Tab 1"));
+		Assert.Contains("[" + Localization.Get("GTeam") + "][[c][", Tab("Tab 1"));
 
 		Say("pm Captain: psst", KeyCode.Slash);
 		Assert.Contains("To Captain:  psst", Tab("Tab 2"));
