@@ -118,6 +118,7 @@ static public class Prefabs
 		}
 
 		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
+		Engine.RegisterPrefab("UI/Clickable Target", ClickableTarget());
 		GameObject font = Scenes.Root("Font - Qlassik22");
 		font.AddComponent<UIFont>().defaultSize = 22;
 		Engine.RegisterPrefab("UI/Font - Qlassik22", font);
@@ -155,6 +156,7 @@ static public class Prefabs
 		lc.radius = 1f;
 		Model(loot);
 		whoRow = WhoRow(ui);
+		skillIcon = SkillIcon(ui);
 		RegisterBuildings();
 		if (ships != null) RegisterCombatParts(ships);
 	}
@@ -275,6 +277,39 @@ static public class Prefabs
 		hud.starLabel = Scenes.Label(go, "Stars", "");
 		hud.country = Scenes.Child(go, "Country", Vector3.zero).AddComponent<UISprite>();
 		hud.hudText = Scenes.Child(go, "HUD Text", Vector3.zero).AddComponent<HUDText>();
+		return go;
+	}
+
+	/// <summary>
+	/// The clickable HUD icon that follows a world object (UIClickableTarget): its sprite with a collider, on the UI layer.
+	/// </summary>
+
+	static GameObject ClickableTarget ()
+	{
+		GameObject go = Scenes.Root("Clickable Target");
+		go.layer = LayerMask.NameToLayer("UI");
+		UISprite icon = go.AddComponent<UISprite>();
+		go.AddComponent<BoxCollider>();
+		go.AddComponent<UIFollowTarget>();
+		go.AddComponent<UIClickableTarget>().icon = icon;
+		return go;
+	}
+
+	/// <summary>
+	/// The skill bar's icon template: the skill's sprite with a collider, its cooldown, and the key binding named
+	/// after the skill (UISkillBar names both), with the key's caption.
+	/// </summary>
+
+	static public GameObject skillIcon;
+
+	static GameObject SkillIcon (int layer)
+	{
+		GameObject go = Template("Skill Icon", layer);
+		UISkillIcon si = go.AddComponent<UISkillIcon>();
+		si.icon = go.AddComponent<UISprite>();
+		go.AddComponent<BoxCollider>();
+		si.cooldown = Scenes.Label(go, "Cooldown", "");
+		go.AddComponent<UIGameKeyBinding>().caption = Scenes.Label(go, "Key", "");
 		return go;
 	}
 

@@ -7,7 +7,8 @@ using UnityEngine;
 /// and runs frames, feeding device input from standard input, one line a step:
 /// key NAME [seconds], click NAME, hover NAME, type TEXT, wait SECONDS, screen, quit;
 /// rclick NAME (right-click), set NAME = VALUE (a slider's value, or the item of a popup list),
-/// chord NAME NAME... (keys held together for a frame, as Left Alt + Z).
+/// chord NAME NAME... (keys held together for a frame, as Left Alt + Z);
+/// point X Y (the pointer to screen coordinates), point NAME (the pointer onto the named object).
 /// </summary>
 
 static public class Program
@@ -43,7 +44,12 @@ static public class Program
 				Engine.Step();
 				break;
 				case "wait": Engine.RunFor(Seconds(arg, 1f)); break;
-				case "screen": foreach (string s in UILabel.GetVisibleTexts()) Console.WriteLine(s); break;
+				case "point": Point(arg); break;
+				case "screen":
+				foreach (string s in UILabel.GetVisibleTexts()) Console.WriteLine(s);
+				foreach (HUDText h in UnityEngine.Object.FindObjectsOfType<HUDText>())
+					foreach (HUDText.Entry e in h.entries) Console.WriteLine(NGUIText.StripSymbols(e.text));
+				break;
 				case "quit": Application.Quit(); break;
 				default: Console.WriteLine("Unknown command: " + cmd); break;
 			}
@@ -99,6 +105,31 @@ static public class Program
 	{
 		float f;
 		return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : def;
+	}
+
+	/// <summary>
+	/// Move the pointer to the screen coordinates "X Y", or onto the active object of that name as the main camera sees it.
+	/// </summary>
+
+	static void Point (string arg)
+	{
+		string[] parts = arg.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		float x, y;
+
+		if (parts.Length == 2 && float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) &&
+			float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+		{
+			Engine.mousePosition = new Vector3(x, y, 0f);
+		}
+		else
+		{
+			GameObject go = GameObject.Find(arg);
+			Camera cam = Camera.main;
+
+			if (go == null || cam == null) Console.WriteLine("No active object named " + arg + " in the main camera's view");
+			else Engine.mousePosition = Vector3.Scale(cam.WorldToScreenPoint(go.transform.position), new Vector3(1f, 1f, 0f));
+		}
+		Engine.Step();
 	}
 
 	/// <summary>

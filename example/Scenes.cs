@@ -551,6 +551,11 @@ static public class Scenes
 		cl.ch3 = Badge(cg, "Hard");
 		cl.ch9 = Badge(cg, "Heroic");
 		cl.ch13 = Badge(cg, "Legendary");
+
+		// Skill bar: an icon per skill of the player's ship, named after the skill, clicked or fired by its key
+		UISkillBar bar = Child(hud, "Skill Bar", Vector3.zero).AddComponent<UISkillBar>();
+		bar.grid = Child(bar.gameObject, "Grid", Vector3.zero).AddComponent<UIGrid>();
+		bar.iconPrefab = Prefabs.skillIcon;
 		hud.SetActive(true);
 
 		GameObject music = Root("Music");
