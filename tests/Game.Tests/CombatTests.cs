@@ -40,6 +40,32 @@ public class CombatTests
 	}
 
 	/// <summary>
+	/// Click the skill's icon on the skill bar (named after the skill), as the player does.
+	/// </summary>
+
+	static void ClickIcon (GameSkill skill)
+	{
+		GameObject icon = GameObject.Find(skill.GetType().ToString());
+		Assert.True(icon != null, "The skill bar shows no " + skill.GetType());
+		UICamera.Click(icon);
+	}
+
+	/// <summary>
+	/// Equip a tool that grants the skill, as items do; returns the skill once the skill bar shows its icon.
+	/// </summary>
+
+	static T Tool<T> (string name) where T : GameSkill
+	{
+		PlayerItem tool = new PlayerItem { type = "Tool", name = name, quality = 10 };
+		typeof(PlayerItem).GetField("attachables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(tool, new string[] { typeof(T).ToString() });
+		MyPlayer.EquipItem(tool);
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find(typeof(T).ToString()) != null, 15f), "The skill bar shows no " + typeof(T));
+		Engine.Step();
+		return MyPlayer.ownedShip.GetComponent<T>();
+	}
+
+	/// <summary>
 	/// Whether the unit's floating text shows the line.
 	/// </summary>
 
@@ -144,7 +170,7 @@ public class CombatTests
 
 		var fog = Give<SkillFog>();
 		GameFixture.RunUntil(() => me.globalCooldown == 0f, 2f);
-		fog.Activate();
+		ClickIcon(fog);
 		Assert.True(GameFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<FogEffect>() != null, 2f), "No fog");
 
 		var sand = Give<SkillClearSand>();
@@ -176,7 +202,7 @@ public class CombatTests
 		foreach (GameSkill s in new GameSkill[] { Give<SkillHaste>(), Give<SkillDeflect>(), Give<SkillImprove>() })
 		{
 			GameFixture.RunUntil(() => me.globalCooldown == 0f, 2f);
-			s.Activate();
+			ClickIcon(s);
 		}
 		Assert.True(me.HasBuff<BuffHaste>() && me.HasBuff<BuffDeflect>() && me.HasBuff<BuffImprove>());
 	}
@@ -301,8 +327,8 @@ public class CombatTests
 		pirate.onDamage += (p, s, src) => { if (s < 0f && src == me.tno.uid) ++sails; };
 
 		// Aiming turns the turret toward the marker: the strike waits until the barrel bears on it
-		var strike = Give<SkillStrike>();
-		strike.Activate();
+		var strike = Tool<SkillStrike>("Turret");
+		ClickIcon(strike);
 		Func<bool> aimed = () => { Engine.mousePosition = Camera.main.WorldToScreenPoint(pirate.position); return strike.isUsable; };
 		aimed();
 		Engine.Step();
@@ -313,9 +339,9 @@ public class CombatTests
 		Assert.True(GameFixture.RunUntil(() => sails > 0, 1f), "The strike did not hit");
 
 		// The breath burns what is ahead of the bow, not beside it, and goes out
-		var breath = Give<SkillFireBreath>();
+		var breath = Tool<SkillFireBreath>("Fire Breath");
 		GameFixture.RunUntil(() => me.globalCooldown == 0f, 2f);
-		breath.Activate();
+		ClickIcon(breath);
 		Assert.True(breath.breath.isActive, "No breath");
 		GameFixture.RunUntil(() => false, 1f);
 		Assert.Null(pirate.GetComponent<DebuffDOT>());
@@ -333,13 +359,7 @@ public class CombatTests
 		Assert.True(Shipwreck.list.size > 0, "The zone has no wrecks");
 
 		// The diving suit, a tool, grants the skill; it needs a wreck within reach
-		PlayerItem tool = new PlayerItem { type = "Tool", name = "Diving Suit", quality = 10 };
-		typeof(PlayerItem).GetField("attachables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			.SetValue(tool, new string[] { "SkillDivingSuit" });
-		MyPlayer.EquipItem(tool);
-		GamePlayer.me.AttachScripts();
-		var suit = me.GetComponent<SkillDivingSuit>();
-		Engine.Step();
+		var suit = Tool<SkillDivingSuit>("Diving Suit");
 		Assert.False(suit.isUsable, "Usable far from wrecks");
 
 		// Over a wreck away from hostiles (salvage is for peace time) the dive brings up loot that the ship takes
@@ -356,7 +376,7 @@ public class CombatTests
 		me.transform.position = new Vector3(wreck.pos2d.x, 0f, wreck.pos2d.y);
 		Assert.True(GameFixture.RunUntil(() => suit.isUsable, 10f), "Not usable over the wreck");
 		int owned = Owned();
-		suit.Activate();
+		ClickIcon(suit);
 		Assert.True(GameFixture.RunUntil(() => Owned() > owned, 4f), "No loot from the wreck");
 		Assert.False(wreck.canBeSalvaged);
 		Assert.False(suit.isUsable);
