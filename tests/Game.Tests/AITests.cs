@@ -23,6 +23,43 @@ public class AITests
 	}
 
 	/// <summary>
+	/// Lift the AI pirates that are airships out of their town's dock and sink them: TeamManager sends others once
+	/// it has room for them, in the zone and in the docks (which count the ships inside them).
+	/// </summary>
+
+	static void SinkPirateAirships ()
+	{
+		for (int i = 0; i < GameShip.list.size; ++i)
+		{
+			GameShip s = GameShip.list[i];
+
+			if (s && s.factionID == 0 && s.isActive && s.GetComponent<AIShip>() != null && s is GameAirShip)
+			{
+				s.transform.position = s.position + Vector3.up * 50f;
+				s.rigidbody.position = s.transform.position;
+				s.isActive = false;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Run frames until the condition, which waits on an answer of the pathfinding worker thread, holds: bounded by
+	/// a minute of the machine's time, not by game time, which a busy machine's worker can fall behind.
+	/// </summary>
+
+	static bool Answered (Func<bool> condition)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+
+		while (!condition() && clock.Elapsed.TotalSeconds < 60.0)
+		{
+			Engine.Step();
+			System.Threading.Thread.Sleep(1);
+		}
+		return condition();
+	}
+
+	/// <summary>
 	/// Whether a cannonball fired by the unit is in flight.
 	/// </summary>
 
@@ -62,13 +99,19 @@ public class AITests
 	public void PirateSailsToThePlayerAndFires ()
 	{
 		GameFixture.EnterZone();
-		Assert.True(GameFixture.RunUntil(() => Pirate() != null, 30f), "TeamManager spawned no pirate");
+		// TeamManager picks each pirate's ship at random, and all the pirates it allows at once can be airships:
+		// those are sunk until it sends a sailing one
+		Assert.True(GameFixture.RunUntil(() => { SinkPirateAirships(); return Pirate() != null; }, 120f), "TeamManager spawned no pirate");
 		GameShip pirate = Pirate(), me = MyPlayer.ownedShip;
 		Assert.NotNull(GameTown.FindClosest(pirate.position, 0f));
 
 		// The player's ship in sight of the pirate, out of its cannons' reach
 		MoveMyShip(pirate.position + new Vector3(10f, 0f, 10f));
 		float start = GameTools.GetFlatDistance(pirate.position, me.position);
+
+		// The pirate asks the pathfinding worker for a path to the player's ship, then follows it
+		AIShip ai = pirate.GetComponent<AIShip>();
+		Assert.True(Answered(() => ai.hasPath && GameTools.GetFlatDistance(ai.pathTarget, me.position) < 5f), "The pirate found no path to the player");
 		Assert.True(GameFixture.RunUntil(() => GameTools.GetFlatDistance(pirate.position, me.position) < start - 4f, 30f), "The pirate did not close in");
 		Assert.True(GameFixture.RunUntil(() => HasFired(pirate), 10f), "The pirate did not fire");
 		Assert.Equal(AIShip.State.Combat, pirate.GetComponent<AIShip>().state);
