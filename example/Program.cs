@@ -108,7 +108,8 @@ static public class Program
 	}
 
 	/// <summary>
-	/// Move the pointer to the screen coordinates "X Y", or onto the active object of that name as the main camera sees it.
+	/// Move the pointer to the screen coordinates "X Y", or onto the active object of that name as the main camera sees it
+	/// (not when it is off screen).
 	/// </summary>
 
 	static void Point (string arg)
@@ -125,9 +126,11 @@ static public class Program
 		{
 			GameObject go = GameObject.Find(arg);
 			Camera cam = Camera.main;
+			Vector3 p = (go != null && cam != null) ? cam.WorldToScreenPoint(go.transform.position) : Vector3.zero;
 
 			if (go == null || cam == null) Console.WriteLine("No active object named " + arg + " in the main camera's view");
-			else Engine.mousePosition = Vector3.Scale(cam.WorldToScreenPoint(go.transform.position), new Vector3(1f, 1f, 0f));
+			else if (p.z < 0f || p.x < 0f || p.y < 0f || p.x > Screen.width || p.y > Screen.height) Console.WriteLine(arg + " is not on screen");
+			else Engine.mousePosition = new Vector3(p.x, p.y, 0f);
 		}
 		Engine.Step();
 	}
