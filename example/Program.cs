@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// The start: does the engine's part. It registers what the scenes held, loads level 0, hosts a local game
 /// and runs frames, feeding device input from standard input, one line a step:
-/// key NAME [seconds], click NAME, hover NAME, type TEXT, wait SECONDS, screen, quit;
+/// key NAME [seconds], click NAME, hover NAME, type TEXT, wait SECONDS, screen, quit ("NAME #N": the Nth of that name);
 /// rclick NAME (right-click), set NAME = VALUE (a slider's value, or the item of a popup list),
 /// chord NAME NAME... (keys held together for a frame, as Left Alt + Z);
 /// point X Y (the pointer to screen coordinates), point NAME (the pointer onto the named object).
@@ -157,7 +157,7 @@ static public class Program
 		}
 		else
 		{
-			GameObject go = GameObject.Find(arg);
+			GameObject go = Find(arg);
 			Camera cam = Camera.main;
 			Vector3 p = (go != null && cam != null) ? cam.WorldToScreenPoint(go.transform.position) : Vector3.zero;
 

@@ -107,7 +107,7 @@ public class SailingTests
 	}
 
 	/// <summary>
-	/// J14: the player's airship takes off with SkillAirShip and hovers; over land the skill can't land it
+	/// J14: the player's airship takes off with its SkillAirShip icon and hovers; over land the skill can't land it
 	/// and a landing falls back to flight; over open water the skill lands it.
 	/// </summary>
 
@@ -123,8 +123,9 @@ public class SailingTests
 		Assert.True(GameFixture.RunUntil(() => MyPlayer.ownedShip is GameAirShip, 5f), "No airship");
 		GameAirShip air = (GameAirShip)MyPlayer.ownedShip;
 		SkillAirShip skill = air.GetComponent<SkillAirShip>();
+		Assert.True(GameFixture.RunUntil(() => GameObject.Find("SkillAirShip") != null, 2f), "The skill bar shows no SkillAirShip");
 
-		skill.Activate();
+		UICamera.Click(GameObject.Find("SkillAirShip"));
 		Engine.RunFor(4f);
 		Assert.True(air.isFlying);
 		Assert.True(air.position.y > 4f, "The airship does not rise");
@@ -140,7 +141,7 @@ public class SailingTests
 
 		Place(air, new Vector3(-40f, air.position.y, 116f), 90f);
 		Engine.Run(2);
-		skill.Activate();
+		UICamera.Click(GameObject.Find("SkillAirShip"));
 		Engine.RunFor(5f);
 		Assert.False(air.isFlying);
 		Assert.True(air.position.y < 0.5f, "The airship does not land");
