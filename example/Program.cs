@@ -110,8 +110,7 @@ static public class Program
 	}
 
 	/// <summary>
-	/// The active object of that name (or path, as GameObject.Find takes it); "NAME #N": the Nth of them, in the
-	/// order GameObject.Find looks, so "#1" is the one it finds.
+	/// The active object of that name (or path, as GameObject.Find takes it); "NAME #N": the Nth of them.
 	/// </summary>
 
 	static public GameObject Find (string arg)
@@ -119,19 +118,7 @@ static public class Program
 		int hash = arg.LastIndexOf(" #");
 		int n;
 		if (hash < 0 || !int.TryParse(arg.Substring(hash + 2), out n)) return GameObject.Find(arg);
-
-		string[] parts = arg.Substring(0, hash).Split('/');
-
-		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
-		{
-			Transform t = go.transform;
-			int i = parts.Length - 1;
-			for (; i >= 0 && parts[i].Length > 0 && t != null && t.name == parts[i]; --i) t = t.parent;
-			if (i >= 0 && parts[i].Length > 0) continue;
-			if (i == 0 && t != null) continue;
-			if (--n == 0) return go;
-		}
-		return null;
+		return Engine.Find(arg.Substring(0, hash), n);
 	}
 
 	static float Seconds (string s, float def)

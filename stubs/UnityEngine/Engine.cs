@@ -61,6 +61,31 @@ static public class Engine
 	/// <summary>Press (true) or release (false) a key or mouse button; down/up states last until the end of the next frame.</summary>
 	static public void SetKey (KeyCode key, bool down) { Input.Set(key, down); }
 
+	/// <summary>
+	/// The Nth (from 1) active object of that name or path, in the order GameObject.Find looks (it takes the first).
+	/// </summary>
+
+	static public GameObject Find (string name, int n)
+	{
+		string[] parts = name.Split('/');
+		bool rooted = name.StartsWith("/");
+		foreach (GameObject go in mObjects)
+		{
+			if (go.mDestroyed || go.mPrefab || go.name != parts[parts.Length - 1] || !go.activeInHierarchy) continue;
+			Transform t = go.mTransform;
+			int i = parts.Length - 2;
+			for (; i >= 0 && parts[i].Length > 0; --i)
+			{
+				t = t.mParent;
+				if (t == null || t.name != parts[i]) break;
+			}
+			if (i >= 0 && parts[i].Length > 0) continue;
+			if (rooted && t.mParent != null) continue;
+			if (--n == 0) return go;
+		}
+		return null;
+	}
+
 	/// <summary>Run one frame.</summary>
 	static public void Step ()
 	{

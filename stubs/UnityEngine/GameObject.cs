@@ -241,26 +241,7 @@ public sealed partial class GameObject : Object
 	}
 
 	/// <summary>Find an active game object by name, or by a path of names separated by '/'.</summary>
-	static public GameObject Find (string name)
-	{
-		string[] parts = name.Split('/');
-		bool rooted = name.StartsWith("/");
-		foreach (GameObject go in Engine.mObjects)
-		{
-			if (go.mDestroyed || go.mPrefab || go.name != parts[parts.Length - 1] || !go.activeInHierarchy) continue;
-			Transform t = go.mTransform;
-			int i = parts.Length - 2;
-			for (; i >= 0 && parts[i].Length > 0; --i)
-			{
-				t = t.mParent;
-				if (t == null || t.name != parts[i]) break;
-			}
-			if (i >= 0 && parts[i].Length > 0) continue;
-			if (rooted && t.mParent != null) continue;
-			return go;
-		}
-		return null;
-	}
+	static public GameObject Find (string name) { return Engine.Find(name, 1); }
 
 	/// <summary>The first active game object with the tag.</summary>
 	static public GameObject FindWithTag (string tag)

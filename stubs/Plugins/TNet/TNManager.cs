@@ -24,7 +24,8 @@ public class TNManager : MonoBehaviour
 	static bool mAdmin = false;
 	static int mChannelID = 0;
 	static int mObjectOwner = -1;
-	static uint mNextUID = 16777216;
+	const uint mFirstUID = 16777216;
+	static uint mNextUID = mFirstUID;
 	static uint mRestoreUID = 0;
 	static System.Collections.Generic.Dictionary<int, MethodInfo> mRCCs = new System.Collections.Generic.Dictionary<int, MethodInfo>();
 	static System.Collections.Generic.List<Action> mQueue = new System.Collections.Generic.List<Action>();
@@ -109,7 +110,7 @@ public class TNManager : MonoBehaviour
 	}
 
 	/// <summary>The first id given to a created object (scene objects have lower ones).</summary>
-	static internal uint firstUID { get { return 16777216; } }
+	static internal uint firstUID { get { return mFirstUID; } }
 
 	/// <summary>The id the next created object gets (kept in the server's file).</summary>
 	static internal uint nextUID { get { return mNextUID; } set { mNextUID = (value > mNextUID) ? value : mNextUID; } }

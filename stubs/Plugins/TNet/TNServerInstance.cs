@@ -187,15 +187,21 @@ public class TNServerInstance
 	}
 
 	/// <summary>
-	/// Forget the saved calls of the object, or of the whole channel when uid is 0.
+	/// Forget the saved calls and the kept object of that id, or those of the whole channel when uid is 0.
 	/// </summary>
 
 	static internal void Forget (int channelID, uint uid)
 	{
-		if (uid == 0) mSaved.Remove(channelID);
-		else GetSaved(channelID).RemoveAll(delegate (SavedRFC r) { return r.uid == uid; });
-		if (uid == 0) mObjects.Remove(channelID);
-		else GetObjects(channelID).RemoveAll(delegate (SavedObject o) { return o.uid == uid; });
+		if (uid == 0)
+		{
+			mSaved.Remove(channelID);
+			mObjects.Remove(channelID);
+		}
+		else
+		{
+			GetSaved(channelID).RemoveAll(delegate (SavedRFC r) { return r.uid == uid; });
+			GetObjects(channelID).RemoveAll(delegate (SavedObject o) { return o.uid == uid; });
+		}
 	}
 
 	/// <summary>
