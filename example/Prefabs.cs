@@ -117,6 +117,12 @@ static public class Prefabs
 			Engine.RegisterPrefab("Prefabs/Curse End - " + type, Particles("Curse End - " + type));
 		}
 
+		// The ship's death: a blank clip (no motion) that outlasts the drops of lost cargo (8 s + 0.65 s a slot)
+		AnimationClip death = new AnimationClip();
+		death.name = "Ship Death";
+		death.length = 12f;
+		Engine.RegisterPrefab("Animations/Ship Death", death);
+
 		Engine.RegisterPrefab("UI/Unit HUD", UnitHud());
 		Engine.RegisterPrefab("UI/Clickable Target", ClickableTarget());
 		GameObject font = Scenes.Root("Font - Qlassik22");

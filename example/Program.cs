@@ -27,6 +27,7 @@ static public class Program
 		if (Array.IndexOf(args, "lobby") >= 0) Scenes.OpenServer();
 		if (Array.IndexOf(args, "offline") >= 0) Application.LoadLevel("Test Ship");
 		else if (Array.IndexOf(args, "menu") < 0) Scenes.Host(playerName);
+		else Scenes.Name(playerName);
 
 		string line;
 

@@ -30,13 +30,22 @@ static public class Scenes
 	}
 
 	/// <summary>
+	/// The menu's part before any way of connecting (J3, J4): name the player and load the character.
+	/// </summary>
+
+	static public void Name (string playerName)
+	{
+		TNManager.playerName = playerName;
+		GamePlayer.Load(null);
+	}
+
+	/// <summary>
 	/// The menu's part: name the player, load the character, then host a local server and connect (J3).
 	/// </summary>
 
 	static public void Host (string playerName)
 	{
-		TNManager.playerName = playerName;
-		GamePlayer.Load(null);
+		Name(playerName);
 		GlobalManager.instance.StartServer(false);
 	}
 
@@ -644,24 +653,23 @@ static public class Scenes
 
 	static public void Join (string playerName, string address)
 	{
-		TNManager.playerName = playerName;
-		GamePlayer.Load(null);
+		Name(playerName);
 		GlobalManager.instance.ConnectTo(address);
 	}
 
 	/// <summary>
 	/// The main menu's buttons: host alone ("Host"), join the address typed into "Address", and the list of
-	/// servers from the lobby (rows are UIServerListEntry).
+	/// servers from the lobby (rows are UIServerListEntry), each as the player the menu named.
 	/// </summary>
 
 	static void BuildMainMenu (GameObject menu)
 	{
-		EventDelegate.Set(Button(menu, "Host", "Host").onClick, delegate () { Host("Captain"); });
+		EventDelegate.Set(Button(menu, "Host", "Host").onClick, delegate () { Host(TNManager.playerName); });
 		UIInput addr = Child(menu, "Address", Vector3.zero).AddComponent<UIInput>();
 		addr.label = Label(addr.gameObject, "Label", "");
 		addr.gameObject.AddComponent<BoxCollider>();
 		// The input is emptied once submitted, so that it starts empty the next time
-		EventDelegate.Set(addr.onSubmit, delegate () { string a = addr.value; addr.value = ""; Join("Captain", a); });
+		EventDelegate.Set(addr.onSubmit, delegate () { string a = addr.value; addr.value = ""; Join(TNManager.playerName, a); });
 
 		GameObject servers = Child(menu, "Servers", Vector3.zero);
 		servers.SetActive(false);
@@ -688,7 +696,7 @@ static public class Scenes
 
 	/// <summary>
 	/// The town window the game window opens on docking (J26): trade rows, ship rows (UIShipItem)
-	/// and quest rows (UIQuestListing); the rows are cloned from templates.
+	/// and quest rows (UIQuestListing); the rows are cloned from templates. Also the town founding window.
 	/// </summary>
 
 	static void TownWindow (GameObject ui)
@@ -736,6 +744,15 @@ static public class Scenes
 		town.questPrefab = quest;
 
 		ui.GetComponentInChildren<UIGameWindow>(true).town = town;
+
+		// The window that founds a town on the spot SkillBuildTown picked (J21): the town's name and the Build button
+		UIPanel found = Panel(ui, "Create Town");
+		UICreateTown ct = found.gameObject.AddComponent<UICreateTown>();
+		ct.nameInput = Child(found.gameObject, "New Town Name", Vector3.zero).AddComponent<UIInput>();
+		ct.nameInput.label = Label(ct.nameInput.gameObject, "Label", "");
+		ct.nameInput.gameObject.AddComponent<BoxCollider>();
+		ct.buildButton = Button(found.gameObject, "Build", "Build");
+		ui.GetComponentInChildren<UIGameWindow>(true).createTown = ct;
 	}
 
 	/// <summary>
@@ -874,14 +891,14 @@ static public class Scenes
 	}
 
 	/// <summary>
-	/// The world options on the world map (J5), for the host or an admin: each control starts at the option and
-	/// calls its GameConfig setter, which saves it and publishes the options (SyncOptions).
+	/// The world options on the world map (J5), for the host or an admin: each control starts at the saved option
+	/// and calls its GameConfig setter, which saves it and publishes the options (SyncOptions).
 	/// </summary>
 
 	static void WorldOptions (GameObject parent)
 	{
 		GameObject win = Child(parent, "World Options", Vector3.zero);
-		OptionToggle(win, "Player Ships", GameConfig.allowPlayerShips, delegate (bool v) { GameConfig.allowPlayerShips = v; });
+		OptionToggle(win, "Player Ships", Steam.GetInt("Player Ships", 1) == 1, delegate (bool v) { GameConfig.allowPlayerShips = v; });
 		OptionToggle(win, "Cap Stats", GameConfig.capPlayerStats, delegate (bool v) { GameConfig.capPlayerStats = v; });
 		OptionToggle(win, "Always at War", GameConfig.alwaysAtWar, delegate (bool v) { GameConfig.alwaysAtWar = v; });
 		OptionSlider(win, "Challenge", GameConfig.challengeScale, delegate (float v) { GameConfig.challengeScale = v; });
@@ -923,7 +940,7 @@ static public class Scenes
 
 	/// <summary>
 	/// "Test Ship": the offline scene TestShip was made for (J13, J14), built instead of hosting: one airship that
-	/// TestShip drives from the movement keys (Space flies, F fires the fire breath), the camera's target, whose
+	/// TestShip drives from the movement keys (Space flies, F fires its fire breath skill), the camera's target, whose
 	/// speed the label shows.
 	/// </summary>
 
@@ -932,6 +949,7 @@ static public class Scenes
 		GameObject ship = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Ships/Zeppelin"), Vector3.zero, Quaternion.identity);
 		ship.name = "Zeppelin";
 		ship.AddComponent<TestShip>();
+		ship.AddComponent<SkillFireBreath>();
 		ship.SetActive(true);
 		ShipCameraTarget.target = ship.GetComponent<GameShip>();
 

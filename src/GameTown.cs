@@ -263,6 +263,8 @@ public class GameTown : GameUnit
 	{
 		if (factionID == 0 && id != 0 && TNManager.isHosting) GameZone.Set("pd", true);
 		factionID = id;
+		// The host publishes the zone's new faction shares (the world map, the contest's checks)
+		if (TNManager.isHosting) GameZone.UpdateChannelInfo();
 		quests.Clear();
 		mNextQuest = 0f;
 	}

@@ -43,23 +43,6 @@ public class AITests
 	}
 
 	/// <summary>
-	/// Run frames until the condition, which waits on an answer of the pathfinding worker thread, holds: bounded by
-	/// a minute of the machine's time, not by game time, which a busy machine's worker can fall behind.
-	/// </summary>
-
-	static bool Answered (Func<bool> condition)
-	{
-		var clock = System.Diagnostics.Stopwatch.StartNew();
-
-		while (!condition() && clock.Elapsed.TotalSeconds < 60.0)
-		{
-			Engine.Step();
-			System.Threading.Thread.Sleep(1);
-		}
-		return condition();
-	}
-
-	/// <summary>
 	/// Whether a cannonball fired by the unit is in flight.
 	/// </summary>
 
@@ -111,7 +94,7 @@ public class AITests
 
 		// The pirate asks the pathfinding worker for a path to the player's ship, then follows it
 		AIShip ai = pirate.GetComponent<AIShip>();
-		Assert.True(Answered(() => ai.hasPath && GameTools.GetFlatDistance(ai.pathTarget, me.position) < 5f), "The pirate found no path to the player");
+		Assert.True(GameFixture.Answered(() => ai.hasPath && GameTools.GetFlatDistance(ai.pathTarget, me.position) < 5f), "The pirate found no path to the player");
 		Assert.True(GameFixture.RunUntil(() => GameTools.GetFlatDistance(pirate.position, me.position) < start - 4f, 30f), "The pirate did not close in");
 		Assert.True(GameFixture.RunUntil(() => HasFired(pirate), 10f), "The pirate did not fire");
 		Assert.Equal(AIShip.State.Combat, pirate.GetComponent<AIShip>().state);
@@ -302,24 +285,43 @@ public class AITests
 	}
 
 	/// <summary>
-	/// J24: with another faction's town in a zone free of pirates and the white flag lowered, the contest button
-	/// shows while the mouse is over the top middle; its dialog's Yes starts the ten-minute contest.
+	/// J24: docked at a town of the zone's dominant faction, in a zone free of pirates and with the white flag lowered,
+	/// the button over the top middle offers an embassy; once it is established the zone's shares are published and
+	/// the button offers the contest at once, whose dialog's Yes starts the ten-minute contest.
 	/// </summary>
 
 	[Fact]
-	public void ContestButtonStartsAContest ()
+	public void EmbassyThenContestButtonStartsAContest ()
 	{
-		EnterZone(f => f[0] == 0 && f[1] > 0);
+		EnterZone(f => f[0] == 0 && f[1] == 0 && f[2] > 2);
 		GameShip me = MyPlayer.ownedShip;
 		Assert.True(GameFixture.RunUntil(() => me.HasBuff<BuffWhiteFlag>(), 5f));
 		MyPlayer.RemoveItem(MyPlayer.GetEquippedItem("Flag"));
 		MyPlayer.Sync();
-		GameTown.Create("Towns/Nordic", me.position + new Vector3(20f, 0f, 0f), 0f, new Vector3[0], 2, "Rival", 3, null);
+		GameTown town = null;
+		foreach (GameTown t in GameTown.list) if (t.factionID == 2) town = t;
+		me.transform.position = town.dockPos;
+		Assert.True(GameFixture.RunUntil(() => MyPlayer.dockedTown == town, 2f), "Not docked");
 		Engine.mousePosition = new Vector3(Screen.width * 0.5f, Screen.height - 10f, 0f);
-		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Contest") != null, 5f), "No contest button");
-		Assert.Equal(Localization.Get("Contest the Area"), GameObject.Find("Contest").GetComponentInChildren<UILabel>().text);
+		Assert.True(GameFixture.RunUntil(() => Contest() == Localization.Get("Establish an Embassy"), 5f), "No embassy button");
+		UICamera.Click(GameObject.Find("Contest"));
+		UICamera.Click(GameObject.Find("Yes"));
+		Assert.Equal(1, town.factionID);
+		Assert.Equal(1, GameWorld.region.factions[1]);
+
+		Assert.True(GameFixture.RunUntil(() => Contest() == Localization.Get("Contest the Area"), 5f), "No contest button");
 		UICamera.Click(GameObject.Find("Contest"));
 		UICamera.Click(GameObject.Find("Yes"));
 		Assert.True(GameZone.isContested && GameZone.contestedTime > 590f);
+	}
+
+	/// <summary>
+	/// The contest button's label while it shows, else null.
+	/// </summary>
+
+	static string Contest ()
+	{
+		GameObject go = GameObject.Find("Contest");
+		return (go != null) ? go.GetComponentInChildren<UILabel>().text : null;
 	}
 }

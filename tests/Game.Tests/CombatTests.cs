@@ -11,12 +11,15 @@ public class CombatTests
 {
 	/// <summary>
 	/// Spawn a pirate sloop (faction 0) beside the player's ship through the game's NPC creator; returns it once it exists.
+	/// It comes on the side farther from the zone's edge: the ship may spawn at the edge, and loot past it is removed.
 	/// </summary>
 
 	static GameShip SpawnPirate (float hp = 1f, string name = "Test Pirate")
 	{
 		GameShip me = MyPlayer.ownedShip;
-		GameShip.Create(name, "Sloop", 0, me.position + me.transform.right * 8f, 0f, 1, hp);
+		Vector3 a = me.position + me.transform.right * 8f, b = me.position - me.transform.right * 8f;
+		bool inner = Mathf.Max(Mathf.Abs(a.x), Mathf.Abs(a.z)) < Mathf.Max(Mathf.Abs(b.x), Mathf.Abs(b.z));
+		GameShip.Create(name, "Sloop", 0, inner ? a : b, 0f, 1, hp);
 		GameShip pirate = null;
 		Assert.True(GameFixture.RunUntil(() => (pirate = GameShip.Find(name)) != null, 2f), "The pirate did not spawn");
 
@@ -123,7 +126,7 @@ public class CombatTests
 			Assert.True(volley.Use(pirate), "The volley was refused");
 			hit = GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f), 2f);
 		}
-		Assert.True(hit, "No volley hit");
+		Assert.True(hit, "No volley hit: " + string.Join(",", hits) + " pirate " + pirate.position + " me " + me.position + " fwd " + me.transform.forward + " hp " + pirate.health + " active " + pirate.isActive);
 		foreach (float h in hits) Assert.InRange(h, 0.85f, 5.75f);
 	}
 

@@ -363,7 +363,7 @@ public class EconomyTests : IDisposable
 		{
 			Quest q = Give(type, GameTown.list[0], type + " Target");
 			GameShip pirate = null;
-			Assert.True(GameFixture.RunUntil(() => { System.Threading.Thread.Sleep(1); return (pirate = QuestPirate.FindPirate(type + " Target")) != null; }, 10f), type + " spawned no pirate");
+			Assert.True(GameFixture.Answered(() => (pirate = QuestPirate.FindPirate(type + " Target")) != null), type + " spawned no pirate");
 			// An undiscovered quest pirate can't be hurt until the player is close
 			MyPlayer.ownedShip.transform.position = pirate.position + new Vector3(8f, 0f, 0f);
 			GameFixture.RunUntil(() => false, 1f);
@@ -462,15 +462,14 @@ public class EconomyTests : IDisposable
 		GameTown town = null;
 		foreach (GameTown t in GameTown.list) if (town == null || (t.dockPos - MyPlayer.ownedShip.position).sqrMagnitude > (town.dockPos - MyPlayer.ownedShip.position).sqrMagnitude) town = t;
 		MyPlayer.target = town;
-		// The pathfinding's worker thread runs in real time: give it a moment each frame
+		// The path comes from the pathfinding's worker thread
 		SplinePath path = null;
-		Assert.True(GameFixture.RunUntil(() =>
+		Assert.True(GameFixture.Answered(() =>
 		{
-			System.Threading.Thread.Sleep(1);
 			GameObject go = GameObject.Find("Spline Path 0");
 			path = (go != null) ? go.GetComponent<SplinePath>() : null;
 			return path != null && path.path.list.Count > 1;
-		}, 10f), "No path was drawn");
+		}), "No path was drawn");
 		Vector3 end = path.path.end;
 		Assert.True(Vector3.Distance(end, MyPlayer.ownedShip.position) < Vector3.Distance(town.dockPos, MyPlayer.ownedShip.position), "The path leads away from the town");
 	}
@@ -559,7 +558,7 @@ public class EconomyTests : IDisposable
 
 		Quest sq = Give("QuestSubdue", a, "Subdue Target");
 		GameShip pirate = null;
-		Assert.True(GameFixture.RunUntil(() => { System.Threading.Thread.Sleep(1); return (pirate = QuestPirate.FindPirate("Subdue Target")) != null; }, 10f), "Subdue spawned no pirate");
+		Assert.True(GameFixture.Answered(() => (pirate = QuestPirate.FindPirate("Subdue Target")) != null), "Subdue spawned no pirate");
 		me.transform.position = pirate.position + new Vector3(8f, 0f, 0f);
 		GameFixture.RunUntil(() => false, 1f);
 		while (pirate.health > 0.2f) pirate.ApplyDirectDamage(me, pirate.maxHealth * 0.05f, 0f, PlayerItem.DamageType.Direct);

@@ -81,4 +81,21 @@ static public class GameFixture
 		for (float end = Time.time + seconds; !condition() && Time.time < end; ) Engine.Step();
 		return condition();
 	}
+
+	/// <summary>
+	/// Run frames until the condition, which waits on an answer of the pathfinding worker thread, holds: bounded by
+	/// a minute of the machine's time, not by game time, which a busy machine's worker can fall behind.
+	/// </summary>
+
+	static public bool Answered (Func<bool> condition)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+
+		while (!condition() && clock.Elapsed.TotalSeconds < 60.0)
+		{
+			Engine.Step();
+			System.Threading.Thread.Sleep(1);
+		}
+		return condition();
+	}
 }

@@ -54,19 +54,27 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// J5: a world option changed on the world map's controls is published, and "/get" reads it back.
+	/// J5: the world map's controls show the saved options without changing them; an option changed there is
+	/// published, and "/get" reads it back.
 	/// </summary>
 
 	[Fact]
 	public void WorldOptionsArePublished ()
 	{
-		GameFixture.Boot();
-		Click("Always at War");
-		Assert.True(TNManager.GetServerOption<bool>("war", false));
-		Press(KeyCode.Return);
-		Assert.True(UIInput.Type("/get war"));
+		GameFixture.Reset();
+		PlayerPrefs.SetInt("Player Ships", 0);
+		PlayerPrefs.Save();
+		GameFixture.Boot("Captain", true);
 		Engine.Step();
-		Assert.Contains("war = true", GameObject.Find("Text List").GetComponent<UITextList>().textLabel.text);
+		Assert.False(GameObject.Find("Player Ships").GetComponent<UIToggle>().value);
+		Assert.Equal(0, PlayerPrefs.GetInt("Player Ships", 1));
+
+		Click("Player Ships");
+		Assert.True(TNManager.GetServerOption<bool>("playerShips", false));
+		Press(KeyCode.Return);
+		Assert.True(UIInput.Type("/get playerShips"));
+		Engine.Step();
+		Assert.Contains("playerShips = true", GameObject.Find("Text List").GetComponent<UITextList>().textLabel.text);
 	}
 
 	/// <summary>
@@ -258,7 +266,8 @@ public class SessionTests
 
 	/// <summary>
 	/// J4: the main menu lists another player's game (the open-port server that the start runs with "lobby");
-	/// an address where no server runs ends in the failure message, and clicking the listed row joins the server.
+	/// an address where no server runs ends in the failure message, and clicking the listed row joins the server
+	/// as the player the menu named.
 	/// </summary>
 
 	[Fact]
@@ -267,6 +276,7 @@ public class SessionTests
 		GameFixture.Reset();
 		Application.LoadLevel(0);
 		Engine.Step();
+		Scenes.Name("Anne");
 		Scenes.OpenServer();
 		Assert.True(GameFixture.RunUntil(() => GameObject.Find("Server") != null, 2f), "The menu does not list the server");
 		Click("Address");
@@ -277,6 +287,7 @@ public class SessionTests
 
 		Click("Server");
 		Assert.True(GameFixture.RunUntil(() => Application.loadedLevelName == "2. WorldGen" && TNManager.isInChannel, 5f));
+		Assert.Equal("Anne", TNManager.playerName);
 	}
 
 	/// <summary>
