@@ -126,7 +126,7 @@ public class CombatTests
 			Assert.True(volley.Use(pirate), "The volley was refused");
 			hit = GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f), 2f);
 		}
-		Assert.True(hit, "No volley hit: " + string.Join(",", hits) + " pirate " + pirate.position + " me " + me.position + " fwd " + me.transform.forward + " hp " + pirate.health + " active " + pirate.isActive);
+		Assert.True(hit, "No volley hit");
 		foreach (float h in hits) Assert.InRange(h, 0.85f, 5.75f);
 	}
 
