@@ -263,8 +263,9 @@ public class GameTown : GameUnit
 	{
 		if (factionID == 0 && id != 0 && TNManager.isHosting) GameZone.Set("pd", true);
 		factionID = id;
-		// The host publishes the zone's new faction shares (the world map, the contest's checks)
-		if (TNManager.isHosting) GameZone.UpdateChannelInfo();
+		// The host publishes the zone's new faction shares (the world map, the contest's checks); not for towns placed
+		// or restored while the zone loads, as UpdateChannelInfo counts towns only once the zone is ready
+		if (TNManager.isHosting && GameZone.isReady) GameZone.UpdateChannelInfo();
 		quests.Clear();
 		mNextQuest = 0f;
 	}
