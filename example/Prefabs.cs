@@ -48,7 +48,8 @@ static public class Prefabs
 
 		foreach (string culture in mTownCultures) Engine.RegisterPrefab("Towns/" + culture, Town(culture));
 
-		// Projectiles: cannonballs of every damage type, barrels
+		// Projectiles: cannonballs of every damage type, barrels; as in the project's layer collision matrix, they pass through each other
+		Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Projectile"), LayerMask.NameToLayer("Projectile"));
 		foreach (string type in Enum.GetNames(typeof(PlayerItem.DamageType)))
 		{
 			Cannonball<Projectile>("Prefabs/Cannonball - " + type);

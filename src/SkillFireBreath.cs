@@ -18,7 +18,6 @@ public class SkillFireBreath : GameSkill
 	[System.NonSerialized] public ShipFireBreath breath;
 
 	public override string skillIcon { get { return "Skill - Fire Breath"; } }
-	public override SkillType type { get { return SkillType.Combat; } }
 	public override float baseCooldown { get { return 20f; } }
 	public override string cooldownReductionSpecName { get { return GameTools.specOffense; } }
 	public override bool isUsable { get { return breath != null && base.isUsable; } }

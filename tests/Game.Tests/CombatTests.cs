@@ -117,17 +117,19 @@ public class CombatTests
 		Assert.False(volley.Use(me.position + me.transform.right * 8f + me.transform.forward * 8f));
 		Assert.True(Said(me, "Target required"));
 
-		// The volley fires every cannon that bears at 2.5 times the damage (a volley may miss: up to six)
+		// The volley fires every cannon that bears at 2.5 times the damage, ±15% or twice that on a crit
+		// (a volley may miss: up to six); the gunners hold their fire, so that every hit is the volley's
+		guns.canFire = false;
+		Engine.RunFor(1f);
 		hits.Clear();
-		bool hit = false;
 
-		for (int i = 0; i < 6 && !hit; ++i)
+		for (int i = 0; i < 6 && hits.Count == 0; ++i)
 		{
 			Assert.True(volley.Use(pirate), "The volley was refused");
-			hit = GameFixture.RunUntil(() => hits.Exists(h => h >= 2.1f), 2f);
+			GameFixture.RunUntil(() => hits.Count != 0, 2f);
 		}
-		Assert.True(hit, "No volley hit");
-		foreach (float h in hits) Assert.InRange(h, 0.85f, 5.75f);
+		Assert.True(hits.Count != 0, "No volley hit");
+		foreach (float h in hits) Assert.InRange(h, 2.12f, 5.75f);
 	}
 
 	/// <summary>

@@ -72,7 +72,7 @@ public class SailingTests
 	}
 
 	/// <summary>
-	/// J13, J14: offline, TestShip drives the airship from the keys; Space takes off and lands,
+	/// J13, J14: offline, TestShip drives the airship from the keys, F fires its breath; Space takes off and lands,
 	/// and a landing next to another ship is refused.
 	/// </summary>
 
@@ -82,10 +82,13 @@ public class SailingTests
 		GameFixture.Reset();
 		GameAirShip air = Spawn("Ships/Zeppelin", Vector3.zero).GetComponent<GameAirShip>();
 		air.gameObject.AddComponent<TestShip>();
+		SkillFireBreath skill = air.gameObject.AddComponent<SkillFireBreath>();
 		Engine.Run(2);
 
 		Hold(KeyCode.W, 2f);
 		Assert.True(air.position.z > 2f, "TestShip does not drive the ship");
+		Hold(KeyCode.F, 0f);
+		Assert.True(skill.breath.isActive, "F does not fire the breath");
 
 		Hold(KeyCode.Space, 0f);
 		Engine.RunFor(4f);
