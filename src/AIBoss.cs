@@ -69,7 +69,7 @@ public class AIBoss : TNBehaviour
 						tno.Send("DropLoot", Target.All);
 					}
 				}
-				else if (old0 >= 0.5f && new0 < 0.5f && !mUnit.Get<bool>("ev50"))
+				if (old0 >= 0.5f && new0 < 0.5f && !mUnit.Get<bool>("ev50"))
 				{
 					mUnit.Set("ev50", true);
 					RandomEvent();
@@ -80,7 +80,7 @@ public class AIBoss : TNBehaviour
 						tno.Send("DropLoot", Target.All);
 					}
 				}
-				else if (old0 >= 0.25f && new0 < 0.25f && !mUnit.Get<bool>("ev25"))
+				if (old0 >= 0.25f && new0 < 0.25f && !mUnit.Get<bool>("ev25"))
 				{
 					mUnit.Set("ev25", true);
 					RandomEvent();

@@ -269,6 +269,13 @@ public class AITests
 			Assert.True(hp == 0.6f ? count() == n : count() >= n + 2, "Adds at " + hp);
 			n = count();
 		}
+
+		// One hit across all three drops the loot of each
+		GameShip.Create("Boss 2", "Sloop", 0, GameTown.list[0].respawnPos, 0f, 1, 1f, 1f, 5);
+		Assert.True(GameFixture.RunUntil(() => (boss = (GameShip)GameUnit.Find("Boss 2")) != null, 2f));
+		int drops = UnityEngine.Object.FindObjectsOfType<FloatingLoot>().Length;
+		boss.AdjustHP(0.2f - boss.health);
+		Assert.Equal(drops + 3, UnityEngine.Object.FindObjectsOfType<FloatingLoot>().Length);
 	}
 
 	[Fact]
