@@ -1611,6 +1611,7 @@ public class AIShip : TNBehaviour
 						obj.target = target;
 						obj.expiration = Time.time + 20f;
 						mUnreachable.Add(obj);
+						Pathfinding.instance.RecycleQuery(q);
 					}
 					else mQuery = q;
 					hasPath = (mQuery != null);
