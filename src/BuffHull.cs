@@ -14,12 +14,10 @@ public class BuffHull : Buff
 	{
 		mBuff = Mathf.RoundToInt(strength);
 		mUnit.AdjustStat(GameTools.statHull, mBuff);
-		mUnit.AdjustStat(GameTools.statHull, mBuff / 8);
 	}
 
 	public override void OnDeactivate ()
 	{
 		mUnit.AdjustStat(GameTools.statHull, -mBuff);
-		mUnit.AdjustStat(GameTools.statHull, -mBuff / 8);
 	}
 }
