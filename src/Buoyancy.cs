@@ -159,7 +159,7 @@ public class Buoyancy : MonoBehaviour
 			}
 
 			// Air resistance / wind influence. Only works if there are buoyancy points, as it's not stable when gravity is turned on.
-			if (accountForWind)
+			if (accountForWind && points != null)
 			{
 				Vector3 dir;
 				float spd;
