@@ -96,6 +96,8 @@ public class CTF : MonoBehaviour
 				}
 
 				mActive = true;
+				mScore0 = 0;
+				mScore1 = 0;
 
 				// Disable all standard level-up functionality
 				GameZone.Set("lockTeams", true);
