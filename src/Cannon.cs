@@ -159,7 +159,7 @@ public class Cannon
 		GameWind.GetAt(unit.position, out windDir, out windSpeed, false);
 		// Velocity grows or shrinks by 10% per unit of wind speed, weighted by the dot product
 		// with the firing direction.
-		baseVelocity *= (1f + 0.1f * Vector2.Dot(dir, windDir) * windSpeed);
+		baseVelocity *= (1f + 0.1f * Vector3.Dot(dir, windDir) * windSpeed);
 
 		// Calculate the pitch
 		float pitch = CalculatePitch(baseVelocity, dist, dy);
