@@ -66,7 +66,7 @@ public class DynamicRoot : MonoBehaviour
 				Transform t = inst.GetChild(0);
 				t.parent = mine;
 			}
-			Destroy(mInst.gameObject);
+			Object.Destroy(mInst.gameObject);
 		}
 		mInst = this;
 		InvokeRepeating("PeriodicCleanup", 0.2f, 0.2f);
