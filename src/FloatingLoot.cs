@@ -317,7 +317,7 @@ public class FloatingLoot : MonoBehaviour
 				float mod = 1f + target.GetTalentStrength("Luck") * 0.01f;
 
 				for (int i = 0; i < mResources.Length; ++i)
-					mResources[i].value += Mathf.RoundToInt(mResources[i].value * mod);
+					mResources[i].value = Mathf.RoundToInt(mResources[i].value * mod);
 
 				MyPlayer.AddResources(mResources);
 				mResources = null;

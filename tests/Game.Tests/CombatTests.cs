@@ -263,6 +263,12 @@ public class CombatTests
 		me.transform.position = new Vector3(at.x, 0f, at.z);
 		Assert.True(GameFixture.RunUntil(() => !loot || !loot.gameObject.activeInHierarchy, 2f), "The loot was not picked up");
 		Assert.True(Owned() > owned, "The loot was not added");
+
+		// Resources come in their own amount, as the player has no Luck
+		int wood = MyPlayer.GetResource("wood");
+		FloatingLoot.Create(me.position, new NamedInt[] { new NamedInt("wood", 10) });
+		Assert.True(GameFixture.RunUntil(() => MyPlayer.GetResource("wood") != wood, 5f), "The resources were not picked up");
+		Assert.Equal(wood + 10, MyPlayer.GetResource("wood"));
 	}
 
 	[Fact]
