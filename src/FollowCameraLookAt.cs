@@ -34,7 +34,7 @@ public class FollowCameraLookAt : MonoBehaviour
 		if (mActive != isActive)
 		{
 			mActive = isActive;
-			root.SetActive(isActive);
+			if (root != null) root.SetActive(isActive);
 		}
 		if (!isActive) return;
 
