@@ -22,7 +22,7 @@ public class GameCamera : MonoBehaviour
 	Quaternion mRot;
 	Transform mCamTrans;
 	FOWImageEffect mFOW;
-	Vector3 mWater;
+	Vector4 mWater;
 	Renderer mWaterRen;
 	Material mWaterMat;
 	bool mSaved = false;
