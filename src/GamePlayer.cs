@@ -447,7 +447,7 @@ public class GamePlayer : TNBehaviour
 	public bool GetOption (string name, bool defaultValue = false)
 	{
 		TNet.DataNode node = netPlayer.dataNode.GetChild("Options");
-		if (node == null) return false;
+		if (node == null) return defaultValue;
 		return node.GetChild<bool>(name, defaultValue);
 	}
 
@@ -724,7 +724,7 @@ public class GamePlayer : TNBehaviour
 		{
 			GamePlayer p = list[i];
 			int id = p.factionID;
-			if (ignorePirates && id == 0) continue;
+			if (id < 0 || (ignorePirates && id == 0)) continue;
 
 			while (counts.size <= id) counts.Add(0);
 			++counts[id];
@@ -1112,7 +1112,7 @@ public class GamePlayer : TNBehaviour
 		TNet.Tools.DeleteFile(mPlayerFile);
 		Steam.DeleteFile(mPlayerFile);
 
-		mPlayerFile = mPlayerFile.Replace(TNManager.playerName, newName);
+		mPlayerFile = mPlayerFile.Substring(0, mPlayerFile.LastIndexOf('/') + 1) + newName + ".player";
 		TNManager.playerName = newName;
 		PlayerPrefs.SetString("Username", newName);
 
@@ -1652,6 +1652,7 @@ public class GamePlayer : TNBehaviour
 				node.SetChild("h2", (interfaces.size > 0 ? interfaces[0].Id.GetHashCode() : 0));
 
 				node.Write(writer, 0);
+				writer.Flush();
 				buffer = ms.ToArray();
 				writer.Close();
 
@@ -1660,6 +1661,7 @@ public class GamePlayer : TNBehaviour
 					ms = new System.IO.MemoryStream();
 					writer = new System.IO.StreamWriter(ms);
 					MyPlayer.vault.Write(writer, 0);
+					writer.Flush();
 					buffer2 = ms.ToArray();
 					writer.Close();
 				}
