@@ -134,6 +134,7 @@ public class GunnerCrew : TNBehaviour
 		// If the cannon root is missing, reestablish it
 		if (cannonRoot == null) cannonRoot = mUnit.transform.FindChild("Cannons");
 		if (cannonRoot == null) return;
+		mLastVelocity = bv;
 
 		// Work through the list of all cannons
 		for (int i = 0, imax = cannonRoot.childCount; i < imax; ++i)
