@@ -414,7 +414,7 @@ public class PlayerItem : IDataNodeSerializable, IBinarySerializable
 		if (hasRequiredMods)
 		{
 			float baseStatSum = GameConfig.GetBaseItemStatSum(type);
-			if (baseStatSum == 1f) return;
+			if (baseStatSum == 1f || stats == null) return;
 
 			int cl = GameConfig.GetItemLevel(statSum, quality, baseStatSum);
 
@@ -787,6 +787,12 @@ public class PlayerItem : IDataNodeSerializable, IBinarySerializable
 						}
 						return;
 					}
+				}
+
+				if (present)
+				{
+					System.Array.Resize(ref attachables, attachables.Length + 1);
+					attachables[attachables.Length - 1] = scriptName;
 				}
 			}
 			else if (present)
