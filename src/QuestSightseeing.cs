@@ -46,14 +46,14 @@ public class QuestSightseeing : Quest
 				{
 					List<string> list = new List<string>();
 					// The list is created and stored on the first redirect; while it is still
-					// null, every town except the source is a candidate.
+					// null, every town except the source and this one is a candidate.
 					List<string> visited = Get<List<string>>("visited");
 
 					for (int i = 0; i < GameTown.list.size; ++i)
 					{
 						string n = GameTown.list[i].name;
 
-						if (n != this.source)
+						if (n != this.source && n != town.name)
 						{
 							if (visited == null || !visited.Contains(n))
 								list.Add(n);
