@@ -211,7 +211,7 @@ public class SkillRepair : GameSkill
 		{
 			// Interrupt everything
 			NGUITools.PlaySound(GameAudio.instance.error);
-			mSkillTarget.hudText.AddLocalized("Interrupted", Color.yellow, 0f);
+			if (mSkillTarget.hudText != null) mSkillTarget.hudText.AddLocalized("Interrupted", Color.yellow, 0f);
 			CancelRepairs();
 		}
 		else if (!string.IsNullOrEmpty(mError))
@@ -352,6 +352,9 @@ public class SkillRepair : GameSkill
 								mUnit.hudText.AddLocalized("Interrupted Combat", Color.yellow, 0f);
 							}
 						}
+
+						Stop();
+						return;
 					}
 
 					GameShip shipTarget = mSkillTarget as GameShip;
