@@ -482,10 +482,14 @@ public class TeamManager : TNBehaviour
             if (region == GameZone.RegionType.Raid && GameTown.Count(0) < 2 &&
                 numPlayers >= TNManager.GetServerOption<int>("kingRequirement", 11))
             {
-                mKing = false;
                 string king = CreateDragon(GameZone.damageType);
-                GameZone.Set("boss", king);
-                tno.Send("CreatedPirateKing", Target.OthersSaved);
+
+                if (king != null)
+                {
+                    mKing = false;
+                    GameZone.Set("boss", king);
+                    tno.Send("CreatedPirateKing", Target.OthersSaved);
+                }
             }
             else if (region == GameZone.RegionType.Heroic && GameZone.challengeLevel >= 25 &&
                 numPlayers >= TNManager.GetServerOption<int>("kingRequirement", 11))
@@ -620,7 +624,8 @@ public class TeamManager : TNBehaviour
         if (GameShip.GetRandomSpawnPosition(out pos, out rot))
         {
             GameShip.Create(name, model, 0, pos, rot, GameZone.challengeLevel, hpBonus, scale * dpsBonus, 5);
+            return name;
         }
-        return name;
+        return null;
     }
 }
