@@ -16,6 +16,7 @@ public class TestShip : MonoBehaviour
 
 	void Update ()
 	{
+		if (mShip == null) return;
 		var axis = Drararix.InputManager.moveAxis;
 		mShip.moveAxis = axis;
 
