@@ -118,6 +118,7 @@ public class UIGameTooltip : MonoBehaviour
     void ShowNow(string ttIcon, Color color, string ttTitle, string ttCaption, string ttDescription, string ttCompare, bool tintIcon)
     {
 		// Subscribed each time a tooltip is shown; any press then hides it.
+		UICamera.onPress -= OnGenericPress;
 		UICamera.onPress += OnGenericPress;
 
 		if (!rect.gameObject.activeInHierarchy)
@@ -192,7 +193,7 @@ public class UIGameTooltip : MonoBehaviour
             // Fade-in is requested only when a content label exists.
             mTarget = 1f;
 
-            titleLabel.text = ttTitle;
+            if (titleLabel != null) titleLabel.text = ttTitle;
             contentLabel.overflowMethod = UILabel.Overflow.ResizeFreely;
 
             if (!string.IsNullOrEmpty(ttDescription))
