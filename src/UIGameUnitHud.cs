@@ -366,7 +366,7 @@ public class UIGameUnitHud : MonoBehaviour
                         // Builds 20 dots: round(hp * 20) in the health color and the rest in dark
                         // grey. hp 0.43 gives 9 colored and 11 grey dots; a negative hp gives all
                         // grey.
-                        int ct = Mathf.RoundToInt(hp * 20f);
+                        int ct = Mathf.Max(0, Mathf.RoundToInt(hp * 20f));
                         mSb.Length = 0;
                         mSb.Append("[");
                         mSb.Append(NGUIText.EncodeColor(c));
