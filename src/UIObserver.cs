@@ -89,6 +89,11 @@ public class UIObserver : MonoBehaviour
 			}
 			else root.SetActive(false);
 		}
+		else if (mIsVisible && label.text != mSelection)
+		{
+			label.text = mSelection;
+			envelop.Execute();
+		}
 	}
 
 	public void Refresh ()
