@@ -14,6 +14,11 @@ public class UIPlatformRestriction : MonoBehaviour
 
 	void Awake ()
 	{
-		if (!mobile) gameObject.SetActive(false);
+		bool allowed = mobile;
+		if (Application.isEditor) allowed = editor;
+		else if (Application.platform == RuntimePlatform.WindowsPlayer) allowed = windows;
+		else if (Application.platform == RuntimePlatform.OSXPlayer) allowed = osx;
+		else if (Application.platform == RuntimePlatform.LinuxPlayer) allowed = linux;
+		if (!allowed) gameObject.SetActive(false);
 	}
 }
