@@ -67,8 +67,6 @@ public class UIPlayButton : MonoBehaviour
 	{
 		if (canPlay)
 		{
-			MyPlayer.regionID = UIZoneInfo.chosenZoneID;
-			MyPlayer.Sync();
 			FastTravel();
 		}
 	}

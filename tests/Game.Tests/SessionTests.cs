@@ -110,8 +110,9 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// J6 in a zone: the fast travel window (T) refuses a pirate, a ship in combat and a pending download, each
-	/// with its message; then Play travels to a lower level zone of the faction, where the ship has its cargo slots.
+	/// J6 in a zone: the fast travel window (T) refuses a pirate and a pending download, each with its message, and
+	/// leaves the player's region as it was; a ship in combat can't press Play; then Play travels to a lower level
+	/// zone of the faction, where the ship has its cargo slots.
 	/// </summary>
 
 	[Fact]
@@ -122,18 +123,20 @@ public class SessionTests
 		ZoneData target = null;
 		foreach (ZoneData z in GameWorld.zones) if (!z.isBlocked && z.factions[1] > 0 && z.challengeLevel < GameZone.challengeLevel) target = z;
 		UILabel status = GameObject.Find("Status Bar").GetComponent<UIStatusBar>().label;
+		int region = MyPlayer.regionID;
 		Press(KeyCode.T);
 		me.ChangeFaction(0);
 		Click("Zone " + target.id);
 		Click("Play");
 		Assert.Equal(Localization.Get("FT pirate"), status.text);
 		Assert.Null(GameObject.Find("Fast Travel"));
+		Assert.Equal(region, MyPlayer.regionID);
 
 		me.ChangeFaction(1);
 		me.isInCombat = true;
 		Press(KeyCode.T);
-		Click("Play");
-		Assert.Equal(Localization.Get("FT combat"), status.text);
+		Assert.False(GameObject.Find("Play").GetComponent<UIButton>().isEnabled);
+		Press(KeyCode.T);
 
 		me.isInCombat = false;
 		GlobalManager.instance.isDownloadingFiles = true;
