@@ -25,7 +25,7 @@ public class UIPlayerSpeed : MonoBehaviour
 			else
 			{
 				var rb = ShipCameraTarget.target.rigidbody;
-				if (rb != null) mLbl.text = rb.velocity.ToString();
+				if (rb != null) mLbl.text = Mathf.RoundToInt(rb.velocity.magnitude * 10f).ToString();
 			}
 		}
 	}
