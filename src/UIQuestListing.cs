@@ -58,14 +58,14 @@ public class UIQuestListing : MonoBehaviour
 		// Picks the reward whose amount divided by its "Loot Resources" divisor (default 1) is
 		// largest: 300 over 100 gives 3 and beats 20 over 10 giving 2. If every amount is zero,
 		// mSymbol stays null and OnClick passes no rewards to the dialog.
-		int max = 0;
+		float max = 0f;
 
 		for (int i = 0, imax = rewards.children.size; i < imax; ++i)
 		{
 			DataNode dn = rewards.children[i];
 			int amount = dn.Get<int>();
 			if (amount == 0) continue;
-			int div = amount / resources.GetChild<int>(dn.name, 1);
+			float div = amount / (float)resources.GetChild<int>(dn.name, 1);
 			if (max < div)
 			{
 				max = div;
