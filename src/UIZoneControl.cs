@@ -322,7 +322,7 @@ public class UIZoneControl : MonoBehaviour
 			{
 				for (int i = 0; i < mSprites.size; ++i)
 				{
-					Destroy(mSprites[i].sprite);
+					Destroy(mSprites[i].sprite.gameObject);
 				}
 				mSprites.Clear();
 			}
@@ -347,7 +347,7 @@ public class UIZoneControl : MonoBehaviour
 				{
 					int index = mSprites.size - 1;
 					Entry ent = mSprites[index];
-					Destroy(ent.sprite);
+					Destroy(ent.sprite.gameObject);
 					mSprites.RemoveAt(index);
 				}
 
