@@ -89,7 +89,7 @@ public class UIZoneInfo : MonoBehaviour
 	{
 		if (GameWorld.isLocked) return;
 
-		if (UIEditWorldMap.stage == 1)
+		if (UIEditWorldMap.stage == 1 && zone != null)
 		{
 			zone.isBlocked = mState;
 			GameWorld.onMapChanged();
@@ -98,7 +98,7 @@ public class UIZoneInfo : MonoBehaviour
 
 	void OnClick ()
 	{
-		ShowInfo();
+		if (zone != null) ShowInfo();
 
 		if (zone == null)
 		{
