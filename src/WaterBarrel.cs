@@ -39,10 +39,11 @@ public class WaterBarrel : Projectile
 	{
 		// mArmed lets one barrel be processed only once, even if several collisions arrive before
 		// it is removed.
-		if (mArmed && source != null)
-		{
-			mArmed = false;
+		if (!mArmed) return;
+		mArmed = false;
 
+		if (source != null)
+		{
 			var rb = col.rigidbody;
 
 			if (rb != null)
