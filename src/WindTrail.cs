@@ -35,6 +35,6 @@ public class WindTrail : MonoBehaviour
 		projectedDir.Normalize();
 
 		Quaternion rot = Quaternion.LookRotation(projectedDir);
-		mTrans.localRotation = mRot * rot;
+		mTrans.localRotation = rot * mRot;
 	}
 }
