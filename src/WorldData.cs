@@ -339,6 +339,7 @@ public class WorldData : IBinarySerializable
 						int fID = i + 1;
 						var fac = new GenFaction();
 						fac.id = fID;
+						fac.influence = 8;
 						fac.zones.Add(index);
 						// Exploration starts at path node 1, skipping node 0.
 						fac.explorationIndex = 1;
