@@ -715,8 +715,8 @@ public class AIShip : TNBehaviour
 					if (unit.HasBuff<DebuffCurse>())
 						continue;
 
-					Vector3 enemyDir = unit.position;
-					Vector3 diff = enemyDir - myPos;
+					Vector3 enemyPos = unit.position;
+					Vector3 diff = enemyPos - myPos;
 					diff.y = 0f;
 					float dist = diff.magnitude;
 					if (dist < 0.01f) continue;
@@ -727,7 +727,7 @@ public class AIShip : TNBehaviour
 						if (mNextCombatPath < currentTime)
 						{
 							mNextCombatPath = currentTime + Random.Range(0.8f, 1.2f);
-							if (!MoveIfPossible(enemyDir)) continue;
+							if (!MoveIfPossible(enemyPos)) continue;
 						}
 						else
 						{
@@ -791,7 +791,7 @@ public class AIShip : TNBehaviour
 						{
 							minDistance = 6f;
 							minDistance2 = 5f;
-							maxDistance = Mathf.Max(8f - enemyDir.y * 0.5f, minDistance + 1f);
+							maxDistance = Mathf.Max(8f - enemyPos.y * 0.5f, minDistance + 1f);
 						}
 
 						// Range in which we want to stay
@@ -801,7 +801,7 @@ public class AIShip : TNBehaviour
 
 						if (mCrew.frontalAttack || overrideTargets)
 						{
-							mShip.SteerTowards(enemyDir);
+							mShip.SteerTowards(enemyPos);
 
 							if (overrideTargets && isRotated)
 							{
@@ -885,19 +885,19 @@ public class AIShip : TNBehaviour
 		{
 			mShip.SteerAndMoveTowards(node.pos);
 
-			float sqrDist = GameTools.GetFlatDistance(mShip.position, mQuery.end);
+			float dist = GameTools.GetFlatDistance(mShip.position, mQuery.end);
 
 			// Undiscovered quest units move at half speed while idle
 			if (state == State.Idle && mShip.isUndiscoveredQuestUnit) mShip.baseEnginePower *= 0.5f;
 
-			if (sqrDist < 6f)
+			if (dist < 6f)
 			{
 				if (state != State.Idle) Land();
 			}
-			else if (sqrDist > 10f) Fly();
+			else if (dist > 10f) Fly();
 
 			// If we're within a comfortable distance from the destination, prevent it from constantly resetting its path
-			if (mForcedNavigation && sqrDist < 4f) CancelNavigation();
+			if (mForcedNavigation && dist < 4f) CancelNavigation();
 		}
 		else ClearPath();
 	}
@@ -1029,7 +1029,7 @@ public class AIShip : TNBehaviour
 			if (ai && ai.followTarget == mShip) FollowTarget(null, true);
 		}
 
-		bool useFire = false;
+		bool hasWaterSkill = false;
 
 		if (useWater)
 		{
@@ -1037,7 +1037,7 @@ public class AIShip : TNBehaviour
 			{
 				if (mSkills[i] is SkillWater)
 				{
-					useFire = true;
+					hasWaterSkill = true;
 					break;
 				}
 			}
@@ -1053,7 +1053,7 @@ public class AIShip : TNBehaviour
 			// Heal any nearby target that's not at full health
 			if (s is SkillWater)
 			{
-				if (!useFire) continue;
+				if (!hasWaterSkill) continue;
 
 				float minHP = 1f;
 				GameUnit minTarget = null;
@@ -1115,7 +1115,7 @@ public class AIShip : TNBehaviour
 					if (!i1.unit || !i1.unit.isActive || !i1.unit.canBeAttacked) continue;
 
 					// Avoid fire-based skills if there is ally nearby -- we don't want to be burned
-					if (useFire && mFollowTarget && mFollowTarget.player != null && GameConfig.GetReaction(mShip, mFollowTarget) != GameConfig.Reaction.Hostile)
+					if (hasWaterSkill && mFollowTarget && mFollowTarget.player != null && GameConfig.GetReaction(mShip, mFollowTarget) != GameConfig.Reaction.Hostile)
 					{
 						if (s is SkillMortar) continue;
 						else if (s is SkillInferno) continue;
@@ -1312,14 +1312,14 @@ public class AIShip : TNBehaviour
 		}
 
 		currentTarget = null;
-		var targetDistance = 0f;
+		var targetSqrDist = 0f;
 
 		if (mShip.factionID == 0)
 		{
-			targetDistance = 25f + Mathf.Min(13, GameZone.challengeLevel) * 3.5f;
-			targetDistance *= targetDistance;
+			targetSqrDist = 25f + Mathf.Min(13, GameZone.challengeLevel) * 3.5f;
+			targetSqrDist *= targetSqrDist;
 		}
-		else targetDistance = float.MaxValue;
+		else targetSqrDist = float.MaxValue;
 
 		var alliedPower = mShip.alliedBalanceOfPower;
 		Vector3 myPos2 = mShip.position;
@@ -1332,7 +1332,7 @@ public class AIShip : TNBehaviour
 				if (c.unit == null) continue;
 				var d = c.unit.GetComponent<CapturableTown>();
 				if (d == null || !d.CanBeCapturedBy(mShip.factionID)) continue;
-				if (Vector3.SqrMagnitude(myPos2 - c.pos) > targetDistance) continue;
+				if (Vector3.SqrMagnitude(myPos2 - c.pos) > targetSqrDist) continue;
 				var reaction = GameConfig.GetReaction(mShip, c.unit);
 
 				if (reaction == GameConfig.Reaction.Hostile)
@@ -1404,7 +1404,7 @@ public class AIShip : TNBehaviour
 				Target t = knownBuildings[i];
 				if (t.unit == null) continue;
 
-				if (Vector3.SqrMagnitude(myPos2 - t.pos) > targetDistance) continue;
+				if (Vector3.SqrMagnitude(myPos2 - t.pos) > targetSqrDist) continue;
 				if (!IsReachable(t.pos)) continue;
 				var reaction = GameConfig.GetReaction(mShip, t.unit);
 				var capturable = t.unit.GetComponent<CapturableBuilding>();
@@ -1454,7 +1454,7 @@ public class AIShip : TNBehaviour
 				{
 					var t = knownHostiles[0];
 
-					if (t.unit && t.unit.isActive && GameTools.GetFlatSqrDistance(t.unit.position, mShip.position) < targetDistance &&
+					if (t.unit && t.unit.isActive && GameTools.GetFlatSqrDistance(t.unit.position, mShip.position) < targetSqrDist &&
 						t.unit.alliedBalanceOfPower - alliedPower < 5f)
 					{
 						Vector3 dest = t.unit.position;

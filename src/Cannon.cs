@@ -184,16 +184,16 @@ public class Cannon
 			mFireTime = 0f;
 		}
 
-		float devYaw = 0f, devPitch = 0f;
+		float devPitch = 0f, devYaw = 0f;
 
 		if (baseDeviation > 0f)
 		{
-			devYaw = Random.Range(-baseDeviation * 0.4f, 0f);
-			devPitch = Random.Range(-baseDeviation, baseDeviation);
+			devPitch = Random.Range(-baseDeviation * 0.4f, 0f);
+			devYaw = Random.Range(-baseDeviation, baseDeviation);
 		}
 
 		// The elevation gets an extra 0 to 40% of baseDeviation upward, and the heading spreads by
 		// up to ±baseDeviation degrees.
-		return Quaternion.LookRotation(dir) * Quaternion.Euler(-pitch + devYaw, devPitch, 0f) * (Vector3.forward * baseVelocity);
+		return Quaternion.LookRotation(dir) * Quaternion.Euler(-pitch + devPitch, devYaw, 0f) * (Vector3.forward * baseVelocity);
 	}
 }

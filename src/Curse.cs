@@ -181,11 +181,11 @@ public class Curse : TNBehaviour
 						}
 						else
 						{
-							float dist2 = Mathf.Lerp(1f, 0.1f, (dist - 10f) / 10f);
+							float damage = Mathf.Lerp(1f, 0.1f, (dist - 10f) / 10f);
 
-							if (dist2 > 0f)
+							if (damage > 0f)
 							{
-								if (dist2 < unit.health)
+								if (damage < unit.health)
 								{
 									GameChat.SendNotification(Localization.Format("Curse2", name, unit.name));
 								}
@@ -195,7 +195,7 @@ public class Curse : TNBehaviour
 									spawn = true;
 								}
 
-								unit.AdjustHP(-dist2, 0f, mSource);
+								unit.AdjustHP(-damage, 0f, mSource);
 								noTarget = false;
 							}
 						}

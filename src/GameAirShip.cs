@@ -296,10 +296,10 @@ public class GameAirShip : GameShip
 
 
 		// Forward tilt
-		float forward = SampleHeight(pos2 - dir2 * 2.25f);
+		float behind = SampleHeight(pos2 - dir2 * 2.25f);
 		float middle = SampleHeight(pos2);
-		float left = SampleHeight(pos2 + dir2 * 2.25f);
-		float tilt = left - forward;
+		float ahead = SampleHeight(pos2 + dir2 * 2.25f);
+		float tilt = ahead - behind;
 		float targetTilt = -tilt * 0.1f;
 
 		if (Mathf.Abs(targetTilt) > 0.001f)
@@ -314,7 +314,7 @@ public class GameAirShip : GameShip
 		mRb.MoveRotation(rot);
 
 		// NOTE: This code will not work if we allow free movement in Y
-		float predicted = (fwd < 0f) ? Mathf.Lerp(middle, forward, -fwd) : Mathf.Lerp(middle, left, fwd);
+		float predicted = (fwd < 0f) ? Mathf.Lerp(middle, behind, -fwd) : Mathf.Lerp(middle, ahead, fwd);
 		predicted = pos2.y - predicted;
 
 		// Accurately track the height

@@ -352,8 +352,8 @@ public class GamePlayer : TNBehaviour
 	{
 		get
 		{
-			int points, cls, pvp;
-			GameConfig.GetPointsFromXP(xp, out points, out cls, out pvp);
+			int points, baseXP, neededXP;
+			GameConfig.GetPointsFromXP(xp, out points, out baseXP, out neededXP);
 			return Mathf.Min(750, points);
 		}
 	}
@@ -366,8 +366,8 @@ public class GamePlayer : TNBehaviour
 	{ 
 		get 
 		{
-			int points, cls, pvp;
-			GameConfig.GetPointsFromXP(xp, out points, out cls, out pvp);
+			int points, baseXP, neededXP;
+			GameConfig.GetPointsFromXP(xp, out points, out baseXP, out neededXP);
 			return points;
 		} 
 	}

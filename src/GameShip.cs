@@ -1941,14 +1941,14 @@ public class GameShip : Ship
 
 	protected override void FixedUpdate ()
 	{
-		bool isInactive = isActive;
+		bool active = isActive;
 
 		Vector3 windDir;
 		float windStrength;
 
 		GameWind.GetAt(mTrans.position, out windDir, out windStrength, false);
 
-		if (isInactive)
+		if (active)
 		{
 			AdvanceTime(Time.deltaTime);
 
@@ -2002,7 +2002,7 @@ public class GameShip : Ship
 		}
 
 		// Sync the ship's numbers at a regular interval
-		if (isInactive && mNextSync < Time.time) Sync();
+		if (active && mNextSync < Time.time) Sync();
 	}
 
 	/// <summary>
@@ -3101,9 +3101,9 @@ public class GameShip : Ship
 
 			if (level == -100) level = GameZone.challengeLevel;
 			float chM = GameConfig.challengeMultiplier;
-			float lo = Mathf.Clamp01(chM - 1f);
-			float hi = Mathf.Clamp01(1f - chM);
-			level += (chM < 1f) ? -Mathf.RoundToInt(hi * 4f) : Mathf.RoundToInt(lo * 4f);
+			float above = Mathf.Clamp01(chM - 1f);
+			float below = Mathf.Clamp01(1f - chM);
+			level += (chM < 1f) ? -Mathf.RoundToInt(below * 4f) : Mathf.RoundToInt(above * 4f);
 
 			gs.AdjustBaseStat("Volley", Mathf.Min(5, level));
 
@@ -3121,7 +3121,7 @@ public class GameShip : Ship
 			// Nemesis stuff
 			gs.mAdv = GameTools.GetStat(stats, "Adversary");
 
-			if (gs.mAdv != 0 || rg.value * 0.25f < lo) gs.mKillCount = 10;
+			if (gs.mAdv != 0 || rg.value * 0.25f < above) gs.mKillCount = 10;
 			else gs.mKillCount = rg.Range(0, 7);
 
 			float support = data.GetChild("Stats", true).GetChild<float>("Support");
@@ -3134,7 +3134,7 @@ public class GameShip : Ship
 			{
 				create.AddComponent<SkillWater>();
 
-				if (support > 2f && (factionID != 0 || rt == GameZone.RegionType.Heroic || rt == GameZone.RegionType.Raid || rg.value < lo))
+				if (support > 2f && (factionID != 0 || rt == GameZone.RegionType.Heroic || rt == GameZone.RegionType.Raid || rg.value < above))
 				{
 					if (support > 3.1f || rg.value < 0.5f)
 					{
@@ -3216,7 +3216,7 @@ public class GameShip : Ship
 					gs.AdjustBaseStat("Deflect", Mathf.Min(3, level - 4));
 				}
 			}
-			else if (level > 4 && rg.value < lo)
+			else if (level > 4 && rg.value < above)
 			{
 				create.AddComponent<SkillDeflect>();
 				gs.AdjustBaseStat("Deflect", Mathf.Min(3, level - 4));

@@ -348,8 +348,8 @@ public class GunnerCrew : TNBehaviour
 		if (mShip != null)
 		{
 			// Add some jitter, it looks cool
-			Vector3 right = mUnit.transform.forward;
-			pos += right * Random.Range(-0.75f, 0.75f);
+			Vector3 forward = mUnit.transform.forward;
+			pos += forward * Random.Range(-0.75f, 0.75f);
 		}
 
 		// Enraged units recharge faster

@@ -1107,10 +1107,10 @@ static public class MyPlayer
 		get
 		{
 			// Don't allow the public talent point calculation to exceed 750
-			int tp, mxTp, floor;
+			int tp, baseXP, neededXP;
 			// Talent points are derived from XP on every read and capped at 750. SpendTalentPoints
 			// works with the uncapped tp.
-			GameConfig.GetPointsFromXP(xp, out tp, out mxTp, out floor);
+			GameConfig.GetPointsFromXP(xp, out tp, out baseXP, out neededXP);
 			return Mathf.Min(750, tp);
 		}
 	}
@@ -1155,21 +1155,21 @@ static public class MyPlayer
 	static public bool SpendTalentPoints (int count = 1)
 	{
 		// Refuses unless count is positive and tp exceeds 100 + count, so spending 5 needs at
-		// least 106. Each loop pass calls GetPointsFromXP again with one less than the mxTp it
-		// last returned. XP is then set to the final mxTp + 1, and the message shows curXP - mxTp
+		// least 106. Each loop pass calls GetPointsFromXP again with one less than the baseXP it
+		// last returned. XP is then set to the final baseXP + 1, and the message shows curXP - baseXP
 		// as the XP removed.
 		int curXP = xp;
-		int tp, mxTp, floor;
-		GameConfig.GetPointsFromXP(curXP, out tp, out mxTp, out floor);
+		int tp, baseXP, neededXP;
+		GameConfig.GetPointsFromXP(curXP, out tp, out baseXP, out neededXP);
 
 		if (count > 0 && tp > 100 + count)
 		{
 			for (int i = 0; i < count; ++i)
-				GameConfig.GetPointsFromXP(mxTp - 1, out tp, out mxTp, out floor);
+				GameConfig.GetPointsFromXP(baseXP - 1, out tp, out baseXP, out neededXP);
 
-			xp = mxTp + 1;
+			xp = baseXP + 1;
 
-			var msg = NGUIText.EncodeColor("-" + (curXP - mxTp) + " (XP)", new Color(0.2f, 0.67f, 1f));
+			var msg = NGUIText.EncodeColor("-" + (curXP - baseXP) + " (XP)", new Color(0.2f, 0.67f, 1f));
 			UIStatusBar.Show(msg);
 			return true;
 		}
@@ -2398,14 +2398,14 @@ static public class MyPlayer
 		// The vault has 120 slots named '0' to '119', and the item goes into the first slot
 		// without an item, creating missing slot nodes on the way. Only saveNeeded is set, since
 		// the vault is a node separate from the player data.
-		int inventoryMax = 120;
+		int vaultSlots = 120;
 
 		var vlt = vault;
 
 		if (vlt != null)
 		{
 			// Add inventory slots
-			for (int slot = 0; slot < inventoryMax; ++slot)
+			for (int slot = 0; slot < vaultSlots; ++slot)
 			{
 				string name = slot.ToString();
 				DataNode key = vlt.GetChild(name, true);

@@ -14,16 +14,16 @@ public class PickupItems : Attachable
 		{
 			var pos = MyPlayer.ownedShip.position;
 			var pos2d = new Vector2(pos.x, pos.z);
-			float dist = 8f * 8f;
+			float maxSqrDist = 8f * 8f;
 
 			for (int i = 0; i < FloatingLoot.list.size; ++i)
 			{
 				var item = FloatingLoot.list[i];
 				if (item == null || !item.canPickup) continue;
 
-				float dist2 = Vector2.SqrMagnitude(item.position - pos2d);
+				float sqrDist = Vector2.SqrMagnitude(item.position - pos2d);
 
-				if (dist2 < dist)
+				if (sqrDist < maxSqrDist)
 				{
 					item.PickupLoot();
 					break;

@@ -138,7 +138,7 @@ public class QuestPirate : Quest
 	{
 		// An edge point becomes a candidate only if the terrain height sampled there is below this
 		// value.
-		const float minNode = -3f; 
+		const float maxHeight = -3f; 
 		
 		// Candidates are the midpoints of the four terrain edges. With terrainSize 512 they sit at
 		// ±256 on one axis, and the other axis is randomised within ±179.2 (0.35 of the size).
@@ -159,7 +159,7 @@ public class QuestPirate : Quest
 		List<Vector3> list = new List<Vector3>();
 		float hd = ZoneCreator.terrainSize * 0.35f;
 
-		if (left.y < minNode)
+		if (left.y < maxHeight)
 		{
 			if (Pathfinding.instance.GetClosestNode(left.x, left.z).isReachable)
 			{
@@ -169,7 +169,7 @@ public class QuestPirate : Quest
 			}
 		}
 
-		if (right.y < minNode)
+		if (right.y < maxHeight)
 		{
 			if (Pathfinding.instance.GetClosestNode(right.x, right.z).isReachable)
 			{
@@ -179,7 +179,7 @@ public class QuestPirate : Quest
 			}
 		}
 
-		if (forward.y < minNode)
+		if (forward.y < maxHeight)
 		{
 			if (Pathfinding.instance.GetClosestNode(forward.x, forward.z).isReachable)
 			{
@@ -189,7 +189,7 @@ public class QuestPirate : Quest
 			}
 		}
 
-		if (back.y < minNode)
+		if (back.y < maxHeight)
 		{
 			if (Pathfinding.instance.GetClosestNode(back.x, back.z).isReachable)
 			{
@@ -202,8 +202,8 @@ public class QuestPirate : Quest
 		if (list.size == 0)
 		{
 			// Fallback when no edge qualifies: search from the map centre, passing the same
-			// minNode limit.
-			PFNode node = Pathfinding.instance.FindClosestValidNode(Vector3.zero, float.MinValue, minNode, true, true, false);
+			// maxHeight limit.
+			PFNode node = Pathfinding.instance.FindClosestValidNode(Vector3.zero, float.MinValue, maxHeight, true, true, false);
 
 			if (node == null)
 			{

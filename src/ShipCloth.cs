@@ -45,8 +45,8 @@ public class ShipCloth : MonoBehaviour
 	{
 		if (mShip != null)
 		{
-			bool mine = mShip.isGhost;
-			float val = (showDamage || mine) ? Mathf.Lerp(0.6f, 0f, mine ? 0.25f : mShip.secondaryHealth) : 0f;
+			bool ghost = mShip.isGhost;
+			float val = (showDamage || ghost) ? Mathf.Lerp(0.6f, 0f, ghost ? 0.25f : mShip.secondaryHealth) : 0f;
 
 			Color col0 = mShip.sailColor0;
 			Color col1 = mShip.sailColor1;
@@ -67,7 +67,7 @@ public class ShipCloth : MonoBehaviour
 				if (mat == null) continue;
 				mat.SetFloat("_Cutoff", val);
 
-				if (mine)
+				if (ghost)
 				{
 					mat.SetColor("_Color", Color.white);
 					mat.SetColor("_Symbol", Color.white);

@@ -27,8 +27,8 @@ public class TestShip : MonoBehaviour
 
 		if (Input.GetKeyDown(KeyCode.F))
 		{
-			SkillFireBreath ball = GetComponentInChildren<SkillFireBreath>();
-			if (ball != null) ball.Activate();
+			SkillFireBreath fireBreath = GetComponentInChildren<SkillFireBreath>();
+			if (fireBreath != null) fireBreath.Activate();
 			else Debug.Log("No fire breath skill");
 		}
 	}

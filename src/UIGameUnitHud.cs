@@ -246,13 +246,13 @@ public class UIGameUnitHud : MonoBehaviour
         }
 
         var alpha = mRect.alpha;
-        var fog = MyPlayer.hasTrueSight;
+        var trueSight = MyPlayer.hasTrueSight;
 
         if (mFollow.isVisible)
         {
             // The name may show with true sight, or when the unit is not invisible and fog
             // influence is below 0.25.
-            bool showName = fog || (!unit.HasBuff<BuffInvisibility>() && (FogEffect.GetInfluence(unit.position) < 0.25f));
+            bool showName = trueSight || (!unit.HasBuff<BuffInvisibility>() && (FogEffect.GetInfluence(unit.position) < 0.25f));
             bool isHovered = (UICamera.hoveredObject == unit.gameObject);
 
             // Visible HUD text, or hovering a unit whose name may show, keeps both timers at 3

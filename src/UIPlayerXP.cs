@@ -16,8 +16,8 @@ public class UIPlayerXP : MonoBehaviour
 	public void Refresh ()
 	{
 		int xp = MyPlayer.xp;
-		int level, minXp, maxXp;
-		GameConfig.GetPointsFromXP(xp, out level, out minXp, out maxXp);
+		int points, minXp, maxXp;
+		GameConfig.GetPointsFromXP(xp, out points, out minXp, out maxXp);
 		slider.value = (float)(xp - minXp) / (float)(maxXp - minXp);
 		GetComponent<UILabel>().text = "(XP) " + xp.ToString("N0") + " / " + maxXp.ToString("N0");
 	}

@@ -422,7 +422,7 @@ public class WorldData : IBinarySerializable
 	{
 		// Among zones where the faction is present, the lowest challenge level wins; ties keep the
 		// first zone. Returns −1 if there is none.
-		int shortestDist = 1000;
+		int lowestChallenge = 1000;
 		int homeZone = -1;
 
 		if (mZones != null)
@@ -434,9 +434,9 @@ public class WorldData : IBinarySerializable
 
 				int challenge = zone.challengeLevel;
 
-				if (challenge < shortestDist)
+				if (challenge < lowestChallenge)
 				{
-					shortestDist = challenge;
+					lowestChallenge = challenge;
 					homeZone = i;
 				}
 			}
@@ -643,7 +643,7 @@ public class WorldData : IBinarySerializable
 
 			for (int b = 0; b < factionCount; ++b)
 			{
-				int highest = int.MaxValue;
+				int nearest = int.MaxValue;
 
 				// Calculate proximity for each faction
 				for (int f = 0; f < factionCount; ++f)
@@ -653,9 +653,9 @@ public class WorldData : IBinarySerializable
 
 					if (dist == 1) zone.factions[fid] = 4;
 					else if (dist == 2) zone.factions[fid] = 2;
-					highest = Mathf.Min(highest, dist);
+					nearest = Mathf.Min(nearest, dist);
 				}
-				zone.distance[0] = (byte)highest;
+				zone.distance[0] = (byte)nearest;
 			}
 		}
 

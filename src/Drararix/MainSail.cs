@@ -27,8 +27,8 @@ public class MainSail : MonoBehaviour
 
 		// Determine flapping/non-flapping state, look for state change
 		Vector3 dir;
-		float dist;
-		GameWind.GetAt(mTrans.position, out dir, out dist, false);
+		float strength;
+		GameWind.GetAt(mTrans.position, out dir, out strength, false);
 		bool state = (mShip.moveAxis.y > 0.1f && Vector3.Dot(mShip.flatForward, dir) > 0f);
 
 		if (mState != state)
