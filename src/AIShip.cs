@@ -395,12 +395,12 @@ public class AIShip : TNBehaviour
 	void UpdateKnownLists (GameUnit updateTarget, ref Vector3 myPos)
 	{
 		float time = Time.time;
-		var a = updateTarget.sightRangeList;
-		var b = updateTarget.weaponsRangeList;
+		var inSight = updateTarget.sightRangeList;
+		var inRange = updateTarget.weaponsRangeList;
 
-		for (int i = 0; i < a.size; ++i)
+		for (int i = 0; i < inSight.size; ++i)
 		{
-			GameUnit unit = a[i];
+			GameUnit unit = inSight[i];
 			GameTown town = unit as GameTown;
 
 			if (town != null)
@@ -426,7 +426,7 @@ public class AIShip : TNBehaviour
 					GameShip ship = unit as GameShip;
 					if (!ship || !ship.isActive || !ship.canBeAttacked) continue;
 
-					if (b.Contains(ship))
+					if (inRange.Contains(ship))
 					{
 						// If this ship is currently idling and isn't part of a group
 						if (state == State.Idle && mShip == updateTarget && GameConfig.GetReaction(updateTarget, ship) != GameConfig.Reaction.Hostile)
@@ -1108,11 +1108,11 @@ public class AIShip : TNBehaviour
 			}
 			else if (s.type == GameSkill.SkillType.Combat && hostilesNearby)
 			{
-				for (int i2 = 0, imax = knownHostiles.Count; i2 < imax; ++i2)
+				for (int j = 0, imax = knownHostiles.Count; j < imax; ++j)
 				{
-					Target i1 = knownHostiles[i2];
+					Target hostile = knownHostiles[j];
 
-					if (!i1.unit || !i1.unit.isActive || !i1.unit.canBeAttacked) continue;
+					if (!hostile.unit || !hostile.unit.isActive || !hostile.unit.canBeAttacked) continue;
 
 					// Avoid fire-based skills if there is ally nearby -- we don't want to be burned
 					if (hasWaterSkill && mFollowTarget && mFollowTarget.player != null && GameConfig.GetReaction(mShip, mFollowTarget) != GameConfig.Reaction.Hostile)
@@ -1124,17 +1124,17 @@ public class AIShip : TNBehaviour
 
 					if (s is SkillFireBreath)
 					{
-						if (i1.unit is GameAirShip) continue;
+						if (hostile.unit is GameAirShip) continue;
 
 						SkillFireBreath firebreath = s as SkillFireBreath;
 						ShipFireBreath obj = firebreath.breath;
 
 						if (obj != null && obj.fireCenter != null)
 						{
-							float dist = GameTools.GetFlatDistance(i1.unit.position, obj.fireCenter.position);
+							float dist = GameTools.GetFlatDistance(hostile.unit.position, obj.fireCenter.position);
 							if (dist > obj.fireRadius * 1.5f) continue;
 							float damage = -1f;
-							GameConfig.AdjustDamage(ref damage, mShip, i1.unit, obj.damageType, false);
+							GameConfig.AdjustDamage(ref damage, mShip, hostile.unit, obj.damageType, false);
 							if (damage >= 0f) continue;
 						}
 						else continue;
@@ -1142,14 +1142,14 @@ public class AIShip : TNBehaviour
 					else if (s is TargetableSkill)
 					{
 						float damage = -1f;
-						GameConfig.AdjustDamage(ref damage, mShip, i1.unit, (s as TargetableSkill).damageType, false);
+						GameConfig.AdjustDamage(ref damage, mShip, hostile.unit, (s as TargetableSkill).damageType, false);
 						if (damage >= 0f) continue;
 					}
 
-					if (!s.IsCloseEnoughSqr(i1.sqrDist)) continue;
+					if (!s.IsCloseEnoughSqr(hostile.sqrDist)) continue;
 
 					if ((s is SkillMortar || s is SkillPoison) && HasSkill<SkillDragonBreath>()) continue;
-					if (!s.Use(i1.unit)) continue;
+					if (!s.Use(hostile.unit)) continue;
 					break;
 				}
 			}
@@ -1322,26 +1322,26 @@ public class AIShip : TNBehaviour
 		else targetSqrDist = float.MaxValue;
 
 		var alliedPower = mShip.alliedBalanceOfPower;
-		Vector3 myPos2 = mShip.position;
+		Vector3 myPos = mShip.position;
 
 		if (state == State.Idle && knownTowns.Count != 0)
 		{
 			for (int b = 0; b < knownTowns.Count; ++b)
 			{
-				var c = knownTowns[b];
-				if (c.unit == null) continue;
-				var d = c.unit.GetComponent<CapturableTown>();
-				if (d == null || !d.CanBeCapturedBy(mShip.factionID)) continue;
-				if (Vector3.SqrMagnitude(myPos2 - c.pos) > targetSqrDist) continue;
-				var reaction = GameConfig.GetReaction(mShip, c.unit);
+				var town = knownTowns[b];
+				if (town.unit == null) continue;
+				var capturable = town.unit.GetComponent<CapturableTown>();
+				if (capturable == null || !capturable.CanBeCapturedBy(mShip.factionID)) continue;
+				if (Vector3.SqrMagnitude(myPos - town.pos) > targetSqrDist) continue;
+				var reaction = GameConfig.GetReaction(mShip, town.unit);
 
 				if (reaction == GameConfig.Reaction.Hostile)
 				{
-					if (canCapture && (GameZone.challengeLevel > 8 || c.unit.alliedBalanceOfPower - alliedPower < 5f))
+					if (canCapture && (GameZone.challengeLevel > 8 || town.unit.alliedBalanceOfPower - alliedPower < 5f))
 					{
-						if (c.unit.friendsNearby)
+						if (town.unit.friendsNearby)
 						{
-							var sightList = c.unit.sightRangeList;
+							var sightList = town.unit.sightRangeList;
 
 							for (int i = 0; i < sightList.size; ++i)
 							{
@@ -1349,7 +1349,7 @@ public class AIShip : TNBehaviour
 								if (!unit || !unit.isActive) continue;
 								if (unit is GameShip) continue;
 
-								if (unit.factionID == c.unit.factionID && unit.canBeAttacked)
+								if (unit.factionID == town.unit.factionID && unit.canBeAttacked)
 								{
 									var dest = unit.position;
 
@@ -1364,32 +1364,32 @@ public class AIShip : TNBehaviour
 							if (state != State.Idle) break;
 						}
 
-						if (MoveIfPossible(c.pos))
+						if (MoveIfPossible(town.pos))
 						{
-							currentTarget = c.unit;
+							currentTarget = town.unit;
 							state = State.Capture;
 							break;
 						}
 					}
 				}
-				else if (reaction == GameConfig.Reaction.Friendly && d.control < 1f && !c.unit.friendsNearby)
+				else if (reaction == GameConfig.Reaction.Friendly && capturable.control < 1f && !town.unit.friendsNearby)
 				{
 					bool alliesNearby = false;
-					var list = c.unit.sightRangeList;
+					var list = town.unit.sightRangeList;
 
-					for (int d2 = 0, max = list.size; d2 < max; ++d2)
+					for (int j = 0, max = list.size; j < max; ++j)
 					{
-						GameUnit e = list[d2];
-						if (e && e.isActive && e.factionID == mShip.factionID)
+						GameUnit ally = list[j];
+						if (ally && ally.isActive && ally.factionID == mShip.factionID)
 						{
 							alliesNearby = true;
 							break;
 						}
 					}
 
-					if (alliesNearby && MoveIfPossible(c.pos))
+					if (alliesNearby && MoveIfPossible(town.pos))
 					{
-						currentTarget = c.unit;
+						currentTarget = town.unit;
 						state = State.Recover;
 						break;
 					}
@@ -1404,7 +1404,7 @@ public class AIShip : TNBehaviour
 				Target t = knownBuildings[i];
 				if (t.unit == null) continue;
 
-				if (Vector3.SqrMagnitude(myPos2 - t.pos) > targetSqrDist) continue;
+				if (Vector3.SqrMagnitude(myPos - t.pos) > targetSqrDist) continue;
 				if (!IsReachable(t.pos)) continue;
 				var reaction = GameConfig.GetReaction(mShip, t.unit);
 				var capturable = t.unit.GetComponent<CapturableBuilding>();

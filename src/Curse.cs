@@ -115,17 +115,17 @@ public class Curse : TNBehaviour
 
 		if (rem > 0f)
 		{
-			var tlt = mUnit.hudText;
+			var hud = mUnit.hudText;
 
-			if (tlt != null)
+			if (hud != null)
 			{
 				if (rem < 5.5f)
 				{
-					tlt.Add("** (T) " + Mathf.RoundToInt(rem) + " **", Color.red, 1f);
+					hud.Add("** (T) " + Mathf.RoundToInt(rem) + " **", Color.red, 1f);
 				}
 				else
 				{
-					tlt.Add("(T) " + Mathf.RoundToInt(rem), Color.yellow, 0f);
+					hud.Add("(T) " + Mathf.RoundToInt(rem), Color.yellow, 0f);
 				}
 			}
 		}
@@ -136,11 +136,11 @@ public class Curse : TNBehaviour
 
 			for (int i = 0; i < mUnit.weaponsRangeList.size; ++i)
 			{
-				var weap = mUnit.weaponsRangeList[i];
+				var unit = mUnit.weaponsRangeList[i];
 
-				if (GameConfig.GetReaction(mUnit, weap) != GameConfig.Reaction.Hostile)
+				if (GameConfig.GetReaction(mUnit, unit) != GameConfig.Reaction.Hostile)
 				{
-					weap.AdjustHP(-0.01f - factor * 0.06f, 0f, mSource);
+					unit.AdjustHP(-0.01f - factor * 0.06f, 0f, mSource);
 				}
 			}
 		}

@@ -32,13 +32,13 @@ public class ExplodeSandBarrel : TNBehaviour
 	void Start ()
 	{
 		Collider[] cols = Physics.OverlapSphere(mTrans.position, 1f);
-		Collider mCol = GetComponentInChildren<Collider>();
+		Collider ownCollider = GetComponentInChildren<Collider>();
 
 		foreach (Collider col in cols)
 		{
-			if (col != mCol && col.GetComponent<Terrain>() == null)
+			if (col != ownCollider && col.GetComponent<Terrain>() == null)
 			{
-				Physics.IgnoreCollision(col, mCol, true);
+				Physics.IgnoreCollision(col, ownCollider, true);
 			}
 		}
 	}

@@ -91,8 +91,8 @@ public class ExplosiveMine : TNBehaviour
 
 			if (ship != null && ship != source)
 			{
-				GameConfig.Reaction may = (source != null) ? GameConfig.GetReaction(source, ship) : GameConfig.GetReaction(factionID, ship.factionID);
-				if (may == GameConfig.Reaction.Hostile) ExplodeNow();
+				GameConfig.Reaction reaction = (source != null) ? GameConfig.GetReaction(source, ship) : GameConfig.GetReaction(factionID, ship.factionID);
+				if (reaction == GameConfig.Reaction.Hostile) ExplodeNow();
 			}
 		}
 	}

@@ -184,9 +184,9 @@ public class FloatingLoot : MonoBehaviour
 			{
 				// The real item icon is shown only if the ship has the Spyglass or Telescope buff;
 				// otherwise every drop shows the generic crate icon.
-				bool btt = (mItem != null && MyPlayer.ownedShip != null) && (MyPlayer.ownedShip.HasBuff<Spyglass>() || MyPlayer.ownedShip.HasBuff<Telescope>());
-				mTarget = UIClickableTarget.Create(transform, btt ? mItem.icon : "Item - Crates");
-				if (btt && mItem != null) mItem.icon = mTarget.icon.spriteName;
+				bool showItemIcon = (mItem != null && MyPlayer.ownedShip != null) && (MyPlayer.ownedShip.HasBuff<Spyglass>() || MyPlayer.ownedShip.HasBuff<Telescope>());
+				mTarget = UIClickableTarget.Create(transform, showItemIcon ? mItem.icon : "Item - Crates");
+				if (showItemIcon && mItem != null) mItem.icon = mTarget.icon.spriteName;
 				mTarget.MakeNotInteractable();
 			}
 		}

@@ -226,10 +226,10 @@ public class FlockChild : MonoBehaviour
 
 		for (int i = 0, imax = clips.Length; i < imax; ++i)
 		{
-			AnimationState au = animation[clips[i]];
+			AnimationState state = animation[clips[i]];
 			// Animation speed is multiplied by the school speed and the child's current speed, so
 			// faster children animate faster.
-			if (au != null) au.speed = Random.Range(flock._minAnimationSpeed, flock._maxAnimationSpeed) * flock._schoolSpeed * speed;
+			if (state != null) state.speed = Random.Range(flock._minAnimationSpeed, flock._maxAnimationSpeed) * flock._schoolSpeed * speed;
 		}
 	}
 }

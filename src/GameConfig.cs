@@ -1119,8 +1119,8 @@ public class GameConfig : TNBehaviour
     static public PlayerItem GenerateRandomPaint (RandomGenerator rand = null)
     {
         if (rand == null) rand = random;
-        PlayerItem ib = new PlayerItem();
-        ib.name = Localization.Get("Paint");
+        PlayerItem item = new PlayerItem();
+        item.name = Localization.Get("Paint");
 
         Color color;
 
@@ -1134,15 +1134,15 @@ public class GameConfig : TNBehaviour
             color = new Color(GenerateRandomTint(rand), GenerateRandomTint(rand), GenerateRandomTint(rand));
         }
 
-        ib.info = NGUIText.EncodeColor(color);
-        ib.icon = "Icon - Paint";
-        ib.type = "Paint";
-        ib.gold = Mathf.RoundToInt(GameZone.rewardMultiplier * rand.Range(75, 125));
+        item.info = NGUIText.EncodeColor(color);
+        item.icon = "Icon - Paint";
+        item.type = "Paint";
+        item.gold = Mathf.RoundToInt(GameZone.rewardMultiplier * rand.Range(75, 125));
 
         if (onGeneratePaint != null)
-            onGeneratePaint(ib);
+            onGeneratePaint(item);
 
-        return ib;
+        return item;
     }
 
     /// <summary>
@@ -3773,9 +3773,6 @@ public class GameConfig : TNBehaviour
     /// </summary>
 
     public delegate Reaction OnGetUnitFactionReaction(GameUnit unit0, GameUnit unit1);
-
-    static UIDialogWindow.Callback jk;
-    static UIDialogWindow.Callback jl;
 
     /// <summary>
     /// Get the reaction of one faction towards another.

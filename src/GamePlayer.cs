@@ -174,11 +174,11 @@ public class GamePlayer : TNBehaviour
 	}
 
 	[RFC]
-	void SetUserData (string a, string b, string c)
+	void SetUserData (string id, string user, string address)
 	{
-		steamID = a;
-		steamUser = b;
-		ipAddress = c;
+		steamID = id;
+		steamUser = user;
+		ipAddress = address;
 	}
 
 	[RFC]
@@ -495,10 +495,10 @@ public class GamePlayer : TNBehaviour
 		{
 			RandomGenerator rnd = new RandomGenerator();
 			rnd.SetSeed((uint)name.GetHashCode());
-			string pn = GameConfig.GenerateRandomName(rnd);
-			if (GameZone.challengeLevel < 13) pn = Localization.Format("Captain X", pn);
-			else pn = Localization.Format("Pirate Lord", pn);
-			return pn;
+			string captainName = GameConfig.GenerateRandomName(rnd);
+			if (GameZone.challengeLevel < 13) captainName = Localization.Format("Captain X", captainName);
+			else captainName = Localization.Format("Pirate Lord", captainName);
+			return captainName;
 		}
 	}
 
@@ -1049,9 +1049,9 @@ public class GamePlayer : TNBehaviour
 
 		if (time < 0f)
 		{
-			string pn = adversaryName;
+			string adversary = adversaryName;
 
-			if (GameUnit.Find(pn) == null)
+			if (GameUnit.Find(adversary) == null)
 			{
 				Vector3 pos;
 				float angle;
@@ -1088,7 +1088,7 @@ public class GamePlayer : TNBehaviour
 					}
 					
 					UIGameChat.AddCurrent(Localization.Get("Adversary notice"), new Color(1f, 0.3f, 0f));
-					GameShip.CreateRandom(pn, pos, angle, 0, 0, hp, dps, -TNManager.playerID);
+					GameShip.CreateRandom(adversary, pos, angle, 0, 0, hp, dps, -TNManager.playerID);
 				}
 
 				// Add 120 +- 30 minutes back
@@ -1603,11 +1603,11 @@ public class GamePlayer : TNBehaviour
 			MyPlayer.UpdateBoundItems();
 
 			byte[] buffer = null;
-			byte[] buffer2 = null;
+			byte[] vaultBuffer = null;
 
 			var interfaces = TNet.Tools.networkInterfaces;
 			int deviceHash = SystemInfo.deviceUniqueIdentifier.GetHashCode();
-			int sid = Steam.steamID.GetHashCode();
+			int steamHash = Steam.steamID.GetHashCode();
 
 			long stamp = System.DateTime.UtcNow.Ticks / 10000L;
 			node.SetChild("time", stamp);
@@ -1616,7 +1616,7 @@ public class GamePlayer : TNBehaviour
 			{
 				MyPlayer.vault.SetChild("time", stamp);
 				MyPlayer.vault.SetChild("h0", deviceHash);
-				MyPlayer.vault.SetChild("h1", sid);
+				MyPlayer.vault.SetChild("h1", steamHash);
 				MyPlayer.vault.SetChild("h2", (interfaces.size > 0 ? interfaces[0].Id.GetHashCode() : 0));
 			}
 
@@ -1626,7 +1626,7 @@ public class GamePlayer : TNBehaviour
 				System.IO.BinaryWriter writer = new System.IO.BinaryWriter(ms);
 
 				node.SetChild("h0", deviceHash);
-				node.SetChild("h1", sid);
+				node.SetChild("h1", steamHash);
 				node.SetChild("h2", (interfaces.size > 0 ? interfaces[0].Id.GetHashCode() : 0));
 
 				node.Write(writer, encoded && GameConfig.saveCompressed);
@@ -1638,7 +1638,7 @@ public class GamePlayer : TNBehaviour
 					ms = new System.IO.MemoryStream();
 					writer = new System.IO.BinaryWriter(ms);
 					MyPlayer.vault.Write(writer, encoded && GameConfig.saveCompressed);
-					buffer2 = ms.ToArray();
+					vaultBuffer = ms.ToArray();
 					writer.Close();
 				}
 			}
@@ -1648,7 +1648,7 @@ public class GamePlayer : TNBehaviour
 				System.IO.StreamWriter writer = new System.IO.StreamWriter(ms);
 
 				node.SetChild("h0", deviceHash);
-				node.SetChild("h1", sid);
+				node.SetChild("h1", steamHash);
 				node.SetChild("h2", (interfaces.size > 0 ? interfaces[0].Id.GetHashCode() : 0));
 
 				node.Write(writer, 0);
@@ -1662,7 +1662,7 @@ public class GamePlayer : TNBehaviour
 					writer = new System.IO.StreamWriter(ms);
 					MyPlayer.vault.Write(writer, 0);
 					writer.Flush();
-					buffer2 = ms.ToArray();
+					vaultBuffer = ms.ToArray();
 					writer.Close();
 				}
 			}
@@ -1673,9 +1673,9 @@ public class GamePlayer : TNBehaviour
 				{
 					TNManager.SaveFile(mPlayerFile, buffer);
 
-					if (buffer2 != null)
+					if (vaultBuffer != null)
 					{
-						TNManager.SaveFile(mVaultFile, buffer2);
+						TNManager.SaveFile(mVaultFile, vaultBuffer);
 					}
 					else
 					{
@@ -1687,13 +1687,13 @@ public class GamePlayer : TNBehaviour
 					// Save a copy in Steam's cloud storage
 					if (encoded && Steam.isActive)
 					{
-						Steam.SaveFile(mVaultFile, buffer2);
+						Steam.SaveFile(mVaultFile, vaultBuffer);
 						Steam.SaveFile(mPlayerFile, buffer);
 					}
 
 					// Save this player's data locally
 					TNet.Tools.WriteFile(TNet.Tools.GetDocumentsPath(mPlayerFile), buffer);
-					TNet.Tools.WriteFile(TNet.Tools.GetDocumentsPath(mVaultFile), buffer2);
+					TNet.Tools.WriteFile(TNet.Tools.GetDocumentsPath(mVaultFile), vaultBuffer);
 
                     // Back up save files to avoid loss of data
                     string date = System.DateTime.Now.ToString("M_d_yyyy_HH");
@@ -1702,7 +1702,7 @@ public class GamePlayer : TNBehaviour
                     {
                         TNet.Tools.WriteFile(path, buffer);
                         path = TNet.Tools.GetDocumentsPath("Backup/" + date + "/" + mVaultFile);
-                        TNet.Tools.WriteFile(path, buffer2);
+                        TNet.Tools.WriteFile(path, vaultBuffer);
                     }
 				}
 			}
@@ -1753,12 +1753,12 @@ public class GamePlayer : TNBehaviour
 			mVaultFile = "Vault/" + Steam.steamID + ".vault";
 
 			string path = TNet.Tools.GetDocumentsPath(mPlayerFile);
-			string path2 = TNet.Tools.GetDocumentsPath(mVaultFile);
+			string vaultPath = TNet.Tools.GetDocumentsPath(mVaultFile);
 
 			byte[] buffer = ChooseData(Steam.ReadFile(mPlayerFile), TNet.Tools.ReadFile(path));
-			byte[] buffer2 = ChooseData(Steam.ReadFile(mVaultFile), TNet.Tools.ReadFile(path2));
+			byte[] vaultBuffer = ChooseData(Steam.ReadFile(mVaultFile), TNet.Tools.ReadFile(vaultPath));
 
-			OnLoadFile(mVaultFile, buffer2);
+			OnLoadFile(mVaultFile, vaultBuffer);
 			OnLoadFile(mPlayerFile, buffer);
 		}
 	}
@@ -1773,7 +1773,7 @@ public class GamePlayer : TNBehaviour
 			var interfaces = TNet.Tools.networkInterfaces;
 			var deviceHash = SystemInfo.deviceUniqueIdentifier.GetHashCode();
 			var steamHash = Steam.steamID.GetHashCode();
-			var int0 = (interfaces.size > 0 ? interfaces[0].Id.GetHashCode() : 0);
+			var interfaceHash = (interfaces.size > 0 ? interfaces[0].Id.GetHashCode() : 0);
 
 			int p0 = node.GetChild<int>("h0");
 			int p1 = node.GetChild<int>("h1");
@@ -1782,13 +1782,13 @@ public class GamePlayer : TNBehaviour
 			// Special case: Many old characters don't have these fields -- store them in this character then
 			if (p0 == 0) p0 = deviceHash;
 			if (p1 == 0) p1 = steamHash;
-			if (p2 == 0) p2 = int0;
+			if (p2 == 0) p2 = interfaceHash;
 
 			// Last piece of protection against pirated copies of the game is seeing if the local data
 			// matches at least some of the character's information it was saved under.
-			if (p0 != deviceHash && p1 != steamHash && p2 != int0)
+			if (p0 != deviceHash && p1 != steamHash && p2 != interfaceHash)
 			{
-				Debug.Log("Mismatched player IDs: " + p0 + " " + p1 + " " + p2 + " vs " + deviceHash + " " + steamHash + " " + int0 + " -- " +
+				Debug.Log("Mismatched player IDs: " + p0 + " " + p1 + " " + p2 + " vs " + deviceHash + " " + steamHash + " " + interfaceHash + " -- " +
 					SystemInfo.deviceUniqueIdentifier + " " + Steam.steamID + " " + (interfaces.size > 0 ? interfaces[0].Id : "<none>"));
 
 				node = null;
@@ -1996,10 +1996,10 @@ public class GamePlayer : TNBehaviour
 			{
 				for (int b = 0, bmax = item.attachables.Length; b < bmax; ++b)
 				{
-					string prefab = item.attachables[b];
-					if (string.IsNullOrEmpty(prefab)) continue;
+					string typeName = item.attachables[b];
+					if (string.IsNullOrEmpty(typeName)) continue;
 
-					System.Type type = GlobalManager.GetType(prefab);
+					System.Type type = GlobalManager.GetType(typeName);
 
 					// If this attachable is the "BuildTown" attachable and the item isn't a quest item, make sure it doesn't attach
 					if (type == typeof(SkillBuildTown) && item.quest == null && GameZone.regionType == GameZone.RegionType.Normal && !TNManager.isAdmin)
@@ -2377,17 +2377,17 @@ public class GamePlayer : TNBehaviour
 	public int GetCounter (string name)
 	{
 		if (string.IsNullOrEmpty(name)) return 0;
-		TNet.DataNode counters = data;
-		if (counters.children.size == 0) return 0;
-		TNet.DataNode child = counters.children[0];
+		TNet.DataNode dataNode = data;
+		if (dataNode.children.size == 0) return 0;
+		TNet.DataNode counters = dataNode.children[0];
 
-		if (child.name != "Counters")
+		if (counters.name != "Counters")
 		{
-			child = counters.GetChild("Counters", true);
-			counters.children.Remove(child);
-			counters.children.Insert(0, child);
+			counters = dataNode.GetChild("Counters", true);
+			dataNode.children.Remove(counters);
+			dataNode.children.Insert(0, counters);
 		}
-		return child.GetChild<int>(name);
+		return counters.GetChild<int>(name);
 	}
 
 	/// <summary>

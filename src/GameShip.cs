@@ -3520,12 +3520,12 @@ public class GameShip : Ship
 			// Pirate stats scale with the challenge multiplier
 			if (factionID == 0)
 			{
-				float cd = GameConfig.challengeMultiplier;
+				float challengeMult = GameConfig.challengeMultiplier;
 
-				if (cd != 1f)
+				if (challengeMult != 1f)
 				{
-					float defenseMult = Mathf.Lerp(1f, cd, 0.7f);
-					float damageMult = Mathf.Lerp(1f, cd, 0.3f);
+					float defenseMult = Mathf.Lerp(1f, challengeMult, 0.7f);
+					float damageMult = Mathf.Lerp(1f, challengeMult, 0.3f);
 
 					GameTools.MultiplyStat(finalStats, GameTools.statHull, defenseMult);
 					GameTools.MultiplyStat(finalStats, GameTools.statSails, defenseMult);
@@ -3861,15 +3861,15 @@ public class GameShip : Ship
 		pos.y = 0f;
 
 		float minDist = maxDistance * maxDistance;
-		GameShip temp = null;
+		GameShip closest = null;
 
 		for (int i = 0; i < list.size; ++i)
 		{
-			GameShip fol = list[i];
+			GameShip ship = list[i];
 
-			if (fol && fol != this)
+			if (ship && ship != this)
 			{
-				Vector3 p = fol.position;
+				Vector3 p = ship.position;
 				p.y = 0f;
 
 				float sq = Vector3.SqrMagnitude(p - pos);
@@ -3877,11 +3877,11 @@ public class GameShip : Ship
 				if (sq < minDist)
 				{
 					minDist = sq;
-					temp = fol;
+					closest = ship;
 				}
 			}
 		}
-		return temp;
+		return closest;
 	}
 
 	/// <summary>
@@ -3893,27 +3893,27 @@ public class GameShip : Ship
 		pos.y = 0f;
 
 		float minDist = maxDistance * maxDistance;
-		GameShip temp = null;
+		GameShip closest = null;
 
 		for (int i = 0; i < list.size; ++i)
 		{
-			GameShip fol = list[i];
+			GameShip ship = list[i];
 
-			if (fol)
+			if (ship)
 			{
-				Vector3 p = fol.position;
+				Vector3 p = ship.position;
 				p.y = 0f;
 
 				float sq = Vector3.SqrMagnitude(p - pos);
 
-				if (sq < minDist && GameConfig.GetReaction(this, fol) == reaction)
+				if (sq < minDist && GameConfig.GetReaction(this, ship) == reaction)
 				{
 					minDist = sq;
-					temp = fol;
+					closest = ship;
 				}
 			}
 		}
-		return temp;
+		return closest;
 	}
 
 	/// <summary>

@@ -595,18 +595,18 @@ public class GlobalManager : MonoBehaviour
 		List<string> list = new List<string>();
 		for (int i = 0; i < files.Length; ++i)
 		{
-			string path2 = files[i];
-			if (path2.Contains("\\obj\\")) continue;
-			if (path2.Contains("\\Debug\\")) continue;
-			if (path2.EndsWith("Assembly-CSharp.dll")) continue;
-			if (path2.EndsWith("Assembly-CSharp-firstpass.dll")) continue;
-			if (path2.EndsWith("Assembly-UnityScript-firstpass.dll")) continue;
-			if (path2.EndsWith("Boo.Lang.dll")) continue;
-			if (path2.EndsWith("Mono.Security.dll")) continue;
-			if (path2.EndsWith("SteamworksManaged.dll")) continue;
-			if (path2.EndsWith("UnityEngine.dll")) continue;
-			if (path2.EndsWith("UnityScript.Lang.dll")) continue;
-			list.Add(path2);
+			string file = files[i];
+			if (file.Contains("\\obj\\")) continue;
+			if (file.Contains("\\Debug\\")) continue;
+			if (file.EndsWith("Assembly-CSharp.dll")) continue;
+			if (file.EndsWith("Assembly-CSharp-firstpass.dll")) continue;
+			if (file.EndsWith("Assembly-UnityScript-firstpass.dll")) continue;
+			if (file.EndsWith("Boo.Lang.dll")) continue;
+			if (file.EndsWith("Mono.Security.dll")) continue;
+			if (file.EndsWith("SteamworksManaged.dll")) continue;
+			if (file.EndsWith("UnityEngine.dll")) continue;
+			if (file.EndsWith("UnityScript.Lang.dll")) continue;
+			list.Add(file);
 		}
 		return (list.size != 0) ? list.ToArray() : null;
 	}

@@ -92,9 +92,9 @@ public class GuardTower : GameBuilding
 		if (factionID == 0)
 		{
 			// Smuggler towers should only strengthen their defense
-			float ch_i = GameConfig.challengeMultiplier;
-			hp *= Mathf.Lerp(1f, ch_i, 0.7f);
-			dps *= Mathf.Lerp(1f, ch_i, 0.3f);
+			float challengeMult = GameConfig.challengeMultiplier;
+			hp *= Mathf.Lerp(1f, challengeMult, 0.7f);
+			dps *= Mathf.Lerp(1f, challengeMult, 0.3f);
 		}
 
 		dps *= 8f;

@@ -43,9 +43,9 @@ public class Lighthouse : GameBuilding
 		// Lights are only on while the secondary health is full
 		if (mLights != null)
 		{
-			foreach (var img in mLights)
+			foreach (var lightSource in mLights)
 			{
-				img.alpha = (secondaryHealth == 1f) ? 1f : 0f;
+				lightSource.alpha = (secondaryHealth == 1f) ? 1f : 0f;
 			}
 		}
 	}

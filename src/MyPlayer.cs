@@ -2242,8 +2242,8 @@ static public class MyPlayer
 				else if (quality == 14) rest = 3600;
 				else if (quality == 13) rest = 1800;
 				Set("award" + quality, current + rest);
-				var dlt = GameConfig.GenerateRandomItem(player.level, false, quality, null, PlayerItem.DamageType.Direct);
-				player.tno.Send("OnGive", player.netPlayer, dlt, isAnonymous ? -1 : GamePlayer.me.netPlayer.id);
+				var gift = GameConfig.GenerateRandomItem(player.level, false, quality, null, PlayerItem.DamageType.Direct);
+				player.tno.Send("OnGive", player.netPlayer, gift, isAnonymous ? -1 : GamePlayer.me.netPlayer.id);
 				return true;
 			}
 			else UIGameChat.AddCurrent(Localization.Format("Player not found", targetPlayer), Color.yellow);
@@ -2279,8 +2279,8 @@ static public class MyPlayer
 					if (!player.isObserver || GameShip.Find(player) != null)
 					{
 						success = true;
-						var dlt = GameConfig.GenerateRandomItem(player.level, false, quality, null, PlayerItem.DamageType.Direct);
-						player.tno.Send("OnGive", player.netPlayer, dlt, isAnonymous ? -1 : GamePlayer.me.netPlayer.id);
+						var gift = GameConfig.GenerateRandomItem(player.level, false, quality, null, PlayerItem.DamageType.Direct);
+						player.tno.Send("OnGive", player.netPlayer, gift, isAnonymous ? -1 : GamePlayer.me.netPlayer.id);
 					}
 				}
 			}
@@ -2325,10 +2325,10 @@ static public class MyPlayer
 			if (GameShip.GetRandomSpawnPosition(out spot, out angle, true, false))
 			{
 				Set("summon" + size, current + 300 * (size + 1));
-				// The value passed as xp is half the challenge level, capped at 5: a level 14 zone
+				// The challenge passed is half the challenge level, capped at 5: a level 14 zone
 				// gives 5 and a level 6 zone gives 3.
-				int xp = Mathf.Min(GameZone.challengeLevel / 2, 5);
-				GameShip.CreateRandom(spot, angle, faction, size, xp, false, null);
+				int challenge = Mathf.Min(GameZone.challengeLevel / 2, 5);
+				GameShip.CreateRandom(spot, angle, faction, size, challenge, false, null);
 			}
 		}
 		else UIGameChat.AddCurrent(Localization.Format("Please wait", last - current), Color.yellow);
@@ -2796,9 +2796,9 @@ static public class MyPlayer
 	{
 		// Creates Counters and the named counter when missing; a missing counter starts at 0, so
 		// the first call returns 1.
-		var value = TNManager.playerDataNode.GetChild("Counters", true).GetChild(name, true);
-		int amount = value.Get<int>() + 1;
-		value.value = amount;
+		var counter = TNManager.playerDataNode.GetChild("Counters", true).GetChild(name, true);
+		int amount = counter.Get<int>() + 1;
+		counter.value = amount;
 		saveNeeded = true;
 		return amount;
 	}
@@ -2852,12 +2852,12 @@ static public class MyPlayer
 	static public void Unlock(string key)
 	{
 		var unlocks = TNManager.playerDataNode.GetChild("Unlocks", true);
-		var target = unlocks.GetChild(key, true);
-		if (target.Get<bool>(false)) return;
+		var entry = unlocks.GetChild(key, true);
+		if (entry.Get<bool>(false)) return;
 
 		if (key == "Sloop of War" || key == "Schooner") UIProTip.Hide(26, true);
 
-		target.value = true;
+		entry.value = true;
 		saveNeeded = true;
 		int unlocked = 0;
 		int locked = 0;
@@ -2947,13 +2947,13 @@ static public class MyPlayer
 		if (mNextChoice > Time.time) return false;
 		mNextChoice = Time.time + 5f;
 
-		var ship = GameConfig.GetShipData(shipType);
-		if (ship == null) { Debug.LogError("Unable to load ship data"); return false; }
+		var shipData = GameConfig.GetShipData(shipType);
+		if (shipData == null) { Debug.LogError("Unable to load ship data"); return false; }
 
-		if (ship.name == "Zeppelin") Steam.UnlockAchievement("Ship10");
+		if (shipData.name == "Zeppelin") Steam.UnlockAchievement("Ship10");
 
 		// Reset the ship
-		GamePlayer.me.SetShip(ship.name);
+		GamePlayer.me.SetShip(shipData.name);
 		GamePlayer.me.SafeRespawn();
 		saveNeeded = true;
 		return true;

@@ -343,9 +343,9 @@ public class Pathfinding : MonoBehaviour
 		startX = Mathf.Clamp(startX, 0, mCountX - 1);
 		startY = Mathf.Clamp(startY, 0, mCountY - 1);
 
-		PFNode node1 = mNodes[startX, startY];
-		ValidateNode(node1);
-		mOpen.Add(node1);
+		PFNode startNode = mNodes[startX, startY];
+		ValidateNode(startNode);
+		mOpen.Add(startNode);
 
 		for (; ; )
 		{

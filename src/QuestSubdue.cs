@@ -42,10 +42,10 @@ public class QuestSubdue : Quest
 		GameUnit.onKill -= OnKill;
 	}
 
-	void OnKill (GameUnit mUnit)
+	void OnKill (GameUnit unit)
 	{
 		// Killing the pirate fails the quest, and only on the owning client.
-		if (mTargetUnit == mUnit && tno.isMine)
+		if (mTargetUnit == unit && tno.isMine)
 		{
 			Complete(false);
 		}

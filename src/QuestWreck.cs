@@ -24,14 +24,14 @@ public class QuestWreck : Quest
 			return;
 		}
 
-		Shipwreck ship = Shipwreck.GetClosest(1000f);
+		Shipwreck wreck = Shipwreck.GetClosest(1000f);
 
-		if (ship != null && MyPlayer.ownedShip != null && MyPlayer.ownedShip.isActive)
+		if (wreck != null && MyPlayer.ownedShip != null && MyPlayer.ownedShip.isActive)
 		{
 			Vector3 pos = MyPlayer.ownedShip.position;
-			Vector2 scrap = new Vector2(pos.x, pos.z);
+			Vector2 playerPos = new Vector2(pos.x, pos.z);
 
-			if (Vector2.Distance(ship.pos2d, scrap) < 5f)
+			if (Vector2.Distance(wreck.pos2d, playerPos) < 5f)
 			{
 				Complete(true);
 				CancelInvoke("PeriodicQW");

@@ -304,11 +304,11 @@ public class QuestZPL : Quest
 						string edimas = Localization.Get("Edimas");
 						target = edimas;
 
-						float th = GameConfig.Get<float>("captainHP", 4f) * GamePlayer.me.GetDamageMultiplier("Zeppelin");
-						float td = GameConfig.Get<float>("captainDPS", 1.25f);
+						float hpMul = GameConfig.Get<float>("captainHP", 4f) * GamePlayer.me.GetDamageMultiplier("Zeppelin");
+						float dmgMul = GameConfig.Get<float>("captainDPS", 1.25f);
 
 						GameShip.Create(edimas, data, 0, best.respawnPos, best.respawnAngle,
-							Mathf.Max(12, GameZone.challengeLevel), th * 2.5f, td * 1.2f, 1);
+							Mathf.Max(12, GameZone.challengeLevel), hpMul * 2.5f, dmgMul * 1.2f, 1);
 
 						stage = 7;
 						MyPlayer.target = best;

@@ -34,12 +34,12 @@ public class RequireGraphicsLevel : MonoBehaviour
 			{
 				GameObject go = new GameObject();
 				go.name = go.GetInstanceID().ToString();
-				Transform t2 = go.transform;
-				t2.parent = t.parent;
-				t2.localPosition = t.localPosition;
-				t2.localRotation = t.localRotation;
-				t2.localScale = t.localScale;
-				t.parent = t2;
+				Transform wrapper = go.transform;
+				wrapper.parent = t.parent;
+				wrapper.localPosition = t.localPosition;
+				wrapper.localRotation = t.localRotation;
+				wrapper.localScale = t.localScale;
+				t.parent = wrapper;
 
 				RequireGraphicsLevel rgl = go.AddComponent<RequireGraphicsLevel>();
 				rgl.graphicsLevel = graphicsLevel;

@@ -138,12 +138,12 @@ public class ShipCamera : MonoBehaviour
 				}
 				else
 				{
-					Vector2 secA = Drararix.InputManager.secondaryTouch;
-					secA.x = (secA.x - Screen.width * 0.5f) / Screen.height;
-					secA.y = (secA.y - Screen.height * 0.5f) / Screen.height;
-					secA.x = Mathf.Clamp(secA.x * 2f, -1f, 1f) * range;
-					secA.y = Mathf.Clamp(secA.y * 2f, -1f, 1f) * range;
-					mOffset = Vector2.Lerp(mOffset, secA, strength);
+					Vector2 pan = Drararix.InputManager.secondaryTouch;
+					pan.x = (pan.x - Screen.width * 0.5f) / Screen.height;
+					pan.y = (pan.y - Screen.height * 0.5f) / Screen.height;
+					pan.x = Mathf.Clamp(pan.x * 2f, -1f, 1f) * range;
+					pan.y = Mathf.Clamp(pan.y * 2f, -1f, 1f) * range;
+					mOffset = Vector2.Lerp(mOffset, pan, strength);
 				}
 			}
 			else mOffset = Vector2.Lerp(mOffset, Vector2.zero, delta);

@@ -109,7 +109,7 @@ public class Shipwreck : MonoBehaviour
 
 		Vector3 pos = MyPlayer.ownedShip.position;
 		Vector2 pos2D = new Vector2(pos.x, pos.z);
-		Shipwreck kw = null;
+		Shipwreck closest = null;
 		min *= min;
 
 		for (int i = 0; i < list.size; ++i)
@@ -120,10 +120,10 @@ public class Shipwreck : MonoBehaviour
 			if (dist < min)
 			{
 				min = dist;
-				kw = other;
+				closest = other;
 			}
 		}
-		return kw;
+		return closest;
 	}
 
 	/// <summary>

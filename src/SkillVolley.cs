@@ -78,10 +78,10 @@ public abstract class SkillVolley : TargetableSkill
 	protected override Vector3 GetAimTarget (GameUnit target)
 	{
 		Vector3 pos = target.aimPosition;
-		var ga = target as GameShip;
+		var ship = target as GameShip;
 
 		// Calculate the position that the target will likely occupy when the cannonball gets there
-		if (ga) pos += ga.movementVelocity * (GameTools.GetFlatDistance(target.position, mUnit.position) / mGuns.baseVelocity);
+		if (ship) pos += ship.movementVelocity * (GameTools.GetFlatDistance(target.position, mUnit.position) / mGuns.baseVelocity);
 		return pos;
 	}
 

@@ -84,10 +84,10 @@ public class SkillWater : TargetableSkill
 	protected override Vector3 GetAimTarget (GameUnit target)
 	{
 		Vector3 pos = target.aimPosition;
-		var ga = target as GameShip;
+		var ship = target as GameShip;
 
 		// Calculate the position that the target will likely occupy when the barrel gets there
-		if (ga) pos += ga.movementVelocity * (GameTools.GetFlatDistance(target.position, mUnit.position) / 2f);
+		if (ship) pos += ship.movementVelocity * (GameTools.GetFlatDistance(target.position, mUnit.position) / 2f);
 		return pos;
 	}
 

@@ -502,8 +502,8 @@ public class TeamManager : TNBehaviour
                 {
                     mKing = false;
 
-                    int race = Mathf.Min(GameZone.challengeLevel / 2, 5);
-                    string king = GameShip.CreateRandom(pos, rot, 0, 4, race, false);
+                    int challenge = Mathf.Min(GameZone.challengeLevel / 2, 5);
+                    string king = GameShip.CreateRandom(pos, rot, 0, 4, challenge, false);
                     GameZone.Set("boss", king);
                     tno.Send("CreatedPirateKing", Target.OthersSaved);
                 }

@@ -385,11 +385,11 @@ public class UIGameChat : MonoBehaviour
 					}
 					else if (TNManager.isAdmin && cmd == "upload")
 					{
-						var b = ResourceLoader.Upload(val);
+						var bytes = ResourceLoader.Upload(val);
 
-						if (b != null)
+						if (bytes != null)
 						{
-							AddCurrent("Uploaded " + val + " (" + b.Length.ToString("N0") + " bytes)", Color.yellow);
+							AddCurrent("Uploaded " + val + " (" + bytes.Length.ToString("N0") + " bytes)", Color.yellow);
 						}
 						else AddCurrent("Unable to find " + val, Color.yellow);
 					}
@@ -458,10 +458,10 @@ public class UIGameChat : MonoBehaviour
 					}
 					else if (TNManager.isAdmin && cmd == "set")
 					{
-						string[] split2 = val.Split(new char[] { '=' }, 2);
+						string[] keyValue = val.Split(new char[] { '=' }, 2);
 
 						// If the split length is one, meaning no splitter, use that
-						if (split2.Length == 1)
+						if (keyValue.Length == 1)
 						{
 							var data = DataNode.Read(val, false);
 							if (data != null)
@@ -478,12 +478,12 @@ public class UIGameChat : MonoBehaviour
 						}
 						else
 						{
-							split2[0] = split2[0].Replace("\\", "/").Trim();
-							var data = new DataNode(split2[0], split2[1].Trim());
+							keyValue[0] = keyValue[0].Replace("\\", "/").Trim();
+							var data = new DataNode(keyValue[0], keyValue[1].Trim());
 							data.ResolveValue();
-							TNManager.serverOptions.SetHierarchy(split2[0].Trim(), data.value);
+							TNManager.serverOptions.SetHierarchy(keyValue[0].Trim(), data.value);
 							AddCurrent("Set " + data.ToString().Trim(), Color.yellow);
-							data = TNManager.serverOptions.GetChild(split2[0].Split(new char[] { '/' }, 2)[0]);
+							data = TNManager.serverOptions.GetChild(keyValue[0].Split(new char[] { '/' }, 2)[0]);
 							TNManager.SetServerOption(data);
 						}
 					}
@@ -498,9 +498,9 @@ public class UIGameChat : MonoBehaviour
 						}
 						else
 						{
-							var split3 = node.ToString().Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+							var lines = node.ToString().Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 							
-							foreach (var line in split3)
+							foreach (var line in lines)
 							{
 								// Skip nested values of the option
 								if (line.StartsWith("\t\t")) continue;

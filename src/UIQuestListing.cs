@@ -82,10 +82,10 @@ public class UIQuestListing : MonoBehaviour
 
 			if (bonusList.size > 0)
 			{
-				foreach (var mBonus in bonusList)
+				foreach (var bonus in bonusList)
 				{
 					if (sb.Length != 0) sb.Append(", ");
-					sb.Append(Localization.Get(mBonus.ToString()));
+					sb.Append(Localization.Get(bonus.ToString()));
 				}
 			}
 			bonusLabel.text = sb.ToString();
@@ -107,9 +107,9 @@ public class UIQuestListing : MonoBehaviour
 			{
 				desc += "\n";
 
-				foreach (var mbonus in bonusList)
+				foreach (var bonus in bonusList)
 				{
-					desc += "\n- [i]" + Localization.Get("Bonus") + "[/i]: " + Localization.Get(mbonus + " Info");
+					desc += "\n- [i]" + Localization.Get("Bonus") + "[/i]: " + Localization.Get(bonus + " Info");
 				}
 			}
 
@@ -129,8 +129,8 @@ public class UIQuestListing : MonoBehaviour
 		// otherwise the offer is treated as gone.
 		for (int i = 0; i < questList.size; ++i)
 		{
-			GameTown.QuestEntry ge = questList[i];
-			if (ge.data.name == mQuest.data.name)
+			GameTown.QuestEntry entry = questList[i];
+			if (entry.data.name == mQuest.data.name)
 			{
 				found = true;
 				break;

@@ -96,15 +96,15 @@ public class UIServerList : MonoBehaviour
 				// starts selected for key navigation.
 				if (trans.childCount > i)
 				{
-					UIServerListEntry ple = trans.GetChild(i).GetComponent<UIServerListEntry>();
-					ple.Set(ent);
+					UIServerListEntry row = trans.GetChild(i).GetComponent<UIServerListEntry>();
+					row.Set(ent);
 				}
 				else
 				{
 					GameObject go = NGUITools.AddChild(grid.gameObject, prefab);
-					UIServerListEntry ple = go.GetComponent<UIServerListEntry>();
-					if (i == 0) ple.GetComponent<UIKeyNavigation>().startsSelected = true;
-					ple.Set(ent);
+					UIServerListEntry row = go.GetComponent<UIServerListEntry>();
+					if (i == 0) row.GetComponent<UIKeyNavigation>().startsSelected = true;
+					row.Set(ent);
 				}
 				++i;
 			}

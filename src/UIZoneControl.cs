@@ -293,16 +293,16 @@ public class UIZoneControl : MonoBehaviour
 			int minutes = Mathf.FloorToInt(timer / 60f);
 			// For example, 125.7 s gives minutes 2 and seconds 5, shown as "2:05".
 			int seconds = Mathf.FloorToInt(timer - minutes * 60);
-			string b = minutes + ":" + (seconds < 10 ? "0" + seconds : seconds.ToString());
-			label.text = string.Format(text, Localization.Get("Fac" + GameTown.GetDominantFaction(false)), b);
+			string time = minutes + ":" + (seconds < 10 ? "0" + seconds : seconds.ToString());
+			label.text = string.Format(text, Localization.Get("Fac" + GameTown.GetDominantFaction(false)), time);
 			label.enabled = true;
 		}
 		else
 		{
 			int minutes = Mathf.FloorToInt(timer / 60f);
 			int seconds = Mathf.FloorToInt(timer - minutes * 60);
-			string b = minutes + ":" + (seconds < 10 ? "0" + seconds : seconds.ToString());
-			label.text = string.Format(Localization.Get("Contested zone"), b);
+			string time = minutes + ":" + (seconds < 10 ? "0" + seconds : seconds.ToString());
+			label.text = string.Format(Localization.Get("Contested zone"), time);
 			label.enabled = true;
 		}
 	}
@@ -363,14 +363,14 @@ public class UIZoneControl : MonoBehaviour
 			}
 
 			// Update the entries
-			for (int i = 0, imax = factions.Length, ent = 0; i < imax; ++i)
+			for (int i = 0, imax = factions.Length, spriteIndex = 0; i < imax; ++i)
 			{
 				int count = factions[i];
 				if (count == 0) continue;
 
-				// ent only advances for factions with towns, so sprite k belongs to the k-th such
+				// spriteIndex only advances for factions with towns, so sprite k belongs to the k-th such
 				// faction in ID order.
-				Entry e = mSprites[ent++];
+				Entry e = mSprites[spriteIndex++];
 
 				// Update the faction color
 				if (e.factionID != i)

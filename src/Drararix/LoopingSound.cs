@@ -116,15 +116,15 @@ public class LoopingSound : MonoBehaviour
 				}
 			}
 
-			LoopingSound aml = go.AddComponent<LoopingSound>();
-			aml.expiration = expiration;
+			LoopingSound added = go.AddComponent<LoopingSound>();
+			added.expiration = expiration;
 
-			if (!aml.Play(clip, volume))
+			if (!added.Play(clip, volume))
 			{
-				Destroy(aml);
+				Destroy(added);
 				return null;
 			}
-			return aml.source;
+			return added.source;
 		}
 		return null;
 	}
