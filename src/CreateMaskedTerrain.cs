@@ -98,7 +98,7 @@ public class CreateMaskedTerrain : MonoBehaviour
 		Vector3 offset = transform.position;
 		Vector3 size = terrain.terrainData.size;
 		int vertexWidth = terrain.terrainData.heightmapResolution;
-		float invSize = (size.x / (vertexWidth - 1f));
+		float cellSize = (size.x / (vertexWidth - 1f));
 		float roughness = TNManager.GetServerOption<float>("terrainRoughness", 1f);
 
 		//------------------
@@ -145,11 +145,11 @@ public class CreateMaskedTerrain : MonoBehaviour
 
 		for (int y = 0; y < vertexWidth; ++y)
 		{
-			float fy = offset.z + invSize * y;
+			float fy = offset.z + cellSize * y;
 
 			for (int x = 0; x < vertexWidth; ++x)
 			{
-				float fx = offset.x + invSize * x;
+				float fx = offset.x + cellSize * x;
 
 				// Mask color
 				if (rotate)
@@ -287,7 +287,7 @@ public class CreateMaskedTerrain : MonoBehaviour
 		Vector3 offset = transform.position;
 		Vector3 size = terrain.terrainData.size;
 		int vertexWidth = terrain.terrainData.heightmapResolution;
-		float invSize = (size.x / (vertexWidth - 1f));
+		float cellSize = (size.x / (vertexWidth - 1f));
 		float roughness = TNManager.GetServerOption<float>("terrainRoughness", 1f);
 
 		//------------------
@@ -333,11 +333,11 @@ public class CreateMaskedTerrain : MonoBehaviour
 
 		for (int y = 0; y < vertexWidth; ++y)
 		{
-			float fy = offset.z + invSize * y;
+			float fy = offset.z + cellSize * y;
 
 			for (int x = 0; x < vertexWidth; ++x)
 			{
-				float fx = offset.x + invSize * x;
+				float fx = offset.x + cellSize * x;
 
 				// Mask color
 				if (rotate)

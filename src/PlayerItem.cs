@@ -265,7 +265,7 @@ public class PlayerItem : IDataNodeSerializable, IBinarySerializable
 			if (stats != null && hasRequiredMods)
 			{
 				int val = int.MinValue;
-				string sub = null;
+				string bestStat = null;
 
 				for (int i = 0, imax = stats.Length; i < imax; ++i)
 				{
@@ -275,10 +275,10 @@ public class PlayerItem : IDataNodeSerializable, IBinarySerializable
 					if (s.value > val)
 					{
 						val = s.value.revealed;
-						sub = s.name;
+						bestStat = s.name;
 					}
 				}
-				return sub;
+				return bestStat;
 			}
 			return null;
 		}

@@ -234,7 +234,7 @@ public class QuestPirate : Quest
 		int chal;
 		// ChooseRandomShip returns the ship type and outputs its challenge through chal. Create
 		// then receives these along with the HP, damage and boss values.
-		string pirate = GameShip.ChooseRandomShip(shipName, extraChallenge, boss, out chal, false);
-		GameShip.Create(shipName, pirate, (int)GameFaction.Crew, pos, angle, chal, hp, damage, boss);
+		string shipType = GameShip.ChooseRandomShip(shipName, extraChallenge, boss, out chal, false);
+		GameShip.Create(shipName, shipType, (int)GameFaction.Crew, pos, angle, chal, hp, damage, boss);
 	}
 }

@@ -180,11 +180,11 @@ public class SkillRepair : GameSkill
 
 			if (MyPlayer.ship == mUnit && UICamera.currentScheme == UICamera.ControlScheme.Controller)
 			{
-				int showHint = PlayerPrefs.GetInt("Fire Hint", 0);
+				int hintCount = PlayerPrefs.GetInt("Fire Hint", 0);
 
-				if (showHint < 30)
+				if (hintCount < 30)
 				{
-					PlayerPrefs.SetInt("Fire Hint", ++showHint);
+					PlayerPrefs.SetInt("Fire Hint", ++hintCount);
 					UIStatusBar.ShowLocalized("Ctrl Aim", 3f);
 				}
 			}

@@ -139,7 +139,7 @@ public class SkillWater : TargetableSkill
 	}
 
 	[RFC]
-	protected void OnWater2 (Vector3 pos, Vector3 vel, Vector3 angVel, float pitch, float strength, bool enlarged, bool healOverTIme)
+	protected void OnWater2 (Vector3 pos, Vector3 vel, Vector3 angVel, float pitch, float strength, bool enlarged, bool healOverTime)
 	{
 		// Play the sound
 		GameTools.PlaySound(GameAudio.instance.mortarFire, 1f, pitch, pos, false, 128);
@@ -156,7 +156,7 @@ public class SkillWater : TargetableSkill
 		wb.source = mUnit;
 		wb.baseDamage = strength;
 		wb.enlarged = enlarged;
-		wb.healOverTime = healOverTIme;
+		wb.healOverTime = healOverTime;
 		wb.IgnoreCollision(barrel.GetComponentInChildren<Collider>(), mUnit.colliders);
 	}
 }

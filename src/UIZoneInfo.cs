@@ -23,7 +23,7 @@ public class UIZoneInfo : MonoBehaviour
 	/// The blocked value set by the last press; OnDragOver copies it to each zone dragged over, so
 	/// one drag paints a uniform state.
 	/// </summary>
-	static bool mState = false;
+	static bool mPaintBlocked = false;
 
 	// Selection variables
 	static public int chosenFaction = -1;
@@ -80,7 +80,7 @@ public class UIZoneInfo : MonoBehaviour
 		if (isPressed && zone != null && UIEditWorldMap.stage == 1 && !GameWorld.isLocked)
 		{
 			zone.isBlocked = !zone.isBlocked;
-			mState = zone.isBlocked;
+			mPaintBlocked = zone.isBlocked;
 			GameWorld.onMapChanged();
 		}
 	}
@@ -91,7 +91,7 @@ public class UIZoneInfo : MonoBehaviour
 
 		if (UIEditWorldMap.stage == 1 && zone != null)
 		{
-			zone.isBlocked = mState;
+			zone.isBlocked = mPaintBlocked;
 			GameWorld.onMapChanged();
 		}
 	}
@@ -171,12 +171,12 @@ public class UIZoneInfo : MonoBehaviour
 					}
 					else
 					{
-						bool stop = false;
+						bool foundFree = false;
 						int faction = 1;
 
 						// Finds the lowest faction index from 1 that is absent from every zone.
 						// For example, if 1 and 2 are in use and 3 is not, it stops at 3; if every
-						// index is in use, stop stays false and the error sound plays.
+						// index is in use, foundFree stays false and the error sound plays.
 						while (faction < GameConfig.factions.children.size)
 						{
 							bool found = false;
@@ -193,12 +193,12 @@ public class UIZoneInfo : MonoBehaviour
 
 							if (!found)
 							{
-								stop = true;
+								foundFree = true;
 								break;
 							}
 						}
 
-						if (stop)
+						if (foundFree)
 						{
 							zone.factions[faction] = 8;
 							zone.factions[0] = 0;

@@ -247,16 +247,16 @@ public class WorldData : IBinarySerializable
 		}
 
 		// Make at least the center 9 zones unblocked
-		int uoffset = halfSize + halfSize * size;
-		zones[uoffset].isBlocked = false;
-		zones[uoffset - 1].isBlocked = false;
-		zones[uoffset - 2].isBlocked = false;
-		zones[uoffset + 1].isBlocked = false;
-		zones[uoffset + 2].isBlocked = false;
-		zones[uoffset - size].isBlocked = false;
-		zones[uoffset + size].isBlocked = false;
-		zones[uoffset - size - size].isBlocked = false;
-		zones[uoffset + size + size].isBlocked = false;
+		int center = halfSize + halfSize * size;
+		zones[center].isBlocked = false;
+		zones[center - 1].isBlocked = false;
+		zones[center - 2].isBlocked = false;
+		zones[center + 1].isBlocked = false;
+		zones[center + 2].isBlocked = false;
+		zones[center - size].isBlocked = false;
+		zones[center + size].isBlocked = false;
+		zones[center - size - size].isBlocked = false;
+		zones[center + size + size].isBlocked = false;
 
 		// Tell A* where the zones are
 		bool[,] grid = new bool[mSize, mSize];
@@ -290,7 +290,7 @@ public class WorldData : IBinarySerializable
 				// Draws and removes a random region, so each faction slot i + 1 gets a different
 				// region.
 				int listIdx = (int)(random.GenerateUint() % keys.size);
-				int row = keys[listIdx];
+				int region = keys[listIdx];
 				keys.RemoveAt(listIdx);
 
 				// Try to pick a location in the map. Fails if it isn't reachable.
@@ -298,13 +298,13 @@ public class WorldData : IBinarySerializable
 				{
 					int x, y;
 
-					if (row == 0) { x = random.Range(0, a-1); y = random.Range(0, a-1); }
-					else if (row == 1) { x = random.Range(a, b); y = random.Range(0, a-1); }
-					else if (row == 2) { x = random.Range(b+1, max); y = random.Range(0, a-1); }
-					else if (row == 3) { x = random.Range(0, a-1); y = random.Range(a, b); }
-					else if (row == 4) { x = random.Range(b+1, max); y = random.Range(a, b); }
-					else if (row == 5) { x = random.Range(0, a-1); y = random.Range(b+1, max); }
-					else if (row == 6) { x = random.Range(a, b); y = random.Range(b+1, max); }
+					if (region == 0) { x = random.Range(0, a-1); y = random.Range(0, a-1); }
+					else if (region == 1) { x = random.Range(a, b); y = random.Range(0, a-1); }
+					else if (region == 2) { x = random.Range(b+1, max); y = random.Range(0, a-1); }
+					else if (region == 3) { x = random.Range(0, a-1); y = random.Range(a, b); }
+					else if (region == 4) { x = random.Range(b+1, max); y = random.Range(a, b); }
+					else if (region == 5) { x = random.Range(0, a-1); y = random.Range(b+1, max); }
+					else if (region == 6) { x = random.Range(a, b); y = random.Range(b+1, max); }
 					else { x = random.Range(b+1, max); y = random.Range(b+1, max); }
 
 					// Special rules
@@ -312,14 +312,14 @@ public class WorldData : IBinarySerializable
 					bool rightQuay = false;
 
 					// Left quay must not be blocked
-					if (!quayCheckLeft && row == 1)
+					if (!quayCheckLeft && region == 1)
 					{
 						leftQuay = true;
 						y = 0;
 					}
 
 					// Right quay must not be blocked
-					if (!quayCheckRight && row == 6)
+					if (!quayCheckRight && region == 6)
 					{
 						rightQuay = true;
 						y = size - 1;
@@ -835,7 +835,7 @@ public class WorldData : IBinarySerializable
 	/// Expand the faction into a zone adjacent to its territory. Returns 'false' if it can no longer expand.
 	/// </summary>
 
-	bool AdvanceFaction (GenZone[] zones, List<GenFaction> points, RandomGenerator random, GenFaction f)
+	bool AdvanceFaction (GenZone[] zones, List<GenFaction> factions, RandomGenerator random, GenFaction f)
 	{
 		// A random starting zone and direction, then a cyclic scan of every owned zone and all
 		// four directions, so every possibility is tried before giving up. Contested zones never
@@ -847,19 +847,19 @@ public class WorldData : IBinarySerializable
 		{
 			int idx = NGUIMath.RepeatIndex(b + startIndex, f.zones.size);
 			idx = f.zones[idx];
-			GenZone best = zones[idx];
-			if (best.isContested) continue;
+			GenZone owned = zones[idx];
+			if (owned.isContested) continue;
 
 			for (int i = 0; i < 4; ++i)
 			{
-				int z = NGUIMath.RepeatIndex(dirIndex + i, 4);
+				int dir = NGUIMath.RepeatIndex(dirIndex + i, 4);
 
-				int x = best.x;
-				int y = best.y;
+				int x = owned.x;
+				int y = owned.y;
 
-				if (z == 0) --x;
-				else if (z == 1) ++x;
-				else if (z == 2) --y;
+				if (dir == 0) --x;
+				else if (dir == 1) ++x;
+				else if (dir == 2) --y;
 				else ++y;
 
 				// Clamping sends an off-edge step back onto an edge zone the faction already owns,
