@@ -438,13 +438,13 @@ public class AIShip : TNBehaviour
 							{
 								if (itsTier > myTier)
 								{
-									if (((Component)ship).GetComponent<AIShip>().followTarget == null) FollowTarget(ship, true);
+									if (ship.GetComponent<AIShip>().followTarget == null) FollowTarget(ship, true);
 								}
 								else
 								{
 									var cs = GameConfig.challengeScale;
 
-									if (cs > 0.5f && ship.killCount > mShip.killCount + Mathf.Lerp(6f, 2f, cs) && ((Component)ship).GetComponent<AIShip>().followTarget == null)
+									if (cs > 0.5f && ship.killCount > mShip.killCount + Mathf.Lerp(6f, 2f, cs) && ship.GetComponent<AIShip>().followTarget == null)
 									{
 										FollowTarget(ship, true);
 									}

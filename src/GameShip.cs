@@ -2300,7 +2300,7 @@ public class GameShip : Ship
 		{
 			DamageNearbyShips(position);
 			DisableObjectsOnExplosion();
-			var explosion = (GameObject)DynamicRoot.Create(explosionPrefab, mTrans.position, Quaternion.LookRotation(flatForward), false);
+			var explosion = DynamicRoot.Create(explosionPrefab, mTrans.position, Quaternion.LookRotation(flatForward), false);
 			Destroy(explosion, 4f);
 		}
 		else DisableObjectsOnExplosion();
@@ -2724,7 +2724,7 @@ public class GameShip : Ship
 	/// Spawn a ship owned by the specified player.
 	/// </summary>
 
-	[RCC((byte)12)] static protected GameObject OnCreateShipOld (GameObject go, Vector3 pos, float angle)
+	[RCC(12)] static protected GameObject OnCreateShipOld (GameObject go, Vector3 pos, float angle)
 	{
 		return OnCreateShip(go, pos, angle, GamePlayer.Find(TNManager.objectOwnerID).factionID);
 	}
@@ -2733,7 +2733,7 @@ public class GameShip : Ship
 	/// Spawn a ship owned by the specified player.
 	/// </summary>
 
-	[RCC((byte)22)] static protected GameObject OnCreateShip (GameObject go, Vector3 pos, float angle, int factionID)
+	[RCC(22)] static protected GameObject OnCreateShip (GameObject go, Vector3 pos, float angle, int factionID)
 	{
 		var create = (GameObject)MonoBehaviour.Instantiate(go, pos, Quaternion.Euler(0f, angle, 0f));
 
@@ -3011,7 +3011,7 @@ public class GameShip : Ship
 	/// RCC to respawn a ship NPC for everyone other than the server.
 	/// </summary>
 
-	[RCC((byte)9)] static GameObject OnCreateOldNPC (GameObject go, string name, int factionID, Vector3 pos, float angle, System.Collections.Generic.List<NamedInt> stats, int level)
+	[RCC(9)] static GameObject OnCreateOldNPC (GameObject go, string name, int factionID, Vector3 pos, float angle, System.Collections.Generic.List<NamedInt> stats, int level)
 	{
 		return OnCreateNPC(go, name, factionID, pos, angle, stats, level, 1f, 1f);
 	}
@@ -3051,7 +3051,7 @@ public class GameShip : Ship
 	/// RCC to respawn a ship NPC for everyone other than the server.
 	/// </summary>
 
-	[RCC((byte)29)] static GameObject OnCreateNPC (GameObject go, string name, int factionID, Vector3 pos, float angle, System.Collections.Generic.List<NamedInt> stats, int level, float hp, float damage)
+	[RCC(29)] static GameObject OnCreateNPC (GameObject go, string name, int factionID, Vector3 pos, float angle, System.Collections.Generic.List<NamedInt> stats, int level, float hp, float damage)
 	{
 		DataNode data = GameConfig.GetShipData(go);
 
@@ -3264,7 +3264,7 @@ public class GameShip : Ship
 			{
 				float val = child.Get<float>(1f);
 				val = Mathf.Clamp(val, 0.8f, 1.2f);
-				originalStat = Mathf.RoundToInt((float)val * originalStat);
+				originalStat = Mathf.RoundToInt(val * originalStat);
 			}
 		}
 

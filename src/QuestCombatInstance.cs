@@ -29,9 +29,9 @@ public class QuestCombatInstance : Quest
 
 	void OnKill (GameUnit unit)
 	{
-		if (MyPlayer.ownedShip == mUnit && unit.factionID == (int)GameFaction.Crew)
+		if (MyPlayer.ownedShip == mUnit && unit.factionID == GameFaction.Crew)
 		{
-			if (GameShip.CountFaction((int)GameFaction.Crew) == 0 && GameTown.Count((int)GameFaction.Crew) == 0)
+			if (GameShip.CountFaction(GameFaction.Crew) == 0 && GameTown.Count(GameFaction.Crew) == 0)
 				Complete(true);
 		}
 	}

@@ -124,7 +124,7 @@ public class QuestPirate : Quest
 			GameShip ship = GameShip.list[i];
 			// Only Crew-faction ships count, so a ship of another faction with the same name is
 			// skipped; the first match wins.
-			if (ship.factionID != (int)GameFaction.Crew) continue;
+			if (ship.factionID != GameFaction.Crew) continue;
 			if (ship.name == name) return ship;
 		}
 		return null;
@@ -235,6 +235,6 @@ public class QuestPirate : Quest
 		// ChooseRandomShip returns the ship type and outputs its challenge through chal. Create
 		// then receives these along with the HP, damage and boss values.
 		string shipType = GameShip.ChooseRandomShip(shipName, extraChallenge, boss, out chal, false);
-		GameShip.Create(shipName, shipType, (int)GameFaction.Crew, pos, angle, chal, hp, damage, boss);
+		GameShip.Create(shipName, shipType, GameFaction.Crew, pos, angle, chal, hp, damage, boss);
 	}
 }

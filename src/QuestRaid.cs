@@ -36,7 +36,7 @@ public class QuestRaid : Quest
 		// A kill made while TeamManager.pirateRaidInProgress is set never completes the quest.
 		if (!TeamManager.pirateRaidInProgress)
 		{
-			if (unit.factionID == (int)GameFaction.Crew)
+			if (unit.factionID == GameFaction.Crew)
 			{
 				if (GameShip.CountFaction(GameFaction.Crew) == 0)
 				{
