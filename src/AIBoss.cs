@@ -133,16 +133,12 @@ public class AIBoss : TNBehaviour
 		if (mUnit.bossTier > 4 && dragonAdds)
 		{
 			int tier = 4;
-			float base0 = 1f;
 
 			string[] dragonNames = new string[] { "Crimdrac", "Yshazithar", "Fraezulenath", "Sharazzi" };
 			string[] dragonTypes = new string[] { "Dragon01", "Dragon02", "Dragon03", "Dragon04" };
 
-			float hpMul = 1f;
-			float dmgMul = 1f;
-
-			hpMul = 4f * GameConfig.Get<float>("captainHP", 4f);
-			dmgMul = 0.5f * GameConfig.Get<float>("captainDPS", 1.25f);
+			float hpMul = 4f * GameConfig.Get<float>("captainHP", 4f);
+			float dmgMul = 0.5f * GameConfig.Get<float>("captainDPS", 1.25f);
 
 			int index = GameConfig.random.Range(dragonNames.Length);
 
@@ -155,7 +151,7 @@ public class AIBoss : TNBehaviour
 					pos, dir,
 					GameZone.challengeLevel,
 					hpMul,
-					base0 * dmgMul,
+					dmgMul,
 					tier);
 			}
 		}

@@ -39,8 +39,7 @@ public class BuffDef1 : Buff
 	{
 		if (target && target is GameShip && target.isActive && GameConfig.GetReaction(target, mUnit) != GameConfig.Reaction.Hostile)
 		{
-			BuffHull bd = target.GetBuff<BuffHull>(true);
-			bd.Refresh(strength, 3f, sourceUnit);
+			target.GetBuff<BuffHull>(true).Refresh(strength, 3f, sourceUnit);
 		}
 	}
 }

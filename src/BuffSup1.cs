@@ -39,8 +39,7 @@ public class BuffSup1 : Buff
 	{
 		if (target && target is GameShip && target.isActive && GameConfig.GetReaction(target, mUnit) != GameConfig.Reaction.Hostile)
 		{
-			var bd = target.GetBuff<BuffUtility>(true);
-			bd.Refresh(strength, 3f, sourceUnit);
+			target.GetBuff<BuffUtility>(true).Refresh(strength, 3f, sourceUnit);
 		}
 	}
 }

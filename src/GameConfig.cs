@@ -764,7 +764,7 @@ public class GameConfig : TNBehaviour
 
     static public int GetResourcePrice (string resName)
     {
-        int val = 250;
+        int val;
         if (!mResourcePrices.TryGetValue(resName, out val)) val = 250;
         return val;
     }
@@ -2310,8 +2310,7 @@ public class GameConfig : TNBehaviour
                 if (rand.value < 0.5f)
                 {
                     item.AddStat(GameTools.specDefense, 1);
-                    bool positiveMinus = rand.value < 0.5f;
-                    item.AddStat(positiveMinus ? GameTools.specOffense : GameTools.specSupport, -1);
+                    item.AddStat(rand.value < 0.5f ? GameTools.specOffense : GameTools.specSupport, -1);
 
                     int add = (item.quality > (int)PlayerItem.Quality.Legendary && rand.value < 0.1f) ? 2 : 1;
                     if (rand.value < 0.5f) item.AddStat(typeof(SkillHaste).ToString(), add);

@@ -911,9 +911,7 @@ public class GamePlayer : TNBehaviour
 					StartCoroutine("FlipTown");
 				}
 
-				int tut = MyPlayer.Get<int>("tutorial1");
-
-				if (tut == 0)
+				if (MyPlayer.Get<int>("tutorial1") == 0)
 				{
 					StartCoroutine("InstanceOffer");
 				}
@@ -1029,7 +1027,7 @@ public class GamePlayer : TNBehaviour
 			yield return new WaitForSeconds(5f);
 		}
 
-		QuestTutorial1 quest = MyPlayer.ownedShip.gameObject.AddMissingComponent<QuestTutorial1>();
+		MyPlayer.ownedShip.gameObject.AddMissingComponent<QuestTutorial1>();
 
 		// Refresh the quest log
 		if (UIQuestLog.instance != null)

@@ -3582,8 +3582,7 @@ public class GameShip : Ship
 
 			if (reef || GameTools.SampleHeight(position) > -1f)
 			{
-				float reverse = (reef && Vector3.Dot(flatForward, collisionDirection) > 0f) ? -1f : 0.3f;
-				baseEnginePower = reverse;
+				baseEnginePower = (reef && Vector3.Dot(flatForward, collisionDirection) > 0f) ? -1f : 0.3f;
 			}
 			else
 			{

@@ -99,7 +99,7 @@ public class GunnerCrew : TNBehaviour
 	/// </summary>
 
 	public float baseCrit { get { return mUnit.critChance; } }
-	public float baseDeviation { get { int acc = mUnit.GetStat(GameTools.statAccuracy); return GameTools.GetDeviationAngle(acc); } }
+	public float baseDeviation { get { return GameTools.GetDeviationAngle(mUnit.GetStat(GameTools.statAccuracy)); } }
 
 	/// <summary>
 	/// Base velocity of the projectiles launched.

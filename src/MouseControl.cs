@@ -45,9 +45,7 @@ public class MouseControl : MonoBehaviour
 
 					if (ms != null && ms is GameAirShip)
 					{
-						GameAirShip ga = ms as GameAirShip;
-						float h = ga.position.y;
-						mPlane = new Plane(Vector3.up, -h);
+						mPlane = new Plane(Vector3.up, -ms.position.y);
 					}
 					else mPlane = new Plane(Vector3.up, 0f);
 

@@ -272,8 +272,7 @@ static public class MyPlayer
 	{
 		get
 		{
-			var playerLevel = level;
-			playerLevel = Mathf.Min(averageItemLevel + 1, level);
+			var playerLevel = Mathf.Min(averageItemLevel + 1, level);
 			return Mathf.Min(playerLevel, GameConfig.maximumChallengeLevel);
 		}
 	}
@@ -581,8 +580,7 @@ static public class MyPlayer
 		{
 			// Multiplies the reputation factor by the diplomacy factor. For a rank 3 faction
 			// (0.97) and a diplomacy factor of 0.9, prices are scaled by 0.873.
-			var adjustRep = GetRepPriceAdjustment(faction);
-			return adjustRep * GetDiplomacyEffect();
+			return GetRepPriceAdjustment(faction) * GetDiplomacyEffect();
 		}
 		return 1f;
 	}

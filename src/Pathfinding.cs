@@ -887,8 +887,7 @@ public class Pathfinding : MonoBehaviour
 	{
 		int dx = Mathf.Abs(sx - fx);
 		int dy = Mathf.Abs(sy - fy);
-		int h = 0;
-		h = (dx > dy) ? (14 * dy + 10 * (dx - dy)) : (14 * dx + 10 * (dy - dx));
+		int h = (dx > dy) ? (14 * dy + 10 * (dx - dy)) : (14 * dx + 10 * (dy - dx));
 		return h << 1;
 	}
 

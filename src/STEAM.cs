@@ -74,8 +74,7 @@ public class Steam : MonoBehaviour
 
 	static internal byte[] ReadFile (string filename)
 	{
-		byte[] data = null;
-		return data;
+		return null;
 	}
 
 	static internal void DeleteFile (string filename) { }

@@ -98,9 +98,7 @@ public class ShipFireBreath : TNBehaviour
 
 			units.Add(unit);
 
-			var deb = unit.AddAoE(damageType);
-
-			deb.Refresh(mStrength, 2f, mUnit);
+			unit.AddAoE(damageType).Refresh(mStrength, 2f, mUnit);
 		}
 
 		// Stop the fire once it expires

@@ -104,8 +104,7 @@ public class ShipPennant : ShipSail
 
 		if (!string.IsNullOrEmpty(name) && mPennants.TryGetValue(name, out tex))
 		{
-			string file = "Pennants/" + name;
-			ResourceLoader.LoadTexture(file, true, tex.wrapMode, tex);
+			ResourceLoader.LoadTexture("Pennants/" + name, true, tex.wrapMode, tex);
 		}
 	}
 }

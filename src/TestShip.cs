@@ -17,8 +17,7 @@ public class TestShip : MonoBehaviour
 	void Update ()
 	{
 		if (mShip == null) return;
-		var axis = Drararix.InputManager.moveAxis;
-		mShip.moveAxis = axis;
+		mShip.moveAxis = Drararix.InputManager.moveAxis;
 
 		if (mAir != null && Input.GetKeyDown(KeyCode.Space))
 		{

@@ -98,8 +98,7 @@ public class ThrusterEmitter : MonoBehaviour
 
             if (lightSource != null)
             {
-                Color col3 = Color.Lerp(Color.Lerp(primaryColor, secondaryColor, 0.5f), Color.white, 0.35f);
-                lightSource.color = col3;
+                lightSource.color = Color.Lerp(Color.Lerp(primaryColor, secondaryColor, 0.5f), Color.white, 0.35f);
             }
 
             // Re-enable particle color systems

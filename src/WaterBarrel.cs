@@ -55,8 +55,7 @@ public class WaterBarrel : Projectile
 					mArmed = false;
 					mIgnore = unit;
 
-					float damage = baseDamage;
-					Heal(unit, damage);
+					Heal(unit, baseDamage);
 				}
 			}
 		}
@@ -125,8 +124,7 @@ public class WaterBarrel : Projectile
 					// centre 3.25 away: dist 1.75, range 3.5, alpha 0.5, then Lerp(0.5, 0.25, 0.5)
 					// gives 0.375 of baseDamage. Alpha never drops below 0.2, which gives 0.12.
 					float alpha = Mathf.Max(0.2f, (range > 0f ? (1f - Mathf.Clamp01(dist / range)) : 1f));
-					alpha = baseDamage * Mathf.Lerp(alpha, alpha*alpha, 0.5f);
-					Heal(unit, alpha);
+					Heal(unit, baseDamage * Mathf.Lerp(alpha, alpha*alpha, 0.5f));
 				}
 			}
 		}
