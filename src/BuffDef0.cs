@@ -51,7 +51,7 @@ public class BuffDef0 : Buff
 	{
 		int spec = (mUnit.player != null) ? mUnit.player.Get<int>("spec") : -1;
 
-		if (!mResists && spec == 0)
+		if (!mResists && spec == (int)PlayerClass.Spec.Defense)
 		{
 			mResists = true;
 			mUnit.AdjustStat(GameTools.statResHeat, resistBonus);
@@ -59,7 +59,7 @@ public class BuffDef0 : Buff
 			mUnit.AdjustStat(GameTools.statResAcid, resistBonus);
 			mUnit.AdjustStat(GameTools.statResEle, resistBonus);
 		}
-		else if (mResists && spec != 0)
+		else if (mResists && spec != (int)PlayerClass.Spec.Defense)
 		{
 			mResists = false;
 			mUnit.AdjustStat(GameTools.statResHeat, -resistBonus);
@@ -73,7 +73,7 @@ public class BuffDef0 : Buff
 		float factor = 1f - mUnit.health;
 		factor = Mathf.Lerp(factor, factor * factor, 0.5f);
 
-		bonus = (spec == 0) ? Mathf.RoundToInt(Mathf.Lerp(0, bonus * 0.01f * mUnit.GetTalentStrength("Def0"), factor)) : 0;
+		bonus = (spec == (int)PlayerClass.Spec.Defense) ? Mathf.RoundToInt(Mathf.Lerp(0, bonus * 0.01f * mUnit.GetTalentStrength("Def0"), factor)) : 0;
 
 		if (mBonus != bonus)
 		{

@@ -21,7 +21,7 @@ public class BuffDef1 : Buff
 
 	void Def1Update ()
 	{
-		float bonus = (mUnit.player != null && mUnit.player.Get<int>("spec") == 0) ?
+		float bonus = (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)PlayerClass.Spec.Defense) ?
 			0.01f * mUnit.GetTalentStrength("Def1") * mUnit.GetStat(GameTools.statHull, false) : 0f;
 
 		if (bonus > 0f)

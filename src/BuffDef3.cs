@@ -49,7 +49,7 @@ public class BuffDef3 : Buff
 	{
 		if (mShip)
 		{
-			strength = (mUnit.player != null && mUnit.player.Get<int>("spec") == 0) ? 0.01f * mUnit.GetTalentStrength("Def3") : 0f;
+			strength = (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)PlayerClass.Spec.Defense) ? 0.01f * mUnit.GetTalentStrength("Def3") : 0f;
 			mShip.stationaryTurningMultiplier = 1f + Mathf.Lerp(0f, strength * 2f, stationaryBuffEffect);
 		}
 		else

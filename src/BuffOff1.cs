@@ -18,7 +18,7 @@ public class BuffOff1 : Buff
 
 	void Off1Update()
 	{
-		float strength = (mUnit.player != null && mUnit.player.Get<int>("spec") == 1 ?
+		float strength = (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)PlayerClass.Spec.Offense ?
 			0.01f * mUnit.GetTalentStrength("Off1") * mUnit.GetStat(GameTools.statDamage) :
 			0f);
 

@@ -18,7 +18,7 @@ public class BuffSup1 : Buff
 
 	void Sup1Update()
 	{
-		float strength = (mUnit.player != null  && mUnit.player.Get<int>("spec") == 2 ?
+		float strength = (mUnit.player != null  && mUnit.player.Get<int>("spec") == (int)PlayerClass.Spec.Support ?
 			0.01f * mUnit.GetTalentStrength("Sup1") * mUnit.GetStat(GameTools.statDiplomacy) :
 			0f);
 

@@ -91,7 +91,7 @@ public class ExplosiveBarrel : Projectile
 						// Talents that lower barrel damage
 						int spec = ship.player.Get<int>("spec");
 
-						if (spec == 0)
+						if (spec == (int)PlayerClass.Spec.Defense)
 						{
 							dmg = Mathf.Lerp(dmg, dmg * 0.5f, 0.01f * ship.GetTalentStrength("Def3"));
 						}

@@ -359,8 +359,8 @@ public class FloatingLoot : MonoBehaviour
 			FloatingLoot fl = go.AddMissingComponent<FloatingLoot>();
 			fl.mItem = item;
 			fl.mResources = null;
-			// An item whose quality equals 15 stays for 600 seconds; any other item stays for 300.
-			fl.lifetime = (item.quality == 15) ? 600 : 300;
+			// A Unique item stays for 600 seconds; any other item stays for 300.
+			fl.lifetime = (item.quality == (int)PlayerItem.Quality.Unique) ? 600 : 300;
 		}
 	}
 

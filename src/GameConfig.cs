@@ -748,7 +748,7 @@ public class GameConfig : TNBehaviour
             else
             {
                 // Defensive talent reduces damage-over-time taken
-                if (target.player.Get<int>("spec") == 0)
+                if (target.player.Get<int>("spec") == (int)PlayerClass.Spec.Defense)
                 {
                     float mult = Mathf.Lerp(1f, 0f, 0.0065f * target.GetTalentStrength("Def3"));
                     hull *= mult;
@@ -1647,7 +1647,7 @@ public class GameConfig : TNBehaviour
         // Higher challenge levels get a quality bonus
         if (GameZone.challengeLevel > 12) ++quality;
 
-        return (quality < 15) ? quality : 15;
+        return (quality < (int)PlayerItem.Quality.Unique) ? quality : (int)PlayerItem.Quality.Unique;
     }
 
     /// <summary>

@@ -97,7 +97,7 @@ public class GameMusic : MonoBehaviour
 			{
 				if (MyPlayer.ship != null && MyPlayer.ship.health < 0.8f)
 				{
-					UIProTip.Show(2, "Skill - Repair");
+					UIProTip.Show(ProTip.Repair, "Skill - Repair");
 				}
 
 				if (normal.Length == 0)

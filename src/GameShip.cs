@@ -317,7 +317,7 @@ public class GameShip : Ship
 		{
 			if (player != null)
 			{
-				if (player != null && player.Get<int>("spec") == 2)
+				if (player != null && player.Get<int>("spec") == (int)PlayerClass.Spec.Support)
 				{
 					float strength = 0.01f * GetTalentStrength("Sup3");
 					mSupportVal *= 1f + strength;
@@ -335,7 +335,7 @@ public class GameShip : Ship
 		mAdv = GetStat("Adversary", false);
 
 		// Aggro
-		if (player != null && player.Get<int>("spec") == 2)
+		if (player != null && player.Get<int>("spec") == (int)PlayerClass.Spec.Support)
 		{
 			float strength = GetTalentStrength("Sup0");
 
@@ -1866,7 +1866,7 @@ public class GameShip : Ship
 					if (otherTier > 2) return;
 					if (otherTier > 1) damage *= 0.25f;
 
-					if (other.player != null && other.player.Get<int>("spec") == 0)
+					if (other.player != null && other.player.Get<int>("spec") == (int)PlayerClass.Spec.Defense)
 						damage = Mathf.Lerp(damage, 0f, 0.03f * other.GetTalentStrength("Def2"));
 
 					if (damage != 0f) other.AdjustHP(-damage, 0f, this);
@@ -3820,7 +3820,7 @@ public class GameShip : Ship
 				if (MyPlayer.factionID != 6)
 				{
 					// You can hire ships for free if you're highly ranked in the same faction
-					if (rank > 5 || MyPlayer.ownedShip.killCount > 5 || (GamePlayer.me.talentPoints > 25 && GamePlayer.me.specialization == 2))
+					if (rank > 5 || MyPlayer.ownedShip.killCount > 5 || (GamePlayer.me.talentPoints > 25 && GamePlayer.me.specialization == (int)PlayerClass.Spec.Support))
 					{
 					}
 					else

@@ -64,8 +64,8 @@ public class Juggernaut : MonoBehaviour
 				int quality = GameConfig.GetRandomQuality(2f, mCounter / 5);
 
 				// Too few players? Reduce the quality of the reward
-				if (GamePlayer.list.size < 4) quality = Mathf.Min(12, quality);
-				else if (GamePlayer.list.size < 8) quality = Mathf.Min(14, quality);
+				if (GamePlayer.list.size < 4) quality = Mathf.Min((int)PlayerItem.Quality.Mythic, quality);
+				else if (GamePlayer.list.size < 8) quality = Mathf.Min((int)PlayerItem.Quality.Legendary, quality);
 
 				gp.GiveItem(GameConfig.GenerateRandomItem(gp.level, false, quality));
 			}

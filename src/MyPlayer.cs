@@ -2813,8 +2813,8 @@ static public class MyPlayer
 
 		if (ms != null && item != null)
 		{
-			// Item quality above 13
-			if (item.quality > 13)
+			// Item quality above Epic
+			if (item.quality > (int)PlayerItem.Quality.Epic)
 			{
 				Steam.UnlockAchievement("Gearing Up");
 			}

@@ -1,7 +1,7 @@
 /// <summary>
 /// Keys of the contextual pro tips ("ProTip" + key in the localization) that are referred to by name.
-/// The other tips are shown by their number directly (2, 8, 9, 12, 16, 19, 22, 26-29, 32-34); apart from Repair,
-/// these use numbers that no direct call uses.
+/// The other tips are shown by their number directly (8, 9, 12, 16, 19, 22, 26-29, 32-34); the keys here use
+/// numbers that no direct call uses.
 /// </summary>
 
 static public class ProTip
@@ -19,7 +19,7 @@ static public class ProTip
 	public const int MortarRange = 11;
 
 	/// <summary>
-	/// The repair tip, shown by number with the repair skill's icon (GameMusic).
+	/// The repair tip, shown with the repair skill's icon (GameMusic).
 	/// </summary>
 
 	public const int Repair = 2;

@@ -293,7 +293,7 @@ public class Projectile : MonoBehaviour
 					if (hit)
 					{
 						// Russians armor debuff
-						if (obj.isActive && source != null && source.player != null && source.player.Get<int>("spec") == 1)
+						if (obj.isActive && source != null && source.player != null && source.player.Get<int>("spec") == (int)PlayerClass.Spec.Offense)
 						{
 							float debuff = source.GetTalentStrength("Off0");
 
@@ -375,7 +375,7 @@ public class Projectile : MonoBehaviour
 					{
 						int spec = source.player.specialization;
 
-						if (spec == 2)
+						if (spec == (int)PlayerClass.Spec.Support)
 						{
 							duration *= 1f + 0.01f * source.GetTalentStrength("Sup2");
 						}

@@ -70,11 +70,11 @@ public class QuestRaid : Quest
 
 			if (GameZone.regionType == GameZone.RegionType.Heroic)
 			{
-				quality = 14;
+				quality = (int)PlayerItem.Quality.Legendary;
 			}
 			else if (GameZone.regionType == GameZone.RegionType.Raid)
 			{
-				quality = 15;
+				quality = (int)PlayerItem.Quality.Unique;
 			}
 
 			rewardItem = GameConfig.GenerateRandomItem(MyPlayer.desiredChallengeLevel, false, quality, ran, PlayerItem.DamageType.Direct);

@@ -64,7 +64,7 @@ public class Shipwreck : MonoBehaviour
 			MyPlayer.canDiveForItems = false;
 			int level = GameZone.challengeLevel;
 			float roll = GameConfig.random.value;
-			int quality = Mathf.Min(15, 1 + GameConfig.GetRandomQuality(2f, rand));
+			int quality = Mathf.Min((int)PlayerItem.Quality.Unique, 1 + GameConfig.GetRandomQuality(2f, rand));
 			PlayerItem item = null;
 
 			if (roll < 0.25f)

@@ -13,7 +13,7 @@ public class SkillInferno : TargetableSkill
 	public override string skillIcon { get { return "Skill - Inferno"; } }
 	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Combat : SkillType.Combat; } }
 	public override bool groundTargetOnly { get { return true; } }
-	public override float cooldown { get { return (mUnit.player != null && mUnit.player.Get<int>("spec") == 1) ? Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2")) : base.cooldown; } }
+	public override float cooldown { get { return (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)PlayerClass.Spec.Offense) ? Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2")) : base.cooldown; } }
 	public override float baseCooldown { get { return 20f; } }
 	public override bool isAffectedByFog { get { return false; } }
 	public override float targetRadius { get { return 5f; } }
@@ -76,9 +76,9 @@ public class SkillInferno : TargetableSkill
 			{
 				int spec = mUnit.player.specialization;
 
-				if (spec == 1) cling = mUnit.GetTalentStrength("Off3") > 0;
+				if (spec == (int)PlayerClass.Spec.Offense) cling = mUnit.GetTalentStrength("Off3") > 0;
 
-				if (spec == 2)
+				if (spec == (int)PlayerClass.Spec.Support)
 				{
 					duration *= (1f + 0.01f * mUnit.GetTalentStrength("Sup2"));
 					strength *= (1f + 0.01f * mUnit.GetTalentStrength("Sup3"));

@@ -12,7 +12,7 @@ public class SkillMortar : TargetableSkill
 	public override NamedInt[] baseResources { get { if (reqRes == null) reqRes = new NamedInt[] { new NamedInt("powder", 3) }; return reqRes; } }
 	public override string skillIcon { get { return "Skill - Mortar"; } }
 	public override SkillType type { get { return (mUnit.player != null) ? SkillType.Combat : SkillType.Combat; } }
-	public override float cooldown { get { return (mUnit.player != null && mUnit.player.Get<int>("spec") == 1) ? Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2")) : base.cooldown; } }
+	public override float cooldown { get { return (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)PlayerClass.Spec.Offense) ? Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2")) : base.cooldown; } }
 	public override float baseCooldown { get { return 15f; } }
 	public override bool isAffectedByFog { get { return false; } }
 	public override float targetRadius { get { return 5f; } }

@@ -67,9 +67,9 @@ public class SkillPoison : TargetableSkill
 			{
 				int spec = mUnit.player.specialization;
 
-				if (spec == 1) cling = mUnit.GetTalentStrength("Off3", 1) > 0;
+				if (spec == (int)PlayerClass.Spec.Offense) cling = mUnit.GetTalentStrength("Off3", 1) > 0;
 
-				if (spec == 2)
+				if (spec == (int)PlayerClass.Spec.Support)
 				{
 					duration *= (1f + 0.01f * mUnit.GetTalentStrength("Sup2"));
 					strength *= (1f + 0.01f * mUnit.GetTalentStrength("Sup3"));

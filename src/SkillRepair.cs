@@ -426,7 +426,7 @@ public class SkillRepair : GameSkill
 
 		// Auto-repair only happens when docked in a safe town
 		if (mShip == null || !mShip.isActive || mShip.dockedTown == null ||
-			(mShip.dockedTown != null && GameConfig.GetReaction(mShip.dockedTown, mShip) == 0))
+			(mShip.dockedTown != null && GameConfig.GetReaction(mShip.dockedTown, mShip) == GameConfig.Reaction.Hostile))
 			return;
 
 		// Player must not be in motion

@@ -19,7 +19,7 @@ public abstract class SkillVolley : TargetableSkill
 	{
 		get
 		{
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 1)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)PlayerClass.Spec.Offense)
 				return Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Off2"));
 			return base.cooldown;
 		}

@@ -55,7 +55,7 @@ public class SkillWater : TargetableSkill
 		{
 			float cd;
 
-			if (mUnit.player != null && mUnit.player.Get<int>("spec") == 2)
+			if (mUnit.player != null && mUnit.player.Get<int>("spec") == (int)PlayerClass.Spec.Support)
 				cd = Mathf.Lerp(base.cooldown, 0f, 0.01f * mUnit.GetTalentStrength("Sup2"));
 			else cd = base.cooldown;
 			return enlarged ? cd * 1.25f : cd;

@@ -142,7 +142,7 @@ public class WaterBarrel : Projectile
 				if (ae is DamageAOE || ae is PoisonEffect || ae is FogEffect)
 				{
 					bool adv = (source != null && source.player != null &&
-						source.player.talentPoints > 25 && source.player.specialization == 2);
+						source.player.talentPoints > 25 && source.player.specialization == (int)PlayerClass.Spec.Support);
 
 					if (GameTools.GetFlatSqrDistance(ae.position, pos) < (adv ? 25f : 16f))
 					{
@@ -209,7 +209,7 @@ public class WaterBarrel : Projectile
 				if (source.player != null)
 				{
 					if (source.player != null &&
-						source.player.Get<int>("spec") == 2)
+						source.player.Get<int>("spec") == (int)PlayerClass.Spec.Support)
 						multiplier += 0.01f * source.GetTalentStrength("Sup3");
 				}
 				else
