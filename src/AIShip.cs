@@ -952,7 +952,7 @@ public class AIShip : TNBehaviour
 	}
 
 	/// <summary>
-	/// Step 2: Think about what's important, like enemies near us, and set appropriate destination to head towards.
+	/// Think about what's important, like enemies near us, and set appropriate destination to head towards.
 	/// </summary>
 
 	void UpdateObjective ()

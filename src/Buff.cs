@@ -12,7 +12,7 @@ public abstract class Buff : Attachable
 
 	static public bool notifications = true;
 
-	// TNdb: protocol has changed to use source unit ID. For backwards compatibility the "source" property remains intact.
+	// TNet: protocol has changed to use source unit ID. For backwards compatibility the "source" property remains intact.
 	[System.NonSerialized]
 	uint mSourceID = 0;
 

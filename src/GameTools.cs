@@ -119,7 +119,7 @@ static public class GameTools
 		if (ni != null) ni.value = Mathf.RoundToInt(ni.value * mult);
 	}
 #endregion
-#region Stat curves (no source in the first commit: the plainest forms that give 1 at the base stat of 100)
+#region Stat curves (the plainest forms that give 1 at the base stat of 100)
 
 	/// <summary>
 	/// Hit points given by the hull (or sails) stat: 10 per point.

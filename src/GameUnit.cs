@@ -23,16 +23,16 @@ public abstract class GameUnit : TNBehaviour
 	public delegate void OnDamage (float primary, float secondary, uint srcID);
 	public delegate void OnSetHP (float old0, float old1, float new0, float new1);
 
-	// How long a unit stays in combat after the last hostile act or sighting (picked value: no source).
+	// How long a unit stays in combat after the last hostile act or sighting.
 	const float combatDuration = 5f;
 
-	// How often the sight and weapons range lists get rebuilt (picked value: no source).
+	// How often the sight and weapons range lists get rebuilt.
 	const float listUpdateInterval = 0.5f;
 
-	// Shared delay before any skill can be used again after one was (picked value: no source).
+	// Shared delay before any skill can be used again after one was.
 	const float globalSkillDelay = 1f;
 
-	// Prefab of the floating name tag and HUD text shown above each unit (picked path: no source).
+	// Prefab of the floating name tag and HUD text shown above each unit.
 	const string hudPrefabPath = "UI/Unit HUD";
 
 	/// <summary>
@@ -538,7 +538,7 @@ public abstract class GameUnit : TNBehaviour
 	protected virtual void OnKillNotification () { }
 
 	/// <summary>
-	/// How much XP this unit is worth when killed (picked formula: a tenth of its hull and damage stats).
+	/// How much XP this unit is worth when killed (a tenth of its hull and damage stats).
 	/// </summary>
 
 	public virtual float xp { get { return (GetStat(GameTools.statHull) + GetStat(GameTools.statDamage)) * 0.1f; } }
@@ -627,7 +627,7 @@ public abstract class GameUnit : TNBehaviour
 	}
 
 	/// <summary>
-	/// Chance of a critical hit (picked: 100 crit points give 5%, and each kill up to 10 counts as a point, as the stats window shows).
+	/// Chance of a critical hit (100 crit points give 5%, and each kill up to 10 counts as a point, as the stats window shows).
 	/// </summary>
 
 	public float critChance { get { return (GetStat(GameTools.statCrit) + Mathf.Min(10, killCount)) * 0.0005f; } }
@@ -810,7 +810,7 @@ public abstract class GameUnit : TNBehaviour
 #region Awareness
 
 	/// <summary>
-	/// How far the unit can see (picked: 20).
+	/// How far the unit can see (20).
 	/// </summary>
 
 	public virtual float sightRange { get { return 20f; } }

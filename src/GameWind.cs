@@ -2,19 +2,19 @@ using UnityEngine;
 
 /// <summary>
 /// The wind blowing over the zone: a flat unit direction and a strength from 0 to 1.
-/// The game had no source for it, so it is a steady wind from the south-west at half strength.
+/// It is a steady wind from the south-west at half strength.
 /// </summary>
 
 static public class GameWind
 {
 	/// <summary>
-	/// Strength of the wind, 0 to 1 (picked value: no source).
+	/// Strength of the wind, 0 to 1.
 	/// </summary>
 
 	static public float strength = 0.5f;
 
 	/// <summary>
-	/// Direction the wind blows toward, flat and of unit length (picked value: no source).
+	/// Direction the wind blows toward, flat and of unit length.
 	/// </summary>
 
 	static public Vector3 direction = new Vector3(0.70710678f, 0f, 0.70710678f);

@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class Turret : MonoBehaviour
 {
-	// How fast the barrel turns, in degrees per second (picked value: no source).
+	// How fast the barrel turns, in degrees per second.
 	const float turnSpeed = 90f;
 
 	/// <summary>

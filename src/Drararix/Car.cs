@@ -10,13 +10,13 @@ namespace Drararix
 	public abstract class Car : Vehicle
 	{
 		/// <summary>
-		/// Forward acceleration at full throttle, in units per second squared (picked value: no source).
+		/// Forward acceleration at full throttle, in units per second squared.
 		/// </summary>
 
 		public float engineTorque = 4f;
 
 		/// <summary>
-		/// Deceleration when braking, in units per second squared (picked value: no source).
+		/// Deceleration when braking, in units per second squared.
 		/// </summary>
 
 		public float brakeTorque = 4f;
@@ -28,13 +28,13 @@ namespace Drararix
 		public Transform centerOfMass;
 
 		/// <summary>
-		/// Drag evaluated at 0.5 when standing, toward 0 at full speed forward and 1 at full speed in reverse (picked values: no source).
+		/// Drag evaluated at 0.5 when standing, toward 0 at full speed forward and 1 at full speed in reverse.
 		/// </summary>
 
 		public AnimationCurve velocityDragCurve = new AnimationCurve(new Keyframe(0f, 0.3f), new Keyframe(0.5f, 0.2f), new Keyframe(1f, 0.3f));
 
 		/// <summary>
-		/// Extra drag once destroyed (picked values: no source).
+		/// Extra drag once destroyed.
 		/// </summary>
 
 		public float destroyedVelDrag = 2f;
@@ -240,7 +240,7 @@ namespace Drararix
 			if (steer == 0f || Mathf.Sign(yaw) != Mathf.Sign(steer) || Mathf.Abs(yaw) < Mathf.Abs(targetYaw))
 				mRb.AddRelativeTorque(0f, (targetYaw - yaw) * 4f, 0f, ForceMode.Acceleration);
 
-			// The hull grips the water sideways, so the motion follows the heading (picked rate: no source)
+			// The hull grips the water sideways, so the motion follows the heading
 			Vector3 side = mRb.velocity - dir * Vector3.Dot(mRb.velocity, dir);
 			side.y = 0f;
 			mRb.AddForce(side * -Mathf.Min(4f, 1f / Time.deltaTime), ForceMode.Acceleration);

@@ -12,7 +12,7 @@ namespace Drararix
 		static Transform mTarget;
 
 		/// <summary>
-		/// How fast the rig turns to face the target's heading (picked value: no source).
+		/// How fast the rig turns to face the target's heading.
 		/// </summary>
 
 		public float rotationStrength = 2f;

@@ -8,7 +8,7 @@ namespace Drararix
 
 	static public class InputManager
 	{
-		// Seconds without input after which the player counts as idle (picked value: no source).
+		// Seconds without input after which the player counts as idle.
 		const float idleTime = 300f;
 
 		static int mFrame = -1;

@@ -10,7 +10,7 @@ namespace Drararix
 	[RequireComponent(typeof(Rigidbody))]
 	public abstract class Vehicle : GameUnit
 	{
-		// How often the owner sends the vehicle's motion to others (picked value: no source).
+		// How often the owner sends the vehicle's motion to others.
 		const float syncInterval = 0.5f;
 
 		/// <summary>
@@ -84,7 +84,7 @@ namespace Drararix
 		public virtual bool playerControlled { get { return player != null; } }
 
 		/// <summary>
-		/// Top speed (picked: 5 units per second).
+		/// Top speed (5 units per second).
 		/// </summary>
 
 		public virtual float maximumSpeed { get { return 5f; } }
@@ -159,7 +159,7 @@ namespace Drararix
 
 		/// <summary>
 		/// Find a random spot in open water to spawn a vehicle, facing the center of the zone. By default it lies near the zone's
-		/// edge, otherwise anywhere; it can be kept away from players' ships. The distances are picked values (no source).
+		/// edge, otherwise anywhere; it can be kept away from players' ships.
 		/// </summary>
 
 		static public bool GetRandomSpawnPosition (out Vector3 pos, out float angle, bool awayFromPlayers = false, bool atEdge = true)
