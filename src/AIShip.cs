@@ -1473,12 +1473,12 @@ public class AIShip : TNBehaviour
 			{
 				currentTarget = null;
 				Vector3 world = new Vector3(Random.Range(-120f, 120f), 0f, Random.Range(-120f, 120f));
-				PFNode closestPos = Pathfinding.instance.FindClosestValidNode(world, float.MinValue, -3f, true);
+				PFNode closestNode = Pathfinding.instance.FindClosestValidNode(world, float.MinValue, -3f, true);
 
 				// If at bare minimum we don't make a new path alright, give up.
-				if (closestPos == null) return;
+				if (closestNode == null) return;
 
-				MoveIfPossible(closestPos.pos);
+				MoveIfPossible(closestNode.pos);
 			}
 			else MoveIfPossible(mQuery.end);
 		}

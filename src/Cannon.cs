@@ -44,12 +44,12 @@ public class Cannon
 	{
 		pitch *= Mathf.Deg2Rad;
 		float g = -Physics.gravity.y;
-		float cos = (velocity * Mathf.Cos(pitch)) / g;
-		float sin = velocity * Mathf.Sin(pitch);
+		float range = (velocity * Mathf.Cos(pitch)) / g;
+		float vy = velocity * Mathf.Sin(pitch);
 		// Gives the range for landing at the given height; when the target is too high to reach,
 		// the square root is clamped to zero and the result is the distance to the apex.
-		cos *= (sin + Mathf.Sqrt(Mathf.Max(0f, sin * sin - 2f * g * height)));
-		return cos;
+		range *= (vy + Mathf.Sqrt(Mathf.Max(0f, vy * vy - 2f * g * height)));
+		return range;
 	}
 
 	/// <summary>

@@ -720,11 +720,11 @@ public class GameConfig : TNBehaviour
         // Player's item-based bonus damage against specific NPC ships
         if (source != null && target.player == null && source.player != null)
         {
-            GameShip target_ship = target as GameShip;
+            GameShip targetShip = target as GameShip;
 
-            if (target_ship != null)
+            if (targetShip != null)
             {
-                float mult = source.player.GetDamageMultiplier(target_ship.prefabName);
+                float mult = source.player.GetDamageMultiplier(targetShip.prefabName);
 
                 hull *= mult;
                 sails *= mult;
@@ -1844,32 +1844,32 @@ public class GameConfig : TNBehaviour
     /// Given the specified NPC amplification value, add a random resistance to it.
     /// </summary>
 
-    static public void AddRandomResistance (GameUnit unit, RandomGenerator rg, int a)
+    static public void AddRandomResistance (GameUnit unit, RandomGenerator rg, int amp)
     {
         float pct = rg.value;
 
         if (pct < 0.25f)
         {
-            unit.AdjustBaseStat(GameTools.statResHeat, a);
-            unit.AdjustBaseStat(GameTools.statResCold, -a);
+            unit.AdjustBaseStat(GameTools.statResHeat, amp);
+            unit.AdjustBaseStat(GameTools.statResCold, -amp);
             unit.AdjustBaseStat(GameTools.statHeat, 1);
         }
         else if (pct < 0.5f)
         {
-            unit.AdjustBaseStat(GameTools.statResCold, a);
-            unit.AdjustBaseStat(GameTools.statResHeat, -a);
+            unit.AdjustBaseStat(GameTools.statResCold, amp);
+            unit.AdjustBaseStat(GameTools.statResHeat, -amp);
             unit.AdjustBaseStat(GameTools.statCold, 1);
         }
         else if (pct < 0.75f)
         {
-            unit.AdjustBaseStat(GameTools.statResAcid, a);
-            unit.AdjustBaseStat(GameTools.statResEle, -a);
+            unit.AdjustBaseStat(GameTools.statResAcid, amp);
+            unit.AdjustBaseStat(GameTools.statResEle, -amp);
             unit.AdjustBaseStat(GameTools.statAcid, 1);
         }
         else
         {
-            unit.AdjustBaseStat(GameTools.statResEle, a);
-            unit.AdjustBaseStat(GameTools.statResAcid, -a);
+            unit.AdjustBaseStat(GameTools.statResEle, amp);
+            unit.AdjustBaseStat(GameTools.statResAcid, -amp);
             unit.AdjustBaseStat(GameTools.statEle, 1);
         }
     }
@@ -1986,10 +1986,10 @@ public class GameConfig : TNBehaviour
         item.quality = quality;
 
         // Add random resistances to the item as the scenario progresses
-        GameZone.RegionType type2 = GameZone.regionType;
+        GameZone.RegionType regionType = GameZone.regionType;
 
-        if (type2 == GameZone.RegionType.Heroic ||
-            type2 == GameZone.RegionType.Raid ||
+        if (regionType == GameZone.RegionType.Heroic ||
+            regionType == GameZone.RegionType.Raid ||
             resist != PlayerItem.DamageType.Direct ||
             rand.value < 0.1f)
         {
@@ -2015,10 +2015,10 @@ public class GameConfig : TNBehaviour
         item.quality = quality;
 
         // Add random resistances to the item as the scenario progresses
-        GameZone.RegionType type2 = GameZone.regionType;
+        GameZone.RegionType regionType = GameZone.regionType;
 
-        if (type2 == GameZone.RegionType.Heroic ||
-            type2 == GameZone.RegionType.Raid ||
+        if (regionType == GameZone.RegionType.Heroic ||
+            regionType == GameZone.RegionType.Raid ||
             rand.value < 0.1f)
         {
             AddRandomResistances(item, rand, resist);

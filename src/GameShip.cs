@@ -714,8 +714,8 @@ public class GameShip : Ship
 	{
 		get
 		{
-			float maximumSpeed = maximumEffectiveSpeed;
-			float val = maximumSpeed != 0f ? currentSpeed / maximumSpeed : 0f;
+			float maxSpeed = maximumEffectiveSpeed;
+			float val = maxSpeed != 0f ? currentSpeed / maxSpeed : 0f;
 			return val * val * val;
 		}
 	}

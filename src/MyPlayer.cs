@@ -2627,7 +2627,7 @@ static public class MyPlayer
 			// Level entries are ignored, and ties keep the first stat seen because the comparison
 			// is strict. Returns null for a null list or one with only Level entries.
 			int max = int.MinValue;
-			string max_str = null;
+			string maxName = null;
 
 			for (int i = 0, len = stats.Count; i < len; ++i)
 			{
@@ -2637,10 +2637,10 @@ static public class MyPlayer
 				if (st.value > max)
 				{
 					max = st.value;
-					max_str = st.name;
+					maxName = st.name;
 				}
 			}
-			return max_str;
+			return maxName;
 		}
 		return null;
 	}

@@ -27,8 +27,8 @@ public class QuestUncoverShipment : Quest
 		{
 			stage = 0;
 
-			// Determine the climate based on the regional climate
-			string climate = GameConfig.GetTownResources(GameWorld.regionalClimate);
+			// Determine the town resources based on the regional climate
+			string townResources = GameConfig.GetTownResources(GameWorld.regionalClimate);
 
 			// Find a random town
 			GameTown town = GameTown.list[GameConfig.random.Range(GameTown.list.size)];
@@ -41,20 +41,20 @@ public class QuestUncoverShipment : Quest
 
 			List<string> list = new List<string>();
 
-			// Low-challenge zones and small towns only use resources marked 'x' in the climate
+			// Low-challenge zones and small towns only use resources marked 'x' in the town resources
 			// string. Otherwise every index is eligible, and each is named "Res" plus its index,
 			// such as "Res3".
 			if (GameZone.challengeLevel < 5 || town.townSize < 5)
 			{
-				for (int i = 0, imax = climate.Length; i < imax; ++i)
+				for (int i = 0, imax = townResources.Length; i < imax; ++i)
 				{
-					if (climate[i] == 'x') list.Add("Res" + i);
+					if (townResources[i] == 'x') list.Add("Res" + i);
 				}
 			}
 			else
 			{
 				// Add all resources
-				for (int i = 0, imax = climate.Length; i < imax; ++i)
+				for (int i = 0, imax = townResources.Length; i < imax; ++i)
 					list.Add("Res" + i);
 			}
 

@@ -71,11 +71,11 @@ public class SkillBuildTown : GameSkill
 
 		Vector3 pos = mUnit.position;
 
-		float dist = showTargetDistance * 1.05f;
-		float dist2 = showTargetDistance * 0.95f;
+		float removeSqrDist = showTargetDistance * 1.05f;
+		float addSqrDist = showTargetDistance * 0.95f;
 
-		dist *= dist;
-		dist2 *= dist2;
+		removeSqrDist *= removeSqrDist;
+		addSqrDist *= addSqrDist;
 
 		for (int i = 0; i < mTargets.size; )
 		{
@@ -83,7 +83,7 @@ public class SkillBuildTown : GameSkill
 
 			float d = Vector3.SqrMagnitude(ent.spot.pos - pos);
 
-			if (d > dist)
+			if (d > removeSqrDist)
 			{
 				mTargets.RemoveAt(i);
 				ent.target.DestroySelf();
@@ -97,7 +97,7 @@ public class SkillBuildTown : GameSkill
 		{
 			ProceduralTowns.TownSpot ts = spots[i];
 			float d = Vector3.SqrMagnitude(ts.pos - pos);
-			if (d < dist2) AddSpot(ts);
+			if (d < addSqrDist) AddSpot(ts);
 		}
 
 		Entry cur = null;
