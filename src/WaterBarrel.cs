@@ -52,7 +52,6 @@ public class WaterBarrel : Projectile
 
 				if (unit != null && CanHeal(unit))
 				{
-					mArmed = false;
 					mIgnore = unit;
 
 					Heal(unit, baseDamage);
