@@ -617,7 +617,7 @@ public class GameConfig : TNBehaviour
         // Always set sail damage to 0 for all types of buildings
         if (target is GameBuilding) sails = 0f;
 
-        // Only deal damage to either sails or hull -- never both
+        // Damage comes in as negative values; positive ones are heals, which take no adjustment
         if (hull > 0f || sails > 0f) return;
 
         // Enraged low health enemies deal extra damage
@@ -658,7 +658,7 @@ public class GameConfig : TNBehaviour
                 }
 
                 // Reduce armor based on source's piercing stat (if armor stat is non-zero)
-                if (dmg.armorEffect > 0f && hull > 0f)
+                if (dmg.armorEffect > 0f && hull < 0f)
                 {
                     if (source != null)
                     {

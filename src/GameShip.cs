@@ -3244,6 +3244,7 @@ public class GameShip : Ship
 			if (node != null && node.name != player.Get<string>("ship"))
 			{
 				player.shipItem = null;
+				node = player.shipItem;
 			}
 
 			SetStats(node, null, player.level, true);
@@ -3991,7 +3992,7 @@ public class GameShip : Ship
 				if (source != null && primary < 0f)
 				{
 					GameShip src = source as GameShip;
-					source.AdjustHP(-primary * 0.4f / source.maxHealth, (src != null) ? (secondary * 0.5f * 0.4f / src.maxSailHealth) : 0f, source);
+					source.AdjustHP(-primary * max * 0.4f / source.maxHealth, (src != null) ? (-secondary * maxSailHealth * 0.5f * 0.4f / src.maxSailHealth) : 0f, source);
 				}
 			}
 			if (primary < 0f && this == MyPlayer.ownedShip) UIProTip.Show(ProTip.IdentifyFood);

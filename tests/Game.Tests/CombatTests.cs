@@ -104,13 +104,20 @@ public class CombatTests
 		pirate.onDamage += (p, s, src) =>
 		{
 			float ball = -guns.baseDamage;
-			GameConfig.AdjustDamage(ref ball, me, pirate, PlayerItem.DamageType.Direct);
+			GameConfig.AdjustDamage(ref ball, me, pirate, PlayerItem.DamageType.Physical);
 			if (p < 0f && src == me.tno.uid) hits.Add(p * pirate.maxHealth / ball);
 		};
 
 		// In combat the gunners fire by themselves: ±15%, or twice that on a crit
 		Assert.True(GameFixture.RunUntil(() => hits.Count >= 2, 4f), "The gunners did not hit the pirate");
 		foreach (float h in hits) Assert.InRange(h, 0.85f, 2.3f);
+
+		// Armor lowers a cannonball's damage
+		float plain = -10f, armored = -10f;
+		GameConfig.AdjustDamage(ref plain, me, pirate, PlayerItem.DamageType.Physical);
+		pirate.AdjustBaseStat(GameTools.statArmor, 100);
+		GameConfig.AdjustDamage(ref armored, me, pirate, PlayerItem.DamageType.Physical);
+		Assert.InRange(armored / plain, 0.4f, 0.8f);
 
 		// A click on open water is refused: the volley needs a hostile unit
 		var volley = Give<SkillNormalVolley>();
@@ -244,6 +251,14 @@ public class CombatTests
 		GameFixture.EnterZone();
 		GameShip me = MyPlayer.ownedShip;
 		GameShip pirate = SpawnPirate();
+
+		// Nether damage drains: the source regains 40% of the hull damage dealt and a fifth of the sail damage
+		UnityEngine.Object.DestroyImmediate(me.GetComponent<BuffInvulnerable>());
+		me.AdjustHP(-0.5f, -0.5f);
+		float hull = me.health, sails = me.secondaryHealth, theirHull = pirate.health, theirSails = pirate.secondaryHealth;
+		pirate.ApplyDirectDamage(me, 10f, 10f, PlayerItem.DamageType.Nether);
+		Assert.Equal((theirHull - pirate.health) * pirate.maxHealth * 0.4f, (me.health - hull) * me.maxHealth, 2);
+		Assert.Equal((theirSails - pirate.secondaryHealth) * pirate.maxSailHealth * 0.2f, (me.secondaryHealth - sails) * me.maxSailHealth, 2);
 		int xp = MyPlayer.xp, owned = Owned();
 		pirate.ApplyDirectDamage(me, pirate.maxHealth * 10f, 0f, PlayerItem.DamageType.Direct);
 		Assert.True(GameFixture.RunUntil(() => !pirate.isActive, 2f), "The pirate did not die");
