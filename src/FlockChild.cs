@@ -224,7 +224,7 @@ public class FlockChild : MonoBehaviour
 		mSpeedTarget = Random.Range(flock._minSpeed * flock._schoolSpeed, flock._maxSpeed * flock._schoolSpeed);
 		mWaypoint = randomPosition;
 
-		for (int i = 0, imax = clips.Length; i < imax; ++i)
+		for (int i = 0, imax = (clips != null) ? clips.Length : 0; i < imax; ++i)
 		{
 			AnimationState state = animation[clips[i]];
 			// Animation speed is multiplied by the school speed and the child's current speed, so

@@ -271,13 +271,13 @@ public class GameTarget : MonoBehaviour
 			if (!building && u as GameBuilding != null) continue;
 			if (!ship && u as GameShip != null) continue;
 
-			if (friendly)
+			if (friendly && !hostile)
 			{
 				// Friendly excludes units the player would attack, hostile keeps only those, and
-				// with neither flag every side passes.
+				// with both flags or neither every side passes.
 				if (GameConfig.GetReaction(player, u) == GameConfig.Reaction.Hostile) continue;
 			}
-			else if (hostile && GameConfig.GetReaction(player, u) != GameConfig.Reaction.Hostile)
+			else if (hostile && !friendly && GameConfig.GetReaction(player, u) != GameConfig.Reaction.Hostile)
 			{
 				continue;
 			}

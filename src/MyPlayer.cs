@@ -1481,7 +1481,7 @@ static public class MyPlayer
 	static public bool GetOption (string name, bool defaultValue = false)
 	{
 		var node = TNManager.playerDataNode.GetChild("Options");
-		if (node == null) return false;
+		if (node == null) return defaultValue;
 		return node.GetChild<bool>(name, defaultValue);
 	}
 

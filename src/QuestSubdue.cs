@@ -3,7 +3,7 @@
  * to the player's faction, and then led back to the source town being defended. OnInit finds or
  * spawns the pirate. The MainLogicSD coroutine first waits for the pirate, then every half second
  * checks for failure (pirate gone, town missing or hostile) and advances subdueStage. Killing the
- * pirate fails the quest. destination points at the pirate while stage is below 1 and at the town
+ * pirate fails the quest. destination points at the pirate while subdueStage is below 1 and at the town
  * otherwise.
  */
 using UnityEngine;

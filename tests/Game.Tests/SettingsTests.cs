@@ -266,6 +266,8 @@ public class SettingsTests
 		GameFixture.RunUntil(() => false, 0.5f);
 		Vector3 bird = flock.transform.GetChild(0).position;
 		Transform cloud = Object.FindObjectOfType<GameCloud>().transform;
+		// The cloud starts where the camera looks, so that it drifts without wrapping around the view
+		cloud.position = new Vector3(MyPlayer.ship.position.x, cloud.position.y, MyPlayer.ship.position.z);
 		Vector3 from = cloud.position;
 		float day = GameSun.time;
 		long start = TNManager.serverTime;
@@ -277,6 +279,14 @@ public class SettingsTests
 		Vector3 drift = cloud.position - from;
 		Assert.Equal(0f, Vector3.Distance(drift, GameWind.direction * (GameWind.strength * 4f * elapsed)), 0.05);
 		Assert.NotEqual(bird, flock.transform.GetChild(0).position);
+
+		// A bird added at runtime with no clips starts too: Start rolls it by up to 25 degrees
+		FlockChild extra = new GameObject("Extra Bird").AddComponent<FlockChild>();
+		extra.flock = flock;
+		extra.animation = extra.gameObject.AddComponent<Animation>();
+		extra.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
+		Engine.Step();
+		Assert.InRange(Mathf.DeltaAngle(0f, extra.transform.eulerAngles.z), -25f, 25f);
 
 		Transform trail = GameObject.Find("Trail").transform;
 		Assert.Equal(0f, Vector3.Angle(trail.forward, GameWind.direction), 0.05);
